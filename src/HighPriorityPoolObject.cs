@@ -1,0 +1,10 @@
+using UnityEngine;
+using UI;
+using Platform;
+
+/// <summary>
+/// A marker component with no behaviour of its own.
+/// </summary>
+public class HighPriorityPoolObject : MonoBehaviour
+{	
+}

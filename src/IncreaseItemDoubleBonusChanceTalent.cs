@@ -1,0 +1,27 @@
+using UnityEngine;
+using Soomla.Store;
+
+public class IncreaseItemDoubleBonusChanceTalent : SpiritTalentTemplate {
+
+    [SerializeField]
+    private float m_PercentStatIncreasePerLevel;
+
+    protected override void UpdateLevel() {
+        // Linear double-bonus chance; a_lvl 0 means the current level.
+        GlobalStats.ItemDoubleBonusChance.Set(this.CalculateBonus(0));
+    }
+
+    protected float CalculateBonus(int a_lvl = 0){
+        // Example: 0.2 per level at level 10 gives 2.
+        return this.m_PercentStatIncreasePerLevel * (a_lvl == 0 ? this.Level:a_lvl);
+    }
+
+    public override string GetDescriptionValue() {
+        return this.CalculateBonus(0).ToString();
+    }
+
+    public override string GetNextLevelDescriptionValue() {
+        return this.CalculateBonus(this.Level + 1).ToString();
+    }
+
+}

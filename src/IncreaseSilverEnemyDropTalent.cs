@@ -1,0 +1,30 @@
+using UnityEngine;
+using Soomla.Store;
+
+public class IncreaseSilverEnemyDropTalent : SpiritTalentTemplate {
+
+    [SerializeField]
+    private float m_itemDropIncreasePerLevel;
+
+    //========================
+    //Overriden Functions
+    //========================
+    protected override void UpdateLevel() {
+        // Uses Add rather than Set, so each level change adds the full computed bonus onto the
+        // stat's existing value.
+        GlobalStats.SilverEnemyItemDropBuff.Add(this.CalculateBonus(0));
+    }
+
+    protected long CalculateBonus(int a_lvl = 0){
+        // The cast truncates, so 1.5 × 3 = 4.5 becomes 4.
+        return (long)(this.m_itemDropIncreasePerLevel * (a_lvl == 0 ? this.Level:a_lvl));
+    }
+
+    public override string GetDescriptionValue() {
+        return this.CalculateBonus(0).ToString();
+    }
+
+    public override string GetNextLevelDescriptionValue() {
+        return this.CalculateBonus(this.Level + 1).ToString();
+    }
+}

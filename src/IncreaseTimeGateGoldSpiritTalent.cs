@@ -1,0 +1,31 @@
+using UnityEngine;
+using Soomla.Store;
+
+public class IncreaseTimeGateGoldSpiritTalent : SpiritTalentTemplate
+{
+
+    [SerializeField]
+    private int m_PercentStatIncreasePerLevel;
+
+    protected override void UpdateLevel()
+    {
+        // Integer per-level percent times level; a_lvl 0 means the current level.
+        GlobalStats.TimeGateSpiritGoldBonus.Set(this.CalculateBonus(0));
+    }
+
+    protected BigInteger CalculateBonus(int a_lvl = 0)
+    {
+        // Computed in int, then converted to BigInteger.
+        return this.m_PercentStatIncreasePerLevel * (a_lvl == 0 ? this.Level : a_lvl);
+    }
+
+    public override string GetDescriptionValue()
+    {
+        return this.CalculateBonus(0).ToString();
+    }
+
+    public override string GetNextLevelDescriptionValue()
+    {
+        return this.CalculateBonus(this.Level + 1).ToString();
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Utilities;
+
+namespace Newtonsoft.Json.Linq
+{
+  /// <summary>
+  /// Every member has an explicit value, so reordering members keeps their numbers. None is 0, the
+  /// value of an unassigned field.
+  /// </summary>
+  public enum JTokenType
+  {
+    None = 0,
+    Object = 1,
+    Array = 2,
+    Constructor = 3,
+    Property = 4,
+    Comment = 5,
+    Integer = 6,
+    Float = 7,
+    String = 8,
+    Boolean = 9,
+    Null = 10,
+    Undefined = 11,
+    Date = 12,
+    Raw = 13,
+    Bytes = 14,
+    Guid = 15,
+    Uri = 16,
+    TimeSpan = 17
+  }
+}

@@ -1,0 +1,51 @@
+using UnityEngine;
+using System;
+
+[Serializable]
+public class ResTutorialEnableTear : ClickerEffects.ClickerResult
+{
+  [SerializeField, PropertyFlags(PropertyFlags.PF_SAVE)]
+  private bool m_enable;
+
+  /// <summary>
+  /// m_enable is not copied, so a clone always passes false.
+  /// </summary>
+  public override ClickerEffects.Result Clone()     
+  {
+    ResTutorialEnableTear clone = new ResTutorialEnableTear();
+    
+    return clone;
+  }
+
+  /// <summary>
+  /// Toggles the tear effect on the next unsaved planet and shows or hides characters on unsaved
+  /// planets.
+  /// </summary>
+  public override bool RunResult(EventParticipant a_participant)
+  {
+    if(HomeworldMapUI.Instance != null)
+    {
+      PlanetUI planet = HomeworldMapUI.Instance.GetNextUnsavedPlanet();
+      if(planet != null)
+      {
+        planet.EnableTearFX(m_enable);
+      }
+    }
+
+    // Checked again because the loop below needs the map UI too.
+    if(HomeworldMapUI.Instance == null)
+      return true;
+
+    // Turn off other people for the sake of Tutorial Clarity
+    for(int i = 0; i < HomeworldMapUI.Instance.Planets.Count; i++)
+    {
+      PlanetUI planet = HomeworldMapUI.Instance.Planets[i];
+      if(!planet.IsSaved && planet.CharacterUI != null)
+      {
+        planet.CharacterUI.gameObject.SetActive(m_enable);
+      }
+    }
+
+    return true;
+  }
+}

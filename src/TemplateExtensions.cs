@@ -1,0 +1,28 @@
+using UnityEngine;
+using CielaSpike;
+using Platform;
+using Platform.Logging;
+using com.ootii.Messages;
+
+
+[CreateETLObjectType("BakedTextureParams")]
+public partial class BakedTextureParamsTemplate : TemplateObject
+{
+	/// <summary>
+	/// Parameterless constructors for the ETL object registrations; fields live in the other
+	/// partial declarations.
+	/// </summary>
+	public BakedTextureParamsTemplate () {}
+}
+
+[CreateETLObjectType("GradientSets")]
+public partial class GradientSetsTemplate : TemplateObject
+{
+	public GradientSetsTemplate () {}
+}
+
+[CreateETLObjectType("MaterialReference")]
+public partial class MaterialReferenceTemplate : TemplateObject
+{
+	public MaterialReferenceTemplate () {}
+}

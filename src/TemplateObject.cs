@@ -1,0 +1,31 @@
+using System;
+using UnityEngine;
+
+public class TemplateObject : ScriptableObject, ITemplate
+{
+    string ITemplate.name { get { return base.name; } }
+
+    [HideInInspector]
+    [TooltipAttribute( "The actual unique ID for this template." )]
+    [SerializeField]
+    [PropertyFlags(PropertyFlags.PF_SAVE)]
+    private tid m_tid = new tid();
+
+    public bool IsNull() { return tid.IsNull( m_tid ); }
+    public static bool IsNull( TemplateObject a_templateID ) { return a_templateID == null || a_templateID.IsNull(); }
+
+    public int TID { get { return m_tid.TID; } }
+    
+    public override String ToString() { return m_tid.ToString(); }
+    public string GetTIDWithPrefix() { return m_tid.GetTIDWithPrefix(); }
+    public uint UTID { get { return m_tid.UTID; } }
+    public void Clear() { m_tid.Clear(); }
+    public void Generate() { m_tid.Generate(); }
+
+    public static explicit operator int( TemplateObject a_templateID )
+    { return TemplateObject.IsNull( a_templateID ) ? 0 : a_templateID.TID; }
+
+    public static explicit operator uint( TemplateObject a_templateID )
+    { return (uint)(TemplateObject.IsNull( a_templateID ) ? 0 : a_templateID.UTID); }
+    
+} // class TemplateObject
