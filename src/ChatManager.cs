@@ -69,7 +69,7 @@ public class ChatManager : MonoSingleton<ChatManager>
 
     void Update()
     {
-        if (Platform.Utility.MonoSingleton<GameClient>.HasInstance && Core.Singleton<Core.Client.GuildManager>.HasInstance && EverGuildManager.Instance().LocalPlayerIsGuildMember)
+        if (Platform.Utility.MonoSingleton<GameClient>.HasInstance && Singleton<Core.Client.GuildManager>.HasInstance && EverGuildManager.Instance().LocalPlayerIsGuildMember)
         {
             m_refreshTimer += UnityEngine.Time.deltaTime;
             // The poll only starts when none is active; m_polling stays set until

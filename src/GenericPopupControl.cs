@@ -172,31 +172,31 @@ public class GenericPopupControl : MonoBehaviour
         switch (Buttons)
         {
             case ButtonType.OK:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
                 break;
             case ButtonType.OK_CANCEL:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "Cancel"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "Cancel"));
                 break;
             case ButtonType.YES_NO:
             case ButtonType.YES_NO_CANCEL:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "Yes"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "No"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "Yes"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "No"));
                 break;
             case ButtonType.USEMOBILEDATA_TRYAGAIN:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "TryAgain"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "UseMobileData"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "TryAgain"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "UseMobileData"));
                 break;
             case ButtonType.CLOSE_HELP:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Settings", "Help"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Settings", "Help"));
                 // Help leaves the popup open, so the help action runs while the dialog stays on
                 // screen.
                 CloseAfterButton2 = false;
                 break;
             case ButtonType.ACCEPT_NOTHANKS:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "Accept"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "No Thanks"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "Accept"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "No Thanks"));
                 break;
         }
     }

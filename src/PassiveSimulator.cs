@@ -34,7 +34,7 @@ public class PassiveSimulator : Singleton<PassiveSimulator>
 	[System.Serializable]
 	public class SimulationPersistData
 	{
-		[Platform.Utility.PropertyFlags( Platform.Utility.PropertyFlags.PF_SAVE )]
+		[PropertyFlags( PropertyFlags.PF_SAVE )]
 		public System.DateTime m_lastCollectTime = new System.DateTime();
 	}
 
