@@ -1,0 +1,58 @@
+// Stand-in for the Unity engine: the device classes (SystemInfo, Screen, Input, Handheld, QualitySettings), inert as on a desktop player.
+using System;
+
+namespace UnityEngine
+{
+	public enum KeyCode { None = 0, Return = 13, Escape = 27, KeypadEnter = 271, LeftShift = 304 }
+	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+
+	public partial struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+	}
+
+	public static partial class SystemInfo
+	{
+		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
+		public static string deviceModel { get { return "Desktop"; } }
+		public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
+		public static int graphicsMemorySize { get { return 0; } }
+		public static bool supportsRenderTextures { get { return false; } }
+		public static bool supportsImageEffects { get { return false; } }
+	}
+
+	public static partial class Screen
+	{
+		public static int width { get; private set; } = 1280;
+		public static int height { get; private set; } = 720;
+		public static float dpi { get { return 96f; } }
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+		public static int sleepTimeout { get; set; }
+		public static bool fullScreen { get; set; }
+		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
+	}
+
+	/// <summary>No keyboard or mouse reaches the console player: nothing is ever pressed.</summary>
+	public static partial class Input
+	{
+		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static bool GetKey(KeyCode key) { return false; }
+		public static bool GetKeyDown(KeyCode key) { return false; }
+		public static bool GetKeyUp(KeyCode key) { return false; }
+		public static bool GetMouseButton(int button) { return false; }
+	}
+
+	public static partial class Handheld
+	{
+		public static void Vibrate() { }
+	}
+
+	public static partial class QualitySettings
+	{
+		public static int vSyncCount { get; set; }
+	}
+}

@@ -1,0 +1,22 @@
+// Stand-in for the Unity engine: Time, advanced by EngineLoop.RunFrame.
+using System.Diagnostics;
+
+namespace UnityEngine
+{
+	public static partial class Time
+	{
+		private static readonly Stopwatch s_clock = Stopwatch.StartNew();
+
+		public static float time { get; internal set; }
+		public static float deltaTime { get; internal set; }
+		public static float unscaledTime { get; internal set; }
+		public static float unscaledDeltaTime { get; internal set; }
+		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float timeScale { get; set; } = 1f;
+		public static int frameCount { get; internal set; }
+		public static float realtimeSinceStartup { get { return (float)s_clock.Elapsed.TotalSeconds; } }
+
+		internal static float levelLoadTime;
+	}
+}
