@@ -1,4 +1,5 @@
 using Platform;
+using Platform.Login;
 using System;
 
 public static class AuthenExtensions 
