@@ -1,7 +1,6 @@
 using System;
 using Platform;
 using UnityEngine;
-using Platform.IO;
 using Platform.Logging;
 using Platform.Utility;
 

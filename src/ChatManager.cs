@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Platform.Chat;
 using Platform.Logging;
 using Platform.Utility;
-using UI;
 
 using Random = System.Random;
 

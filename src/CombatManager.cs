@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Platform.Logging;
 using Platform.Utility;
-using Platform.Patterns.EventManager;
 using Anims;
-using UI.Widgets;
 using Logger = Platform.Logging.Logger;
 
 public class CombatManager

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Platform.Resources;
 using Platform.Utility;
 
 public class EggPlateVisual : MonoBehaviour

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Platform;
 using Platform.Logging;
-using Platform.Resources;
 using Platform.Utility;
 
 /// <summary>

@@ -323,8 +323,8 @@ public class EverUIPatching : UIPatching
 		madLibs.AddArg<string>("ERROR_CODE", a_promptType.ToString());
 		MessagePromptData promptData = GetMessagePrompt(a_promptType);
 
-		// Dismissable prompts get two buttons; the full-mobile reachability prompt uses a No
-		// Thanks/OK layout instead of OK/Cancel.
+		// Dismissable prompts get two buttons; the full-mobile reachability prompt uses a Try
+		// Again/Use Mobile Data layout instead of OK/Cancel.
 		if (promptData.CanDismiss)
 		{
 			if (a_promptType != MessagePromptType.REACHABILITY_MOBILE_FULL)
@@ -342,7 +342,7 @@ public class EverUIPatching : UIPatching
 				GenericPopupControl.DisplayWindowFromInstance(
 					string.Empty,
 					promptData.Text.GetStringWithFormat(madLibs),
-					GenericPopupControl.ButtonType.NOTHANKS_OK,
+					GenericPopupControl.ButtonType.USEMOBILEDATA_TRYAGAIN,
 					OnMessagePromptConfirm,
 					OnMessagePromptDeny,
 					m_genericPopupControl);

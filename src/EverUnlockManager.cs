@@ -3,7 +3,6 @@ using Platform;
 using Platform.Logging;
 using Platform.Utility;
 using System.Collections;
-using UI.Common;
 
 /// <summary>
 /// Unlock flow: record unlock codes, save progress if files must be downloaded, run the patcher,

@@ -2,7 +2,6 @@ using Platform;
 using Platform.Logging;
 using Platform.Utility;
 using UnityEngine;
-using UI;
 
 #pragma warning disable 0618 //This disables all warnings of deprecated functions
 

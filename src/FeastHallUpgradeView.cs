@@ -1,5 +1,4 @@
 using System;
-using UI;
 using Platform.Utility;
 using UnityEngine;
 using Platform.Logging;

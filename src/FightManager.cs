@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Platform.Logging;
-using Platform.Pooling;
 using Platform.Utility;
 using Logger = Platform.Logging.Logger;
 

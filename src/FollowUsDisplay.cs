@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UI;
 using Platform;
 using Platform.Utility;
 using Platform.Events;

@@ -11,7 +11,6 @@ using System;
 using Core.GameEvents;
 using Platform.CSR;
 using UnityEngine.UI;
-using Core.Logic;
 using Platform.Logging;
 using Logger = Platform.Logging.Logger;
 

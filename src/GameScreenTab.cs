@@ -1,7 +1,5 @@
-using Core.TooltipSystem.TooltipComponents;
 using DarkTonic.MasterAudio;
 using System;
-using UI.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,5 @@
 using Game.Events;
 using System;
-using UI;
-using UI.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -84,7 +82,7 @@ public class GenericPopupControl : MonoBehaviour
     /// Reuses a popup instance instead of creating one; it is deactivated on close rather than
     /// destroyed, so it can be shown again. The instance must not be null.
     /// </summary>
-    public static GenericPopupControl DisplayWindowFromInstance(string a_localizedTitleText, string a_localizedBodyText, ButtonType a_buttonType, Action a_button1Action, Action a_button2Action, GenericPopupControl a_existingInstance, bool a_allowBackButton)
+    public static GenericPopupControl DisplayWindowFromInstance(string a_localizedTitleText, string a_localizedBodyText, ButtonType a_buttonType, Action a_button1Action, Action a_button2Action, GenericPopupControl a_existingInstance, bool a_allowBackButton = true)
     {
         //Find Canvas
         Canvas canvas = FindObjectOfType<Canvas>();

@@ -3,7 +3,6 @@ using Platform;
 using Platform.Utility;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using EverUI;
 using UnityEngine.UI;
 using System;
 using Logger = Platform.Logging.Logger;

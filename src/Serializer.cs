@@ -1,4 +1,3 @@
-using Platform.Runtime;
 using System;
 using System.Collections;
 using System.Collections.Generic;
