@@ -529,7 +529,7 @@ public class Serializer
         int TID = AssetFactory.Instance().GetTIDFromObject(a_object);
         if (TID == 0)
         {
-            TID = AssetFactory.Instance().FindIDByObjectName(a_object.name, loadThumbnail: false);
+            TID = AssetFactory.Instance().FindIDByObjectName(a_object.name);
         }
         if (TID == 0)
         {
