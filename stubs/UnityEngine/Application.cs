@@ -34,7 +34,8 @@ namespace UnityEngine
 
 		/// <summary>Desktop player: the URL is only logged.</summary>
 		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
-		public static void Quit() { EngineLoop.Quit(); }
+		/// <summary>The player quits at the end of the frame.</summary>
+		public static void Quit() { EngineLoop.RequestQuit(); }
 
 		static Application()
 		{

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -49,30 +50,58 @@ namespace UnityEngine
 	public partial class Behaviour : Component
 	{
 		internal bool m_enabled = true;
-		public bool enabled { get { return m_enabled; } set { SetEnabled(value); } }
-		public bool isActiveAndEnabled { get { return m_enabled && gameObject != null && gameObject.activeInHierarchy; } }
-		internal virtual void SetEnabled(bool value) { m_enabled = value; }
+		public bool enabled { get { return m_enabled; } set { if (m_enabled != value) { m_enabled = value; EngineLoop.OnEnabledChanged(this); } } }
+		public bool isActiveAndEnabled { get { return m_enabled && IsAlive(m_gameObject) && m_gameObject.activeInHierarchy; } }
 	}
 
+	/// <summary>
+	/// The base of the game's scripts. The engine calls their Awake, OnEnable, Start, Update,
+	/// LateUpdate, OnDisable, OnDestroy and OnApplication* methods by name (see EngineLoop).
+	/// </summary>
 	public partial class MonoBehaviour : Behaviour
 	{
+		internal bool m_awoken, m_enableSent, m_started;
+		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
+
 		public bool useGUILayout { get; set; }
 
-		public Coroutine StartCoroutine(IEnumerator routine) { return null; }
+		/// <summary>Runs the routine up to its first yield now, then goes on in the frames (see EngineLoop).</summary>
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			if (routine == null) throw new NullReferenceException("routine is null");
+			if (!IsAlive(m_gameObject) || !m_gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				return null;
+			}
+			return Coroutine.Start(this, routine, null);
+		}
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value) { return null; }
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-		public void StopCoroutine(IEnumerator routine) { }
-		public void StopCoroutine(Coroutine routine) { }
-		public void StopCoroutine(string methodName) { }
-		public void StopAllCoroutines() { }
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			MethodInfo m = EngineLoop.FindMethod(GetType(), methodName, value == null ? -1 : 1);
+			if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+			{
+				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				return null;
+			}
+			IEnumerator routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
+			if (!IsAlive(m_gameObject) || !m_gameObject.activeInHierarchy) return null;
+			return Coroutine.Start(this, routine, methodName);
+		}
+		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in m_coroutines.ToArray()) if (c.m_routine == routine) c.Stop(); }
+		public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_owner == this) routine.Stop(); }
+		public void StopCoroutine(string methodName) { foreach (Coroutine c in m_coroutines.ToArray()) if (c.m_methodName == methodName) c.Stop(); }
+		public void StopAllCoroutines() { foreach (Coroutine c in m_coroutines.ToArray()) c.Stop(); }
 
-		public void Invoke(string methodName, float time) { }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { }
-		public void CancelInvoke() { }
-		public void CancelInvoke(string methodName) { }
-		public bool IsInvoking() { return false; }
-		public bool IsInvoking(string methodName) { return false; }
+		/// <summary>Calls the named method (no parameters) after time seconds of game time.</summary>
+		public void Invoke(string methodName, float time) { EngineLoop.AddInvoke(this, methodName, time, -1f); }
+		/// <summary>Calls the named method after time seconds, then every repeatRate seconds.</summary>
+		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.AddInvoke(this, methodName, time, repeatRate); }
+		public void CancelInvoke() { EngineLoop.CancelInvokes(this, null); }
+		public void CancelInvoke(string methodName) { EngineLoop.CancelInvokes(this, methodName); }
+		public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }
+		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

@@ -8,6 +8,7 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> m_components = new List<Component>();
 		internal bool m_activeSelf = true;
+		internal bool m_activeSent, m_dontDestroyOnLoad, m_building;
 		private Transform m_transform;
 
 		public GameObject() : this("New Game Object") { }
@@ -18,6 +19,8 @@ namespace UnityEngine
 			m_transform = new Transform();
 			m_transform.m_gameObject = this;
 			m_components.Add(m_transform);
+			EngineLoop.s_gameObjects.Add(this);
+			m_activeSent = true;
 			if (components != null)
 				foreach (Type t in components) AddComponent(t);
 		}
@@ -31,14 +34,46 @@ namespace UnityEngine
 		public bool isStatic { get; set; }
 		public bool CompareTag(string tag) { return this.tag == tag; }
 
-		public void SetActive(bool value) { m_activeSelf = value; }
+		/// <summary>Activating sends Awake (first time) and OnEnable down the hierarchy; deactivating sends OnDisable and stops coroutines.</summary>
+		public void SetActive(bool value)
+		{
+			if (m_activeSelf == value) return;
+			m_activeSelf = value;
+			EngineLoop.RefreshActive(this);
+		}
 
+		/// <summary>Adds the component (and those its RequireComponent names); on an active object it gets Awake and OnEnable at once.</summary>
 		public Component AddComponent(Type componentType)
 		{
+			foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+				foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+					if (req != null && GetComponent(req) == null) AddComponent(req);
+			if (typeof(Transform).IsAssignableFrom(componentType))
+			{
+				if (componentType.IsInstanceOfType(m_transform)) return m_transform;
+				return ReplaceTransform((Transform)Activator.CreateInstance(componentType, true));
+			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			c.m_gameObject = this;
 			m_components.Add(c);
+			EngineLoop.OnComponentAdded(c);
 			return c;
+		}
+
+		/// <summary>A Transform of a derived type takes the place of the plain one, keeping parent, children and local values.</summary>
+		private Transform ReplaceTransform(Transform t)
+		{
+			Transform old = m_transform;
+			t.m_gameObject = this;
+			t.localPosition = old.localPosition; t.localRotation = old.localRotation; t.localScale = old.localScale;
+			t.m_parent = old.m_parent;
+			if (old.m_parent != null) old.m_parent.m_children[old.m_parent.m_children.IndexOf(old)] = t;
+			foreach (Transform child in old.m_children) { child.m_parent = t; t.m_children.Add(child); }
+			old.m_children.Clear();
+			m_components[m_components.IndexOf(old)] = t;
+			old.m_destroyed = true;
+			m_transform = t;
+			return t;
 		}
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -119,14 +154,45 @@ namespace UnityEngine
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { }
+		/// <summary>Calls the named method on every MonoBehaviour of this object.</summary>
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		{
+			bool received = false;
+			foreach (Component c in m_components.ToArray())
+				if (c is MonoBehaviour mb && IsAlive(mb)) received |= EngineLoop.SendMessage(mb, methodName, value);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		}
 		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { }
+		/// <summary>Calls the named method on every MonoBehaviour of this object and its children.</summary>
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		{
+			bool received = false;
+			CollectChildren(this, true, c => { if (c is MonoBehaviour mb) received |= EngineLoop.SendMessage(mb, methodName, parameter); });
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+		}
 
-		public static GameObject Find(string name) { return null; }
+		/// <summary>An active object by name, or by path from a root ("a/b").</summary>
+		public static GameObject Find(string name)
+		{
+			foreach (GameObject go in EngineLoop.s_gameObjects.ToArray())
+			{
+				if (!IsAlive(go) || !go.activeInHierarchy) continue;
+				if (name.Contains("/"))
+				{
+					string path = name.TrimStart('/');
+					if (go.transform.parent != null || !path.StartsWith(go.name + "/")) continue;
+					Transform t = go.transform.Find(path.Substring(go.name.Length + 1));
+					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+				}
+				else if (go.name == name) return go;
+			}
+			return null;
+		}
 		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return null; }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return new GameObject[0]; }
+		public static GameObject FindGameObjectWithTag(string tag) { GameObject[] all = FindGameObjectsWithTag(tag); return all.Length > 0 ? all[0] : null; }
+		public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineLoop.s_gameObjects.FindAll(go => IsAlive(go) && go.activeInHierarchy && go.tag == tag).ToArray(); }
 	}
 }

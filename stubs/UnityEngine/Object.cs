@@ -12,15 +12,17 @@ namespace UnityEngine
 	public partial class Object
 	{
 		private static int s_nextId;
-		private readonly int m_id = ++s_nextId;
+		private int m_id = ++s_nextId;
 		private string m_name = string.Empty;
+		internal bool m_destroyed;
 
 		public string name { get { return GetName(); } set { SetName(value); } }
 		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID() { return m_id; }
 		public override int GetHashCode() { return m_id; }
-		public override bool Equals(object other) { return other is Object o ? this == o : other == null && !IsAlive(this); }
+		/// <summary>A destroyed object equals null, as in the engine.</summary>
+		public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && !IsAlive(this)); }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		public static implicit operator bool(Object exists) { return IsAlive(exists); }
@@ -32,33 +34,40 @@ namespace UnityEngine
 		}
 		public static bool operator !=(Object x, Object y) { return !(x == y); }
 
-		public static Object Instantiate(Object original) { return null; }
-		public static Object Instantiate(Object original, Transform parent) { return null; }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return null; }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return null; }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return null; }
+		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false, null); }
+		public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent, false, null); }
+		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Cloner.Clone(original, parent, instantiateInWorldSpace, null); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, null, true, Tuple.Create(position, rotation)); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Cloner.Clone(original, parent, true, Tuple.Create(position, rotation)); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
+		/// <summary>Destroys the object at the end of the frame (after t seconds when t &gt; 0).</summary>
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
-		public static void Destroy(Object obj, float t) { }
-		public static void DestroyImmediate(Object obj) { }
+		public static void Destroy(Object obj, float t) { if (IsAlive(obj)) EngineLoop.QueueDestroy(obj, t); }
+		public static void DestroyImmediate(Object obj) { if (IsAlive(obj)) EngineLoop.DestroyNow(obj); }
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
 		public static void DestroyObject(Object obj) { Destroy(obj); }
 		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
-		public static void DontDestroyOnLoad(Object target) { }
+		/// <summary>Keeps the object's root alive when a scene is loaded.</summary>
+		public static void DontDestroyOnLoad(Object target)
+		{
+			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+			if (IsAlive(go)) go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+		}
 
-		public static Object FindObjectOfType(Type type) { return null; }
-		public static Object[] FindObjectsOfType(Type type) { return new Object[0]; }
+		/// <summary>The first object of the type among the active ones.</summary>
+		public static Object FindObjectOfType(Type type) { Object[] all = EngineLoop.FindObjects(type, false); return all.Length > 0 ? all[0] : null; }
+		public static Object[] FindObjectsOfType(Type type) { return EngineLoop.FindObjects(type, false); }
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
 
-		internal bool m_destroyed;
 		internal static bool IsAlive(Object o) { return !ReferenceEquals(o, null) && !o.m_destroyed; }
 		internal virtual string GetName() { return m_name; }
 		internal virtual void SetName(string value) { m_name = value; }
+		internal Object CloneShallow() { Object o = (Object)MemberwiseClone(); o.m_id = ++s_nextId; return o; }
 	}
 }

@@ -5,8 +5,13 @@ namespace UnityEngine
 {
 	public partial class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
-		public static ScriptableObject CreateInstance(string className) { return null; }
+		/// <summary>A new instance; it gets Awake and OnEnable at once.</summary>
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+			EngineLoop.OnScriptableObjectCreated(so);
+			return so;
+		}
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 	}
 

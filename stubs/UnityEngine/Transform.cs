@@ -30,6 +30,7 @@ namespace UnityEngine
 			m_parent = parent;
 			if (parent != null) parent.m_children.Add(this);
 			if (worldPositionStays) { position = pos; rotation = rot; }
+			EngineLoop.RefreshActive(gameObject);
 		}
 		public int GetSiblingIndex() { return m_parent != null ? m_parent.m_children.IndexOf(this) : 0; }
 		public void SetSiblingIndex(int index)
