@@ -10,17 +10,13 @@ namespace UnityEngine
 
 	public partial class AndroidJavaObject : IDisposable
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
 		internal AndroidJavaObject() { }
 		public void Call(string methodName, params object[] args) { }
 		public T Call<T>(string methodName, params object[] args) { return default(T); }
 		public void CallStatic(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
 		public T Get<T>(string fieldName) { return default(T); }
-		public void Set<T>(string fieldName, T val) { }
 		public T GetStatic<T>(string fieldName) { return default(T); }
-		public void SetStatic<T>(string fieldName, T val) { }
-		public IntPtr GetRawObject() { return IntPtr.Zero; }
 		public IntPtr GetRawClass() { return IntPtr.Zero; }
 		public void Dispose() { }
 	}
@@ -32,8 +28,7 @@ namespace UnityEngine
 
 	public partial class AndroidJavaProxy
 	{
-		public readonly string javaInterfaceName;
-		public AndroidJavaProxy(string javaInterface) { javaInterfaceName = javaInterface; }
+		public AndroidJavaProxy(string javaInterface) { }
 	}
 
 	public static partial class AndroidJNI

@@ -11,26 +11,19 @@ namespace UnityEngine
 
 	public static partial class Application
 	{
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-		public static event LogCallback logMessageReceived;
-
 		public static string dataPath { get; internal set; }
 		public static string streamingAssetsPath { get; internal set; }
 		public static string persistentDataPath { get; internal set; }
-		public static string temporaryCachePath { get; internal set; }
 
 		public static RuntimePlatform platform { get; set; } = OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 		public static bool isEditor { get { return false; } }
 		public static bool isMobilePlatform { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static string version { get { return "1.0"; } }
 		public static string unityVersion { get { return "5.6.0f1"; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static int targetFrameRate { get; set; } = -1;
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-		public static bool runInBackground { get; set; }
 
 		/// <summary>Desktop player: the URL is only logged.</summary>
 		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
@@ -44,18 +37,11 @@ namespace UnityEngine
 			SetRunFolder(Path.Combine(AppContext.BaseDirectory, "run"));
 		}
 
-		/// <summary>Not in Unity's API: puts the run's writable folders (persistentDataPath, temporaryCachePath) under root.</summary>
+		/// <summary>Not in Unity's API: puts the run's writable folder (persistentDataPath) under root.</summary>
 		public static void SetRunFolder(string root)
 		{
 			persistentDataPath = Path.Combine(root, "Persistent");
-			temporaryCachePath = Path.Combine(root, "Cache");
 			Directory.CreateDirectory(persistentDataPath);
-			Directory.CreateDirectory(temporaryCachePath);
-		}
-
-		internal static void OnLog(string condition, string stackTrace, LogType type)
-		{
-			if (logMessageReceived != null) logMessageReceived(condition, stackTrace, type);
 		}
 	}
 }

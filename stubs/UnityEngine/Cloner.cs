@@ -17,7 +17,7 @@ namespace UnityEngine
 	{
 		private const int MaxDepth = 10;
 
-		internal static Object Clone(Object original, Transform parent, bool worldSpace, Tuple<Vector3, Quaternion> place)
+		internal static Object Clone(Object original, Tuple<Vector3, Quaternion> place)
 		{
 			if (!Object.IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject go = original as GameObject ?? (original as Component)?.gameObject;
@@ -42,7 +42,6 @@ namespace UnityEngine
 			foreach (KeyValuePair<Object, Object> pair in map)
 				if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, typeof(Component), map);
 
-			if (parent != null) root.transform.SetParent(parent, worldSpace);
 			if (place != null) { root.transform.position = place.Item1; root.transform.rotation = place.Item2; }
 			foreach (GameObject g in made) g.m_building = false;
 			root.m_activeSent = false;

@@ -113,8 +113,6 @@ namespace UnityEngine
 
 	public sealed partial class WaitForEndOfFrame : YieldInstruction { }
 
-	public sealed partial class WaitForFixedUpdate : YieldInstruction { }
-
 	public abstract partial class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -137,20 +135,10 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return !m_predicate(); } }
 	}
 
-	public sealed partial class WaitWhile : CustomYieldInstruction
-	{
-		private readonly Func<bool> m_predicate;
-		public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return m_predicate(); } }
-	}
-
 	public partial class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public int priority { get; set; }
+		/// <summary>A scene load waits while this is false.</summary>
 		public bool allowSceneActivation { get; set; } = true;
-		public event Action<AsyncOperation> completed;
-		internal void Complete() { isDone = true; if (completed != null) completed(this); }
 	}
 }

@@ -10,7 +10,7 @@ namespace UnityEngine
 	/// <summary>
 	/// The engine's player loop. The host (stubs/Player, or a test) calls RunFrame(deltaTime) once a
 	/// frame. A frame: Time advances; a pending scene load happens; Start goes to the behaviours that
-	/// have not started; Update; due Invokes; coroutines waiting on a frame, on seconds or on an
+	/// have not started; Update; coroutines waiting on a frame, on seconds or on an
 	/// AsyncOperation resume; LateUpdate; coroutines waiting for the end of the frame resume; objects
 	/// given to Destroy are destroyed. Messages are the behaviours' own methods, found by name.
 	/// </summary>
@@ -20,12 +20,9 @@ namespace UnityEngine
 		internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
 		internal static readonly List<ScriptableObject> s_scriptableObjects = new List<ScriptableObject>();
 		internal static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-		private static readonly List<KeyValuePair<Object, float>> s_destroyQueue = new List<KeyValuePair<Object, float>>();
-		private static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
+		private static readonly List<Object> s_destroyQueue = new List<Object>();
 		private static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
 		private static bool s_quitRequested;
-
-		private class InvokeEntry { public MonoBehaviour owner; public string method; public float due, repeat; }
 
 		/// <summary>True once the application has quit (Application.Quit or Quit): the host stops calling RunFrame.</summary>
 		public static bool HasQuit { get; private set; }
@@ -44,7 +41,6 @@ namespace UnityEngine
 			RunStarts();
 			foreach (MonoBehaviour mb in s_behaviours.ToArray())
 				if (mb.m_started && IsRunning(mb)) Send(mb, "Update");
-			RunInvokes();
 			foreach (Coroutine c in s_coroutines.ToArray())
 				if (c.Due(Coroutine.Wait.NextFrame)) c.Step();
 			RunStarts();
@@ -52,7 +48,12 @@ namespace UnityEngine
 				if (mb.m_started && IsRunning(mb)) Send(mb, "LateUpdate");
 			foreach (Coroutine c in s_coroutines.ToArray())
 				if (c.Due(Coroutine.Wait.EndOfFrame)) c.Step();
-			RunDestroys(false);
+			while (s_destroyQueue.Count > 0)
+			{
+				Object[] due = s_destroyQueue.ToArray();
+				s_destroyQueue.Clear();
+				foreach (Object o in due) if (Object.IsAlive(o)) DestroyNow(o);
+			}
 			if (s_quitRequested) Quit();
 		}
 
@@ -133,11 +134,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal static bool SendMessage(MonoBehaviour mb, string message, object value)
-		{
-			return Send(mb, message, value);
-		}
-
 		// ---- lifecycle ----
 
 		internal static void OnComponentAdded(Component c)
@@ -186,20 +182,7 @@ namespace UnityEngine
 
 		// ---- destroy ----
 
-		internal static void QueueDestroy(Object obj, float t)
-		{
-			s_destroyQueue.Add(new KeyValuePair<Object, float>(obj, t > 0f ? Time.time + t : float.NegativeInfinity));
-		}
-
-		private static void RunDestroys(bool all)
-		{
-			foreach (KeyValuePair<Object, float> e in s_destroyQueue.ToArray())
-			{
-				if (!all && e.Value > Time.time) continue;
-				s_destroyQueue.Remove(e);
-				if (Object.IsAlive(e.Key)) DestroyNow(e.Key);
-			}
-		}
+		internal static void QueueDestroy(Object obj) { s_destroyQueue.Add(obj); }
 
 		/// <summary>Destroys at once: OnDisable and OnDestroy go to the behaviours, then the objects compare equal to null.</summary>
 		internal static void DestroyNow(Object obj)
@@ -248,7 +231,6 @@ namespace UnityEngine
 		{
 			Deactivate(mb);
 			mb.StopAllCoroutines();
-			CancelInvokes(mb, null);
 			if (mb.m_awoken) Send(mb, "OnDestroy");
 			mb.m_destroyed = true;
 			s_behaviours.Remove(mb);
@@ -279,37 +261,6 @@ namespace UnityEngine
 				try { m.Invoke(so, null); }
 				catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
 				return;
-			}
-		}
-
-		// ---- Invoke ----
-
-		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat)
-		{
-			s_invokes.Add(new InvokeEntry { owner = mb, method = method, due = Time.time + time, repeat = repeat });
-		}
-
-		internal static void CancelInvokes(MonoBehaviour mb, string method)
-		{
-			s_invokes.RemoveAll(e => e.owner == (object)mb && (method == null || e.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour mb, string method)
-		{
-			return s_invokes.Exists(e => e.owner == (object)mb && (method == null || e.method == method));
-		}
-
-		private static void RunInvokes()
-		{
-			foreach (InvokeEntry e in s_invokes.ToArray())
-			{
-				if (e.due > Time.time || !s_invokes.Contains(e)) continue;
-				if (!Object.IsAlive(e.owner)) { s_invokes.Remove(e); continue; }
-				if (e.repeat > 0f) e.due += e.repeat; else s_invokes.Remove(e);
-				MethodInfo m = FindMethod(e.owner.GetType(), e.method, 0);
-				if (m == null) { Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.method + " couldn't be called."); continue; }
-				try { m.Invoke(e.owner, null); }
-				catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
 			}
 		}
 

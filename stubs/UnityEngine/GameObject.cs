@@ -31,8 +31,6 @@ namespace UnityEngine
 		public int layer { get; set; }
 		public bool activeSelf { get { return m_activeSelf; } }
 		public bool activeInHierarchy { get { return m_activeSelf && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); } }
-		public bool isStatic { get; set; }
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		/// <summary>Activating sends Awake (first time) and OnEnable down the hierarchy; deactivating sends OnDisable and stops coroutines.</summary>
 		public void SetActive(bool value)
@@ -59,6 +57,7 @@ namespace UnityEngine
 			EngineLoop.OnComponentAdded(c);
 			return c;
 		}
+		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
 		/// <summary>A Transform of a derived type takes the place of the plain one, keeping parent, children and local values.</summary>
 		private Transform ReplaceTransform(Transform t)
@@ -75,7 +74,6 @@ namespace UnityEngine
 			m_transform = t;
 			return t;
 		}
-		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
 		public Component GetComponent(Type type)
 		{
@@ -84,6 +82,7 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { object c = GetComponent(typeof(T)); return c == null ? default(T) : (T)c; }
+		/// <summary>The component whose class has that name.</summary>
 		public Component GetComponent(string type)
 		{
 			foreach (Component c in m_components)
@@ -91,87 +90,44 @@ namespace UnityEngine
 			return null;
 		}
 		public Component[] GetComponents(Type type) { return m_components.FindAll(c => IsAlive(c) && type.IsInstanceOfType(c)).ToArray(); }
-		public T[] GetComponents<T>() { List<T> l = new List<T>(); GetComponents(l); return l.ToArray(); }
-		public void GetComponents<T>(List<T> results)
-		{
-			results.Clear();
-			foreach (Component c in m_components)
-				if (IsAlive(c) && c is T t) results.Add(t);
-		}
+		public T[] GetComponents<T>() { return Array.ConvertAll(GetComponents(typeof(T)), c => (T)(object)c); }
 
+		/// <summary>The first component of the type on this object or its children, depth first; inactive objects only when asked.</summary>
 		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-		public Component GetComponentInChildren(Type type, bool includeInactive)
-		{
-			Component[] all = GetComponentsInChildren(type, includeInactive);
-			return all.Length > 0 ? all[0] : null;
-		}
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { object c = GetComponentInChildren(typeof(T), includeInactive); return c == null ? default(T) : (T)c; }
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+		private Component GetComponentInChildren(Type type, bool includeInactive)
 		{
-			List<Component> l = new List<Component>();
-			CollectChildren(this, includeInactive, c => { if (type.IsInstanceOfType(c)) l.Add(c); });
-			return l.ToArray();
+			List<Component> l = InChildren(type, includeInactive);
+			return l.Count > 0 ? l[0] : null;
 		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { List<T> l = new List<T>(); GetComponentsInChildren(includeInactive, l); return l.ToArray(); }
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return InChildren(typeof(T), includeInactive).ConvertAll(c => (T)(object)c).ToArray(); }
+		private List<Component> InChildren(Type type, bool includeInactive)
 		{
-			results.Clear();
-			CollectChildren(this, includeInactive, c => { if (c is T t) results.Add(t); });
+			List<Component> found = new List<Component>();
+			Collect(this, type, includeInactive, found);
+			return found;
 		}
-		private static void CollectChildren(GameObject go, bool includeInactive, Action<Component> add)
+		private static void Collect(GameObject go, Type type, bool includeInactive, List<Component> found)
 		{
 			if (!includeInactive && !go.activeInHierarchy) return;
-			foreach (Component c in go.m_components.ToArray())
-				if (IsAlive(c)) add(c);
-			foreach (Transform child in go.transform.m_children.ToArray())
-				if (IsAlive(child)) CollectChildren(child.gameObject, includeInactive, add);
+			foreach (Component c in go.m_components)
+				if (IsAlive(c) && type.IsInstanceOfType(c)) found.Add(c);
+			foreach (Transform child in go.transform.m_children)
+				if (IsAlive(child)) Collect(child.gameObject, type, includeInactive, found);
 		}
 
-		public Component GetComponentInParent(Type type)
+		/// <summary>The first component of the type on this object or its parents that are active.</summary>
+		public T GetComponentInParent<T>()
 		{
 			for (Transform t = transform; t != null; t = t.parent)
 			{
 				if (!t.gameObject.activeInHierarchy) continue;
-				Component c = t.gameObject.GetComponent(type);
-				if (c != null) return c;
+				Component c = t.gameObject.GetComponent(typeof(T));
+				if (c != null) return (T)(object)c;
 			}
-			return null;
-		}
-		public T GetComponentInParent<T>() { object c = GetComponentInParent(typeof(T)); return c == null ? default(T) : (T)c; }
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> l = new List<T>();
-			for (Transform t = transform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy)
-					l.AddRange(t.gameObject.GetComponents<T>());
-			return l.ToArray();
-		}
-
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-		/// <summary>Calls the named method on every MonoBehaviour of this object.</summary>
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			bool received = false;
-			foreach (Component c in m_components.ToArray())
-				if (c is MonoBehaviour mb && IsAlive(mb)) received |= EngineLoop.SendMessage(mb, methodName, value);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		/// <summary>Calls the named method on every MonoBehaviour of this object and its children.</summary>
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			bool received = false;
-			CollectChildren(this, true, c => { if (c is MonoBehaviour mb) received |= EngineLoop.SendMessage(mb, methodName, parameter); });
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+			return default(T);
 		}
 
 		/// <summary>An active object by name, or by path from a root ("a/b").</summary>
@@ -191,8 +147,7 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { GameObject[] all = FindGameObjectsWithTag(tag); return all.Length > 0 ? all[0] : null; }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineLoop.s_gameObjects.FindAll(go => IsAlive(go) && go.activeInHierarchy && go.tag == tag).ToArray(); }
+		/// <summary>The first active object with the tag (objects made in code are "Untagged").</summary>
+		public static GameObject FindGameObjectWithTag(string tag) { return EngineLoop.s_gameObjects.Find(go => IsAlive(go) && go.activeInHierarchy && go.tag == tag); }
 	}
 }

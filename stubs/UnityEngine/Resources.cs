@@ -53,13 +53,13 @@ namespace UnityEngine
 			return t;
 		}
 
-		public static ResourceRequest LoadAsync(string path, Type type) { ResourceRequest r = new ResourceRequest(); r.asset = Load(path, type); r.Complete(); return r; }
+		public static ResourceRequest LoadAsync(string path, Type type) { ResourceRequest r = new ResourceRequest(); r.asset = Load(path, type); r.isDone = true; return r; }
 		public static void UnloadAsset(Object assetToUnload)
 		{
 			foreach (KeyValuePair<string, TextAsset> e in s_loaded)
 				if (ReferenceEquals(e.Value, assetToUnload)) { s_loaded.Remove(e.Key); break; }
 		}
-		public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Complete(); return op; }
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
 		/// <summary>Every object of the type, inactive ones too.</summary>
 		public static Object[] FindObjectsOfTypeAll(Type type) { return EngineLoop.FindObjects(type, true); }
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Array.ConvertAll(FindObjectsOfTypeAll(typeof(T)), o => (T)o); }

@@ -55,7 +55,7 @@ namespace UnityEngine.SceneManagement
 				Time.levelLoadTime = Time.time;
 			}
 			if (sceneLoaded != null) sceneLoaded(scene, s_pendingMode);
-			op.Complete();
+			op.isDone = true;
 		}
 	}
 }

@@ -1,0 +1,71 @@
+// Stand-in for the Unity engine's player: the console host that starts the game and runs its frames.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Starts the game as the engine's player does: sets the run's folders, loads the first scene,
+/// which holds the boot object with its Launcher component, and runs frames until the game quits
+/// (Application.Quit), Ctrl+C, or the time given by --seconds. The game's log goes to the console.
+/// Usage: Player [--run FOLDER] [--seconds N] [--fps N] [--scene NAME]
+/// </summary>
+internal static class Player
+{
+	private const float MaximumDeltaTime = 1f / 3f;
+
+	private static int Main(string[] args)
+	{
+		string run = Path.Combine(AppContext.BaseDirectory, "run");
+		string scene = "Loading";
+		float seconds = float.PositiveInfinity;
+		int fps = 30;
+		for (int i = 0; i + 1 < args.Length; i += 2)
+		{
+			switch (args[i])
+			{
+				case "--run": run = Path.GetFullPath(args[i + 1]); break;
+				case "--seconds": seconds = float.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture); break;
+				case "--fps": fps = int.Parse(args[i + 1]); break;
+				case "--scene": scene = args[i + 1]; break;
+				default: Console.Error.WriteLine("usage: Player [--run FOLDER] [--seconds N] [--fps N] [--scene NAME]"); return 2;
+			}
+		}
+
+		Application.SetRunFolder(run);
+		Console.WriteLine("Player: run folder " + run + ", data " + Application.dataPath);
+
+		// Launcher is internal to the game's assembly and is looked up by name, so the player builds
+		// while the game's assembly does not hold it yet.
+		Type launcher = Type.GetType("Launcher, EverClicker");
+		if (launcher == null)
+		{
+			Console.Error.WriteLine("Player: the game's assembly holds no Launcher yet (src/Launcher.cs is not built); nothing to start.");
+			return 1;
+		}
+
+		bool stop = false;
+		Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop = true; };
+
+		SceneManager.LoadScene(scene);
+		EngineLoop.RunFrame(0f);
+		new GameObject("Launcher").AddComponent(launcher);
+
+		Stopwatch clock = Stopwatch.StartNew();
+		double last = 0;
+		while (!EngineLoop.HasQuit)
+		{
+			int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : fps;
+			double now = clock.Elapsed.TotalSeconds;
+			double wait = last + 1.0 / rate - now;
+			if (wait > 0) { Thread.Sleep(TimeSpan.FromSeconds(wait)); now = clock.Elapsed.TotalSeconds; }
+			EngineLoop.RunFrame((float)Math.Min(now - last, MaximumDeltaTime));
+			last = now;
+			if (stop || Time.unscaledTime >= seconds) Application.Quit();
+		}
+		Console.WriteLine("Player: quit after " + Time.frameCount + " frames");
+		return 0;
+	}
+}
