@@ -9,6 +9,9 @@ using UnityEngine;
 /// </summary>
 public class LocIsoCode
 {
+	public const char CULTURE_SEPARATOR = '-';
+	public const string LIST_SEPARATOR = ",";
+
 	public static readonly LocIsoCode English = new LocIsoCode("en-US");
 
 	public string DotNetIsoCode { get; private set; }
@@ -18,8 +21,8 @@ public class LocIsoCode
 	private LocIsoCode(string a_dotNetIsoCode)
 	{
 		DotNetIsoCode = a_dotNetIsoCode;
-		KIIsoCode = a_dotNetIsoCode.Replace(LocaleManifest.CULTURE_SEPARATOR, '_');
-		int sep = a_dotNetIsoCode.IndexOf(LocaleManifest.CULTURE_SEPARATOR);
+		KIIsoCode = a_dotNetIsoCode.Replace(CULTURE_SEPARATOR, '_');
+		int sep = a_dotNetIsoCode.IndexOf(CULTURE_SEPARATOR);
 		LanguageCode = (sep < 0) ? a_dotNetIsoCode : a_dotNetIsoCode.Substring(0, sep);
 	}
 
@@ -42,7 +45,7 @@ public class LocIsoCode
 	public static LocIsoCode[] FromDotNetIsoCodeList(string a_list)
 	{
 		List<LocIsoCode> list = new List<LocIsoCode>();
-		foreach (string code in (a_list ?? string.Empty).Split(new string[] { LocaleManifest.LocaleRegistry.LOCALE_REGISTRY_FILE_SEP }, StringSplitOptions.RemoveEmptyEntries))
+		foreach (string code in (a_list ?? string.Empty).Split(new string[] { LIST_SEPARATOR }, StringSplitOptions.RemoveEmptyEntries))
 		{
 			LocIsoCode entry = FromDotNetIsoCode(code);
 			if (entry != null)

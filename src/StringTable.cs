@@ -13,6 +13,7 @@ using Logger = Platform.Logging.Logger;
 public class StringTable
 {
 	private const string SUBSYSTEM = "StringTable";
+	private const string STRING_DIRECTORY = "Strings";
 
 	private readonly Dictionary<string, Dictionary<string, string>> m_sections = new Dictionary<string, Dictionary<string, string>>();
 	private LocIsoCode m_locale;
@@ -56,7 +57,7 @@ public class StringTable
 		Dictionary<string, string> section;
 		if (!m_sections.TryGetValue(a_section, out section))
 		{
-			string path = LocaleManifest.STRING_DIRECTORY + "/" + a_section + LocaleManifest.MANIFEST_FILE_LOCALE_SEP + locale.DotNetIsoCode;
+			string path = STRING_DIRECTORY + "/" + a_section + "." + locale.DotNetIsoCode;
 			TextAsset file = Resources.Load(path) as TextAsset;
 			if (file == null)
 			{
