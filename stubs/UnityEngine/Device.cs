@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the device classes (SystemInfo, Screen, Input, Handheld, QualitySettings), inert as on a desktop player.
+// Stand-in for the Unity engine: the device classes (SystemInfo, Screen, Input, Handheld, Profiler, QualitySettings), inert as on a desktop player.
 using System;
 
 namespace UnityEngine
@@ -45,6 +45,12 @@ namespace UnityEngine
 	public static partial class Handheld
 	{
 		public static void Vibrate() { }
+	}
+
+	public static partial class Profiler
+	{
+		/// <summary>The engine memory an object holds: a TextAsset's bytes; other objects hold none in the stand-in.</summary>
+		public static int GetRuntimeMemorySize(Object o) { return o is TextAsset t ? t.bytes.Length : 0; }
 	}
 
 	public static partial class QualitySettings

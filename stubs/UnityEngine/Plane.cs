@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Plane, ISerializationCallbackReceiver and AssetBundle.
+// Stand-in for the Unity engine: Plane, ISerializationCallbackReceiver, AssetBundle and Caching.
 namespace UnityEngine
 {
 	public partial struct Plane
@@ -21,4 +21,10 @@ namespace UnityEngine
 
 	/// <summary>No bundles exist in the stand-in; the type is only held in fields.</summary>
 	public partial class AssetBundle : Object { }
+
+	/// <summary>The cache of downloaded asset bundles, which stays empty.</summary>
+	public static partial class Caching
+	{
+		public static bool IsVersionCached(string url, int version) { return false; }
+	}
 }
