@@ -39,7 +39,7 @@ internal static class Player
 
 		// Launcher is internal to the game's assembly and is looked up by name, so the player builds
 		// while the game's assembly does not hold it yet.
-		Type launcher = Type.GetType("Launcher, EverClicker");
+		Type launcher = Type.GetType("Launcher, Assembly-CSharp");
 		if (launcher == null)
 		{
 			Console.Error.WriteLine("Player: the game's assembly holds no Launcher yet (src/Launcher.cs is not built); nothing to start.");
