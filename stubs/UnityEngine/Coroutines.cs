@@ -137,7 +137,10 @@ namespace UnityEngine
 
 	public partial class AsyncOperation : YieldInstruction
 	{
+		internal float m_progress;
 		public bool isDone { get; internal set; }
+		/// <summary>1 when done; a scene load held back by allowSceneActivation stays at 0.9.</summary>
+		public float progress { get { return isDone ? 1f : m_progress; } }
 		/// <summary>A scene load waits while this is false.</summary>
 		public bool allowSceneActivation { get; set; } = true;
 	}

@@ -44,7 +44,8 @@ namespace UnityEngine.SceneManagement
 
 		internal static void ProcessPendingLoad()
 		{
-			if (s_pendingOp == null || !s_pendingOp.allowSceneActivation) return;
+			if (s_pendingOp == null) return;
+			if (!s_pendingOp.allowSceneActivation) { s_pendingOp.m_progress = 0.9f; return; }
 			AsyncOperation op = s_pendingOp;
 			s_pendingOp = null;
 			if (s_pendingMode == LoadSceneMode.Single) EngineLoop.DestroySceneObjects();
