@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the device classes (SystemInfo, Screen, Input, Handheld, Profiler, QualitySettings), inert as on a desktop player.
+// Stand-in for the Unity engine: the device classes (SystemInfo, Screen, Input, Handheld, Profiler, Shader.WarmupAllShaders, QualitySettings), inert as on a desktop player.
 using System;
 
 namespace UnityEngine
@@ -51,6 +51,12 @@ namespace UnityEngine
 	{
 		/// <summary>The engine memory an object holds: a TextAsset's bytes; other objects hold none in the stand-in.</summary>
 		public static int GetRuntimeMemorySize(Object o) { return o is TextAsset t ? t.bytes.Length : 0; }
+	}
+
+	public partial class Shader : Object
+	{
+		/// <summary>Nothing is compiled for a GPU in the stand-in, so there is nothing to warm up.</summary>
+		public static void WarmupAllShaders() { }
 	}
 
 	public static partial class QualitySettings
