@@ -51,6 +51,7 @@ namespace UnityEngine
 		internal void Step()
 		{
 			m_wait = Wait.None;
+			m_waitFrame = Time.frameCount;
 			while (!m_done)
 			{
 				bool more;
@@ -79,7 +80,7 @@ namespace UnityEngine
 					child.m_waiters = new List<Coroutine> { this };
 					m_wait = Wait.Routine; return;
 				}
-				m_wait = Wait.NextFrame; m_waitFrame = Time.frameCount; return;
+				m_wait = Wait.NextFrame; return;
 			}
 		}
 
@@ -94,11 +95,12 @@ namespace UnityEngine
 		internal bool Due(Wait phase)
 		{
 			if (m_done) return false;
+			bool later = phase == Wait.NextFrame && Time.frameCount > m_waitFrame;
 			switch (m_wait)
 			{
-				case Wait.NextFrame: return phase == Wait.NextFrame && Time.frameCount > m_waitFrame;
-				case Wait.Seconds: return phase == Wait.NextFrame && Time.time >= m_waitUntil;
-				case Wait.Operation: return phase == Wait.NextFrame && m_operation.isDone;
+				case Wait.NextFrame: return later;
+				case Wait.Seconds: return later && Time.time >= m_waitUntil;
+				case Wait.Operation: return later && m_operation.isDone;
 				case Wait.EndOfFrame: return phase == Wait.EndOfFrame;
 				default: return false;
 			}
