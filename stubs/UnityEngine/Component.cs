@@ -15,7 +15,6 @@ namespace UnityEngine
 		internal override string GetName() { return m_gameObject != null ? m_gameObject.name : base.GetName(); }
 		internal override void SetName(string value) { if (m_gameObject != null) m_gameObject.name = value; else base.SetName(value); }
 
-		public bool CompareTag(string tag) { return gameObject.tag == tag; }
 		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public Component GetComponent(string type) { return gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
