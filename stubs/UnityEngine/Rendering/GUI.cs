@@ -1,8 +1,25 @@
-// Stand-in for the Unity engine: the immediate-mode GUI. Nothing is drawn and no pointer reaches it,
-// so a GUI button is never pressed; styles keep what the game sets.
+// Stand-in for the Unity engine: the immediate-mode GUI and its key events. Nothing is drawn and no
+// pointer reaches it, so a GUI button is never pressed; styles keep what the game sets.
 namespace UnityEngine
 {
 	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+
+	/// <summary>A GUI event; only keyboard events are made here.</summary>
+	public partial class Event
+	{
+		public KeyCode keyCode { get; set; }
+		public char character { get; set; }
+
+		/// <summary>A key press from a one-character string ("a", " ") or the name "return".</summary>
+		public static Event KeyboardEvent(string key)
+		{
+			if (string.Equals(key, "return", System.StringComparison.OrdinalIgnoreCase))
+				return new Event { keyCode = KeyCode.Return, character = '\n' };
+			if (string.IsNullOrEmpty(key) || key.Length != 1)
+				throw new System.ArgumentException("Unknown key: " + key);
+			return new Event { character = key[0] };
+		}
+	}
 
 	public partial class GUIStyleState
 	{

@@ -15,6 +15,8 @@ namespace UnityEngine
 
 		public Vector3 origin { get { return m_origin; } }
 		public Vector3 direction { get { return m_direction; } }
+
+		public Vector3 GetPoint(float distance) { return m_origin + m_direction * distance; }
 	}
 
 	public partial class Collider : Component
