@@ -6,6 +6,7 @@ namespace Platform.Leaderboards
 	using System.Collections;
 	using System.Collections.Generic;
 	using UnityEngine.SocialPlatforms;
+	using Range = UnityEngine.SocialPlatforms.Range;
 
 	public class FeaturedLeaderboard : ILeaderboard
 	{

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using Platform;
 using Platform.Login;
+using Range = UnityEngine.SocialPlatforms.Range;
 
 namespace Platform.Leaderboards
 {

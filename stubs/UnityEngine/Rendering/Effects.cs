@@ -34,6 +34,13 @@ namespace UnityEngine
 				p.m_playing = false;
 		}
 
+		/// <summary>Fast-forwards the system by t seconds and pauses it; with nothing simulated, it is paused.</summary>
+		public void Simulate(float t, bool withChildren, bool restart)
+		{
+			foreach (ParticleSystem p in Family(withChildren))
+				p.m_playing = false;
+		}
+
 		/// <summary>True while playing: no particle outlives the system here.</summary>
 		public bool IsAlive() { return IsAlive(true); }
 

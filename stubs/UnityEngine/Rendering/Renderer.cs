@@ -63,6 +63,7 @@ namespace UnityEngine
 
 	public partial class SpriteRenderer : Renderer
 	{
+		public Sprite sprite { get; set; }
 	}
 
 	public partial class LineRenderer : Renderer

@@ -8,6 +8,18 @@ namespace UnityEngine
 {
 	public partial class Canvas : Behaviour
 	{
+		/// <summary>True when no canvas is above this one.</summary>
+		public bool isRootCanvas
+		{
+			get
+			{
+				for (Transform t = transform.parent; t != null; t = t.parent)
+					if (t.GetComponent<Canvas>() != null)
+						return false;
+				return true;
+			}
+		}
+
 		/// <summary>Layouts are not computed by the stand-in, so there is nothing to bring up to date.</summary>
 		public static void ForceUpdateCanvases() { }
 	}
