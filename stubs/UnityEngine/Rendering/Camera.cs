@@ -47,7 +47,7 @@ namespace UnityEngine
 			get
 			{
 				foreach (Camera c in allCameras)
-					if (c.CompareTag("MainCamera"))
+					if (c.gameObject.tag == "MainCamera")
 						return c;
 				return null;
 			}
@@ -60,7 +60,7 @@ namespace UnityEngine
 		/// <summary>The point of the screen (pixels) at position.z units in front of the camera.</summary>
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
-			float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			float tan = (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			float nx = 2f * position.x / pixelWidth - 1f;
 			float ny = 2f * position.y / pixelHeight - 1f;
 			Vector3 local = new Vector3(nx * tan * aspect * position.z, ny * tan * position.z, position.z);

@@ -152,7 +152,7 @@ namespace UnityEngine
 
 		public Color Evaluate(float time)
 		{
-			Color c = Blend(m_colorKeys, time, k => k.time, k => k.color, Color.white, Color.LerpUnclamped);
+			Color c = Blend(m_colorKeys, time, k => k.time, k => k.color, Color.white, Color.Lerp);
 			c.a = Blend(m_alphaKeys, time, k => k.time, k => k.alpha, 1f, (a, b, t) => a + (b - a) * t);
 			return c;
 		}

@@ -23,7 +23,7 @@ namespace UnityEngine
 
 	public partial class GUIStyleState
 	{
-		public Color textColor { get; set; } = Color.black;
+		public Color textColor { get; set; } = new Color(0f, 0f, 0f, 1f);
 	}
 
 	public partial class GUIStyle

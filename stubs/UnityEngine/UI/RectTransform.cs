@@ -51,7 +51,7 @@ namespace UnityEngine
 			get
 			{
 				Rect pr = ParentRect;
-				Vector2 size = m_sizeDelta + Vector2.Scale(m_anchorMax - m_anchorMin, pr.size);
+				Vector2 size = m_sizeDelta + Scale(m_anchorMax - m_anchorMin, pr.size);
 				return new Rect(-m_pivot.x * size.x, -m_pivot.y * size.y, size.x, size.y);
 			}
 		}
@@ -62,7 +62,7 @@ namespace UnityEngine
 			{
 				Rect pr = ParentRect;
 				Vector2 anchor = new Vector2(Mathf.Lerp(m_anchorMin.x, m_anchorMax.x, m_pivot.x), Mathf.Lerp(m_anchorMin.y, m_anchorMax.y, m_pivot.y));
-				return pr.min + Vector2.Scale(anchor, pr.size);
+				return pr.min + Scale(anchor, pr.size);
 			}
 		}
 
@@ -80,26 +80,26 @@ namespace UnityEngine
 
 		public Vector2 offsetMin
 		{
-			get { return anchoredPosition - Vector2.Scale(m_sizeDelta, m_pivot); }
+			get { return anchoredPosition - Scale(m_sizeDelta, m_pivot); }
 			set
 			{
 				Vector2 offset = value - offsetMin;
 				Vector2 p = anchoredPosition;
 				m_sizeDelta -= offset;
-				anchoredPosition = p + Vector2.Scale(offset, Vector2.one - m_pivot);
+				anchoredPosition = p + Scale(offset, Vector2.one - m_pivot);
 				DimensionsChanged();
 			}
 		}
 
 		public Vector2 offsetMax
 		{
-			get { return anchoredPosition + Vector2.Scale(m_sizeDelta, Vector2.one - m_pivot); }
+			get { return anchoredPosition + Scale(m_sizeDelta, Vector2.one - m_pivot); }
 			set
 			{
 				Vector2 offset = value - offsetMax;
 				Vector2 p = anchoredPosition;
 				m_sizeDelta += offset;
-				anchoredPosition = p + Vector2.Scale(offset, m_pivot);
+				anchoredPosition = p + Scale(offset, m_pivot);
 				DimensionsChanged();
 			}
 		}
@@ -113,6 +113,8 @@ namespace UnityEngine
 			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
 			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
 		}
+
+		static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
 
 		/// <summary>Sends OnRectTransformDimensionsChange to the behaviours of this object and of the children that stretch with it.</summary>
 		void DimensionsChanged()
@@ -138,11 +140,11 @@ namespace UnityEngine
 		{
 			localPoint = Vector2.zero;
 			Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
-			Plane plane = new Plane(rect.rotation * Vector3.back, rect.position);
+			Plane plane = new Plane(rect.rotation * -Vector3.forward, rect.position);
 			float distance;
 			if (!plane.Raycast(ray, out distance))
 				return false;
-			Vector3 local = rect.InverseTransformPoint(ray.GetPoint(distance));
+			Vector3 local = rect.worldToLocalMatrix.MultiplyPoint3x4(ray.GetPoint(distance));
 			localPoint = new Vector2(local.x, local.y);
 			return true;
 		}

@@ -48,24 +48,29 @@ namespace UnityEngine.UI
 				return;
 			Vector3[] corners = new Vector3[4];
 			m_Content.GetWorldCorners(corners);
-			Vector3 min = ViewRect.InverseTransformPoint(corners[0]), max = min;
-			for (int i = 1; i < 4; i++)
+			Matrix4x4 toView = ViewRect.worldToLocalMatrix;
+			float xMin = float.MaxValue, yMin = float.MaxValue, xMax = float.MinValue, yMax = float.MinValue;
+			foreach (Vector3 corner in corners)
 			{
-				Vector3 p = ViewRect.InverseTransformPoint(corners[i]);
-				min = Vector3.Min(min, p);
-				max = Vector3.Max(max, p);
+				Vector3 p = toView.MultiplyPoint3x4(corner);
+				xMin = Mathf.Min(xMin, p.x);
+				yMin = Mathf.Min(yMin, p.y);
+				xMax = Mathf.Max(xMax, p.x);
+				yMax = Mathf.Max(yMax, p.y);
 			}
-			contentBounds = Rect.MinMaxRect(min.x, min.y, max.x, max.y);
+			contentBounds = Rect.MinMaxRect(xMin, yMin, xMax, yMax);
 		}
+
+		static float Along(Vector2 v, int axis) { return axis == 0 ? v.x : v.y; }
 
 		float GetNormalized(int axis)
 		{
 			Rect view, c;
 			Bounds(out view, out c);
-			float hidden = c.size[axis] - view.size[axis];
+			float hidden = Along(c.size, axis) - Along(view.size, axis);
 			if (hidden <= 0f)
-				return view.min[axis] > c.min[axis] ? 1f : 0f;
-			return (view.min[axis] - c.min[axis]) / hidden;
+				return Along(view.min, axis) > Along(c.min, axis) ? 1f : 0f;
+			return (Along(view.min, axis) - Along(c.min, axis)) / hidden;
 		}
 
 		void SetNormalized(int axis, float value)
@@ -74,17 +79,24 @@ namespace UnityEngine.UI
 				return;
 			Rect view, c;
 			Bounds(out view, out c);
-			float hidden = c.size[axis] - view.size[axis];
-			float move = view.min[axis] - value * hidden - c.min[axis];
+			float hidden = Along(c.size, axis) - Along(view.size, axis);
+			float move = Along(view.min, axis) - value * hidden - Along(c.min, axis);
+			if (Mathf.Abs(move) <= 0.01f)
+				return;
 			Vector3 local = m_Content.localPosition;
-			if (Mathf.Abs(move) > 0.01f)
+			Vector2 v = velocity;
+			if (axis == 0)
 			{
-				local[axis] += move;
-				m_Content.localPosition = local;
-				Vector2 v = velocity;
-				v[axis] = 0f;
-				velocity = v;
+				local.x += move;
+				v.x = 0f;
 			}
+			else
+			{
+				local.y += move;
+				v.y = 0f;
+			}
+			m_Content.localPosition = local;
+			velocity = v;
 		}
 
 		public void StopMovement() { velocity = Vector2.zero; }
