@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using Platform;
 using Platform.Logging;
 using SDM;
-using Assets;
 using Platform.Mailbox;
 using Platform.Utility;
 using Poker;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Loading;
-using Platform.Game.Clicker;
 using Platform.UI;
 using Platform.Utility;
 using UnityEngine;
