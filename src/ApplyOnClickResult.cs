@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using BeauRoutine;
 using Platform;
 using Platform.Data;
 using Platform.Sollenex;

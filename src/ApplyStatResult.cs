@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using BeauPools;
 using Platform;
 using Platform.Logging;
 using Logger = Platform.Logging.Logger;

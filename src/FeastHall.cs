@@ -7,7 +7,6 @@ using Platform.Analytics;
 using Platform.Logging;
 using Platform.Utility;
 using Platform.XML;
-using Prime31;
 using UnityEngine;
 using Logger = Platform.Logging.Logger;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Soomla.Store;
 
 public class IncreaseTimeGateGoldSpiritTalent : SpiritTalentTemplate
 {

@@ -7,7 +7,6 @@ using Platform.Utility;
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using LitJson;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.Impl;
 

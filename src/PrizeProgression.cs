@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Platform.Utility;
-using Coffee.UIExtensions;
 
 /// <summary>
 /// Drives the bonus critter. One main critter is tracked in m_prizeObject and is respawned on a

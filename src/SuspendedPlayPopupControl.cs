@@ -3,8 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Prime31;
-using Prime31.ZestDownloader;
 using Platform;
 using Platform.Utility;
 using Logger = Platform.Logging.Logger;

@@ -1,8 +1,6 @@
 using UnityEngine;
-using CielaSpike;
 using Platform;
 using Platform.Logging;
-using com.ootii.Messages;
 
 
 [CreateETLObjectType("BakedTextureParams")]

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using Platform;
 using Platform.Logging;
-using CielaSpike;
 
 /// <summary>
 /// Renders queued material requests one at a time through a camera and quad into textures, with an
