@@ -7,6 +7,7 @@ using Platform.Utility;
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
+using LitJson;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.Impl;
 
