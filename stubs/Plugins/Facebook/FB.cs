@@ -74,6 +74,9 @@ public class FBResult
 	public string Text { get; private set; }
 
 	public string Error { get; private set; }
+
+	// Only a picture request that succeeds carries a texture; none does here.
+	public Texture2D Texture { get { return null; } }
 }
 
 namespace Facebook
