@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Object = UnityEngine.Object;
-using Attributes = System.Collections.Generic.List<AttributeData>;
 using Boosts = System.Collections.Generic.List<ClickerEffects.ClickerEffect>;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using Platform;
 using Platform.Logging;
 using Accounting;
-using Attribute = Platform.Attribute;
 
 /// <summary>
 /// Rolls the loot table a set number of times. Each roll may also give a bonus roll.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Platform;
 using Accounting;
-using Attribute = Platform.Attribute;
 
 /// <summary>
 /// Gives a resource, with the amount taken from a stat or a count and scaled by effect modifiers.

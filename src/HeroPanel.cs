@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using System.Numerics;
 
 public class HeroPanel : MonoBehaviour {
 	[SerializeField] private Text m_nameText;

@@ -1,4 +1,3 @@
-using Platform.Maths;
 
 /// <summary>
 /// Typed view over one hero's StatsContainer. Each StatWrapper is bound by name to a stat in the

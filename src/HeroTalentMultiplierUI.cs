@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System.Numerics;
 
 public class HeroTalentMultiplierUI : MonoBehaviour {
 

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using Loading;
-using Platform.Game.Clicker;
 using Platform.Utility;
 using UnityEngine;
 using UnityEngine.UI;

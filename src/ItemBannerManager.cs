@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Loading;
-using Platform.Game.Clicker;
 using Platform.UI;
 using Platform.Utility;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Platform;
 using Platform.Logging;
-using Platform.Stats;
 using Platform.Utility;
 
 using UnityEngine;

@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 
-using GameTuner;
 
 using Platform.Utility;
 using Platform;

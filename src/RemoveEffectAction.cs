@@ -1,6 +1,5 @@
 using UnityEngine;
 using Object = UnityEngine.Object;
-using Attributes = System.Collections.Generic.List<AttributeData>;
 
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using ServerShared;
 
 [System.Serializable]
 [PropertyFlagsAttribute(PropertyFlags.PF_SAVE)]

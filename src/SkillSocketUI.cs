@@ -1,4 +1,3 @@
-using GameTuner;
 
 using Platform.Accounting;
 using Platform.Utility;

@@ -1,5 +1,4 @@
 using System;
-using SharedDataObjects;
 using Platform.Logging;
 
 [System.Serializable]

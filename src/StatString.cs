@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 
-using SharedDataObjects;
 
 using Logger = Platform.Logging.Logger;
 
