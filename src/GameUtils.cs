@@ -1,17 +1,14 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Logger = Platform.Logging.Logger;
 
 /// <summary>
 /// Small helpers the game shares: timers and routines run through Runnable under the name given
-/// (which is also the id returned, so Runnable.Cancel(name) stops them), particle FX toggling and
-/// preloading of sounds and strings.
+/// (which is also the id returned, so Runnable.Cancel(name) stops them) and particle FX toggling.
+/// The preloading of sounds and strings is in GameUtils.Preload.cs.
 /// </summary>
-public static class GameUtils
+public static partial class GameUtils
 {
-	public const string SUBSYSTEM = "GameUtils";
-
 	private static int s_uniqueId;
 
 	/// <summary>
@@ -81,24 +78,6 @@ public static class GameUtils
 		if (a_fx != null)
 		{
 			a_fx.gameObject.SetActive(a_enable);
-		}
-	}
-
-	public static void PreloadSound(SpecificSoundGroup a_sound, string a_context)
-	{
-		if (a_sound == null)
-		{
-			Logger.LogWarning(SUBSYSTEM, "PreloadSound - no sound given: " + a_context);
-			return;
-		}
-		a_sound.Preload();
-	}
-
-	public static void PreloadStringTableSection(string a_section)
-	{
-		if (!Singleton<StringTable>.Instance().PreloadSection(a_section))
-		{
-			Logger.LogWarning(SUBSYSTEM, "PreloadStringTableSection - no strings in section " + a_section);
 		}
 	}
 
