@@ -5,11 +5,8 @@ using UnityEngine;
 using BeauRoutine;
 using Platform;
 using Platform.Data;
-using Platform.Sollenex;
 using Platform.Social;
-using Platform.Store;
 using Platform.Utility;
-using Platform.ViewModels;
 
 /// <summary>
 /// Each click adds a stack of the effect, up to m_maxStacks. Every click resets a shared timer, and

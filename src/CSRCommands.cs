@@ -14,7 +14,6 @@ using Platform.Logging;
 using Platform.Utility;
 using Store;
 using Accounting;
-using User;
 using Platform.DynamicMonetization;
 using System.Collections;
 using System.Reflection;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Platform;
 using Platform.Logging;
 using Platform.Utility;
-using SollenexData;
 
 /// <summary>
 /// View that handles the cauldron screen.

@@ -8,7 +8,7 @@ using Core;
 using Core.Common;
 using Platform.Social;
 using Platform.Notifications;
-using Platform.Chat.Client;
+using static Platform.Chat.Client;
 
 /// <summary>
 /// Contains standard constants that need to be accessed by the client.

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Platform.Utility.Everwing.UnityExtensions;
 
 using Logger = Platform.Logging.Logger;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using BasicTypes;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using Core.Common;
 using KIServiceClient;
 using Platform.Chat;
-using Platform.Chat.Client;
+using static Platform.Chat.Client;
 using Platform.Logging;
 using Platform.Utility;
 using System;

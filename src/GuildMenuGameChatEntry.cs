@@ -1,5 +1,4 @@
 using Core.Common;
-using Platform.Chat.Client;
 using UnityEngine;
 
 /// <summary>

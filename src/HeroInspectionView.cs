@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Platform.Utility;
-using Valteren.Tags;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using SelnoDex.GameClient.CoD;
 using Platform;
 using Platform.Logging;
 using Store;

@@ -1,5 +1,3 @@
-using SelnoDex.GameClient.GUI;
-using SelnoDex.GameClient.SandboxCafe;
 using Platform;
 using Platform.Utility;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Platform;
 using Platform.Logging;
 using Platform.Utility;
 
-using SelnoDex.GameClient.CoD;
 using System;
 using Logger = Platform.Logging.Logger;
 

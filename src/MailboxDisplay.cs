@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Platform;
-using Platform.Items;
 using Platform.Login;
 using UnityEngine;
 using UnityEngine.UI;
-using Platform.Importer;
 using KI.UI;
 using KI.Store;
 using KI.Character;
-using EverUtils;
 
 /// <summary>
 /// The Mailbox

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EverUtils;
 using Platform.Utility;
 using Platform.Logging;
 

@@ -1,11 +1,9 @@
 using System;
 using Platform;
-using Platform.Items;
 using Platform.Login;
 using UnityEngine;
 using UnityEngine.UI;
 using Platform.TimeUtility;
-using EverUtils;
 using KI.Parsing;
 using Platform.Logging;
 

@@ -5,8 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Platform.Utility;
 using Platform;
-using Platform.Build;
-using Platform.PublishSettings;
 using Platform.Persistence;
 using L10N;
 using Logger = Platform.Logging.Logger;

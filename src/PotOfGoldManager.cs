@@ -1,8 +1,6 @@
 using ClickerShared;
 using UnityEngine;
-using PlanetDelivery;
 using Platform.Utility;
-using Cytera.Valrevex.Common;
 
 
 /// <summary>

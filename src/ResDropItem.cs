@@ -1,5 +1,4 @@
 using UnityEngine;
-using Platform.Utility.SmartFox;
 
 /// <summary>
 /// Drop an item into the players pocket.

@@ -1,6 +1,6 @@
 using GameTuner;
 
-using Platform.Accounting;
+using Accounting;
 using Platform.Utility;
 using Platform.Analytics;
 using Platform;

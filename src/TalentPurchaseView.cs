@@ -1,5 +1,4 @@
 using System.Collections;
-using Platform.Libraries;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,7 +8,7 @@ public class TemplateIDFieldAttribute : PropertyAttribute
     public readonly string m_sLabel;
     public readonly string m_sTooltip;
 
-    public TemplateIDFieldAttribute( Type a_type, string a_sLabel, string a_sTooltip, params Type[] a_alternateTypes )
+    public TemplateIDFieldAttribute( Type a_type, string a_sLabel = null, string a_sTooltip = null, params Type[] a_alternateTypes )
     {
         this.m_type = a_type;
         this.m_sLabel = a_sLabel;

@@ -81,9 +81,9 @@ public class TimeGateManager : MonoSingleton<TimeGateManager>
 
     [SerializeField]
     [TemplateIDField(
-        type = typeof(TimeGateProgression),
-        friendlyName = "TimeGateProgression Asset",
-        category = "TimeGateProgression Asset")]
+        typeof(TimeGateProgression),
+        "TimeGateProgression Asset",
+        "TimeGateProgression Asset")]
     private int m_progressionTID;
 
     /// <summary>

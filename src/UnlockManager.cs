@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using PelvaRia;
-
 public class UnlockManager : Singleton<UnlockManager> {
 	public UIPatching.PatchingFinishedEvent OnPatchingFinished;
 

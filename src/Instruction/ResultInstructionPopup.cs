@@ -1,9 +1,6 @@
 using UnityEngine;
 using EverUI.Utility;
 using EverUI;
-using Currency;
-using Quest;
-using Overlords;
 
 namespace Instruction
 {

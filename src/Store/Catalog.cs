@@ -6,8 +6,6 @@ using System.Linq;
 
 using Accounting;
 
-using Network;
-
 using Newtonsoft.Json;
 
 using Platform.Analytics;

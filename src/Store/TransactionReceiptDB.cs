@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using Purchasing;
+using static Store.Purchasing;
 using SQLite4Unity3d;
 
 namespace Store
