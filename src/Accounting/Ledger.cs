@@ -383,8 +383,8 @@ namespace Accounting
                 entryObj.Add(new JProperty("reason", reason));
                 entryObj.Add(new JProperty("traceId", traceId));
                 // Times are converted to UTC and sent as JavaScript millisecond ticks.
-                entryObj.Add(new JProperty("startTime", JsonConvert.ConvertDateTimeToJavaScriptTicks(startTime.ToUniversalTime())));
-                entryObj.Add(new JProperty("endTime", JsonConvert.ConvertDateTimeToJavaScriptTicks(endTime.ToUniversalTime())));
+                entryObj.Add(new JProperty("startTime", new DateTimeOffset(startTime.ToUniversalTime()).ToUnixTimeMilliseconds()));
+                entryObj.Add(new JProperty("endTime", new DateTimeOffset(endTime.ToUniversalTime()).ToUnixTimeMilliseconds()));
                 // Default and Reset entries are sent with a reset flag instead of being treated as
                 // plain deltas.
                 if (reason == Ledger.Reason.Default.ToString() || reason == Ledger.Reason.Reset.ToString())
