@@ -1,6 +1,9 @@
 using UnityEngine;
 using EverUI.Utility;
 using EverUI;
+using Currency;
+using Quest;
+using Overlords;
 
 namespace Instruction
 {
