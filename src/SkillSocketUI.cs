@@ -1,5 +1,5 @@
 
-using Platform.Accounting;
+using Accounting;
 using Platform.Utility;
 using Platform.Analytics;
 using Platform;
