@@ -16,7 +16,7 @@ using Platform.Chat.Client;
 public class ClientConstants : MonoBehaviour
 {
 	// Debugging configurations
-	public Logging.LogLevel m_debugLogLevel = Logging.LogLevel.Status;
+	public Platform.Logging.LogLevel m_debugLogLevel = Platform.Logging.LogLevel.Status;
 	public string m_debugFilter = string.Empty;
 
 	// Constant values that shouldn't be changed outside of the code, hence the use of constants instead of a settings asset or similar data holder

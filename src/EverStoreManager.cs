@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 
 using Accounting;
-using KeyedStateMachine;
 using Platform;
 using Platform.Logging;
 using Platform.Utility;

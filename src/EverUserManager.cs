@@ -20,7 +20,7 @@ using System;
 /// Resolves display names for users and loads their avatars, trying Facebook first and then the
 /// platform provider.
 /// </summary>
-public class EverUserManager : MonoSingleton<EverUserManager>
+public class EverUserManager : MonoSingleton<EverUserManager>, IUserManager
 {
 	public const string SUBSYSTEM = "EverUserManager";
 	public const int DEFAULT_PROFILE_IMAGE_HEIGHT = 100;
@@ -32,6 +32,14 @@ public class EverUserManager : MonoSingleton<EverUserManager>
 	private LocalizationText m_anonymousUsername = new LocalizationText();
 
 	public string AnonymousUsername { get { return m_anonymousUsername.Text; } }
+
+	[SerializeField]
+	[Tooltip("Shown when a friend request cannot be accepted: a friends list is full or the sender is gone.")]
+	private LocalizationText m_tooManyFriendsMessage = new LocalizationText();
+
+	[SerializeField]
+	[Tooltip("Shown when a friend request has been accepted.")]
+	private LocalizationText m_friendRequestAcceptedMessage = new LocalizationText();
 
 	public LocalPlayerHandle LocalPlayerHandle
 	{
@@ -167,6 +175,27 @@ public class EverUserManager : MonoSingleton<EverUserManager>
 				OnUsersLoaded(users);
 			}
 		});
+	}
+
+	public void LoadUsers<T>(string[] a_playerHandles, Action<T[]> OnUsersLoaded)
+	{
+		LoadUsers(a_playerHandles, (KIWrapUser[] a_users) =>
+		{
+			if (OnUsersLoaded != null)
+			{
+				OnUsersLoaded(a_users != null ? a_users.Cast<T>().ToArray() : null);
+			}
+		});
+	}
+
+	public void NotifyTooManyFriends()
+	{
+		GenericPopupControl.DisplayWindow(null, m_tooManyFriendsMessage.Text, GenericPopupControl.ButtonType.OK);
+	}
+
+	public void NotifyFriendRequestAccepted()
+	{
+		GenericPopupControl.DisplayWindow(null, m_friendRequestAcceptedMessage.Text, GenericPopupControl.ButtonType.OK);
 	}
 
 	protected void LoadAvatarFromPlayerHandle(KIWrapUser a_user, AuthenProvider a_type, Action<bool> OnAvatarLoaded)

@@ -2,7 +2,6 @@ using System.Collections;
 using System;
 using UnityEngine;
 using System.Linq;
-using ClickerShared;
 using Platform;
 using Platform.Logging;
 using Platform.Utility;

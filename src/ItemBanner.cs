@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections;
-using Loading;
 using Platform.Utility;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Loading;
 using Platform.UI;
 using Platform.Utility;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using ClickerShared;
 using UnityEngine;
 using PlanetDelivery;
 using Platform.Utility;

@@ -1,8 +1,8 @@
 using System;
 using System.Reflection;
 using Accounting;
-using Accounting.Ledger;
-using Factory;
+using static Accounting.Ledger;
+using static Factory;
 using Newtonsoft.Json;
 
 namespace Store

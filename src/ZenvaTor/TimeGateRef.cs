@@ -1,6 +1,6 @@
 using System;
 
-using Platform.Utility;
+using GUID = System.Guid;
 
 namespace ZenvaTor
 {
