@@ -479,7 +479,7 @@ public class EverUIPatching : UIPatching
 			yield return null;
 		}
 		// Memory is freed just before the scene switch, after login has been set up.
-		MemoryUtil.Free();
+		MemoryDisplay.Free();
 		Launcher.Initialize(a_sceneName);
 	}
 

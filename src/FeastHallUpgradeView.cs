@@ -49,11 +49,11 @@ public class FeastHallUpgradeView : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (Singleton<FenneRo>.HasInstance)
+        if (Singleton<KILocale>.HasInstance)
         {
             // Mirrors HideView so that destroying the view while it is shown leaves no handlers on
             // the locale or inventory events.
-            Singleton<FenneRo>.Instance().OnLocaleChanged -= OnLocaleChanged;
+            Singleton<KILocale>.Instance().OnLocaleChanged -= OnLocaleChanged;
         }
 
         if (MonoSingleton<GameClient>.HasInstance
@@ -74,11 +74,11 @@ public class FeastHallUpgradeView : MonoBehaviour
     /// </summary>
     public void ShowView()
     {
-        if (Singleton<FenneRo>.HasInstance)
+        if (Singleton<KILocale>.HasInstance)
         {
             // Subscriptions are added on every ShowView, so calling it twice without HideView in
             // between registers the handlers twice.
-            Singleton<FenneRo>.Instance().OnLocaleChanged += OnLocaleChanged;
+            Singleton<KILocale>.Instance().OnLocaleChanged += OnLocaleChanged;
         }
 
         if (MonoSingleton<GameClient>.HasInstance
@@ -99,9 +99,9 @@ public class FeastHallUpgradeView : MonoBehaviour
     /// </summary>
     public void HideView()
     {
-        if (Singleton<FenneRo>.HasInstance)
+        if (Singleton<KILocale>.HasInstance)
         {
-            Singleton<FenneRo>.Instance().OnLocaleChanged -= OnLocaleChanged;
+            Singleton<KILocale>.Instance().OnLocaleChanged -= OnLocaleChanged;
         }
 
         if (MonoSingleton<GameClient>.HasInstance

@@ -1,6 +1,5 @@
 using Core.Common;
 using DarkTonic.MasterAudio;
-using Ever.Store;
 using Platform;
 using Platform.Analytics;
 using Platform.CrossPromo;
@@ -16,7 +15,6 @@ using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Ever;
 using Logger = Platform.Logging.Logger;
 
 /// <summary>
@@ -524,7 +522,7 @@ public class Game : MonoBehaviour {
       yield break;
     }
 
-    Logger.LogStatus(SUBSYSTEM, string.Format("Pausing {0}, current memory: {1}", a_paused, MemoryUtil.ToString(MemoryUtil.ResidentInUse, MemoryUtil.VirtualInUse)));
+    Logger.LogStatus(SUBSYSTEM, string.Format("Pausing {0}, current memory: {1}", a_paused, MemoryDisplay.ToString(MemoryDisplay.ResidentInUse, MemoryDisplay.VirtualInUse)));
     if (a_paused) {
       // This records the earliest time a resume should re-check rewards. For example, with a
       // threshold of 300 and a pause at 12:00:00 UTC, a resume at 12:04 leaves the flag alone,
@@ -3279,7 +3277,7 @@ public class Game : MonoBehaviour {
           context.m_itemsToReward.AddRange(currentZodiac.ItemRewards);
         }
 
-        if (currentZodiac.ZodiacTypeReward == ZodiacType.Hero) {
+        if (currentZodiac.ZodiacTypeReward == ZodiacProgressionAsset.ZodiacType.Hero) {
           HeroInstance heroUnlocked = GameClient.Instance.GetHeroInstanceByTID(currentZodiac.HeroTemplateID, false);
           if (heroUnlocked != null) {
             context.m_heroUnlocked = heroUnlocked.HeroTemplate;

@@ -561,7 +561,7 @@ public class GameClient : MonoSingleton<GameClient>
 		Logger.LogStatus(SUBSYSTEM, "OnLevelWasLoaded: " + LoadedLevelName + " [" + activeSceneName + "]");
 
 		// Cleanup Memory
-		MemoryUtil.Free();
+		MemoryDisplay.Free();
 
 		// Both the stored name and the active scene are checked, because LoadedLevelName falls
 		// back to the active scene when no name is stored.

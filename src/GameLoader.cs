@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
-using Assets;
 using Platform.Logging;
 using Logger = Platform.Logging.Logger;
 

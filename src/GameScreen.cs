@@ -1545,7 +1545,7 @@ public class GameScreen : UIScreen
 	{
 		Game.instance.SetHeroAvatar(a_hero, false);
 		Game.instance.HeroAwakenUnpause();
-		MemoryUtil.Free();
+		MemoryDisplay.Free();
 	}
 	
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using Instruction;
 using Platform;
-using Platform.Plugins;
-using Platform.Plugins.Audio;
 
 [Serializable]
 [PropertyFlags(PropertyFlags.PF_SAVE)]

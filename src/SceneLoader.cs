@@ -89,7 +89,7 @@ public class SceneLoader : MonoSingleton<SceneLoader>
 		Logger.LogStatus(SUB_SYSTEM, string.Format( "Load scene: \"{0}\" {1}", a_sceneName, new string('=', 100)));
 
 		// Frees memory before the new scene starts loading, while the old scene is still resident.
-		MemoryUtil.Free();
+		MemoryDisplay.Free();
 
 		this.m_allowActivation = a_allowActivation;
 		m_loadingScene = a_sceneName;

@@ -628,7 +628,7 @@ public partial class World : MonoBehaviour
 		// Forces a full collection after purging sound banks so the released memory is freed
 		// before the next load.
 		GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
-		MemoryUtil.FreeImmediate();
+		MemoryDisplay.FreeImmediate();
 	}
 
 	/////////////////////////////////////////////////////////////////////////////////////
