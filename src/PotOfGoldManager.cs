@@ -1,7 +1,5 @@
 using UnityEngine;
-using PlanetDelivery;
 using Platform.Utility;
-using Cytera.Valrevex.Common;
 
 
 /// <summary>
