@@ -2812,7 +2812,7 @@ public class CSRCommands : MonoBehaviour
 					a_addCount -= remainingNeeded;
 
 					// hero reward
-					if(zodiac.ZodiacTypeReward == Zodiac.RewardType.Hero)
+					if(zodiac.ZodiacTypeReward == Zodiac.ZodiacType.Hero)
 					{
 						HeroInstance heroInstance = GameClient.Instance.GetHeroInstanceByTID(zodiac.HeroTemplateID, false);
 						if(heroInstance != null)

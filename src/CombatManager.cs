@@ -248,7 +248,7 @@ public class CombatManager
 
     public string GetWorldName(long a_level)
     {
-        WorldDescription description = Planet.GetWorldForLevel(a_level);
+        World description = Planet.GetWorldForLevel(a_level);
         return description.WorldName;
     }
 

@@ -1079,7 +1079,7 @@ public class EndOfGameManager : MonoSingleton<EndOfGameManager>
         CloseUIBackground();
 
         // Special Case - handle zodiac rewards with hero
-        if (m_data.m_currentZodiac != null && m_data.m_currentZodiacStars >= m_data.m_currentZodiac.StarAmount && m_data.m_currentZodiac.ZodiacTypeReward == Zodiac.RewardType.CHAMPION)
+        if (m_data.m_currentZodiac != null && m_data.m_currentZodiacStars >= m_data.m_currentZodiac.StarAmount && m_data.m_currentZodiac.ZodiacTypeReward == Zodiac.ZodiacType.Hero)
         {
             DisplayHeroUnlocked();
         }

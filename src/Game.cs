@@ -3277,7 +3277,7 @@ public class Game : MonoBehaviour {
           context.m_itemsToReward.AddRange(currentZodiac.ItemRewards);
         }
 
-        if (currentZodiac.ZodiacTypeReward == ZodiacProgressionAsset.ZodiacType.Hero) {
+        if (currentZodiac.ZodiacTypeReward == Zodiac.ZodiacType.Hero) {
           HeroInstance heroUnlocked = GameClient.Instance.GetHeroInstanceByTID(currentZodiac.HeroTemplateID, false);
           if (heroUnlocked != null) {
             context.m_heroUnlocked = heroUnlocked.HeroTemplate;

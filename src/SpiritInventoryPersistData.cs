@@ -138,7 +138,7 @@ public class SpiritInventoryPersistData
     {
         a_selectedSpirits.Clear();
 
-        SpiritProgression spiritProgression = Game.instance.SpiritProgression;
+        SpiritProgressionAsset spiritProgression = Game.instance.SpiritProgression;
         // While the forced first summon applies, it is the only choice offered.
         if (spiritProgression.ShouldForceFirstSpiritSummon())
         {
