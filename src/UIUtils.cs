@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Null-safe helpers the screens call on their serialized UI pieces, which may be left unset.
 /// </summary>
-public static class UIUtils
+public static partial class UIUtils
 {
     /// <summary>
     /// Changes the object's active state only when it differs, so a screen refreshing every frame
@@ -23,33 +23,6 @@ public static class UIUtils
         if (a_component != null)
         {
             SetActive(a_component.gameObject, a_active);
-        }
-    }
-
-    public static void SetText(LocalizedText a_field, LocalizationText a_text)
-    {
-        if (a_field != null)
-        {
-            a_field.m_text = a_text;
-            a_field.RefreshText();
-        }
-    }
-
-    /// <summary>
-    /// Sets one madlib argument of the label; with a_refresh false the caller refreshes the text
-    /// itself once all arguments are in.
-    /// </summary>
-    public static void SetMadlibArgs<T>(LocalizedText a_field, string a_key, T a_value, bool a_refresh = true)
-    {
-        if (a_field == null)
-        {
-            return;
-        }
-
-        a_field.m_madLibs.AddArg(a_key, a_value);
-        if (a_refresh)
-        {
-            a_field.RefreshText();
         }
     }
 
