@@ -1,4 +1,3 @@
-using ClickerShared;
 using UnityEngine;
 using Platform.Utility;
 
