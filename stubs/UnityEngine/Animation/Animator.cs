@@ -41,7 +41,7 @@ namespace UnityEngine
 	{
 		const string BaseLayer = "Base Layer";
 
-		readonly Dictionary<int, object> m_parameters = new Dictionary<int, object>();
+		readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
 		readonly Dictionary<int, string> m_states = new Dictionary<int, string>();
 
 		public float speed { get; set; } = 1f;
@@ -55,7 +55,7 @@ namespace UnityEngine
 
 		public string GetLayerName(int layerIndex) { return layerIndex == 0 ? BaseLayer : null; }
 
-		/// <summary>The CRC-32 of the name, the id under which parameters and states are found.</summary>
+		/// <summary>The CRC-32 of the name, the id of a state.</summary>
 		public static int StringToHash(string name)
 		{
 			uint crc = 0xFFFFFFFF;
@@ -68,34 +68,24 @@ namespace UnityEngine
 			return (int)~crc;
 		}
 
-		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-		public void SetTrigger(int id) { m_parameters[id] = true; }
-		public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-		public void ResetTrigger(int id) { m_parameters[id] = false; }
+		/// <summary>A trigger stays set until ResetTrigger (no transition consumes it here).</summary>
+		public void SetTrigger(string name) { m_parameters[name] = true; }
+		public void ResetTrigger(string name) { m_parameters[name] = false; }
 
-		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-		public void SetBool(int id, bool value) { m_parameters[id] = value; }
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-		public bool GetBool(int id) { return Get(id, false); }
+		public void SetBool(string name, bool value) { m_parameters[name] = value; }
+		public bool GetBool(string name) { return Get(name, false); }
+		public void SetFloat(string name, float value) { m_parameters[name] = value; }
+		public float GetFloat(string name) { return Get(name, 0f); }
+		public void SetInteger(string name, int value) { m_parameters[name] = value; }
+		public int GetInteger(string name) { return Get(name, 0); }
 
-		public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
-		public void SetFloat(int id, float value) { m_parameters[id] = value; }
-		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-		public float GetFloat(int id) { return Get(id, 0f); }
-
-		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-		public void SetInteger(int id, int value) { m_parameters[id] = value; }
-		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-		public int GetInteger(int id) { return Get(id, 0); }
-
-		T Get<T>(int id, T fallback)
+		T Get<T>(string name, T fallback)
 		{
 			object v;
-			return m_parameters.TryGetValue(id, out v) && v is T ? (T)v : fallback;
+			return m_parameters.TryGetValue(name, out v) && v is T ? (T)v : fallback;
 		}
 
 		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-		public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
 
 		/// <summary>Makes the state the current one of the layer (-1: the base layer).</summary>
 		public void Play(string stateName, int layer, float normalizedTime)

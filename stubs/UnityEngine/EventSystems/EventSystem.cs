@@ -6,7 +6,6 @@ namespace UnityEngine.EventSystems
 {
 	public abstract partial class UIBehaviour : MonoBehaviour
 	{
-		protected virtual void Awake() { }
 		protected virtual void OnEnable() { }
 		protected virtual void Start() { }
 		protected virtual void OnDisable() { }
@@ -55,8 +54,6 @@ namespace UnityEngine.EventSystems
 				foreach (UI.Selectable s in previous.GetComponents<UI.Selectable>())
 					s.OnDeselected();
 		}
-
-		public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, null); }
 	}
 
 	public partial class BaseEventData
@@ -81,8 +78,6 @@ namespace UnityEngine.EventSystems
 
 		public int pointerId { get; set; } = -1;
 		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public Vector2 scrollDelta { get; set; }
 		public bool dragging { get; set; }
 		public GameObject pointerPress { get; set; }
@@ -90,7 +85,6 @@ namespace UnityEngine.EventSystems
 
 	public interface IEventSystemHandler { }
 	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
@@ -106,7 +100,6 @@ namespace UnityEngine.EventSystems
 		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
 		public static readonly EventFunction<IPointerEnterHandler> pointerEnterHandler = (h, e) => h.OnPointerEnter((PointerEventData)e);
-		public static readonly EventFunction<IPointerExitHandler> pointerExitHandler = (h, e) => h.OnPointerExit((PointerEventData)e);
 		public static readonly EventFunction<IPointerDownHandler> pointerDownHandler = (h, e) => h.OnPointerDown((PointerEventData)e);
 		public static readonly EventFunction<IPointerUpHandler> pointerUpHandler = (h, e) => h.OnPointerUp((PointerEventData)e);
 		public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, e) => h.OnPointerClick((PointerEventData)e);

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: Camera (a perspective camera whose projection math is real; Render
-// draws nothing), Graphics and GL.
+// Stand-in for the Unity engine: Camera (a perspective camera of 60 degrees whose projection math is
+// real; Render draws nothing), Graphics and GL.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,8 +8,8 @@ namespace UnityEngine
 	{
 		float m_aspect = -1f;
 
-		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
+		const float FieldOfView = 60f, NearClipPlane = 0.3f;
+
 		public int cullingMask { get; set; } = -1;
 		public RenderTexture targetTexture { get; set; }
 
@@ -60,7 +60,7 @@ namespace UnityEngine
 		/// <summary>The point of the screen (pixels) at position.z units in front of the camera.</summary>
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
-			float tan = (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			float tan = (float)System.Math.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
 			float nx = 2f * position.x / pixelWidth - 1f;
 			float ny = 2f * position.y / pixelHeight - 1f;
 			Vector3 local = new Vector3(nx * tan * aspect * position.z, ny * tan * position.z, position.z);
@@ -70,7 +70,7 @@ namespace UnityEngine
 		/// <summary>The ray from the near plane through the screen point.</summary>
 		public Ray ScreenPointToRay(Vector3 position)
 		{
-			Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+			Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, NearClipPlane));
 			return new Ray(near, near - transform.position);
 		}
 	}

@@ -4,13 +4,13 @@ using System;
 
 namespace UnityEngine
 {
-	public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+	public enum FogMode { }
 
 	public partial class ParticleSystem : Component
 	{
 		bool m_playing;
 		bool m_emissionEnabled = true;
-		MinMaxCurve m_rate = new MinMaxCurve(10f);
+		MinMaxCurve m_rate = new MinMaxCurve { constant = 10f };
 
 		public bool loop { get; set; } = true;
 		public float startSize { get; set; } = 1f;
@@ -42,11 +42,9 @@ namespace UnityEngine
 		}
 
 		/// <summary>True while playing: no particle outlives the system here.</summary>
-		public bool IsAlive() { return IsAlive(true); }
-
-		public bool IsAlive(bool withChildren)
+		public bool IsAlive()
 		{
-			foreach (ParticleSystem p in Family(withChildren))
+			foreach (ParticleSystem p in Family(true))
 				if (p.m_playing)
 					return true;
 			return false;
@@ -78,8 +76,6 @@ namespace UnityEngine
 
 		public struct MinMaxCurve
 		{
-			public MinMaxCurve(float constant) { this.constant = constant; }
-
 			public float constant { get; set; }
 		}
 	}
@@ -90,7 +86,7 @@ namespace UnityEngine
 		public static Color ambientLight { get; set; }
 		public static bool fog { get; set; }
 		public static Color fogColor { get; set; }
-		public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
+		public static FogMode fogMode { get; set; }
 		public static float fogDensity { get; set; }
 		public static float fogStartDistance { get; set; }
 		public static float fogEndDistance { get; set; } = 300f;
@@ -104,12 +100,6 @@ namespace UnityEngine
 	{
 		public Color color;
 		public float time;
-
-		public GradientColorKey(Color col, float time)
-		{
-			color = col;
-			this.time = time;
-		}
 	}
 
 	[Serializable]
@@ -117,20 +107,14 @@ namespace UnityEngine
 	{
 		public float alpha;
 		public float time;
-
-		public GradientAlphaKey(float alpha, float time)
-		{
-			this.alpha = alpha;
-			this.time = time;
-		}
 	}
 
 	/// <summary>Colour and alpha keys, blended linearly between them (white, opaque, with no keys).</summary>
 	[Serializable]
 	public partial class Gradient
 	{
-		GradientColorKey[] m_colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-		GradientAlphaKey[] m_alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+		GradientColorKey[] m_colorKeys = { new GradientColorKey { color = Color.white, time = 0f }, new GradientColorKey { color = Color.white, time = 1f } };
+		GradientAlphaKey[] m_alphaKeys = { new GradientAlphaKey { alpha = 1f, time = 0f }, new GradientAlphaKey { alpha = 1f, time = 1f } };
 
 		public GradientColorKey[] colorKeys
 		{

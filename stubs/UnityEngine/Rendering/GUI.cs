@@ -2,7 +2,7 @@
 // pointer reaches it, so a GUI button is never pressed; styles keep what the game sets.
 namespace UnityEngine
 {
-	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+	public enum FontStyle { Normal = 0, Bold = 1 }
 
 	/// <summary>A GUI event; only keyboard events are made here.</summary>
 	public partial class Event

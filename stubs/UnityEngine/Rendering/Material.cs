@@ -24,33 +24,27 @@ namespace UnityEngine
 		public bool HasProperty(string propertyName) { return m_properties.ContainsKey(propertyName); }
 
 		public void SetColor(string propertyName, Color color) { m_properties[propertyName] = color; }
-		public Color GetColor(string propertyName) { return Get(propertyName, default(Color)); }
 		public void SetFloat(string propertyName, float value) { m_properties[propertyName] = value; }
-		public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
 		public void SetVector(string propertyName, Vector4 vector) { m_properties[propertyName] = vector; }
-		public Vector4 GetVector(string propertyName) { return Get(propertyName, default(Vector4)); }
 		public void SetTexture(string propertyName, Texture texture) { m_properties[propertyName] = texture; }
-		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
-		public void SetTextureOffset(string propertyName, Vector2 offset) { m_properties[propertyName + "_ST.offset"] = offset; }
-		public void SetTextureScale(string propertyName, Vector2 scale) { m_properties[propertyName + "_ST.scale"] = scale; }
 
-		T Get<T>(string propertyName, T fallback)
+		public Texture GetTexture(string propertyName)
 		{
 			object v;
-			return m_properties.TryGetValue(propertyName, out v) && v is T ? (T)v : fallback;
+			return m_properties.TryGetValue(propertyName, out v) ? v as Texture : null;
 		}
+		public void SetTextureOffset(string propertyName, Vector2 offset) { m_properties[propertyName + "_ST.offset"] = offset; }
+		public void SetTextureScale(string propertyName, Vector2 scale) { m_properties[propertyName + "_ST.scale"] = scale; }
 	}
 
 	public partial class Sprite : Object
 	{
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
 
-		/// <summary>A sprite over the rectangle of the texture; the pivot is given 0..1 and kept in pixels, as the engine does.</summary>
+		/// <summary>A sprite over a rectangle of the texture (nothing is cut out, as nothing is drawn).</summary>
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
-			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture != null ? texture.name : string.Empty };
+			return new Sprite { texture = texture, name = texture != null ? texture.name : string.Empty };
 		}
 	}
 }

@@ -20,26 +20,20 @@ namespace UnityEngine
 		public Material sharedMaterial
 		{
 			get { return m_materials.Length > 0 ? m_materials[0] : null; }
-			set { sharedMaterials = new[] { value }; }
-		}
-
-		public Material[] sharedMaterials
-		{
-			get { return (Material[])m_materials.Clone(); }
-			set { m_materials = value != null ? (Material[])value.Clone() : new Material[0]; m_instanced = false; }
+			set { m_materials = new[] { value }; m_instanced = false; }
 		}
 
 		/// <summary>The first material; reading it gives this renderer its own copies of its materials, as the engine does.</summary>
 		public Material material
 		{
 			get { Instance(); return sharedMaterial; }
-			set { sharedMaterial = value; m_instanced = true; }
+			set { m_materials = new[] { value }; m_instanced = true; }
 		}
 
 		public Material[] materials
 		{
-			get { Instance(); return sharedMaterials; }
-			set { sharedMaterials = value; m_instanced = true; }
+			get { Instance(); return (Material[])m_materials.Clone(); }
+			set { m_materials = value != null ? (Material[])value.Clone() : new Material[0]; m_instanced = true; }
 		}
 
 		void Instance()

@@ -5,17 +5,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6 }
+	public enum RenderTextureFormat { ARGB32 = 0, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7 }
 
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+	public enum FilterMode { Point = 0, Bilinear = 1 }
 
 	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
 	public partial class Texture : Object
 	{
-		protected int m_width, m_height;
+		internal int m_width, m_height;
 
 		public virtual int width { get { return m_width; } set { m_width = value; } }
 		public virtual int height { get { return m_height; } set { m_height = value; } }
@@ -29,17 +29,12 @@ namespace UnityEngine
 		byte[] m_imageBytes;
 		bool m_readable = true;
 
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
 			m_width = width;
 			m_height = height;
-			this.format = format;
 			m_pixels = new Color[width * height];
 		}
-
-		public TextureFormat format { get; private set; }
 
 		public void SetPixels(Color[] colors)
 		{
@@ -65,8 +60,6 @@ namespace UnityEngine
 		}
 
 		public void Apply() { Apply(true, false); }
-
-		public void Apply(bool updateMipmaps) { Apply(updateMipmaps, false); }
 
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
 		{
@@ -110,19 +103,17 @@ namespace UnityEngine
 	{
 		static readonly List<RenderTexture> s_free = new List<RenderTexture>();
 
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			m_width = width;
 			m_height = height;
-			this.depth = depth;
+			m_depth = depth;
 			this.format = format;
 		}
 
 		public static RenderTexture active { get; set; }
 
-		public int depth { get; set; }
+		int m_depth;
 		public RenderTextureFormat format { get; set; }
 
 		public bool Create() { return true; }
@@ -131,14 +122,12 @@ namespace UnityEngine
 
 		public void DiscardContents() { }
 
-		public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
-
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
 
 		/// <summary>A released temporary texture of the same size and format is handed out again.</summary>
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
 		{
-			RenderTexture rt = s_free.Find(t => t && t.width == width && t.height == height && t.depth == depthBuffer && t.format == format);
+			RenderTexture rt = s_free.Find(t => t && t.width == width && t.height == height && t.m_depth == depthBuffer && t.format == format);
 			if (rt != null)
 			{
 				s_free.Remove(rt);

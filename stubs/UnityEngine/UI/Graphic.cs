@@ -47,13 +47,12 @@ namespace UnityEngine.UI
 {
 	public abstract partial class Graphic : UIBehaviour
 	{
-		[SerializeField] protected Material m_Material;
+		[SerializeField] Material m_Material;
 		[SerializeField] Color m_Color = Color.white;
 		Coroutine m_fade;
 
 		public virtual Color color { get { return m_Color; } set { if (m_Color != value) { m_Color = value; SetVerticesDirty(); } } }
 		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
-		public virtual Texture mainTexture { get { return null; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 
 		public CanvasRenderer canvasRenderer
@@ -95,13 +94,9 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public abstract partial class MaskableGraphic : Graphic
+	public partial class Image : Graphic
 	{
-	}
-
-	public partial class Image : MaskableGraphic
-	{
-		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
+		public enum Type { Simple = 0 }
 
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] float m_FillAmount = 1f;
@@ -110,20 +105,18 @@ namespace UnityEngine.UI
 		public Type type { get; set; }
 		public bool preserveAspect { get; set; }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
-		public override Texture mainTexture { get { return m_Sprite != null ? m_Sprite.texture : null; } }
 	}
 
-	public partial class RawImage : MaskableGraphic
+	public partial class RawImage : Graphic
 	{
 		[SerializeField] Texture m_Texture;
 
 		public Texture texture { get { return m_Texture; } set { if (m_Texture != value) { m_Texture = value; SetAllDirty(); } } }
-		public override Texture mainTexture { get { return m_Texture; } }
 	}
 
-	public partial class Text : MaskableGraphic
+	public partial class Text : Graphic
 	{
-		[SerializeField] protected string m_Text = string.Empty;
+		[SerializeField] string m_Text = string.Empty;
 		TextGenerator m_generator;
 		TextGenerator m_layoutGenerator;
 

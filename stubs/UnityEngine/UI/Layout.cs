@@ -6,8 +6,6 @@ namespace UnityEngine
 {
 	public partial class RectOffset
 	{
-		public int left { get; set; }
-		public int right { get; set; }
 		public int top { get; set; }
 		public int bottom { get; set; }
 	}
@@ -31,17 +29,13 @@ namespace UnityEngine.UI
 		public RectOffset padding { get; set; } = new RectOffset();
 	}
 
-	public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
-	{
-	}
-
-	public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	public partial class VerticalLayoutGroup : LayoutGroup
 	{
 	}
 
 	public partial class GridLayoutGroup : LayoutGroup
 	{
-		public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
+		public enum Constraint { Flexible = 0, FixedRowCount = 2 }
 
 		public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
 		public Vector2 spacing { get; set; }

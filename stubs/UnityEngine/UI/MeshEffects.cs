@@ -8,7 +8,6 @@ namespace UnityEngine
 	public struct UIVertex
 	{
 		public Vector3 position;
-		public Vector2 uv0;
 		public Vector2 uv1;
 	}
 }

@@ -25,7 +25,6 @@ namespace UnityEngine.UI
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public Vector2 velocity { get; set; }
 
 		RectTransform ViewRect { get { return (RectTransform)transform; } }
 
@@ -36,7 +35,6 @@ namespace UnityEngine.UI
 			set { SetNormalized(0, value.x); SetNormalized(1, value.y); }
 		}
 
-		public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(0, value); } }
 		public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(1, value); } }
 
 		/// <summary>The content's rectangle in the view's space.</summary>
@@ -84,24 +82,17 @@ namespace UnityEngine.UI
 			if (Mathf.Abs(move) <= 0.01f)
 				return;
 			Vector3 local = m_Content.localPosition;
-			Vector2 v = velocity;
 			if (axis == 0)
-			{
 				local.x += move;
-				v.x = 0f;
-			}
 			else
-			{
 				local.y += move;
-				v.y = 0f;
-			}
 			m_Content.localPosition = local;
-			velocity = v;
 		}
 
-		public void StopMovement() { velocity = Vector2.zero; }
+		/// <summary>The content has no inertia here, so there is no movement to stop.</summary>
+		public void StopMovement() { }
 
-		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { velocity = Vector2.zero; }
+		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { }
 
 		public virtual void OnBeginDrag(PointerEventData eventData)
 		{

@@ -32,7 +32,7 @@ namespace UnityEngine.UI
 		public virtual void Select()
 		{
 			if (EventSystem.current != null)
-				EventSystem.current.SetSelectedGameObject(gameObject);
+				EventSystem.current.SetSelectedGameObject(gameObject, null);
 		}
 
 		/// <summary>Called by the event system when another object takes the selection.</summary>
@@ -84,7 +84,8 @@ namespace UnityEngine.UI
 			}
 		}
 
-		/// <summary>A change raises onValueChanged; turning on turns the other toggles of the group off.</summary>
+		/// <summary>A change raises onValueChanged; turning on turns the other toggles of the group off, and
+		/// the last toggle on in a group stays on.</summary>
 		public bool isOn
 		{
 			get { return m_IsOn; }
@@ -96,7 +97,7 @@ namespace UnityEngine.UI
 			if (m_IsOn == value)
 				return;
 			m_IsOn = value;
-			if (m_Group != null && IsActive() && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+			if (m_Group != null && IsActive() && (m_IsOn || !m_Group.AnyTogglesOn()))
 			{
 				m_IsOn = true;
 				m_Group.NotifyToggleOn(this);
@@ -122,8 +123,6 @@ namespace UnityEngine.UI
 	public partial class ToggleGroup : UIBehaviour
 	{
 		readonly List<Toggle> m_Toggles = new List<Toggle>();
-
-		public bool allowSwitchOff { get; set; }
 
 		internal void RegisterToggle(Toggle toggle)
 		{
