@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Color (floats 0..1) and Color32 (bytes).
+// Stand-in for the Unity engine: Color, red, green, blue and alpha as floats 0..1.
 using System;
 
 namespace UnityEngine
@@ -38,16 +38,5 @@ namespace UnityEngine
 		public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
 		/// <summary>As "RGBA(1.000, 0.500, 0.000, 1.000)".</summary>
 		public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
-	}
-
-	public partial struct Color32
-	{
-		public byte r, g, b, a;
-		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-
-		public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
-		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-		private static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
-		public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
 	}
 }

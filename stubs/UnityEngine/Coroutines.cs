@@ -130,13 +130,6 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_until; } }
 	}
 
-	public sealed partial class WaitUntil : CustomYieldInstruction
-	{
-		private readonly Func<bool> m_predicate;
-		public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return !m_predicate(); } }
-	}
-
 	public partial class AsyncOperation : YieldInstruction
 	{
 		internal float m_progress;

@@ -44,8 +44,8 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (req != null && GetComponent(req) == null) AddComponent(req);
+				foreach (Type req in rc.m_types)
+					if (GetComponent(req) == null) AddComponent(req);
 			if (typeof(Transform).IsAssignableFrom(componentType))
 			{
 				if (componentType.IsInstanceOfType(m_transform)) return m_transform;

@@ -8,7 +8,7 @@ namespace UnityEngine
 		public Plane(Vector3 inNormal, Vector3 inPoint) { m_normal = inNormal.normalized; m_distance = -Vector3.Dot(m_normal, inPoint); }
 		public Vector3 normal { get { return m_normal; } set { m_normal = value; } }
 		public float distance { get { return m_distance; } set { m_distance = value; } }
-		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_normal, point) + m_distance; }
+		private float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_normal, point) + m_distance; }
 		/// <summary>True when the point is on the side the normal points to.</summary>
 		public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
 	}

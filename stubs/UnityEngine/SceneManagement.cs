@@ -9,17 +9,13 @@ namespace UnityEngine.SceneManagement
 	public partial struct Scene
 	{
 		internal string m_name;
-		internal int m_buildIndex;
 		public string name { get { return m_name; } }
-		public int buildIndex { get { return m_buildIndex; } }
-		public bool isLoaded { get { return m_name != null; } }
 		public bool IsValid() { return m_name != null; }
 	}
 
 	public static partial class SceneManager
 	{
 		private static Scene s_active;
-		private static int s_loadedCount;
 		private static string s_pendingName;
 		private static LoadSceneMode s_pendingMode;
 		private static AsyncOperation s_pendingOp;
@@ -49,7 +45,7 @@ namespace UnityEngine.SceneManagement
 			AsyncOperation op = s_pendingOp;
 			s_pendingOp = null;
 			if (s_pendingMode == LoadSceneMode.Single) EngineLoop.DestroySceneObjects();
-			Scene scene = new Scene { m_name = s_pendingName, m_buildIndex = s_loadedCount++ };
+			Scene scene = new Scene { m_name = s_pendingName };
 			if (s_pendingMode == LoadSceneMode.Single)
 			{
 				s_active = scene;

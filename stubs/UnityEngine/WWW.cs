@@ -31,7 +31,6 @@ namespace UnityEngine
 		private readonly Task m_task;
 		private byte[] m_bytes = new byte[0];
 		private string m_error;
-		private Dictionary<string, string> m_headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
 		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
@@ -50,7 +49,6 @@ namespace UnityEngine
 		public string error { get { return isDone ? m_error : null; } }
 		public byte[] bytes { get { return isDone ? m_bytes : new byte[0]; } }
 		public string text { get { return isDone ? Encoding.UTF8.GetString(m_bytes) : string.Empty; } }
-		public Dictionary<string, string> responseHeaders { get { return isDone ? m_headers : new Dictionary<string, string>(); } }
 
 		private async Task Fetch(string url, byte[] postData, Dictionary<string, string> headers)
 		{
@@ -76,11 +74,6 @@ namespace UnityEngine
 					using (HttpResponseMessage resp = await s_client.SendAsync(req))
 					{
 						m_bytes = await resp.Content.ReadAsByteArrayAsync();
-						Dictionary<string, string> hs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-						hs["STATUS"] = "HTTP/" + resp.Version + " " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
-						foreach (KeyValuePair<string, IEnumerable<string>> h in resp.Headers) hs[h.Key] = string.Join(", ", h.Value);
-						foreach (KeyValuePair<string, IEnumerable<string>> h in resp.Content.Headers) hs[h.Key] = string.Join(", ", h.Value);
-						m_headers = hs;
 						if (!resp.IsSuccessStatusCode) m_error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
 					}
 				}
