@@ -2,7 +2,7 @@
 // pointer reaches it, so a GUI button is never pressed; styles keep what the game sets.
 namespace UnityEngine
 {
-	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+	public enum FontStyle { Normal = 0, Bold = 1 }
 
 	/// <summary>A GUI event; only keyboard events are made here.</summary>
 	public partial class Event
@@ -23,7 +23,7 @@ namespace UnityEngine
 
 	public partial class GUIStyleState
 	{
-		public Color textColor { get; set; } = Color.black;
+		public Color textColor { get; set; } = new Color(0f, 0f, 0f, 1f);
 	}
 
 	public partial class GUIStyle
