@@ -14,7 +14,6 @@ using Platform.Logging;
 using Platform.Utility;
 using Store;
 using Accounting;
-using User;
 using Platform.DynamicMonetization;
 using System.Collections;
 using System.Reflection;
@@ -2813,7 +2812,7 @@ public class CSRCommands : MonoBehaviour
 					a_addCount -= remainingNeeded;
 
 					// hero reward
-					if(zodiac.ZodiacTypeReward == Zodiac.RewardType.Hero)
+					if(zodiac.ZodiacTypeReward == Zodiac.ZodiacType.Hero)
 					{
 						HeroInstance heroInstance = GameClient.Instance.GetHeroInstanceByTID(zodiac.HeroTemplateID, false);
 						if(heroInstance != null)

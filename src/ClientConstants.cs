@@ -8,7 +8,7 @@ using Core;
 using Core.Common;
 using Platform.Social;
 using Platform.Notifications;
-using Platform.Chat.Client;
+using static Platform.Chat.Client;
 
 /// <summary>
 /// Contains standard constants that need to be accessed by the client.
@@ -16,7 +16,7 @@ using Platform.Chat.Client;
 public class ClientConstants : MonoBehaviour
 {
 	// Debugging configurations
-	public Logging.LogLevel m_debugLogLevel = Logging.LogLevel.Status;
+	public Platform.Logging.LogLevel m_debugLogLevel = Platform.Logging.LogLevel.Status;
 	public string m_debugFilter = string.Empty;
 
 	// Constant values that shouldn't be changed outside of the code, hence the use of constants instead of a settings asset or similar data holder

@@ -48,11 +48,11 @@ public class FeastHallUpgradeView : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (Singleton<FenneRo>.HasInstance)
+        if (Singleton<KILocale>.HasInstance)
         {
             // Mirrors HideView so that destroying the view while it is shown leaves no handlers on
             // the locale or inventory events.
-            Singleton<FenneRo>.Instance().OnLocaleChanged -= OnLocaleChanged;
+            Singleton<KILocale>.Instance().OnLocaleChanged -= OnLocaleChanged;
         }
 
         if (MonoSingleton<GameClient>.HasInstance
@@ -73,11 +73,11 @@ public class FeastHallUpgradeView : MonoBehaviour
     /// </summary>
     public void ShowView()
     {
-        if (Singleton<FenneRo>.HasInstance)
+        if (Singleton<KILocale>.HasInstance)
         {
             // Subscriptions are added on every ShowView, so calling it twice without HideView in
             // between registers the handlers twice.
-            Singleton<FenneRo>.Instance().OnLocaleChanged += OnLocaleChanged;
+            Singleton<KILocale>.Instance().OnLocaleChanged += OnLocaleChanged;
         }
 
         if (MonoSingleton<GameClient>.HasInstance
@@ -98,9 +98,9 @@ public class FeastHallUpgradeView : MonoBehaviour
     /// </summary>
     public void HideView()
     {
-        if (Singleton<FenneRo>.HasInstance)
+        if (Singleton<KILocale>.HasInstance)
         {
-            Singleton<FenneRo>.Instance().OnLocaleChanged -= OnLocaleChanged;
+            Singleton<KILocale>.Instance().OnLocaleChanged -= OnLocaleChanged;
         }
 
         if (MonoSingleton<GameClient>.HasInstance
