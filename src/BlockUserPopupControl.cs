@@ -48,7 +48,7 @@ public class BlockUserPopupControl : MonoBehaviour
 
         // The transform is reset so the popup does not inherit the prefab's position or scale
         // under the new parent.
-        EverUIUtils.SetParent(rectTransform, targetTransform, shouldResetTransform:true);
+        EverUIUtils.SetParent(rectTransform, targetTransform, a_keepLocal: false);
 
         return window;
     }

@@ -361,7 +361,7 @@ public class FeastHall : MonoBehaviour
         
         MonoSingleton<MarketingManager>.Instance.PostEvent("FeastHallVisit");
 
-        Game.instance.AttemptMarketingPause(a_doPause: true, a_idleClicking: false, a_relative: true);
+        Game.instance.AttemptMarketingPause(true, false, true);
     }
 
 	protected void OnGameTransition(EventParticipant a_participant, ClickerEvents a_event)
@@ -415,7 +415,7 @@ public class FeastHall : MonoBehaviour
 
         // A transition caused by pausing skips the idle-clicking marketing pause.
         if (gameEventData.DueToPause == false) {
-            Game.instance.AttemptMarketingPause(a_doPause: true, a_idleClicking: true, a_relative: true);
+            Game.instance.AttemptMarketingPause(true, true, true);
         }
 	}
 

@@ -106,7 +106,7 @@ public class GenericPopupControl : MonoBehaviour
         return DisplayWindow(a_localizedTitleText, a_localizedBodyText, a_buttonType, null, null, true);
     }
 
-    public static GenericPopupControl DisplayWindow(string a_localizedTitleText, string a_localizedBodyText, ButtonType a_buttonType, Action a_button1Action, Action a_button2Action, bool a_allowBackButton)
+    public static GenericPopupControl DisplayWindow(string a_localizedTitleText, string a_localizedBodyText, ButtonType a_buttonType, Action a_button1Action, Action a_button2Action = null, bool a_allowBackButton = true)
     {
         GenericPopupControl window = null;
         // A new instance comes from the prefab and is destroyed on close.

@@ -7,9 +7,9 @@ using System.Threading;
 /// </summary>
 public class KILocale : Singleton<KILocale>
 {
-	public delegate void LocaleChanged(CultureInfo a_cultureInfo, string a_isoCode);
+	public delegate void LocaleChangedDelegate(CultureInfo a_cultureInfo, string a_isoCode);
 
-	public event LocaleChanged OnLocaleChanged;
+	public event LocaleChangedDelegate OnLocaleChanged;
 
 	public LocIsoCode LocIsoCode { get; private set; }
 

@@ -20,7 +20,7 @@ public class MenuTip : MonoBehaviour {
         // instantiated.
         if (a_parent && tip)
         {
-            EverUIUtils.SetParent(tip.gameObject.GetComponent<RectTransform>(), a_parent, parentAdjust: true);
+            EverUIUtils.SetParent(tip.gameObject.GetComponent<RectTransform>(), a_parent);
 
             if (!tip.gameObject.activeInHierarchy)
             {

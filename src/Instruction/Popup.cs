@@ -71,7 +71,7 @@ namespace Instruction
 
 			// Result actions run at Init, before the one-frame delay and before any condition
 			// starts.
-			m_params.m_Results.RunResults();
+			m_params.m_Results.RunResults(new EventParticipant());
 
 			StartCoroutine(DelayInit());
 		}
@@ -164,7 +164,7 @@ namespace Instruction
 					{
 					case 1:
 						{
-							var highlightObj = name.FindOrFindClone();
+							var highlightObj = GameObject_Extension.FindOrFindClone(name);
 							if (!highlightObj)
 								break;
 							var highlightTransform = highlightObj.transform;

@@ -162,7 +162,7 @@ namespace Instruction
             }
             // Initialization is started only once; controllers past the uninitialized state are
             // queued as they are.
-            if (a_popupControl.State == PopupSequenceController.SequeunceState.Uninitialized)
+            if (a_popupControl.State == PopupSequenceController.SequeunceState.Dormant)
             {
                 a_popupControl.BeginInitialization();
             }
