@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Platform;
 using Platform.Utility;
-using Platform.Library.ClientProtocol;
-using Platform.Library.ClientProtocol.Tournaments.List;
 using Logger = Platform.Logging.Logger;
 
 /// <summary>

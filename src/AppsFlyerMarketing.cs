@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using Accounting;
 
 //http://support.appsflyer.com/hc/en-us/articles/201357643-AppsFlyer-SDK-Unity-Integration-2017
-public class AppsFlyerMarketing : IMarketingObject
+public class AppsFlyerMarketing : IMarketingObject, IAppsFlyerManager
 {
 	public void Initialize()
 	{

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Platform;
 using Platform.CSR;
 using Core;
-using Platform.Cloud.Everwing;
 using Platform.Login;
 using Platform.Logging;
 using Platform.Utility;

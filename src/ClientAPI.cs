@@ -1,7 +1,6 @@
 using System.Timers;
-using KIServiceClient;
+using static KIServiceClient;
 using Platform.Logging;
-using KIEVERSerialization;
 using UnityEngine;
 using Platform.Utility;
 

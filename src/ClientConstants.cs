@@ -6,8 +6,6 @@ using System.Linq;
 using Platform;
 using Core;
 using Core.Common;
-using Platform.Social;
-using Platform.Notifications;
 using Platform.Chat.Client;
 
 /// <summary>

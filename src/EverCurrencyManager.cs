@@ -5,7 +5,7 @@ using Platform.Logging;
 /// <summary>
 /// Loads and keeps track of all the currencies.
 /// </summary>
-public class EverCurrencyManager : Singleton<EverCurrencyManager>
+public class EverCurrencyManager : Singleton<EverCurrencyManager>, ICurrencyManager
 {
 	/// The SUBSYSTEM this should log as.
 	public static string SUBSYSTEM = "EverCurrencyManager";

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System;
 using Core.Common;
 using Core.Client;
-using KIServiceClient;
+using static KIServiceClient;
 using Platform.Logging;
 
 /// <summary>

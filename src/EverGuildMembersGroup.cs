@@ -1,9 +1,7 @@
 using Core.Client;
 using Core.Common;
 using Platform;
-using Platform.Behaviors;
 using Platform.Login.AuthV1;
-using Platform.Services;
 using Platform.UI;
 using Platform.Utility;
 using System;

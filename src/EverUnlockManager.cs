@@ -1,4 +1,3 @@
-using Clicker.UI;
 using Platform;
 using Platform.Logging;
 using Platform.Utility;

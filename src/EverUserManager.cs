@@ -1,12 +1,6 @@
 using System.Collections;
 using System.Linq;
-using Clicker.Data;
-using Clicker.UI;
-using KISecure;
 using Platform;
-using Platform.Controls;
-using Platform.Diagnostics.KIAnalytics;
-using Platform.Integration.KIAnalyticsv2;
 using Platform.Login;
 using Platform.Login.AuthV1;
 using Platform.Logging;

@@ -1,7 +1,6 @@
 using Facebook;
 using Platform.Analytics;
 using Platform.Logging;
-using Platform.Timing;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

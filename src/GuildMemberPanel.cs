@@ -1,8 +1,6 @@
 using Core.Client;
 using Core.Common;
-using Platform.Behaviors;
 using Platform.Login.AuthV1;
-using Platform.Services;
 using Platform.Utility;
 using System;
 using System.Collections;

@@ -1,5 +1,5 @@
 using Core.Common;
-using KIServiceClient;
+using static KIServiceClient;
 using Platform.Chat;
 using Platform.Chat.Client;
 using Platform.Logging;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Xml.Serialization;
-using KI.Async;
 using UnityEngine;
 using Platform.Logging;
 using Platform.Utility;

@@ -9,7 +9,7 @@ using Platform.Utility;
 using UnityEngine;
 using Logger = Platform.Logging.Logger;
 
-public class LoginManager : MonoSingleton<LoginManager>
+public class LoginManager : MonoSingleton<LoginManager>, ILoginManager
 {
   public delegate void OnReadyHandler();
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Platform.Network.API.LootTableV1;
 
 /// <summary>
 /// Base class for the various rewards that can be dropped

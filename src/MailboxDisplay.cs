@@ -7,9 +7,6 @@ using Platform.Login;
 using UnityEngine;
 using UnityEngine.UI;
 using Platform.Importer;
-using KI.UI;
-using KI.Store;
-using KI.Character;
 using EverUtils;
 
 /// <summary>

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Platform.TimeUtility;
 using EverUtils;
-using KI.Parsing;
 using Platform.Logging;
 
 /// <summary>

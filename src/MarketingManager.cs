@@ -16,7 +16,7 @@ using Logger = Platform.Logging.Logger;
 /// <summary>
 /// Marketing manager handles all offers that can be presented to the user.
 /// </summary>
-public class MarketingManager : MonoSingleton<MarketingManager>
+public class MarketingManager : MonoSingleton<MarketingManager>, IMarketingManager
 {
 	/// <summary>
 	/// Enum for the different ad request types.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Platform.Kongregate;
 using Platform;
 using Platform.MissionSystem;
 using System.Runtime.Serialization.Formatters.Binary;

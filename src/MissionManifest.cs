@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Platform.Kongregate;
 using Platform;
 using Platform.MissionSystem;
 using System.Runtime.Serialization.Formatters.Binary;

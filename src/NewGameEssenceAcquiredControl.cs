@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Platform.Library.ClientDataStore;
 using Platform.Logging;
 using Platform.Utility;
 

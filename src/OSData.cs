@@ -1,4 +1,3 @@
-using KIClient;
 using Platform.Logging;
 using UnityEngine;
 

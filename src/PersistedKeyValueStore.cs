@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Platform;
-using Platform.Data;
 using Platform.Logging;
 using Platform.Security;
 using Platform.Utility;

@@ -3,12 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Platform.Logging;
-using Platform.Script;
 using Platform.Utility;
-using Platform.Types;
 using UnityEngine;
 
-public class PersistenceManager : Singleton<PersistenceManager>
+public class PersistenceManager : Singleton<PersistenceManager>, IPersistManager
 {
     public delegate void OnReadyHandler();
 

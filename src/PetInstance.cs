@@ -1,7 +1,5 @@
 using Platform;
 using Platform.Logging;
-using Platform.Script;
-using Platform.Types;
 using Platform.Utility;
 using UnityEngine;
 using System;

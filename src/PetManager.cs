@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using Platform;
 using Platform.Utility;
-using Platform.Persistence;
 
 /// <seealso cref="Platform.Persistence.PersistData"/>
 /// <seealso cref="Platform.Persistence.PersistDataHooks"/>

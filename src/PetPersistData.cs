@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json;
 using Platform;
-using Platform.Persistence;
 
 /// <summary>
 /// Only members marked JsonProperty are serialized, because of OptIn.

@@ -7,7 +7,6 @@ using Platform.Utility;
 using Platform;
 using Platform.Build;
 using Platform.PublishSettings;
-using Platform.Persistence;
 using L10N;
 using Logger = Platform.Logging.Logger;
 

@@ -14,7 +14,7 @@ using Logger = Platform.Logging.Logger;
 /// Wraps the Tapjoy SDK for one client: connects with a per-build SDK key, reports offer
 /// start/completion to the game server, caches placements and credits mailed currency rewards.
 /// </summary>
-public class TapjoyAds : IMarketingObject
+public class TapjoyAds : IMarketingObject, ITapjoyManager
 {
     public enum CompleteStatus
     {

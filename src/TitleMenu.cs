@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using Platform.Login.AuthV1;
 using Platform.Logging;
-using Platform.Network;
 using Platform.Utility;
 using UnityEngine;
 using Platform.Login;

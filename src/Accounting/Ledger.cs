@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Platform.Logging;
-using Platform.Memory;
 using Platform.Utility;
 using SQLite4Unity3d;
 using System;

@@ -1,8 +1,5 @@
 using UnityEngine;
 using System;
-using Game.Data;
-using Kongregate;
-using Platform.Kongregate;
 using Platform;
 
 

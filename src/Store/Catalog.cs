@@ -6,7 +6,6 @@ using System.Linq;
 
 using Accounting;
 
-using Network;
 
 using Newtonsoft.Json;
 
@@ -25,7 +24,7 @@ namespace Store
     /// Holds the merged catalog. m_itemsLoaded is also used as a lock: server refreshes wait for it
     /// to be true, clear it while they work, and set it again when done.
     /// </summary>
-    public class Catalog
+    public class Catalog : ICatalogManager
     {
         public delegate void ServerCatalogCallback(bool a_success);
 

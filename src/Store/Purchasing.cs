@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Accounting;
-using KI;
 using Ledger = Accounting.Ledger;
 using Math = System.Math;
 using Logger = Platform.Logging.Logger;
@@ -1072,7 +1071,7 @@ namespace Store
             Reachability.StatusChanged += NetworkStatusChanged;
             // A network check runs right away if the device is already reachable, since only later
             // changes raise the event.
-            if (ReachabilityStatus.NotReachable != Reachability.CurrentStatus)
+            if (ReachabilityStatus.Not_Reachable != Reachability.CurrentStatus)
             {
                 NetworkStatusChanged(Reachability.CurrentStatus);
             }

@@ -29,7 +29,7 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 	// CONSTRUCTORS
 	//
 	public KIWrapLocalUser( ILocalUser a_localUser ) : base( a_localUser ) {
-		Status = Platform.Login.AuthV1.LoginResult.LR_OK;
+		Status = Platform.Login.LoginResult.LR_OK;
 	}
 	
 	
@@ -41,9 +41,9 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 		get { return( true ); }
 	}
 	
-	public Platform.Login.AuthV1.LocalPlayerHandle playerHandle {
+	public Platform.Login.LocalPlayerHandle playerHandle {
 		get {
-			return( base.playerHandle as Platform.Login.AuthV1.LocalPlayerHandle );
+			return( base.playerHandle as Platform.Login.LocalPlayerHandle );
 		}
 	}
 
@@ -120,7 +120,7 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 		get { return( m_friendsLoaded ); }
 	}
 	
-	public Platform.Login.AuthV1.LoginResult Status {get; set;}
+	public Platform.Login.LoginResult Status {get; set;}
 	
 	
 	

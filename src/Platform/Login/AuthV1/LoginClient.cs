@@ -1,5 +1,4 @@
 using Facebook;
-using KI.SocialSecure;
 using Newtonsoft.Json.Linq;
 using Platform.Logging;
 using Platform.Utility;

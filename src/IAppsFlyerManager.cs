@@ -1,0 +1,6 @@
+/// <summary>
+/// The AppsFlyer manager as CoreManagers finds it (AppsFlyerMarketing).
+/// </summary>
+public interface IAppsFlyerManager
+{
+}

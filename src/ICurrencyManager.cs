@@ -1,0 +1,6 @@
+/// <summary>
+/// The currency manager as CoreManagers finds it (EverCurrencyManager).
+/// </summary>
+public interface ICurrencyManager
+{
+}

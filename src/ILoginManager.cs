@@ -1,0 +1,6 @@
+/// <summary>
+/// The login manager as CoreManagers finds it (LoginManager).
+/// </summary>
+public interface ILoginManager
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The marketing manager as CoreManagers finds it (MarketingManager).
+/// </summary>
+public interface IMarketingManager
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The persistence manager as CoreManagers finds it (PersistenceManager).
+/// </summary>
+public interface IPersistManager
+{
+}
