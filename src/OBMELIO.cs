@@ -163,7 +163,7 @@ public partial class OBMELIO : MonoSingleton<OBMELIO>
 		}
 	}
 
-	public class Request : IDisposable
+	public partial class Request : IDisposable
 	{
 		private string m_url;
 		private byte[] m_postData;
@@ -234,16 +234,6 @@ public partial class OBMELIO : MonoSingleton<OBMELIO>
 		public string text { get; private set; }
 
 		public byte[] bytes { get; private set; }
-
-		public Texture2D texture
-		{
-			get { return m_www != null ? m_www.texture : null; }
-		}
-
-		public Texture2D textureNonReadable
-		{
-			get { return m_www != null ? m_www.textureNonReadable : null; }
-		}
 
 		/// <summary>The body of the answer as a JSON object; null when it is not one.</summary>
 		public JObject json

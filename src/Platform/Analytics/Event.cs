@@ -104,10 +104,10 @@ namespace Platform.Analytics
 					JToken formatToken = jo["event_type"];
 					if (formatToken != null)
 					{
-						string format = formatToken.Convert<JToken, string>();
+						string format = formatToken.Value<string>();
 
 						// remove the format member
-						jo.RemoveItem(formatToken);
+						jo.Remove("event_type");
 
 						// Version 1 events carry no timestamp, so the constructor stamps them with
 						// the load time and sequence 0.
