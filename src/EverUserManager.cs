@@ -196,7 +196,7 @@ public class EverUserManager : MonoSingleton<EverUserManager>
 				{
 					LoadAvatarFromPlayerHandle(
 						a_playerHandle,
-						AuthenProvider.AP_KINGSISLE,
+						AuthenProvider.AP_SELNODEX,
 						(bool a_loadedKI) =>
 						{
 							if (a_loadedKI && OnImageLoaded != null)

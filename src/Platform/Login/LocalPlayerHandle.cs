@@ -2369,7 +2369,7 @@ namespace Platform.Login
 					AuthenProvider providerID = (AuthenProvider)index;
 					
 					// authentication is not specified
-					if (providerID == AuthenProvider.AP_SELF || providerID == AuthenProvider.AP_UNSUBSCRIBED)
+					if (providerID == AuthenProvider.AP_ANON || providerID == AuthenProvider.AP_UNSUBSCRIBED)
 						continue;
 					
 					// skip authentications we haven't logged into

@@ -404,14 +404,14 @@ namespace Platform.Login.AuthV1
 
                     // The stored cid is sent for every provider except FACEBOOK. For FACEBOOK it
                     // is sent only with ResetCID, and then together with the reset flag.
-                    if (m_socialUserData.m_providerID != AuthenProvider.FACEBOOK || ResetCID)
+                    if (m_socialUserData.m_providerID != AuthenProvider.AP_FACEBOOK || ResetCID)
                     {
                         if (!string.IsNullOrEmpty(LoginIDs.CID))
                         {
                             formData.AddField("cid", LoginIDs.CID);
                         }
                     }
-                    if (m_socialUserData.m_providerID == AuthenProvider.FACEBOOK && ResetCID)
+                    if (m_socialUserData.m_providerID == AuthenProvider.AP_FACEBOOK && ResetCID)
                     {
                         formData.AddField("reset", JavaBool_Extension.ToJavaBool(true));
                     }
