@@ -552,7 +552,7 @@ namespace Platform.Login.AuthV1
 
                     // Runs for every status-0 reply, whether the account is active, banned,
                     // disabled, quarantined or unknown.
-                    PlayerHandle.GetAvatarImages(false);
+                    PlayerHandle.GetAvatarImages(false, null);
                 }
                 else
                 {
