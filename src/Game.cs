@@ -760,8 +760,8 @@ public class Game : MonoBehaviour {
   }
 
   /// <summary>
-  /// This only toggles the weak-signal indicator, and only while the game screen exists. Strengths
-  /// between None and Minimum leave the indicator unchanged.
+  /// This only toggles the weak-signal indicator, and only while the game screen exists. A Strong
+  /// connection leaves the indicator unchanged.
   /// </summary>
   private void OnConnectionStrengthChanged(Connectivity.ConnectionStrength a_connectionStrength) {
     Logger.LogStatus(SUBSYSTEM, "OnConnectionStrengthChanged - " + a_connectionStrength + " current = " + m_lastConnectivityStrength);
@@ -771,7 +771,7 @@ public class Game : MonoBehaviour {
         if (m_lastConnectivityStrength == Connectivity.ConnectionStrength.None) {
           GameScreen.Instance.EnableWeakSignalIndicator(false);
         }
-        else if (m_lastConnectivityStrength >= Connectivity.ConnectionStrength.Minimum) {
+        else if (m_lastConnectivityStrength >= Connectivity.ConnectionStrength.Weak) {
           GameScreen.Instance.EnableWeakSignalIndicator(true);
         }
       }
