@@ -6,7 +6,7 @@ using System.Linq;
 using Platform;
 using Core;
 using Core.Common;
-using Platform.Chat.Client;
+using static Platform.Chat.Client;
 
 /// <summary>
 /// Contains standard constants that need to be accessed by the client.
@@ -14,7 +14,7 @@ using Platform.Chat.Client;
 public class ClientConstants : MonoBehaviour
 {
 	// Debugging configurations
-	public Logging.LogLevel m_debugLogLevel = Logging.LogLevel.Status;
+	public Platform.Logging.LogLevel m_debugLogLevel = Platform.Logging.LogLevel.Status;
 	public string m_debugFilter = string.Empty;
 
 	// Constant values that shouldn't be changed outside of the code, hence the use of constants instead of a settings asset or similar data holder

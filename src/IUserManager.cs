@@ -1,12 +1,12 @@
 using System;
 
 /// <summary>
-/// The user manager as CoreManagers hands it out: loads users by player handle ID and tells the
-/// player how friend requests turned out.
+/// The user manager as CoreManagers finds it (EverUserManager): loads users by player handle and
+/// tells the player how a friend request ended.
 /// </summary>
 public interface IUserManager
 {
-	void LoadUsers<T>(string[] a_playerHandleIDs, Action<T[]> a_onUsersLoaded);
+	void LoadUsers<T>(string[] a_playerHandles, Action<T[]> OnUsersLoaded);
 
 	void NotifyTooManyFriends();
 

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Platform;
-using Platform.Items;
 using Platform.Login;
 using UnityEngine;
 using UnityEngine.UI;
-using Platform.Importer;
-using EverUtils;
 
 /// <summary>
 /// The Mailbox

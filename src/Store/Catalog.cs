@@ -6,7 +6,6 @@ using System.Linq;
 
 using Accounting;
 
-
 using Newtonsoft.Json;
 
 using Platform.Analytics;
