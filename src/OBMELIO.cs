@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Platform.Utility;
 using UnityEngine;
@@ -233,8 +232,6 @@ public partial class OBMELIO : MonoSingleton<OBMELIO>
 		/// <summary>The body of the answer; null when none came.</summary>
 		public string text { get; private set; }
 
-		public byte[] bytes { get; private set; }
-
 		/// <summary>The body of the answer as a JSON object; null when it is not one.</summary>
 		public JObject json
 		{
@@ -323,8 +320,7 @@ public partial class OBMELIO : MonoSingleton<OBMELIO>
 			{
 				if (string.IsNullOrEmpty(m_www.error))
 				{
-					bytes = m_www.bytes;
-					text = bytes != null ? Encoding.UTF8.GetString(bytes) : string.Empty;
+					text = m_www.text;
 					Finish(m_transaction ? CheckAccountAnswer() : Status.Success, null);
 					return false;
 				}

@@ -21,6 +21,7 @@ namespace EverClicker.Tests
 
 		public readonly List<KeyValuePair<string, Dictionary<string, string>>> Received = new List<KeyValuePair<string, Dictionary<string, string>>>();
 		public Func<Dictionary<string, string>, KeyValuePair<int, string>> Answer;
+		public readonly string BaseUrl;
 
 		public ServiceListener()
 		{
@@ -28,7 +29,8 @@ namespace EverClicker.Tests
 			probe.Start();
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
-			m_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			BaseUrl = "http://127.0.0.1:" + port + "/";
+			m_listener.Prefixes.Add(BaseUrl);
 			m_listener.Start();
 			new Thread(Serve) { IsBackground = true }.Start();
 
@@ -164,6 +166,34 @@ namespace EverClicker.Tests
 			Assert.False(m_service.Received[0].Value.ContainsKey("transactionId"));
 			Assert.Equal("x", m_service.Received[1].Value["a_data"]);
 			Assert.Equal(32, m_service.Received[1].Value["transactionId"].Length);
+		}
+
+		[Fact]
+		public void BannedAnswerToATransactionRaisesTheBanEvent()
+		{
+			m_service.Answer = a_form => Ok("{\"status\":205,\"statusMessage\":\"Device banned\"}");
+			int bans = 0;
+			Action onBan = () => ++bans;
+			OBMELIO.DeviceBannedEvent += onBan;
+			try
+			{
+				WWWForm form = new WWWForm();
+				form.AddField("cid", "cid-7");
+				OBMELIO.Request request = OBMELIO.RequestContentsWithTransaction(m_service.BaseUrl + "login/ackLogin", "cid-7", form);
+				Stopwatch clock = Stopwatch.StartNew();
+				while (!request.isDone && clock.Elapsed < TimeSpan.FromSeconds(10))
+				{
+					Thread.Sleep(5);
+				}
+
+				Assert.Equal(OBMELIO.Status.DeviceBanned, request.Status);
+				Assert.Equal(205, request.json.Value<int>("status"));
+				Assert.Equal(1, bans);
+			}
+			finally
+			{
+				OBMELIO.DeviceBannedEvent -= onBan;
+			}
 		}
 
 		[Fact]
