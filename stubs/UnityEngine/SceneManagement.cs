@@ -9,17 +9,13 @@ namespace UnityEngine.SceneManagement
 	public partial struct Scene
 	{
 		internal string m_name;
-		internal int m_buildIndex;
 		public string name { get { return m_name; } }
-		public int buildIndex { get { return m_buildIndex; } }
-		public bool isLoaded { get { return m_name != null; } }
 		public bool IsValid() { return m_name != null; }
 	}
 
 	public static partial class SceneManager
 	{
 		private static Scene s_active;
-		private static int s_loadedCount;
 		private static string s_pendingName;
 		private static LoadSceneMode s_pendingMode;
 		private static AsyncOperation s_pendingOp;
@@ -44,18 +40,19 @@ namespace UnityEngine.SceneManagement
 
 		internal static void ProcessPendingLoad()
 		{
-			if (s_pendingOp == null || !s_pendingOp.allowSceneActivation) return;
+			if (s_pendingOp == null) return;
+			if (!s_pendingOp.allowSceneActivation) { s_pendingOp.m_progress = 0.9f; return; }
 			AsyncOperation op = s_pendingOp;
 			s_pendingOp = null;
 			if (s_pendingMode == LoadSceneMode.Single) EngineLoop.DestroySceneObjects();
-			Scene scene = new Scene { m_name = s_pendingName, m_buildIndex = s_loadedCount++ };
+			Scene scene = new Scene { m_name = s_pendingName };
 			if (s_pendingMode == LoadSceneMode.Single)
 			{
 				s_active = scene;
 				Time.levelLoadTime = Time.time;
 			}
 			if (sceneLoaded != null) sceneLoaded(scene, s_pendingMode);
-			op.Complete();
+			op.isDone = true;
 		}
 	}
 }
