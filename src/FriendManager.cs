@@ -185,7 +185,7 @@ public class FriendManager : MonoSingleton<FriendManager>, IFriendManager
             return null;
         }
 
-        return AssetFactory.Instance().InstantiateComponent<FriendManager>(Store.Assets.BaseUIAssets.PrefabName.FriendManager);
+        return AssetFactory.Instance().InstantiateComponent<FriendManager>(CoreGameData.CORE_MANAGERS_TID);
     }
 
     /// <summary>
