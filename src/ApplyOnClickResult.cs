@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using Platform;
-using Platform.Data;
-using Platform.Social;
 using Platform.Utility;
 
 /// <summary>

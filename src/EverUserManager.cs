@@ -1,12 +1,6 @@
 using System.Collections;
 using System.Linq;
-using Clicker.Data;
-using Clicker.UI;
-using KISecure;
 using Platform;
-using Platform.Controls;
-using Platform.Diagnostics.KIAnalytics;
-using Platform.Integration.KIAnalyticsv2;
 using Platform.Login;
 using Platform.Login.AuthV1;
 using Platform.Logging;
@@ -231,7 +225,7 @@ public class EverUserManager : MonoSingleton<EverUserManager>, IUserManager
 				{
 					LoadAvatarFromPlayerHandle(
 						a_playerHandle,
-						AuthenProvider.AP_KINGSISLE,
+						AuthenProvider.AP_SELNODEX,
 						(bool a_loadedKI) =>
 						{
 							if (a_loadedKI && OnImageLoaded != null)

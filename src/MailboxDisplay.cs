@@ -5,9 +5,6 @@ using Platform;
 using Platform.Login;
 using UnityEngine;
 using UnityEngine.UI;
-using KI.UI;
-using KI.Store;
-using KI.Character;
 
 /// <summary>
 /// The Mailbox
