@@ -8,7 +8,12 @@ namespace UnityEngine
 		/// <summary>A new instance; it gets Awake and OnEnable at once.</summary>
 		public static T CreateInstance<T>() where T : ScriptableObject
 		{
-			T so = (T)Activator.CreateInstance(typeof(T), true);
+			return (T)CreateInstance(typeof(T));
+		}
+
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
 			EngineLoop.OnScriptableObjectCreated(so);
 			return so;
 		}

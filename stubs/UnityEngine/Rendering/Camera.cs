@@ -8,7 +8,10 @@ namespace UnityEngine
 	{
 		float m_aspect = -1f;
 
-		const float FieldOfView = 60f, NearClipPlane = 0.3f;
+		const float NearClipPlane = 0.3f;
+
+		/// <summary>The vertical field of view in degrees.</summary>
+		public float fieldOfView { get; set; } = 60f;
 
 		public int cullingMask { get; set; } = -1;
 		public RenderTexture targetTexture { get; set; }
@@ -60,7 +63,7 @@ namespace UnityEngine
 		/// <summary>The point of the screen (pixels) at position.z units in front of the camera.</summary>
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
-			float tan = (float)System.Math.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
+			float tan = (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			float nx = 2f * position.x / pixelWidth - 1f;
 			float ny = 2f * position.y / pixelHeight - 1f;
 			Vector3 local = new Vector3(nx * tan * aspect * position.z, ny * tan * position.z, position.z);

@@ -35,6 +35,7 @@ namespace UnityEngine.UI
 			set { SetNormalized(0, value.x); SetNormalized(1, value.y); }
 		}
 
+		public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(0, value); } }
 		public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(1, value); } }
 
 		/// <summary>The content's rectangle in the view's space.</summary>
