@@ -1,6 +1,6 @@
 using UnityEngine;
 using Platform;
-using Platform.GameEvents;
+using ServerShared;
 
 public class AchievementEventData : EventData
 {

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class ApplyAbilityActiveResult : ApplyConditionalResult
 {
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     ApplyAbilityActiveResult clone = new ApplyAbilityActiveResult();
     clone.m_effectToApply = m_effectToApply.Clone();

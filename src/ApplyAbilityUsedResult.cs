@@ -8,7 +8,7 @@ public class ApplyAbilityUsedResult : ApplyConditionalResult
   [SerializeField, PropertyFlags(PropertyFlags.PF_SAVE)]
   private bool m_effectsBonusStacks;
 
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     ApplyAbilityUsedResult clone = new ApplyAbilityUsedResult();
     clone.m_effectToApply = m_effectToApply.Clone();

@@ -3,7 +3,7 @@
 /// </summary>
 public class ApplyBoostActiveResult : ApplyConditionalResult
 {
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     ApplyBoostActiveResult clone = new ApplyBoostActiveResult();
     clone.m_effectToApply = m_effectToApply.Clone();

@@ -3,7 +3,7 @@
 /// </summary>
 public class ApplyBossTimerLowResult : ApplyConditionalResult
 {
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   { 
     ApplyBossTimerLowResult clone = new ApplyBossTimerLowResult();
     // The effect is shared with the clone, not cloned.

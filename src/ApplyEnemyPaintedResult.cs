@@ -4,7 +4,7 @@
 /// </summary>
 public class ApplyEnemyPaintedResult : ApplyConditionalResult
 {
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     ApplyEnemyPaintedResult clone = new ApplyEnemyPaintedResult();
     // The effect is shared with the clone, not cloned.

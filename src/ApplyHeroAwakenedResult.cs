@@ -3,7 +3,7 @@
 /// </summary>
 public class ApplyHeroAwakenedResult : ApplyConditionalResult
 {
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     ApplyHeroAwakenedResult clone = new ApplyHeroAwakenedResult();
     clone.m_effectToApply = m_effectToApply.Clone();

@@ -8,7 +8,7 @@ using Platform;
 /// </summary>
 public class ApplyIdleModeResult : ApplyConditionalResult
 {
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     ApplyIdleModeResult clone = new ApplyIdleModeResult();
     // The effect is shared with the clone, not cloned.

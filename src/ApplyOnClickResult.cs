@@ -32,7 +32,7 @@ public class ApplyOnClickResult : ClickerEffects.ClickerResult
 
   private List<ClickerEffects.ClickerEffect> m_stacks = new List<ClickerEffects.ClickerEffect>();
 
-  public override ClickerEffects.Result Clone()
+  public override Result Clone()
   {
     ApplyOnClickResult clone = new ApplyOnClickResult();
     clone.m_effectToApply = m_effectToApply.Clone();

@@ -107,7 +107,7 @@ public class ApplyStatResult : ClickerEffects.ClickerResult
   /// <summary>
   /// The madlib stat name and the cached state are not copied; the clone starts unapplied.
   /// </summary>
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     ApplyStatResult clone = new ApplyStatResult();
     clone.m_statName = m_statName;

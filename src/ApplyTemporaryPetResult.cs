@@ -7,7 +7,7 @@ public class ApplyTemporaryPetResult : ClickerEffects.ClickerResult
   [PropertyFlags(PropertyFlags.PF_SAVE)]
   public int m_petTID;
 
-  public override ClickerEffects.Result Clone()
+  public override Result Clone()
   {
     ApplyTemporaryPetResult clone = new ApplyTemporaryPetResult();
     clone.m_petTID = m_petTID;

@@ -75,7 +75,7 @@ public class ApplyWeakSpotResult : ClickerEffects.ClickerResult
   /// <summary>
   /// The clone copies neither the TID nor the click results, so it starts no weak spot.
   /// </summary>
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     return new ApplyWeakSpotResult(); 
   }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using ServerShared;
 
 /// <summary>
 /// Payload for hero animation events; both properties stay null until the sender sets them.

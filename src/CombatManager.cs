@@ -5,7 +5,6 @@ using UnityEngine;
 using Platform.Logging;
 using Platform.Utility;
 using Platform.Patterns.EventManager;
-using Anims;
 using UI.Widgets;
 using Logger = Platform.Logging.Logger;
 
@@ -748,7 +747,7 @@ public class CombatManager
             });
 
         // Set the transitions for State Machine events that are handled at multiple state of the state machine
-        SMTransitionAlias levelScrubFromRun = new SMTransitionAlias
+        SMTransitionAlias levelScrubFromRun = new SM.TransitionAlias
         {
             { Events.LEVEL_SCRUB, Keys.LEVEL_SCRUB },
             { Events.LOAD, Keys.LOAD },
@@ -757,7 +756,7 @@ public class CombatManager
             { Events.END_DEVOURER_TUTORIAL, Keys.WAIT_FOR_AVATAR },
         };
 
-        SMTransitionAlias levelScrubFromPause = new SMTransitionAlias
+        SMTransitionAlias levelScrubFromPause = new SM.TransitionAlias
         {
             { Events.LEVEL_SCRUB, Keys.LEVEL_SCRUB_FROM_PAUSE },
             { Events.LOAD, Keys.LOAD },

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using ServerShared;
 
 /// <summary>
 /// Per-object dispatcher. Each enabled instance is also held in a static list, which is how

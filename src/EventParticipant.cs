@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ServerShared;
 
 [PropertyFlagsAttribute(PropertyFlags.PF_SAVE)]
 public class EventParticipant

@@ -3,7 +3,6 @@ using System.Collections;
 using UI;
 using Platform;
 using Platform.Utility;
-using Platform.Events;
 using Platform.Logging;
 using Accounting;
 

@@ -2814,7 +2814,7 @@ public class Game : MonoBehaviour {
   }
 
   private void CheckForBackButton() {
-    if(m_sm.GetStatus() != AbstractStateMachine.Status.Done && !m_sm.IsInState(Keys.FEAST_HALL_TUTORIAL) && !m_sm.IsInState(Keys.TUTORIAL)){
+    if(m_sm.GetStatus() != SMStatus.DONE && !m_sm.IsInState(Keys.FEAST_HALL_TUTORIAL) && !m_sm.IsInState(Keys.TUTORIAL)){
       if(Combat == null || !Combat.TimeGateActive){
         if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.WindowsEditor) {
           if (Input.GetKeyUp(KeyCode.Escape)) {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Platform.Diagnostics;
 
 [System.Serializable]
 public class GameAction 

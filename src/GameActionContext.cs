@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using ServerShared;
 
 //An action that is currently running.
 public class GameActionContext
@@ -170,7 +171,7 @@ public class GameActionContext
     }
 
     //Get a data instance by type (can be blocked by a KeyFrameAction "owner")
-    public T GetDataByType<T>( KeyFrameAction a_pOwner ) where T : CommandActionData
+    public T GetDataByType<T>( KeyFrameAction a_pOwner = null ) where T : CommandActionData
     {
         for( int i = 0; i < m_data.Count; i++ )
         {

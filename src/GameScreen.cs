@@ -8,7 +8,6 @@ using Core;
 using Core.Client;
 using Core.Common;
 using System;
-using Core.GameEvents;
 using Platform.CSR;
 using UnityEngine.UI;
 using Core.Logic;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Platform.Analytics;
-using Platform.Events;
 using Platform.Logging;
 using Platform.Utility;
 using Logger = Platform.Logging.Logger;

@@ -10,7 +10,7 @@ public class RemoveTemporaryPetResult : ClickerEffects.ClickerResult
   [PropertyFlags(PropertyFlags.PF_SAVE)]
   public int m_petTID;
 
-  public override ClickerEffects.Result Clone()
+  public override Result Clone()
   {
     RemoveTemporaryPetResult clone = new RemoveTemporaryPetResult();
     clone.m_petTID = m_petTID;

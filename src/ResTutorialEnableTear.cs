@@ -10,7 +10,7 @@ public class ResTutorialEnableTear : ClickerEffects.ClickerResult
   /// <summary>
   /// m_enable is not copied, so a clone always passes false.
   /// </summary>
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     ResTutorialEnableTear clone = new ResTutorialEnableTear();
     

@@ -8,7 +8,7 @@ public class ResTutorialForceAbilityView : ClickerEffects.ClickerResult
   /// <summary>
   /// Callers should expect false even when the view was toggled.
   /// </summary>
-  public override ClickerEffects.Result Clone()     
+  public override Result Clone()     
   {
     ResTutorialForceAbilityView clone = new ResTutorialForceAbilityView();
     clone.m_listDisplayMode = m_listDisplayMode;

@@ -25,24 +25,28 @@ public class SMChain<TEvent, TKey> : SMChain
         m_successEvent = new SMEvent<TEvent>(a_onSuccess);
     }
 
-    public void Add(TEvent a_event, TKey a_key)
+    public SMChain<TEvent, TKey> Add(TEvent a_event, TKey a_key)
     {
         base.Add(new SMEvent<TEvent>(a_event), new SMKey<TKey>(a_key));
+        return this;
     }
 
-    public void Add(TEvent a_event, TKey a_key, System.Action a_onTrigger)
+    public SMChain<TEvent, TKey> Add(TEvent a_event, TKey a_key, System.Action a_onTrigger)
     {
         base.Add(new SMEvent<TEvent>(a_event), new SMKey<TKey>(a_key), a_onTrigger);
+        return this;
     }
 
-    public void Add(StateCoroutineEntryPoint a_entryPoint, TEvent a_failureEvent)
+    public SMChain<TEvent, TKey> Add(StateCoroutineEntryPoint a_entryPoint, TEvent a_failureEvent)
     {
         AddState(new SM.Coroutine(m_stateID, a_entryPoint, m_successEvent, new SMEvent<TEvent>(a_failureEvent)));
+        return this;
     }
 
-    public void Add(StateDelegate a_onEnter, StateDelegate a_onUpdate = null, StateDelegate a_onExit = null)
+    public SMChain<TEvent, TKey> Add(StateDelegate a_onEnter, StateDelegate a_onUpdate = null, StateDelegate a_onExit = null)
     {
         AddState(new SM.Delegates(m_stateID, a_onEnter, a_onUpdate, a_onExit));
+        return this;
     }
 
     private void AddState(SMState s)
@@ -65,7 +69,7 @@ public class SMChain<TEvent, TKey> : SMChain
     {
         // Events are forwarded only while the inner machine is running and its current state has a
         // transition for the event. Anything else is left for the parent machine.
-        if (m_sm.GetStatus() != default(StateMachine.Status) && m_sm.GetCurrentState().Get(a_event) != null)
+        if (m_sm.GetStatus() != default(SMStatus) && m_sm.GetCurrentState().Get(a_event) != null)
         {
             return ((StateMachine)m_sm).Post(a_event, a_eventData, a_update);
         }
@@ -75,7 +79,7 @@ public class SMChain<TEvent, TKey> : SMChain
 
     public override bool GetEventData(out object a_eventData)
     {
-        if (m_sm.GetStatus() != default(StateMachine.Status))
+        if (m_sm.GetStatus() != default(SMStatus))
         {
             a_eventData = m_sm.GetEventData();
             return true;

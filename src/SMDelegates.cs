@@ -73,13 +73,15 @@ public class SMDelegates<TEvent, TKey> : SMDelegates
 {
     public SMDelegates(TKey a_id, StateDelegate a_onEnter, StateDelegate a_onUpdate = null, StateDelegate a_onExit = null) : base(new SMKey<TKey>(a_id), a_onEnter, a_onUpdate, a_onExit) {}
     
-    public void Add(TEvent a_event, TKey a_key)
+    public SMDelegates<TEvent, TKey> Add(TEvent a_event, TKey a_key)
     {
         base.Add(new SMEvent<TEvent>(a_event), new SMKey<TKey>(a_key));
+        return this;
     }
 
-    public void Add(TEvent a_event, TKey a_key, System.Action a_onTrigger)
+    public SMDelegates<TEvent, TKey> Add(TEvent a_event, TKey a_key, System.Action a_onTrigger)
     {
         base.Add(new SMEvent<TEvent>(a_event), new SMKey<TKey>(a_key), a_onTrigger);
+        return this;
     }
 }

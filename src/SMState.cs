@@ -63,13 +63,15 @@ public class SMState<TEvent, TKey> : SMState
 {
     public SMState(TKey a_id) : base(new SMKey<TKey>(a_id)) {}
 
-    public void Add(TEvent a_event, TKey a_key)
+    public SMState<TEvent, TKey> Add(TEvent a_event, TKey a_key)
     {
         base.Add(new SMEvent<TEvent>(a_event), new SMKey<TKey>(a_key));
+        return this;
     }
     
-    public void Add(TEvent a_event, TKey a_key, System.Action a_onTrigger)
+    public SMState<TEvent, TKey> Add(TEvent a_event, TKey a_key, System.Action a_onTrigger)
     {
         base.Add(new SMEvent<TEvent>(a_event), new SMKey<TKey>(a_key), a_onTrigger);
+        return this;
     }
 }

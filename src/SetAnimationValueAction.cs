@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;  
-using Platform.Diagnostics;
 
 /// <summary>
 /// Writes a fixed integer parameter and records the value it replaced so stopping the action can

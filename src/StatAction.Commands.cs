@@ -1,5 +1,4 @@
 using UnityEngine;
-using Platform.Diagnostics;
 
 /// <summary>
 /// Transient data holding the applied StatModifier

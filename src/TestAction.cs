@@ -1,6 +1,5 @@
 using UnityEngine;
 using Platform.Logging;
-using Platform.Diagnostics;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Platform.Diagnostics;
   
 [System.Serializable]
 public class ZoomData : CommandActionData

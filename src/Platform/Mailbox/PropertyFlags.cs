@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using GarraNor;
+using ServerShared;
 
 namespace Platform.Mailbox
 {
