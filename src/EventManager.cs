@@ -78,7 +78,7 @@ public class EventManager : MonoBehaviour
 	/// <summary>
 	/// This reads the table without a null check, so it throws if called after OnDestroy.
 	/// </summary>
-	public virtual void NotifyEvent(ClickerEvents a_event, EventParticipant a_participant)
+	public virtual void NotifyEvent(ClickerEvents a_event, EventParticipant a_participant = null)
 	{
 		EventHandler handler;
 		if (EventTable.TryGetValue(a_event, out handler))
@@ -136,7 +136,7 @@ public class EventManager : MonoBehaviour
 		}
 	}
 
-	public static void NotifyEventAll(ClickerEvents a_event, EventParticipant a_participant)
+	public static void NotifyEventAll(ClickerEvents a_event, EventParticipant a_participant = null)
 	{
 		lock (m_globalList)
 		{

@@ -61,14 +61,14 @@ public class HeroInventoryView : MonoBehaviour
   private void Start()
   {
     this.m_heroPanelPrefabCache = MonoSingleton<AssetCacher>.Instance.CacheAsset<GameObject>(this.m_heroPanelPrefabID, 1, AssetCacher.FlushMethod.Remove);
-    MonoSingleton<GameClient>.Instance.ClientEventManager.RegisterForEvent((Enum) ClickerEvents.EVENT_ON_GAME_UNLOAD, new EventManager.EventHandler(this.OnGameUnload));
+    MonoSingleton<GameClient>.Instance.ClientEventManager.RegisterForEvent(ClickerEvents.EVENT_ON_GAME_UNLOAD, new EventManager.EventHandler(this.OnGameUnload));
     GlobalStats.CurrentGold.Stat.OnStatValueChangedEvent += new Action<BigInteger, BigInteger>(this.GoldValueChangedHandler);
   }
 
   private void OnDestroy()
   {
     if ((UnityEngine.Object) MonoSingleton<GameClient>.Instance != (UnityEngine.Object) null)
-      MonoSingleton<GameClient>.Instance.ClientEventManager.UnregisterEvent((Enum) ClickerEvents.EVENT_ON_GAME_UNLOAD, new EventManager.EventHandler(this.OnGameUnload));
+      MonoSingleton<GameClient>.Instance.ClientEventManager.UnregisterEvent(ClickerEvents.EVENT_ON_GAME_UNLOAD, new EventManager.EventHandler(this.OnGameUnload));
     GlobalStats.CurrentGold.Stat.OnStatValueChangedEvent -= new Action<BigInteger, BigInteger>(this.GoldValueChangedHandler);
   }
 
