@@ -146,15 +146,13 @@ public class SMCoroutine<TEvent, TKey> : SMCoroutine
 {
     public SMCoroutine(TKey a_id, StateCoroutineEntryPoint a_entry, SMEvent a_onSuccess = null, SMEvent a_onFailure = null) : base(new SMKey<TKey>(a_id), a_entry, a_onSuccess, a_onFailure) {}
 
-    public SMCoroutine<TEvent, TKey> Add(TEvent a_event, TKey a_key)
+    public void Add(TEvent a_event, TKey a_key)
     {
         base.Add(new SMEvent<TEvent>(a_event), new SMKey<TKey>(a_key));
-        return this;
     }
 
-    public SMCoroutine<TEvent, TKey> Add(TEvent a_event, TKey a_key, System.Action a_onTrigger)
+    public void Add(TEvent a_event, TKey a_key, System.Action a_onTrigger)
     {
         base.Add(new SMEvent<TEvent>(a_event), new SMKey<TKey>(a_key), a_onTrigger);
-        return this;
     }
 }
