@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Platform.Logging;
 using Platform.Utility;
-using Platform.Patterns.EventManager;
-using UI.Widgets;
 using Logger = Platform.Logging.Logger;
 
 public class CombatManager

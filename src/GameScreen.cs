@@ -10,7 +10,6 @@ using Core.Common;
 using System;
 using Platform.CSR;
 using UnityEngine.UI;
-using Core.Logic;
 using Platform.Logging;
 using Logger = Platform.Logging.Logger;
 

@@ -1,7 +1,4 @@
-using Game.Events;
 using System;
-using UI;
-using UI.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -84,7 +81,7 @@ public class GenericPopupControl : MonoBehaviour
     /// Reuses a popup instance instead of creating one; it is deactivated on close rather than
     /// destroyed, so it can be shown again. The instance must not be null.
     /// </summary>
-    public static GenericPopupControl DisplayWindowFromInstance(string a_localizedTitleText, string a_localizedBodyText, ButtonType a_buttonType, Action a_button1Action, Action a_button2Action, GenericPopupControl a_existingInstance, bool a_allowBackButton)
+    public static GenericPopupControl DisplayWindowFromInstance(string a_localizedTitleText, string a_localizedBodyText, ButtonType a_buttonType, Action a_button1Action, Action a_button2Action, GenericPopupControl a_existingInstance, bool a_allowBackButton = true)
     {
         //Find Canvas
         Canvas canvas = FindObjectOfType<Canvas>();
@@ -109,7 +106,7 @@ public class GenericPopupControl : MonoBehaviour
         return DisplayWindow(a_localizedTitleText, a_localizedBodyText, a_buttonType, null, null, true);
     }
 
-    public static GenericPopupControl DisplayWindow(string a_localizedTitleText, string a_localizedBodyText, ButtonType a_buttonType, Action a_button1Action, Action a_button2Action, bool a_allowBackButton)
+    public static GenericPopupControl DisplayWindow(string a_localizedTitleText, string a_localizedBodyText, ButtonType a_buttonType, Action a_button1Action, Action a_button2Action = null, bool a_allowBackButton = true)
     {
         GenericPopupControl window = null;
         // A new instance comes from the prefab and is destroyed on close.
@@ -172,31 +169,31 @@ public class GenericPopupControl : MonoBehaviour
         switch (Buttons)
         {
             case ButtonType.OK:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
                 break;
             case ButtonType.OK_CANCEL:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "Cancel"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "Cancel"));
                 break;
             case ButtonType.YES_NO:
             case ButtonType.YES_NO_CANCEL:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "Yes"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "No"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "Yes"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "No"));
                 break;
             case ButtonType.USEMOBILEDATA_TRYAGAIN:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "TryAgain"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "UseMobileData"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "TryAgain"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "UseMobileData"));
                 break;
             case ButtonType.CLOSE_HELP:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Settings", "Help"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "OK"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Settings", "Help"));
                 // Help leaves the popup open, so the help action runs while the dialog stays on
                 // screen.
                 CloseAfterButton2 = false;
                 break;
             case ButtonType.ACCEPT_NOTHANKS:
-                m_button1Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "Accept"));
-                m_button2Text.text = Core.Singleton<StringTable>.Instance().GetString(new STKey("Global", "No Thanks"));
+                m_button1Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "Accept"));
+                m_button2Text.text = Singleton<StringTable>.Instance().GetString(new STKey("Global", "No Thanks"));
                 break;
         }
     }

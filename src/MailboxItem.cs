@@ -4,7 +4,6 @@ using Platform.Login;
 using UnityEngine;
 using UnityEngine.UI;
 using Platform.TimeUtility;
-using KI.Parsing;
 using Platform.Logging;
 
 /// <summary>

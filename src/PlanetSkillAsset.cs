@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Platform.Utility;
 using Platform;
-using Platform.Persistence;
 using L10N;
 using Logger = Platform.Logging.Logger;
 

@@ -1,4 +1,3 @@
-using Platform.Runtime;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -530,7 +529,7 @@ public class Serializer
         int TID = AssetFactory.Instance().GetTIDFromObject(a_object);
         if (TID == 0)
         {
-            TID = AssetFactory.Instance().FindIDByObjectName(a_object.name, loadThumbnail: false);
+            TID = AssetFactory.Instance().FindIDByObjectName(a_object.name);
         }
         if (TID == 0)
         {
