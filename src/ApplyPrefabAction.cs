@@ -148,13 +148,13 @@ public class ApplyPrefabAction : KeyFrameAction
 
         if (m_bAttachToParent)
         {
-            pEffect.transform.SetObjectParent(initTransform);
+            PoolUtility.SetObjectParent(pEffect.transform, initTransform);
         }
         else
         {
             // Detaching keeps the effect in world space, so it does not follow the anchor once
             // spawned.
-            pEffect.transform.SetObjectParent(null);
+            PoolUtility.SetObjectParent(pEffect.transform, null);
 
             // Rotation and scale are copied only when the effect is detached; an attached effect
             // takes them from its parent.
@@ -169,7 +169,7 @@ public class ApplyPrefabAction : KeyFrameAction
             }
         }
 
-        pEffect.EnableParticleSystems();
+        PoolUtility.EnableParticleSystems(pEffect);
 
         // The lifetime is clamped to at least 0.01 seconds, so a 0 or negative value still returns
         // the object to the pool almost at once.

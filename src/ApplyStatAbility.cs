@@ -112,7 +112,7 @@ public class ApplyStatAbility : AbilityCustomizer
 		else 				//temporary, so create a new effect
 		{
 			ClickerEffect clickerEffect = new ClickerEffect();
-			clickerEffect.m_fDuration = m_abilityTemplate.AbilityEffectTime + GlobalStats.AllAbilityDurationModifier.Value;
+			clickerEffect.m_fDuration = m_abilityTemplate.AbilityEffectTime + (float)GlobalStats.AllAbilityDurationModifier.Value;
 			// Keeps the template's countdown in step with the longer duration that includes the
 			// global modifier.
 			m_abilityTemplate.ActiveTimeRemaining = clickerEffect.m_fDuration; //hack to fix template timer

@@ -64,7 +64,7 @@ public class ApplyWeakSpotResult : ClickerEffects.ClickerResult
   {
     if(m_clickedWeakPointResults != null)
     {
-      foreach(var result in m_clickedWeakPointResults.GetResults())
+      foreach(Result result in m_clickedWeakPointResults.GetResults())
       {
         // Nested results get no participant, so they must cope with a null participant.
         result.RunResult(null);

@@ -78,7 +78,7 @@ public class FreezeEnemyAbility : AbilityCustomizer
 	private float CalculateDuration()
 	{
 		// Example: duration 5, global modifier 2, multiplier 1.5 gives 1.5 * 7 = 10.5 seconds.
-		return m_multiplier * (m_duration + GlobalStats.AllAbilityDurationModifier.Value);
+		return m_multiplier * (m_duration + (float)GlobalStats.AllAbilityDurationModifier.Value);
 	}
 
 	public override void OnDurationIncreaseMultiplier(float a_multiplier)

@@ -341,7 +341,7 @@ public class Game : MonoBehaviour {
   /// <summary>
   /// This accumulator starts at 1 rather than 0. With no subscribers the caller gets 1 back.
   /// </summary>
-  public float QueryEffectModifiers(bool a_consume) {
+  public float QueryEffectModifiers(bool a_consume = false) {
     float accumulation = 1f;
     if (OnQueryEffectModifiersEvent != null) {
       OnQueryEffectModifiersEvent(ref accumulation, a_consume);

@@ -68,7 +68,7 @@ public class GameActionContext
 
     }
 
-    public GameActionContext( GameObject a_pSource, GameAction a_pAction, CommandActionData a_pData, Del a_pCallBack = null )
+    public GameActionContext( GameObject a_pSource, GameAction a_pAction, CommandActionData a_pData = null, Del a_pCallBack = null )
     {
         m_sourceObject = a_pSource;
 
@@ -138,7 +138,7 @@ public class GameActionContext
         }
         bufferList.Add( a_action );
     }
-    public void AddData( CommandActionData a_pData, KeyFrameAction a_pOwner )
+    public void AddData( CommandActionData a_pData, KeyFrameAction a_pOwner = null )
     {
         // An owner of null registers the data as shared; GetDataByType with a non-null owner can
         // be filtered by it.

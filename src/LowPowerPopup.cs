@@ -25,7 +25,7 @@ public class LowPowerPopup : MonoBehaviour
     {
         if (MonoSingleton<GameClient>.HasInstance)
         {
-            MonoSingleton<GameClient>.Instance.ClientEventManager.RegisterForEvent<ClickerEvents>(ClickerEvents.EVENT_ON_BACK_BUTTON_CLOSE_POPUP, new EventManager.EventHandler(this.OnBackButton));
+            MonoSingleton<GameClient>.Instance.ClientEventManager.RegisterForEvent(ClickerEvents.EVENT_ON_BACK_BUTTON_CLOSE_POPUP, new EventManager.EventHandler(this.OnBackButton));
         }
         if (Game.instance != null)
         {
@@ -41,7 +41,7 @@ public class LowPowerPopup : MonoBehaviour
         {
             // A new delegate built from the same instance and method compares equal in C#, which
             // lets it match the one registered in Start.
-            MonoSingleton<GameClient>.Instance.ClientEventManager.UnregisterEvent<ClickerEvents>(ClickerEvents.EVENT_ON_BACK_BUTTON_CLOSE_POPUP, new EventManager.EventHandler(this.OnBackButton));
+            MonoSingleton<GameClient>.Instance.ClientEventManager.UnregisterEvent(ClickerEvents.EVENT_ON_BACK_BUTTON_CLOSE_POPUP, new EventManager.EventHandler(this.OnBackButton));
         }
     }
 

@@ -271,7 +271,7 @@ public class UpgradeHero : MonoBehaviour
       this.m_heroScreen.UpdateHeroUpgradeButtons();
       this.m_heroScreen.PlayLevelUpFX();
       Game.PlaySoundByName("HeroDisplay_LevelUp");
-      EverClickerTutorialManager.Instance.PostTrigger((GameObject) null, ClickerTutorialEvents.TUTORIAL_EVENT_ON_HERO_LEVEL);
+      EverClickerTutorialManager.Instance.PostTrigger(null, ClickerTutorialEvents.TUTORIAL_EVENT_ON_HERO_LEVEL);
       Singleton<Analytics>.Instance().LogEvent("HERO_LEVEL_UP", this.m_hero.HeroTemplate.TID, this.m_hero.HeroLevel, (int) GlobalStats.CurrentLevel.Get(), (int) GlobalStats.CurrentDefeatedCount.Get() + 1);
     }
     else if (this.m_hero.IsUnlocked && !this.m_hero.IsAwakened && MonoSingleton<GameClient>.Instance.CurrentGold >= this.m_hero.AwakenCost)
