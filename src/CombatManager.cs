@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Platform.Logging;
 using Platform.Utility;
-using Anims;
 using Logger = Platform.Logging.Logger;
 
 public class CombatManager
@@ -746,7 +745,7 @@ public class CombatManager
             });
 
         // Set the transitions for State Machine events that are handled at multiple state of the state machine
-        SMTransitionAlias levelScrubFromRun = new SMTransitionAlias
+        SMTransitionAlias levelScrubFromRun = new SM.TransitionAlias
         {
             { Events.LEVEL_SCRUB, Keys.LEVEL_SCRUB },
             { Events.LOAD, Keys.LOAD },
@@ -755,7 +754,7 @@ public class CombatManager
             { Events.END_DEVOURER_TUTORIAL, Keys.WAIT_FOR_AVATAR },
         };
 
-        SMTransitionAlias levelScrubFromPause = new SMTransitionAlias
+        SMTransitionAlias levelScrubFromPause = new SM.TransitionAlias
         {
             { Events.LEVEL_SCRUB, Keys.LEVEL_SCRUB_FROM_PAUSE },
             { Events.LOAD, Keys.LOAD },

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using Platform;
 using Platform.Utility;
-using Platform.Events;
 using Platform.Logging;
 using Accounting;
 

@@ -341,7 +341,7 @@ public class Game : MonoBehaviour {
   /// <summary>
   /// This accumulator starts at 1 rather than 0. With no subscribers the caller gets 1 back.
   /// </summary>
-  public float QueryEffectModifiers(bool a_consume) {
+  public float QueryEffectModifiers(bool a_consume = false) {
     float accumulation = 1f;
     if (OnQueryEffectModifiersEvent != null) {
       OnQueryEffectModifiersEvent(ref accumulation, a_consume);
@@ -2812,7 +2812,7 @@ public class Game : MonoBehaviour {
   }
 
   private void CheckForBackButton() {
-    if(m_sm.GetStatus() != AbstractStateMachine.Status.Done && !m_sm.IsInState(Keys.FEAST_HALL_TUTORIAL) && !m_sm.IsInState(Keys.TUTORIAL)){
+    if(m_sm.GetStatus() != SMStatus.DONE && !m_sm.IsInState(Keys.FEAST_HALL_TUTORIAL) && !m_sm.IsInState(Keys.TUTORIAL)){
       if(Combat == null || !Combat.TimeGateActive){
         if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.WindowsEditor) {
           if (Input.GetKeyUp(KeyCode.Escape)) {

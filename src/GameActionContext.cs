@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using ServerShared;
 
 //An action that is currently running.
 public class GameActionContext
@@ -67,7 +68,7 @@ public class GameActionContext
 
     }
 
-    public GameActionContext( GameObject a_pSource, GameAction a_pAction, CommandActionData a_pData, Del a_pCallBack = null )
+    public GameActionContext( GameObject a_pSource, GameAction a_pAction, CommandActionData a_pData = null, Del a_pCallBack = null )
     {
         m_sourceObject = a_pSource;
 
@@ -137,7 +138,7 @@ public class GameActionContext
         }
         bufferList.Add( a_action );
     }
-    public void AddData( CommandActionData a_pData, KeyFrameAction a_pOwner )
+    public void AddData( CommandActionData a_pData, KeyFrameAction a_pOwner = null )
     {
         // An owner of null registers the data as shared; GetDataByType with a non-null owner can
         // be filtered by it.
@@ -170,7 +171,7 @@ public class GameActionContext
     }
 
     //Get a data instance by type (can be blocked by a KeyFrameAction "owner")
-    public T GetDataByType<T>( KeyFrameAction a_pOwner ) where T : CommandActionData
+    public T GetDataByType<T>( KeyFrameAction a_pOwner = null ) where T : CommandActionData
     {
         for( int i = 0; i < m_data.Count; i++ )
         {
