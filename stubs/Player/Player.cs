@@ -3,6 +3,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Xml;
+using StandInServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -10,11 +12,14 @@ using UnityEngine.SceneManagement;
 /// Starts the game as the engine's player does: sets the run's folders, loads the first scene,
 /// which holds the boot object with its Launcher component, and runs frames until the game quits
 /// (Application.Quit), Ctrl+C, or the time given by --seconds. The game's log goes to the console.
-/// Usage: Player [--run FOLDER] [--seconds N] [--fps N] [--scene NAME]
+/// Unless --no-server, it first starts the game's server stand-in (stubs/Server) on this machine, on
+/// the port of the LoginURL in ClientConfig.xml (or --server-port), keeping its data in the run folder.
+/// Usage: Player [--run FOLDER] [--seconds N] [--fps N] [--scene NAME] [--server-port N] [--no-server]
 /// </summary>
 internal static class Player
 {
 	private const float MaximumDeltaTime = 1f / 3f;
+	private const string USAGE = "usage: Player [--run FOLDER] [--seconds N] [--fps N] [--scene NAME] [--server-port N] [--no-server]";
 
 	private static int Main(string[] args)
 	{
@@ -22,15 +27,25 @@ internal static class Player
 		string scene = "Loading";
 		float seconds = float.PositiveInfinity;
 		int fps = 30;
-		for (int i = 0; i + 1 < args.Length; i += 2)
+		int serverPort = 0;
+		bool server = true;
+		for (int i = 0; i < args.Length; i += 2)
 		{
+			if (args[i] == "--no-server")
+			{
+				server = false;
+				--i;
+				continue;
+			}
+			if (i + 1 >= args.Length) { Console.Error.WriteLine(USAGE); return 2; }
 			switch (args[i])
 			{
 				case "--run": run = Path.GetFullPath(args[i + 1]); break;
 				case "--seconds": seconds = float.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture); break;
 				case "--fps": fps = int.Parse(args[i + 1]); break;
 				case "--scene": scene = args[i + 1]; break;
-				default: Console.Error.WriteLine("usage: Player [--run FOLDER] [--seconds N] [--fps N] [--scene NAME]"); return 2;
+				case "--server-port": serverPort = int.Parse(args[i + 1]); break;
+				default: Console.Error.WriteLine(USAGE); return 2;
 			}
 		}
 
@@ -44,6 +59,23 @@ internal static class Player
 		{
 			Console.Error.WriteLine("Player: the game's assembly holds no Launcher yet (src/Launcher.cs is not built); nothing to start.");
 			return 1;
+		}
+
+		GameServer gameServer = null;
+		if (server)
+		{
+			// The game reaches its server at the addresses of ClientConfig.xml; the stand-in
+			// listens on the LoginURL's port and publishes the version the config names as current.
+			XmlDocument config = new XmlDocument();
+			config.Load(Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"));
+			XmlElement settings = config["Configuration"];
+			if (serverPort == 0)
+			{
+				serverPort = new Uri(settings["LoginURL"].InnerText).Port;
+			}
+			string version = settings["AppVersion"].InnerText + "/" + (settings["Revision"] != null ? settings["Revision"].InnerText : string.Empty);
+			gameServer = new GameServer(serverPort, Path.Combine(run, "Server"), version);
+			gameServer.Start();
 		}
 
 		bool stop = false;
@@ -66,6 +98,10 @@ internal static class Player
 			if (stop || Time.unscaledTime >= seconds) Application.Quit();
 		}
 		Console.WriteLine("Player: quit after " + Time.frameCount + " frames");
+		if (gameServer != null)
+		{
+			gameServer.Dispose();
+		}
 		return 0;
 	}
 }
