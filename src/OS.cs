@@ -281,7 +281,10 @@ public static class OS
     /// </summary>
     public static string GetStableFilesDirectory( bool a_suppressEditorSplit = false )
     {
-        return m_androidOS.CallStatic<string>( "GetInternalFilesDirectory" );
+        // Where the Java side gives no directory (a player that is not Android), the engine's own
+        // persistent data folder is used.
+        string directory = m_androidOS.CallStatic<string>( "GetInternalFilesDirectory" );
+        return string.IsNullOrEmpty( directory ) ? Application.persistentDataPath : directory;
     }
 
 	public static string GetAndroidExternalFilesDirectory()

@@ -61,6 +61,8 @@ internal static class Player
 			return 1;
 		}
 
+		Platform.Logging.Logger.InstallReactor(new ConsoleLog());
+
 		GameServer gameServer = null;
 		if (server)
 		{

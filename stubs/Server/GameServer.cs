@@ -47,6 +47,8 @@ namespace StandInServer
 			Directory.CreateDirectory(a_dataFolder);
 			Accounts accounts = new Accounts(Path.Combine(a_dataFolder, "accounts.json"));
 			Route("/login/", new LoginService(accounts).Answer);
+			Route("/friends/", new FriendsService(accounts).Answer);
+			Route("/mailbox/", new MailboxService(accounts).Answer);
 			Route("/version/", (a_call, a_method) => a_method == "ClientVersion.txt" ? JsonValue.Create(a_publishedVersion) : null);
 		}
 

@@ -42,7 +42,8 @@ namespace StandInServer
 			return null;
 		}
 
-		private static JsonObject InvalidAccount()
+		/// <summary>The answer to a call for an account this server does not have.</summary>
+		public static JsonObject InvalidAccount()
 		{
 			return new JsonObject { ["status"] = 201, ["statusMessage"] = "Unknown account" };
 		}
@@ -53,10 +54,6 @@ namespace StandInServer
 		/// </summary>
 		private JsonNode Login(Call a_call)
 		{
-			if (string.IsNullOrEmpty(a_call.Field("deviceId")) || string.IsNullOrEmpty(a_call.Field("appId")))
-			{
-				return new JsonObject { ["status"] = 1, ["statusMessage"] = "deviceId and appId are required" };
-			}
 			Account account = m_accounts.Find(a_call.Field("cid"));
 			bool first = account == null;
 			if (first)

@@ -22,6 +22,9 @@ namespace EverClicker.Tests
 		public readonly List<KeyValuePair<string, Dictionary<string, string>>> Received = new List<KeyValuePair<string, Dictionary<string, string>>>();
 		public Func<Dictionary<string, string>, KeyValuePair<int, string>> Answer;
 		public readonly string BaseUrl;
+		/// <summary>The ClientConfig.xml that ships with the game, put back once the tests are done.</summary>
+		private readonly string m_shippedConfig;
+		private static string ConfigFile { get { return Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"); } }
 
 		public ServiceListener()
 		{
@@ -35,7 +38,8 @@ namespace EverClicker.Tests
 			new Thread(Serve) { IsBackground = true }.Start();
 
 			Directory.CreateDirectory(Application.streamingAssetsPath);
-			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"),
+			m_shippedConfig = File.Exists(ConfigFile) ? File.ReadAllText(ConfigFile) : null;
+			File.WriteAllText(ConfigFile,
 				"<Configuration><ServiceURL>http://127.0.0.1:" + port + "/svc</ServiceURL><ServiceName>Ever</ServiceName>" +
 				"<ServiceVersion>v1</ServiceVersion><AppID>TestApp</AppID><AppVersion>1.2.3</AppVersion></Configuration>");
 			ClientConfig.Instance().Load();
@@ -72,6 +76,10 @@ namespace EverClicker.Tests
 		public void Dispose()
 		{
 			m_listener.Stop();
+			if (m_shippedConfig != null)
+			{
+				File.WriteAllText(ConfigFile, m_shippedConfig);
+			}
 		}
 	}
 
