@@ -33,10 +33,9 @@ namespace MetadataGen
             AssemblyName name = new AssemblyName();
 			name.Name = s.BaseName;
 			name.Name = s.BaseName;
-            // RunAndSave with a directory lets the module be saved later; the module file name
-            // must be the bare file name, not a path.
-            AssemblyBuilder assemblyBuilder = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.RunAndSave, directory);
-            ModuleBuilder moduleBuilder = assemblyBuilder.DefineDynamicModule(s.BaseName, dllName);
+            // A persisted assembly can be saved once built; it is written into directory.
+            PersistedAssemblyBuilder assemblyBuilder = new PersistedAssemblyBuilder(name, typeof(object).Assembly);
+            ModuleBuilder moduleBuilder = assemblyBuilder.DefineDynamicModule(s.BaseName);
 
 			// Order matters: types must exist before parents, arrays, fields and attributes can
 			// refer to them, fields must be bound before attributes so named-field arguments
@@ -50,7 +49,7 @@ namespace MetadataGen
 
 			Finalize(s);
 			
-			assemblyBuilder.Save(dllName);
+			assemblyBuilder.Save(Path.Combine(directory, dllName));
         }
 
 		static void CreateAllTypes(State s, ModuleBuilder moduleBuilder)
