@@ -1,3 +1,4 @@
+using Platform.MissionSystem;
 using UnityEngine;
 using UnityEngine.UI;
 

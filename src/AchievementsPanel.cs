@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using Platform.MissionSystem;
 
 /// <summary>
 /// One row in the achievements list; its look depends on three states: collectable (reward

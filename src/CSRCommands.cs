@@ -1331,7 +1331,7 @@ public class CSRCommands : MonoBehaviour
 		}
 		
 		// Spawns a prize orb with the argument 0.0f.
-		Game.instance.PrizeProgression.CSRSpawnPrize(0.0f);
+		Game.instance.PrizeProgression.CSRSpawnPrize(0.0f, true);
 	}
 
 	#endregion

@@ -54,6 +54,17 @@ public class EncounterAsset : TemplateObject
     [Serializable]
     public class Mob
     {
+        /// <summary>
+        /// The get-hit animations a mob picks from at random; MAX ends the range.
+        /// </summary>
+        public enum GetHitOption
+        {
+            HIT1 = 1,
+            HIT2,
+            HIT3,
+            MAX
+        }
+
         [TemplateIDField(typeof(GameObject), "Enemy Prefab", "Prefab to use for this Mob")]
         public int prefabID;
 

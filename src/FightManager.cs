@@ -306,15 +306,15 @@ public class FightManager
     }
 
     /// <summary>
-    /// An explicit type is kept as given. UNKNOWN becomes STANDARD unless the level is a boss
+    /// An explicit type is kept as given. UNDEFINED becomes STANDARD unless the level is a boss
     /// level, and time devourer is checked before main boss, which is checked before mini boss, so
     /// the first match wins.
     /// </summary>
     private FightData.TypeEnum GetEnemyType(CombatPosition a_position, FightData.TypeEnum a_type)
     {
-        if (a_type == FightData.TypeEnum.UNKNOWN)
+        if (a_type == FightData.TypeEnum.UNDEFINED)
         {
-            if (a_type == FightData.TypeEnum.UNKNOWN)
+            if (a_type == FightData.TypeEnum.UNDEFINED)
             {
                 a_type = FightData.TypeEnum.STANDARD;
             }

@@ -971,7 +971,7 @@ public class Game : MonoBehaviour {
     if (GlobalStats.RateMyAppCount > 0 && GlobalStats.RateMyAppYesCount == 0 && !m_isIdle && !CombatHelpers.IsTimeDevourerLevel(GlobalStats.CurrentLevel.Value)) {
       DateTime lastAskTime = DateTime.FromBinary(GlobalStats.RateMyAppLastAskTime.Value);
       TimeSpan timeElapsed = (DateTime.UtcNow - lastAskTime);
-      TimeSpan timeToAskAgainDelay = new TimeSpan(GlobalStats.RateMyAppReAskDelayHR.Value, 0, 0);
+      TimeSpan timeToAskAgainDelay = new TimeSpan((int)GlobalStats.RateMyAppReAskDelayHR.Value, 0, 0);
       if (timeElapsed >= timeToAskAgainDelay) {
         DisplayRateMyAppPopUp();
       }
@@ -3138,7 +3138,7 @@ public class Game : MonoBehaviour {
     }
     if (GlobalStats.TotalStars == (BigInteger)GameClient.Instance.ClientConstants.FacebookReminderStars && GlobalStats.HighestLevel == GameClient.Instance.ClientConstants.FacebookReminderStage) {
       StateMachine.Post(Events.MODAL_POPUP);
-      FacebookConnectPopup.DisplayWindow(OnFacebookPopupClosed);
+      FacebookConnectPopup.DisplayWindow(OnFacebookPopupClosed, true);
       PersistedSingleton<UserSettings>.Instance().MarkFacebookReminderSeen();
     }
   }
@@ -3307,7 +3307,7 @@ public class Game : MonoBehaviour {
     // Grants
     GameClient.Instance.AddEssence(context.m_essenceCompleteReward, GameClient.CreatePurchaseInfo(Accounting.Ledger.Reason.Reward, "New Game"));
     GameClient.Instance.AddSkillPoints(context.m_skillPointsCompleteReward, GameClient.CreatePurchaseInfo(Accounting.Ledger.Reason.Reward, "New Game", GameClient.GameItemType.HERO_SKILL_TEMPLATE));
-    if(context.m_guildPointsCompleteReward > 0) { EverGuildManager.Instance().UpdateGuildScore(EverGuildManager.Instance().LocalGuildInfo.GuildID, context.m_guildPointsCompleteReward); }
+    if(context.m_guildPointsCompleteReward > 0) { EverGuildManager.Instance().UpdateGuildScore(EverGuildManager.Instance().LocalGuildInfo.GuildID, context.m_guildPointsCompleteReward, null); }
     GlobalStats.NewGameCount.Add(1);
 
     // Star-based unlocks
@@ -3581,7 +3581,7 @@ public class Game : MonoBehaviour {
     }
   }
 
-  public static void PlaySoundAt(GameObject a_originObject, string a_soundName, int a_soundBankID, AudioManager.ClipFinishedCallback OnSoundFinished = null) {
+  public static void PlaySoundAt(GameObject a_originObject, string a_soundName, int a_soundBankID = Game.GenericSoundBankID, AudioManager.ClipFinishedCallback OnSoundFinished = null) {
     if (instance && instance.m_enableSoundEffects) {
       AudioManager.Instance.Play(a_originObject, a_soundName, a_soundBankID, 1.0f, null, OnSoundFinished);
     }

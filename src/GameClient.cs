@@ -963,9 +963,9 @@ public class GameClient : MonoSingleton<GameClient>
 	{
 		if (m_heroInstances != null && a_questSpell != null)
 		{
-			// The quest spell asset is converted to its template id through an implicit
+			// The quest spell asset is converted to its template id through its int
 			// conversion.
-			int tid = a_questSpell;
+			int tid = (int)a_questSpell;
 			foreach(HeroInstance heroInstance in m_heroInstances.Values)
 			{
 				if (heroInstance != null && heroInstance.HeroTemplate.Quest.QuestSpellTID == tid)
@@ -1349,7 +1349,7 @@ public class GameClient : MonoSingleton<GameClient>
 	public	void PoolObject(GameObject a_go)
 	{
 		TemplateID templateID = a_go.GetComponent<TemplateID>();
-		int tid = templateID;
+		int tid = (int)templateID;
 		
 		PoolObject(tid);
 	}
@@ -1453,7 +1453,7 @@ public class GameClient : MonoSingleton<GameClient>
 
 	#endregion //Analytics
 
-	public static PurchaseInfo CreatePurchaseInfo(Ledger.Reason a_reason, string a_gameDetails = "", GameItemType a_gameItemType = GameItemType.NONE, uint a_templateID = 0)
+	public static PurchaseInfo CreatePurchaseInfo(Ledger.Reason a_reason = Ledger.Reason.Unknown, string a_gameDetails = "", GameItemType a_gameItemType = GameItemType.NONE, uint a_templateID = 0)
 	{
 		PurchaseInfo result = new PurchaseInfo(a_reason);
 		result.gameDetails = a_gameDetails;

@@ -136,7 +136,7 @@ public static class GameObject_Extension
 	/// <summary>
 	/// Find the specified GameObject or if not found try to find a cloned version
 	/// </summary>
-	public static GameObject FindOrFindClone( string a_name )
+	public static GameObject FindOrFindClone( this string a_name )
 	{
 		var result = GameObject.Find(a_name);
 		if (result == null)

@@ -1438,7 +1438,7 @@ public class GameScreen : UIScreen
     {
         if (m_worldBanner != null && Game.instance != null && Game.instance.Combat != null)
         {
-            m_worldBanner.DisplayWorldBanner(a_newlevel, Game.instance.Combat.GetWorldName(a_newlevel));
+            m_worldBanner.DisplayWorldBanner(a_newlevel, Game.instance.Combat.GetWorldName(a_newlevel), false);
         }
        
         m_currentLevel = a_newlevel;

@@ -61,8 +61,8 @@ public class GuildPointRewardEntry : MonoBehaviour
         if (m_toolip != null)
         {
             m_toolip.ToolTipInfo.SetDescription(m_data.RewardDescription);
-            m_toolip.ToolTipInfo.DisplayCorner = (a_left) ? RectTransform_Extension.Corner.LowerLeft : RectTransform_Extension.Corner.LowerRight;
-            m_toolip.ToolTipInfo.PivotLocation = (a_left) ? RectTransform_Extension.Pivot.LowerRight : RectTransform_Extension.Pivot.LowerLeft;
+            m_toolip.ToolTipInfo.DisplayCorner = (a_left) ? RectTransform_Extension.Corner.BottomLeft : RectTransform_Extension.Corner.BottomRight;
+            m_toolip.ToolTipInfo.PivotLocation = (a_left) ? RectTransform_Extension.Pivot.BottomRight : RectTransform_Extension.Pivot.BottomLeft;
         }
     }
 

@@ -114,9 +114,9 @@ public class HeroInventoryView : MonoBehaviour
     this.m_LevelUpValueIndex = (this.m_LevelUpValueIndex + 1) % this.m_LevelUpValues.Length;
     // A multiplier of 1 counts as switched off and plays the deactivate sound.
     if (this.LevelUpValue == 1)
-      Game.PlaySoundByName("LevelUpMultiplier_Deactivate", 1191013482U);
+      Game.PlaySoundByName("LevelUpMultiplier_Deactivate", 1191013482);
     else
-      Game.PlaySoundByName("LevelUpMultiplier_Activate", 1191013482U);
+      Game.PlaySoundByName("LevelUpMultiplier_Activate", 1191013482);
     this.UpdateLvlUpText(this.LevelUpValue);
     using (Dictionary<int, HeroInventoryView.HeroDisplayData>.Enumerator enumerator = this.m_heroDisplays.GetEnumerator())
     {

@@ -36,7 +36,7 @@ public class HiddenObjectVisual : MonoBehaviour, IClickCollect
 
 		// Set before any effects or loot so a second click in the same frame returns early.
 		m_disposed = true;
-		m_ClickFx = MonoSingleton<GameClient>.Instance.PoolManager.RequestObject (MonoSingleton<GameClient>.Instance.ClientConstants.HiddenObjectsClickFx.GetComponent<TemplateID> ());
+		m_ClickFx = MonoSingleton<GameClient>.Instance.PoolManager.RequestObject ((int)MonoSingleton<GameClient>.Instance.ClientConstants.HiddenObjectsClickFx.GetComponent<TemplateID> ());
 
 		if (m_ClickFx) 
 		{
@@ -103,7 +103,7 @@ public class HiddenObjectVisual : MonoBehaviour, IClickCollect
 	private void Start()
 	{
 		m_IdleFx = AssetFactory.Instance().InstantiateAsset( 
-			MonoSingleton<GameClient>.Instance.ClientConstants.HiddenObjectsIdleFx.GetComponent<TemplateID>());
+			(int)MonoSingleton<GameClient>.Instance.ClientConstants.HiddenObjectsIdleFx.GetComponent<TemplateID>());
 
 		if (m_IdleFx) {
 			m_IdleFx.SetActive (true);
@@ -150,7 +150,7 @@ public class HiddenObjectVisual : MonoBehaviour, IClickCollect
 			// Marked disposed first so a miss cannot also be collected by a click.
 			m_disposed = true;
 			m_targetPos = -1L;
-			m_MissedFX = MonoSingleton<GameClient>.Instance.PoolManager.RequestObject (MonoSingleton<GameClient>.Instance.ClientConstants.HiddenObjectsMissedFX.GetComponent<TemplateID>());
+			m_MissedFX = MonoSingleton<GameClient>.Instance.PoolManager.RequestObject ((int)MonoSingleton<GameClient>.Instance.ClientConstants.HiddenObjectsMissedFX.GetComponent<TemplateID>());
 
 			if (m_MissedFX) 
 			{

@@ -1,3 +1,4 @@
+using Platform.Utility;
 using UnityEngine;
 
 /// <summary>

@@ -378,7 +378,7 @@ public class InventoryManager
         return false;
     }
 
-    public static bool AddItem(ItemAsset a_item, int a_quantity, bool a_notify, PurchaseInfo a_purchaseInfo, bool a_writeToPersist)
+    public static bool AddItem(ItemAsset a_item, int a_quantity, bool a_notify, PurchaseInfo a_purchaseInfo, bool a_writeToPersist = true)
     {
         if (a_item != null)
         {
@@ -391,7 +391,7 @@ public class InventoryManager
         }
     }
 
-    public static bool AddItem(int a_tid, int a_quantity, bool a_notify, PurchaseInfo a_purchaseInfo, bool a_writeToPersist)
+    public static bool AddItem(int a_tid, int a_quantity, bool a_notify, PurchaseInfo a_purchaseInfo, bool a_writeToPersist = true)
     {
         if (a_quantity < 1)
         {
@@ -549,7 +549,7 @@ public class InventoryManager
                     spellsToRemove.Add(sa);
 
                     LocalizationText locText = new LocalizationText("Spell", "SpellUnloced");
-                    Platform.Utility.MonoSingleton<ItemBannerManager>.Instance.ShowGeneric(sa.IconTID, locText.Text);
+                    Platform.Utility.MonoSingleton<ItemBannerManager>.Instance.ShowGeneric(sa.IconTID, locText.Text, false);
 
                     Platform.Utility.MonoSingleton<ItemBannerManager>.Instance.Resume();
                 }

@@ -1,5 +1,6 @@
 using Platform;
 using Platform.Logging;
+using Platform.Utility;
 using Store;
 using System;
 using UnityEngine;

@@ -105,12 +105,12 @@ public class PlanetCharacterUI : MonoBehaviour
                 if(a_nextUnsavedPlanet && m_planetParent.PlanetData.TotalStarCount != 1)
                 {
                     m_tooltipControl.ToolTipInfo.DisplayCorner = m_leftSide ? RectTransform_Extension.Corner.TopRight : RectTransform_Extension.Corner.TopLeft;
-                    m_tooltipControl.ToolTipInfo.PivotLocation = m_leftSide ? RectTransform_Extension.Pivot.RightTop : RectTransform_Extension.Pivot.LeftTop;
+                    m_tooltipControl.ToolTipInfo.PivotLocation = m_leftSide ? RectTransform_Extension.Pivot.TopRight : RectTransform_Extension.Pivot.TopLeft;
                 }
                 else
                 {
-                    m_tooltipControl.ToolTipInfo.DisplayCorner = m_leftSide ? RectTransform_Extension.Corner.TopRightInner : RectTransform_Extension.Corner.TopLeftInner;
-                    m_tooltipControl.ToolTipInfo.PivotLocation = m_leftSide ? RectTransform_Extension.Pivot.RightMiddle : RectTransform_Extension.Pivot.LeftMiddle;
+                    m_tooltipControl.ToolTipInfo.DisplayCorner = m_leftSide ? RectTransform_Extension.Corner.TopRight : RectTransform_Extension.Corner.TopLeft;
+                    m_tooltipControl.ToolTipInfo.PivotLocation = m_leftSide ? RectTransform_Extension.Pivot.MiddleRight : RectTransform_Extension.Pivot.MiddleLeft;
                 }
                 break;
             }

@@ -101,7 +101,7 @@ public class PlanetController : MonoBehaviour
 				{
 					return null;
 				}
-				GameObject obj = GameClient.Instance.PoolManager.RequestObject( m_timeDevourerWorldPrefab.GetComponent<TemplateID>(), null );
+				GameObject obj = GameClient.Instance.PoolManager.RequestObject( (int)m_timeDevourerWorldPrefab.GetComponent<TemplateID>(), null );
 				m_timeDevourerWorldInstance = obj != null ? obj.GetComponent<TimeDevourerVisual>() : null; 
 
 				if( m_timeDevourerWorldInstance != null )
@@ -1035,7 +1035,7 @@ public class PlanetController : MonoBehaviour
 		{
    			GameScreen.Instance.ShowGameTransitionButtons( true );
 			GameScreen.Instance.OnLevelReady();
-			Game.instance.AttemptMarketingPause();
+			Game.instance.AttemptMarketingPause(true, true, true);
     }
 
     }

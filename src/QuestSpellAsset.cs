@@ -56,7 +56,7 @@ public class QuestSpellAsset : SpellAsset
         {
             return false;
         }
-        if (!MonoSingleton<GameClient>.Instance.HeroDataInstances.IsNullOrEmpty<KeyValuePair<int, HeroInstance>>())
+        if (!MonoSingleton<GameClient>.Instance.HeroDataInstances.IsNullOrEmpty())
         {
             foreach (HeroInstance current in MonoSingleton<GameClient>.Instance.HeroDataInstances.Values)
             {

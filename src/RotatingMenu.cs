@@ -562,7 +562,7 @@ public class RotatingMenu : MonoBehaviour
 
 		GenericPopupControl.DisplayWindow(m_transitionWarningTitle.Text, m_transitionWarningBody.Text, GenericPopupControl.ButtonType.YES_NO, () => {
 			TransitionWarningOK(a_callback);
-		}, Game.instance.ModalPopupClosed, false);
+		}, () => Game.instance.ModalPopupClosed(false), false);
 	}
 
 	private void TransitionWarningOK(Action a_callback)

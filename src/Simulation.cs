@@ -190,7 +190,7 @@ public class Simulation
             GlobalStats.CurrentLevel.Set( a_level );
         }
 
-        if ( a_type == FightData.TypeEnum.DEFAULT )
+        if ( a_type == FightData.TypeEnum.UNDEFINED )
         {
             if ( CombatHelpers.IsBossLevel( a_level ) )
             {

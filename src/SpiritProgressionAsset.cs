@@ -316,7 +316,7 @@ public class SpiritProgressionAsset : TemplateObject
     /// Assumes a_spiritTemplate is non-null, because it is dereferenced while logging. With
     /// a_byPassCost the recorded cost is zero.
     /// </summary>
-    public bool SummonSpirit(SpiritTemplateAsset a_spiritTemplate, bool a_byPassCost)
+    public bool SummonSpirit(SpiritTemplateAsset a_spiritTemplate, bool a_byPassCost = false)
     {
         Logger.LogStatus("SpiritProgressionAsset", "SummonSpirit - start " + a_spiritTemplate.TID);
 

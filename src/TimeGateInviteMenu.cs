@@ -510,7 +510,7 @@ public class TimeGateInviteMenu : MonoBehaviour
 
 		// A popup appears for every status. Only SUCCESS closes the menu, so after a failure the
 		// list stays open for another try.
-		GenericPopupControl.DisplayWindow(string.Empty, responseText.Text);
+		GenericPopupControl.DisplayWindow(string.Empty, responseText.Text, GenericPopupControl.ButtonType.OK);
 
 		if (a_status == ZenvaTor.InviteTimeGateResponse.Status.SUCCESS)
 		{

@@ -91,6 +91,8 @@ namespace UnityEngine
 
 		/// <summary>Turns the object by angle degrees about axis, in its own space.</summary>
 		public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
+		/// <summary>Turns the object by the given Euler angles (degrees), in its own space.</summary>
+		public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
