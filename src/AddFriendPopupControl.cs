@@ -116,7 +116,7 @@ public class AddFriendPopupControl : MonoBehaviour{
 			GenericPopupControl.DisplayWindow(null, m_nonexistentUser.GetStringWithFormat(block), GenericPopupControl.ButtonType.OK);
 			return;
 		}
-		PlayerHandle handle = (Social.localUser as KIWrapLocalUser).playerHandle;
+		Platform.Login.LocalPlayerHandle handle = (Social.localUser as KIWrapLocalUser).playerHandle;
 		// Without a valid local handle, no message appears and no request is sent.
 		if(handle == null || !handle.isValidHandle){
 			return;

@@ -122,13 +122,13 @@ public class FreeGemsControl : MonoBehaviour
 
 				// Every offer wall response is reported as a connection error, even a successful
 				// one, before the response itself is checked.
-				if(MarketingManager.AdRequestType.TapjoyOfferWall == a_request
+				if(MarketingManager.AdRequestType.OfferWall == a_request
 					|| MarketingManager.AdRequestResponse.Error_Reachability == a_response
 					|| MarketingManager.AdRequestResponse.Error_Server == a_response)
 				{
 					TriggerConnectionErrorPopUp();
 				}
-				else if(MarketingManager.AdRequestResponse.Viewable != a_response)
+				else if(MarketingManager.AdRequestResponse.Success != a_response)
 				{
 					TriggerContentErrorPopup();											
 				}

@@ -299,7 +299,7 @@ public class FriendsDisplay : MonoBehaviour
 		{
 			Platform.Logging.Logger.LogStatus( SUBSYSTEM, a_result );
 
-			if( a_result == PlayerHandle.PlayerHandleResult.SUCCESS )
+			if( a_result == PlayerHandle.PlayerHandleResult.Success )
 			{
                 Game.PlaySoundByName( m_SfxSendAll, 1191013482, null );
 

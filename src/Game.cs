@@ -1911,7 +1911,7 @@ public class Game : MonoBehaviour {
 
     // Outside CSR mode, debug logging is raised to errors only.
     if (!CSRManager.CSREnabled) {
-      Platform.Logging.LogReactor debug = Platform.Logging.Logger.FindReactor("LogDebug");
+      LogReactor debug = Platform.Logging.Logger.FindReactor("LogDebug");
       if (debug != null) {
         debug.DefaultTriggerLevel = Platform.Logging.LogLevel.Error;
       }

@@ -1201,7 +1201,7 @@ public class GameClient : MonoSingleton<GameClient>
 
 		yield return null;
 
-		TALNENIXServerTime.Instance.VerifyCreate();
+		PelletixServerTime.Instance.VerifyCreate();
 
 		yield return null;
 	}

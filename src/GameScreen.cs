@@ -931,7 +931,7 @@ public class GameScreen : UIScreen
 		SetTimeGateTimerEnabled(true);
 
 		// don't start until server time has updated. 
-		if (!MonoSingleton<CGSServerTime>.Instance.TimeUpdatedAtLeastOnce)
+		if (!MonoSingleton<PelletixServerTime>.Instance.TimeUpdatedAtLeastOnce)
 		{
 			if (!m_timeGateTextIsWaitingForServerTimeUpdate)
 			{
@@ -943,7 +943,7 @@ public class GameScreen : UIScreen
 		}
 		m_timeGateTextIsWaitingForServerTimeUpdate = false;
 
-		DateTime serverTime = MonoSingleton<CGSServerTime>.Instance.GetServerTime();
+		DateTime serverTime = MonoSingleton<PelletixServerTime>.Instance.GetServerTime();
 		TimeSpan tempTime = m_currentTGCoolDownInstance.LocalParticipant.NextSessionTime - serverTime;
 
 		// The text is rewritten only when the remaining time has moved by at least a second from

@@ -373,7 +373,7 @@ public class GuildMenuLeaderboardView : GuildMenuView
 	{
 		string eventTime = string.Empty;
 
-        DateTime dt = MonoSingleton<CGSServerTime>.Instance.GetServerTime();
+        DateTime dt = MonoSingleton<PelletixServerTime>.Instance.GetServerTime();
 		DateTime newUpateTime = GetNextRewardTime();
 
 		EverGuildInfo guildInfo = EverGuildManager.Instance().LocalGuildInfo as EverGuildInfo;
@@ -588,7 +588,7 @@ public class GuildMenuLeaderboardView : GuildMenuView
 	/// <returns></returns>
 	private static DateTime GetNextRewardTime()
     {
-		DateTime dt  = MonoSingleton<CGSServerTime>.Instance.GetServerTime();
+		DateTime dt  = MonoSingleton<PelletixServerTime>.Instance.GetServerTime();
 
 		EverGuildInfo guildInfo = EverGuildManager.Instance().LocalGuildInfo as EverGuildInfo;
 		if (guildInfo != null && guildInfo.GuildData != null)

@@ -838,7 +838,7 @@ public class HeroInstance
 	private long SecondsSinceEpoch()
 	{
 		// Whole seconds since the Unix epoch, measured by server time.
-		return Convert.ToInt64((MonoSingleton<CGSServerTime>.Instance.GetServerTime()-UTC_EPOCH_START).TotalSeconds);
+		return Convert.ToInt64((MonoSingleton<PelletixServerTime>.Instance.GetServerTime()-UTC_EPOCH_START).TotalSeconds);
 	}
 	
 	public long TimeUntilQuestCompletion()

@@ -11,6 +11,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Client = Platform.DynamicMonetization.Client;
 using Logger = Platform.Logging.Logger;
 
 /// <summary>

@@ -262,7 +262,7 @@ public class PrizeEventControl : MonoBehaviour
     /// </summary>
     public void OnVideoResponse(MarketingManager.AdRequestType a_request, MarketingManager.AdRequestResponse a_response)
     {
-        if (a_request == MarketingManager.AdRequestType.ClientRewardedVideoAd && a_response == MarketingManager.AdRequestResponse.Complete)
+        if (a_request == MarketingManager.AdRequestType.ClientRewardedVideoAd && a_response == MarketingManager.AdRequestResponse.Success)
         {
             m_adFinished = true;
             EverAnalytics.LogUnrewardedAdEvent(true, true, m_activePrize.ETLImportantString);

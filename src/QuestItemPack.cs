@@ -80,9 +80,9 @@ public class QuestItemPack : ItemPackBase
             HeroInstance heroInstance = null;
             // With no game client or a zero hero TID, the instance stays null and the set is
             // logged and skipped.
-            if (MonoSingleton<Platform.GameClient>.HasInstance && itemSet.HeroTID != 0)
+            if (MonoSingleton<GameClient>.HasInstance && itemSet.HeroTID != 0)
             {
-                heroInstance = MonoSingleton<Platform.GameClient>.Instance.GetHeroInstanceByTID(itemSet.HeroTID, false);
+                heroInstance = MonoSingleton<GameClient>.Instance.GetHeroInstanceByTID(itemSet.HeroTID, false);
             }
             if (heroInstance == null)
             {
@@ -136,7 +136,7 @@ public class QuestItemPack : ItemPackBase
     /// </summary>
     public override HeroTemplateAsset GetHeroTemplate()
     {
-        HeroInstance heroInstanceByTID = MonoSingleton<Platform.GameClient>.Instance.GetHeroInstanceByTID(this.m_heroTID, false);
+        HeroInstance heroInstanceByTID = MonoSingleton<GameClient>.Instance.GetHeroInstanceByTID(this.m_heroTID, false);
         if (heroInstanceByTID == null)
         {
             return null;

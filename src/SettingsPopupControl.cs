@@ -443,7 +443,7 @@ public class SettingsPopupControl : MonoBehaviour
 		// presses keep it there.
 		if ( this.m_hiddenButtonPushCount >= 10 )
 		{
-			Platform.Logging.LogReactor logReactor = Platform.Logging.Logger.FindReactor("LogDebug");
+			LogReactor logReactor = Platform.Logging.Logger.FindReactor("LogDebug");
 			if ( logReactor != null )
 				logReactor.DefaultTriggerLevel = Platform.Logging.LogLevel.All;
 		}

@@ -256,7 +256,7 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 				this.m_TimerRemainingBtn.gameObject.SetActive(true);
 			}
 			this.SetLoadingAnimation(false);
-			DateTime serverTime = MonoSingleton<CGSServerTime>.Instance.GetServerTime();
+			DateTime serverTime = MonoSingleton<PelletixServerTime>.Instance.GetServerTime();
 			if (this.m_EventTimer != null)
 			{
 				this.m_EventTimer.enabled = true;
@@ -309,7 +309,7 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 				// Until the server clock has been updated once, the countdown to the next session
 				// would be measured against an unsynchronised time, so a waiting message is shown
 				// instead.
-				if (!MonoSingleton<CGSServerTime>.Instance.TimeUpdatedAtLeastOnce)
+				if (!MonoSingleton<PelletixServerTime>.Instance.TimeUpdatedAtLeastOnce)
 				{
 					LocalizationText localizationText = new LocalizationText("TimeGate", "WaitingForServerTimeUpdate");
 					this.UpdateLocalizedText(this.m_ButtonTimer, "Timer", localizationText.Text);

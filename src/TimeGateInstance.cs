@@ -144,7 +144,7 @@ public class TimeGateInstance
             {
                 return false;
             }
-            return (EventExpireTime <= MonoSingleton<CGSServerTime>.Instance.GetServerTime());
+            return (EventExpireTime <= MonoSingleton<PelletixServerTime>.Instance.GetServerTime());
         }
     }
     public int TotalKillsAcquired
@@ -363,11 +363,11 @@ public class TimeGateInstance
         }
         // Before the first sync, server time may be wrong, so any cooldown is treated as still
         // running.
-        if (!MonoSingleton<CGSServerTime>.Instance.TimeUpdatedAtLeastOnce)
+        if (!MonoSingleton<PelletixServerTime>.Instance.TimeUpdatedAtLeastOnce)
         {
             return false;
         }
-        DateTime serverTime = MonoSingleton<CGSServerTime>.Instance.GetServerTime();
+        DateTime serverTime = MonoSingleton<PelletixServerTime>.Instance.GetServerTime();
         if (LocalParticipant.NextSessionTime > serverTime)
         {
             return false;
@@ -383,7 +383,7 @@ public class TimeGateInstance
     public void UpdateInstanceData(ZenvaTor.TimeGateDataClient a_instanceData)
     {
         m_instanceData = a_instanceData;
-        m_lastPollTime = MonoSingleton<CGSServerTime>.Instance.GetServerTime();
+        m_lastPollTime = MonoSingleton<PelletixServerTime>.Instance.GetServerTime();
         m_enemyMobData = null;
         m_localParticipantData = null;
         // A template that is missing is only logged. Template and TitleText are null after that,

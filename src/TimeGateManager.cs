@@ -1349,7 +1349,7 @@ public class TimeGateManager : MonoSingleton<TimeGateManager>
         }
 
         Logger.LogStatus(SUBSYSTEM, string.Format("HandleGetTimeGateForPlayerResponse - Response[{0}]", response));
-        if (response.m_status == ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_DOESNT_EXIST)
+        if (response.m_status == ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_NON_ACTIVE)
         {
             RemoveMyTimeGateRef(m_myTimeGateRef);
         }
@@ -1582,15 +1582,15 @@ public class TimeGateManager : MonoSingleton<TimeGateManager>
      IEnumerator TimeGateUpdateRoutine()
     {
         // wait for server time to be available
-        while (!MonoSingleton<CGSServerTime>.HasInstance ||
-            !MonoSingleton<CGSServerTime>.Instance.TimeUpdatedAtLeastOnce)
+        while (!MonoSingleton<PelletixServerTime>.HasInstance ||
+            !MonoSingleton<PelletixServerTime>.Instance.TimeUpdatedAtLeastOnce)
         {
             yield return null;
         }
 
         while (true)
         {
-            DateTime dateCheckTime = MonoSingleton<CGSServerTime>.Instance.GetServerTime();
+            DateTime dateCheckTime = MonoSingleton<PelletixServerTime>.Instance.GetServerTime();
 
             for (int i = 0; i < m_allTimeGateInstances.CountOrZero(); ++i)
             {

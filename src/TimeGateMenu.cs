@@ -283,7 +283,7 @@ public class TimeGateMenu : PlayerAvatarItem
 	{
 		if (!m_timeGate.IsFinished && !m_timeGate.IsWaitingToComplete && !m_timeGate.IsExpired)
 		{
-			System.DateTime currentTime = MonoSingleton<CGSServerTime>.Instance.GetServerTime();
+			System.DateTime currentTime = MonoSingleton<PelletixServerTime>.Instance.GetServerTime();
 
 			if (m_timerText != null)
 			{
@@ -303,7 +303,7 @@ public class TimeGateMenu : PlayerAvatarItem
 			{
 				// Until the server clock has synced at least once, NextSessionTime - serverTime
 				// could give a meaningless countdown. A waiting message is shown instead.
-				if (!MonoSingleton<CGSServerTime>.Instance.TimeUpdatedAtLeastOnce)
+				if (!MonoSingleton<PelletixServerTime>.Instance.TimeUpdatedAtLeastOnce)
 				{
 					LocalizationText waitingText = new LocalizationText("TimeGate", "WaitingForServerTimeUpdate");
 					UpdateLocalizedText(m_cooldownText, "Timer", waitingText.Text); 

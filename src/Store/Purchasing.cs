@@ -24,7 +24,8 @@ namespace Store
             ReceiptValidation,
             Finalize,
             Creation,
-            Completed
+            Completed,
+            Offline
         }
 
         public enum Result

@@ -116,8 +116,8 @@ namespace Platform.AuthProviders
       // whatever the stored id holds.
       string str1 = !(this is ILocalUser) ? this.m_id : "me";
       // Small gives 64, any other size 100, for example "me/picture?...&height=64&width=64".
-      int num1 = a_params.Size != SocialUser.ImageSize.Small ? 100 : 64;
-      int num2 = a_params.Size != SocialUser.ImageSize.Small ? 100 : 64;
+      int num1 = a_params.Size != SocialUser.ImageLoadParams.ImageSize.Small ? 100 : 64;
+      int num2 = a_params.Size != SocialUser.ImageLoadParams.ImageSize.Small ? 100 : 64;
       string str2 = string.Format("{0}/picture?redirect=true&type=normal&height={1}&width={2}", (object) str1, (object) num1, (object) num2);
       FB.API(str2, HttpMethod.GET, new FacebookDelegate((Action<FBResult>) (a_result =>
       {

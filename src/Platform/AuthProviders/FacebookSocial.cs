@@ -375,11 +375,11 @@ namespace Platform.AuthProviders
       if (jarray.IsNullOrEmpty())
         return;
       IActiveSocial activeSocial = Social.Active as IActiveSocial;
-      string providerId = AuthenProvider.AP_FACEBOOK;
+      AuthenProvider providerId = AuthenProvider.AP_FACEBOOK;
       // Invited recipients are loaded into the shared user cache; no completion callback is
       // requested.
       string[] accountUserIDs = jarray.ToObject<string[]>();
-      Action<bool> OnCompleted = null;
+      Action<IUserProfile[]> OnCompleted = null;
       activeSocial.LoadUsersByAccountID(providerId, accountUserIDs, OnCompleted);
     }
 
