@@ -29,22 +29,22 @@ internal static class Player
 		int fps = 30;
 		int serverPort = 0;
 		bool server = true;
-		for (int i = 0; i < args.Length; i += 2)
+		for (int i = 0; i < args.Length; ++i)
 		{
 			if (args[i] == "--no-server")
 			{
 				server = false;
-				--i;
 				continue;
 			}
-			if (i + 1 >= args.Length) { Console.Error.WriteLine(USAGE); return 2; }
-			switch (args[i])
+			if (i + 1 == args.Length) { Console.Error.WriteLine(USAGE); return 2; }
+			string value = args[++i];
+			switch (args[i - 1])
 			{
-				case "--run": run = Path.GetFullPath(args[i + 1]); break;
-				case "--seconds": seconds = float.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture); break;
-				case "--fps": fps = int.Parse(args[i + 1]); break;
-				case "--scene": scene = args[i + 1]; break;
-				case "--server-port": serverPort = int.Parse(args[i + 1]); break;
+				case "--run": run = Path.GetFullPath(value); break;
+				case "--seconds": seconds = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture); break;
+				case "--fps": fps = int.Parse(value); break;
+				case "--scene": scene = value; break;
+				case "--server-port": serverPort = int.Parse(value); break;
 				default: Console.Error.WriteLine(USAGE); return 2;
 			}
 		}

@@ -33,7 +33,6 @@ namespace StandInServer
 				case "login":
 					return Login(a_call);
 				case "ack":
-				case "registerPushToken":
 				case "initializeFriendships":
 					return m_accounts.Find(a_call.Field("cid")) != null ? GameServer.Ok() : InvalidAccount();
 				case "getAvatarImageList":
