@@ -248,11 +248,11 @@ public class EverStoreManager : Singleton<EverStoreManager>
             return CanPurchaseResults.NO_CURRENCY_TO_SPEND;
         }
 
-        // Cost is rounded up before the affordability check, so a cost of 4.2 requires 5 units of
-        // currency.
-        if (!currency.CanAfford(EverCurrencySource.Convert(decimal.Ceiling(package.cost))))
+        // The sale price, which the purchase charges, is rounded up before the affordability check,
+        // so a price of 4.2 requires 5 units of currency.
+        if (!currency.CanAfford(EverCurrencySource.Convert(decimal.Ceiling(package.sale))))
         {
-            Logger.LogError(SUBSYSTEM, a_packageSku + " requires " + package.cost + " " + currency.m_displayData.Name + " but only has " + currency.Get());
+            Logger.LogError(SUBSYSTEM, a_packageSku + " requires " + package.sale + " " + currency.m_displayData.Name + " but only has " + currency.Get());
             return CanPurchaseResults.CANNOT_AFFORD;
         }
 

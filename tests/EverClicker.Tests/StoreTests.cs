@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Accounting;
+using UnityEngine;
+using Xunit;
+
+namespace EverClicker.Tests
+{
+	/// <summary>
+	/// The store as the game starts it (EverStoreManager.Start once persistence is loaded): the
+	/// exchange with its currencies (the Currencies resource), the ledger's SQLite file, the billing
+	/// plug-in, the catalog from the store server and the item factory asset. The servers are the
+	/// ServiceListener on this machine; the store starts once per process, so its tests share it.
+	/// </summary>
+	public sealed class StoreFixture : IDisposable
+	{
+		public const string GEMS = "KI-EVER-PREMIUM-1";
+		public const string ORE = "KI-EVER-RESOURCE-1";
+
+		public readonly ServiceListener Service;
+		/// <summary>What the ledger server answers an upload; it refuses until a test says otherwise.</summary>
+		public string LedgerAnswer = "{\"status\":1,\"statusMessage\":\"Try later\"}";
+
+		private readonly string m_configFile = Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml");
+		private readonly string m_shippedConfig;
+
+		private const string CATALOG = "{\"status\":0,\"categories\":[" +
+			"{\"name\":\"Gems\",\"displayName\":\"Gems\",\"position\":2,\"skus\":[\"gem_pack\"]}," +
+			"{\"name\":\"Resources\",\"displayName\":\"Resources\",\"position\":1,\"skus\":[\"ore_pack\",\"ore_sale\"]}]," +
+			"\"bundles\":[" +
+			"{\"sku\":\"ore_pack\",\"title\":\"Ore\",\"cost\":5,\"sale\":5,\"currency\":\"premium\",\"currencyType\":\"KI-EVER-PREMIUM-1\",\"type\":\"consumable\",\"products\":[{\"itemId\":\"KI-EVER-RESOURCE-1\",\"quantity\":10,\"price\":5}]}," +
+			"{\"sku\":\"ore_sale\",\"title\":\"Ore on sale\",\"cost\":8,\"sale\":4,\"currency\":\"premium\",\"currencyType\":\"KI-EVER-PREMIUM-1\",\"type\":\"consumable\",\"products\":[{\"itemId\":\"KI-EVER-RESOURCE-1\",\"quantity\":20,\"price\":8}]}," +
+			"{\"sku\":\"gem_pack\",\"title\":\"Gems\",\"currency\":\"real\",\"type\":\"entitlement\",\"products\":[{\"itemId\":\"KI-EVER-PREMIUM-1\",\"quantity\":100,\"price\":1}]}]}";
+
+		private class ItemAssets : ILoadAsset
+		{
+			public Factory m_factory;
+
+			public T LoadAsset<T>(AssetPath a_path) where T : UnityEngine.Object
+			{
+				return a_path.FileNameWithoutExtension == "ItemFactory" ? m_factory as T : null;
+			}
+		}
+
+		public StoreFixture()
+		{
+			m_shippedConfig = File.Exists(m_configFile) ? File.ReadAllText(m_configFile) : null;
+			Service = new ServiceListener();
+			string url = Service.BaseUrl;
+			File.WriteAllText(m_configFile, "<Configuration><LoginURL>" + url + "login/</LoginURL><StoreURL>" + url + "store/</StoreURL>" +
+				"<LedgerURL>" + url + "ledger/</LedgerURL><AppID>TestApp</AppID><AppVersion>1.2.3</AppVersion></Configuration>");
+			ClientConfig.Instance().Load();
+			ForgetPingAddress();
+			Service.Answer = a_form =>
+			{
+				string path = Service.Received[Service.Received.Count - 1].Key;
+				string answer = path == "/store/getCatalog" ? CATALOG
+					: path == "/ledger/updateBalanceBatch" ? LedgerAnswer
+					: path == "/login/ping" ? "{\"status\":0}"
+					: path == "/store/pendingRefunds" ? "{\"status\":0,\"result\":[]}"
+					: null;
+				return new KeyValuePair<int, string>(answer == null ? 404 : 200, answer ?? "not found");
+			};
+
+			// The game's Currencies resource: the game id, then one currency a line.
+			string resources = Path.Combine(Application.dataPath, "Resources");
+			string currencies = Path.Combine(resources, "Currencies.txt");
+			Directory.CreateDirectory(resources);
+			File.WriteAllText(currencies, "EVER\nPremium:Gems:0\nResource:Ore:0\n");
+
+			// The item factory asset, its creators serialized as the inspector keeps them.
+			Factory factory = ScriptableObject.CreateInstance<Factory>();
+			typeof(Factory).GetField("m_creatorStore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(factory, new List<string>
+			{
+				"{\"Type\":\"EverCurrencyCreator\",\"Object\":{\"Name\":\"KI-EVER-RESOURCE-1\",\"m_id\":11,\"m_quantity\":1}}",
+				"{\"Type\":\"EverCurrencyCreator\",\"Object\":{\"Name\":\"KI-EVER-PREMIUM-1\",\"m_id\":12,\"m_quantity\":1}}",
+			});
+			factory.OnAfterDeserialize();
+			Factory.SetAssetLoader(new ItemAssets { m_factory = factory });
+
+			try
+			{
+				Singleton<EverStoreManager>.Instance().Start();
+				Run(() => Singleton<EverStoreManager>.Instance().IsReady() && Store.Manager.IsOpen && Store.Catalog.IsCatalogLoaded && Store.Catalog.GetItem("ore_pack") != null);
+			}
+			finally
+			{
+				File.Delete(currencies);
+			}
+		}
+
+		/// <summary>PingService keeps the first ping address for the process; each test's server is elsewhere.</summary>
+		private static void ForgetPingAddress()
+		{
+			typeof(PingService).GetField("sm_serviceURL", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
+		public static void Run(Func<bool> a_done)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
+			{
+				EngineLoop.RunFrame(0.02f);
+				Thread.Sleep(2);
+			}
+			Assert.True(a_done(), "not done after 10 seconds");
+		}
+
+		public static string LedgerFile { get { return OS.GetStableFilesDirectory(false) + "/Ledger.db"; } }
+
+		public class LedgerRow
+		{
+			public string transRefNum { get; set; }
+			public string currencyType { get; set; }
+			public long amount { get; set; }
+			public long balance { get; set; }
+			public string reason { get; set; }
+		}
+
+		/// <summary>The rows the ledger keeps in its SQLite file.</summary>
+		public static List<LedgerRow> LedgerRows()
+		{
+			using (SQLite.SQLiteConnection db = new SQLite.SQLiteConnection(LedgerFile, SQLite.SQLiteOpenFlags.ReadOnly))
+			{
+				return db.Query<LedgerRow>("SELECT * FROM ledger");
+			}
+		}
+
+		public void Dispose()
+		{
+			Singleton<EverStoreManager>.Instance().Stop();
+			Store.Catalog.Stop();
+			Store.Purchasing.Stop();
+			Factory.SetAssetLoader(null);
+			if (Platform.Utility.MonoSingleton<MarketingManager>.HasInstance)
+			{
+				UnityEngine.Object.DestroyImmediate(Platform.Utility.MonoSingleton<MarketingManager>.Instance.gameObject);
+			}
+			Service.Dispose();
+			ForgetPingAddress();
+			File.Delete(LedgerFile);
+			File.Delete(Path.Combine(OS.GetStableFilesDirectory(), "Catalog.json"));
+			if (m_shippedConfig != null)
+			{
+				File.WriteAllText(m_configFile, m_shippedConfig);
+			}
+		}
+	}
+
+	public class StoreTests : IClassFixture<StoreFixture>
+	{
+		private readonly StoreFixture m_store;
+
+		public StoreTests(StoreFixture a_store)
+		{
+			m_store = a_store;
+		}
+
+		private static Currency Gems { get { return Exchange.GetCurrency(StoreFixture.GEMS); } }
+		private static Currency Ore { get { return Exchange.GetCurrency(StoreFixture.ORE); } }
+
+		/// <summary>Buys as the purchase popup does, and runs frames until the store answers.</summary>
+		private static Store.Purchasing.Response Buy(string a_sku)
+		{
+			Store.Purchasing.Response response = null;
+			Assert.Equal(EverStoreManager.CanPurchaseResults.OK, EverStoreManager.Purchase(a_sku, a_response => response = a_response));
+			// Each purchase has the catalog fetched again (StoreScreen.OnPurchaseFinished).
+			StoreFixture.Run(() => response != null && Store.Catalog.IsCatalogLoaded);
+			return response;
+		}
+
+		private List<KeyValuePair<string, Dictionary<string, string>>> Requests(string a_path)
+		{
+			lock (m_store.Service.Received)
+			{
+				return m_store.Service.Received.Where(a_request => a_request.Key.StartsWith(a_path)).ToList();
+			}
+		}
+
+		private static void SetGems(decimal a_balance)
+		{
+			Singleton<EverCurrencyManager>.Instance().GetCurrency(StoreFixture.GEMS).Set(EverCurrencySource.Convert(a_balance), new PurchaseInfo(Ledger.Reason.CSR));
+		}
+
+		[Fact]
+		public void TheServerCatalogGivesEachItemItsPurchaseTypeAndTheBillingServiceOffersTheRealMoneyOnes()
+		{
+			Store.Item ore = Store.Catalog.GetItem("ore_pack");
+			Store.Item gems = Store.Catalog.GetItem("gem_pack");
+
+			Assert.Equal(PurchaseType.Consumable, ore.type);
+			Assert.Equal(Currency.TenderType.Premium, ore.currency);
+			Assert.Equal(10, Assert.Single(ore.products).quantity);
+			// "entitlement" is the store server's word for a durable item.
+			Assert.Equal(PurchaseType.Durable, gems.type);
+			Assert.Equal(Currency.TenderType.Real, gems.currency);
+			Assert.Equal(Store.Item.Availability.Available, gems.availability);
+			Assert.False(gems.missingFromVendor);
+			Assert.Equal(new[] { "Resources", "Gems" }, Store.Catalog.GetCategories().Select(a_category => a_category.name));
+			Assert.Equal(new[] { "ore_pack", "ore_sale" }, Store.Catalog.GetAllItems("Resources").Select(a_item => a_item.sku));
+		}
+
+		[Fact]
+		public void BuyingWithGemsChargesThePriceAndGrantsTheProductsIntoTheLedger()
+		{
+			SetGems(20);
+			decimal ore = Ore.Balance;
+			HashSet<string> earlier = new HashSet<string>(StoreFixture.LedgerRows().Select(a_row => a_row.transRefNum));
+
+			Store.Purchasing.Response response = Buy("ore_pack");
+
+			Assert.Equal(Store.Purchasing.State.Completed, response.State);
+			Assert.Equal(Store.Purchasing.Result.Success, Store.Purchasing.EvaluatePurchase(response));
+			Assert.Equal(15m, Gems.Balance);
+			Assert.Equal(ore + 10, Ore.Balance);
+
+			// Both sides of the purchase reach the ledger's SQLite file under one transaction.
+			List<StoreFixture.LedgerRow> rows = null;
+			StoreFixture.Run(() => (rows = StoreFixture.LedgerRows().Where(a_row => a_row.reason == "Purchase" && !earlier.Contains(a_row.transRefNum)).ToList()).Count == 2);
+			StoreFixture.LedgerRow paid = Assert.Single(rows, a_row => a_row.currencyType == StoreFixture.GEMS);
+			StoreFixture.LedgerRow granted = Assert.Single(rows, a_row => a_row.currencyType == StoreFixture.ORE);
+			Assert.Equal(-5, paid.amount);
+			Assert.Equal(15, paid.balance);
+			Assert.Equal(10, granted.amount);
+			Assert.Equal(ore + 10, granted.balance);
+			Assert.Equal(paid.transRefNum, granted.transRefNum);
+			Assert.EndsWith("-GC", paid.transRefNum);
+		}
+
+		[Fact]
+		public void AnItemOnSaleIsAffordableAtItsSalePriceAndNotBelowIt()
+		{
+			decimal ore = Ore.Balance;
+			SetGems(3);
+			Assert.Equal(EverStoreManager.CanPurchaseResults.CANNOT_AFFORD, EverStoreManager.Purchase("ore_sale"));
+			Assert.Equal(3m, Gems.Balance);
+
+			SetGems(5);
+			Assert.Equal(Store.Purchasing.State.Completed, Buy("ore_sale").State);
+			Assert.Equal(1m, Gems.Balance);
+			Assert.Equal(ore + 20, Ore.Balance);
+		}
+
+		[Fact]
+		public void ARealMoneyPurchaseIsAnsweredUnpaidByBillingAndGrantsNothing()
+		{
+			SetGems(7);
+
+			Store.Purchasing.Response response = Buy("gem_pack");
+
+			// The service check passed (the server answered its ping); billing then took no payment.
+			Assert.Equal(Store.Purchasing.State.Store, response.State);
+			Assert.Equal(1, response.ResponseCode);
+			Assert.Equal(Store.Purchasing.Result.Failed, Store.Purchasing.EvaluatePurchase(response));
+			Assert.Equal(7m, Gems.Balance);
+			Assert.Empty(Requests("/store/verifyPurchase"));
+		}
+
+		[Fact]
+		public void LedgerEntriesLeaveTheSQLiteStoreOnlyOnceTheServerHasTakenThem()
+		{
+			Gems.Add(3, new PurchaseInfo(Ledger.Reason.Reward));
+			StoreFixture.Run(() => StoreFixture.LedgerRows().Any(a_row => a_row.reason == "Reward"));
+			int uploads = Requests("/ledger/updateBalanceBatch").Count;
+
+			m_store.LedgerAnswer = "{\"status\":1,\"statusMessage\":\"Try later\"}";
+			Ledger.UploadLedger();
+			StoreFixture.Run(() => Requests("/ledger/updateBalanceBatch").Count == uploads + 1);
+			Stopwatch answered = Stopwatch.StartNew();
+			StoreFixture.Run(() => answered.Elapsed > TimeSpan.FromSeconds(0.5));
+			Assert.Contains(StoreFixture.LedgerRows(), a_row => a_row.reason == "Reward");
+
+			m_store.LedgerAnswer = "{\"status\":0,\"result\":[]}";
+			Ledger.UploadLedger();
+			StoreFixture.Run(() => StoreFixture.LedgerRows().Count == 0);
+			KeyValuePair<string, Dictionary<string, string>> upload = Requests("/ledger/updateBalanceBatch").Last();
+			Assert.Contains("\"reason\":\"Reward\"", upload.Value["data"]);
+			m_store.LedgerAnswer = "{\"status\":1,\"statusMessage\":\"Try later\"}";
+		}
+	}
+}
