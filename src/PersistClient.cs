@@ -389,6 +389,10 @@ public class PersistClient : MonoSingleton<PersistClient>
 					{
 						DataMismatchEvent();
 					}
+					if (OnSaveComplete != null)
+					{
+						OnSaveComplete(false);
+					}
 
 					yield break;
 				}
@@ -396,6 +400,10 @@ public class PersistClient : MonoSingleton<PersistClient>
 				{
 					string reason = "SaveObjectWeb: Couldn't save to web because LoadObjectWeb hasn't successfully completed";
 					OnSaveObjectWebFailed(null, reason);
+					if (OnSaveComplete != null)
+					{
+						OnSaveComplete(false);
+					}
 					yield break;
 				}
 			}
