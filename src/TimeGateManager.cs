@@ -1282,10 +1282,12 @@ public class TimeGateManager : MonoSingleton<TimeGateManager>
     /// <summary>
     /// The handle is cleared on every early exit. Otherwise UpdateMyTimeGateFromServer would see a
     /// non-null handle and never start another update. On success the response callback clears it
-    /// instead.
+    /// instead. The first frame is waited so the handle is stored before any exit clears it.
     /// </summary>
     private IEnumerator UpdateMyTimeGateFromServerCR()
     {
+        yield return null;
+
         KIWrapLocalUser localUser = Social.localUser as KIWrapLocalUser;
         if (localUser == null || localUser.playerHandle == null || !localUser.playerHandle.isValidHandle)
         {
@@ -1573,10 +1575,9 @@ public class TimeGateManager : MonoSingleton<TimeGateManager>
         m_invitedTimeGateRefs.Clear();
         m_timeGateRewards.Clear();
 
-        // This also stops the poll loop, but m_updateMyTimeGateCR is not reset here. If a
-        // coroutine was in flight, that handle stays non-null until its response callback clears
-        // it.
+        // This also stops the poll loop and a pending own-gate update, so its handle is dropped.
         StopAllCoroutines();
+        m_updateMyTimeGateCR = null;
     }
 
      IEnumerator TimeGateUpdateRoutine()

@@ -1,0 +1,277 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Platform.Login;
+using Platform.Login.AuthV1;
+using Platform.Utility;
+using UnityEngine;
+using Xunit;
+
+namespace EverClicker.Tests
+{
+	public class TimeGatesTests : IClassFixture<ServiceListener>, IDisposable
+	{
+		private const string ME = "h-ada";
+		private readonly ServiceListener m_service;
+		private readonly Dictionary<string, Func<JObject, object>> m_answers = new Dictionary<string, Func<JObject, object>>();
+		private readonly TimeGateManager m_manager;
+		private readonly TimeGateProgression m_progression;
+		private readonly TimeGateTemplate m_template;
+
+		public TimeGatesTests(ServiceListener a_service)
+		{
+			m_service = a_service;
+			lock (m_service.Received)
+			{
+				m_service.Received.Clear();
+			}
+			m_service.Answer = a_form =>
+			{
+				string path = m_service.Received[m_service.Received.Count - 1].Key;
+				string api = path.Substring(path.IndexOf("TimeGatesAPI/", StringComparison.Ordinal) + "TimeGatesAPI/".Length);
+				Func<JObject, object> answer;
+				if (!m_answers.TryGetValue(api, out answer))
+				{
+					return new KeyValuePair<int, string>(404, "no such call");
+				}
+				string result = JsonConvert.SerializeObject(answer(JObject.Parse(a_form["a_data"])));
+				return new KeyValuePair<int, string>(200, new JObject { { "status", 0 }, { "statusMessage", "OK" }, { "result", result } }.ToString());
+			};
+
+			SignIn();
+
+			// The time gate data the asset bundles hold: a progression with one template.
+			m_template = ScriptableObject.CreateInstance<TimeGateTemplate>();
+			m_template.Generate();
+			SetField(m_template, "m_totalKillsNeeded", 100);
+			SetField(m_template, "m_sessionTimeLimitSeconds", 30f);
+			m_progression = ScriptableObject.CreateInstance<TimeGateProgression>();
+			m_progression.Generate();
+			SetField(m_progression, "m_timeGateTemplates", new List<TimeGateTemplate> { m_template });
+			AssetLoaded(m_progression);
+
+			m_manager = MonoSingleton<TimeGateManager>.Instance;
+			SetField(m_manager, "m_progressionTID", m_progression.TID);
+		}
+
+		public void Dispose()
+		{
+			UnityEngine.Object.DestroyImmediate(m_manager.gameObject);
+			MonoSingleton<AssetCacher>.Instance.ClearItemFromCache(m_progression.TID);
+			Social.Active = null;
+		}
+
+		/// <summary>The player signs in: the social platform wraps the local user and the login gives it its handle.</summary>
+		private static void SignIn()
+		{
+			Social.Active = new KIWrapSocial(AuthenProvider.AP_ANON, Social.Active);
+			((KIWrapLocalUser)Social.localUser).UpdatePlayerHandle(LocalPlayerHandle.CreateFromJSON(JObject.Parse("{\"playerId\":\"" + ME + "\",\"playerHandle\":\"Ada\"}")));
+		}
+
+		private static void SetField(object a_target, string a_name, object a_value)
+		{
+			Type type = a_target.GetType();
+			FieldInfo field = null;
+			while (field == null && type != null)
+			{
+				field = type.GetField(a_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+				type = type.BaseType;
+			}
+			field.SetValue(a_target, a_value);
+		}
+
+		/// <summary>Puts a template into the asset cache as a load from the bundles would.</summary>
+		private static void AssetLoaded(TemplateObject a_asset)
+		{
+			AssetCacher cacher = MonoSingleton<AssetCacher>.Instance;
+			FieldInfo cacheField = typeof(AssetCacher).GetField("m_AssetCache", BindingFlags.Instance | BindingFlags.NonPublic);
+			Type infoType = typeof(AssetCacher).GetNestedType("AssetCacherInfo", BindingFlags.NonPublic);
+			object info = Activator.CreateInstance(infoType, true);
+			infoType.GetField("m_TID").SetValue(info, a_asset.TID);
+			infoType.GetField("m_ttl").SetValue(info, 1);
+			infoType.GetField("m_object").SetValue(info, a_asset);
+			((System.Collections.IDictionary)cacheField.GetValue(cacher))[a_asset.TID] = info;
+		}
+
+		private static void RunUntil(Func<bool> a_done)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
+			{
+				EngineLoop.RunFrame(0.02f);
+				Thread.Sleep(5);
+			}
+			Assert.True(a_done(), "no answer came back");
+		}
+
+		private JObject Sent(string a_api)
+		{
+			lock (m_service.Received)
+			{
+				KeyValuePair<string, Dictionary<string, string>> request = m_service.Received.FindLast(a_entry => a_entry.Key.EndsWith("TimeGatesAPI/" + a_api));
+				return request.Value == null ? null : JObject.Parse(request.Value["a_data"]);
+			}
+		}
+
+		private ZenvaTor.TimeGateDataClient GateData(ZenvaTor.TimeGateRef a_ref, int a_kills, params string[] a_participants)
+		{
+			ZenvaTor.TimeGateDataClient data = new ZenvaTor.TimeGateDataClient();
+			data.m_timeGateRef = a_ref;
+			data.m_timeGateTID = m_template.TID;
+			data.m_totalKillsNeeded = 100;
+			data.m_totalKillsAcquired = a_kills;
+			data.m_state = ZenvaTor.TimeGateDataClient.EventState.OPEN;
+			data.m_eventExpireDateTime = DateTime.UtcNow.AddHours(1);
+			foreach (string handle in a_participants)
+			{
+				data.m_participants.Add(new ZenvaTor.TimeGateParticipantData { m_userHandleID = handle, m_nextSessionDateTime = DateTime.MinValue });
+			}
+			return data;
+		}
+
+		[Fact]
+		public void MyTimeGateIsFetchedThenASessionIsStartedFoughtAndItsKillsSent()
+		{
+			ZenvaTor.TimeGateRef gateRef = new ZenvaTor.TimeGateRef { m_timeGateDataID = Guid.NewGuid(), m_ownerHandleID = ME };
+			m_answers["GetTimeGateForPlayer"] = a_request => new ZenvaTor.GetTimeGateForPlayerResponse { m_status = ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_ACTIVE, m_timeGateData = gateRef };
+			m_answers["GetTimeGate"] = a_request => new ZenvaTor.GetTimeGateResponse { m_status = ZenvaTor.GetTimeGateResponse.Status.OP_SUCCESS, m_timeGateData = GateData(gateRef, 10, ME, "h-bo") };
+			m_answers["StartTimeGateSession"] = a_request => new ZenvaTor.StartTimeGateSessionResponse { m_status = ZenvaTor.StartTimeGateSessionResponse.Status.FAIL_NONE, m_timeGateData = GateData(gateRef, 10, ME, "h-bo") };
+			m_answers["SendTimeGateSession"] = a_request => new ZenvaTor.SendTimeGateSessionResponse { m_status = ZenvaTor.SendTimeGateSessionResponse.Status.NONE, m_timeGateData = GateData(gateRef, 10 + a_request.Value<int>("m_killsInSession"), ME, "h-bo") };
+
+			m_manager.UpdateMyTimeGateFromServer();
+			RunUntil(() => m_manager.HasActiveLocalTimeGate && m_manager.GetLocalUserTimeGate().HasInstanceData);
+
+			TimeGateInstance gate = m_manager.GetLocalUserTimeGate();
+			Assert.True(m_manager.HasMyTimeGate);
+			Assert.Equal(ME, Sent("GetTimeGateForPlayer").Value<string>("m_ownerHandleID"));
+			Assert.Same(m_template, gate.Template);
+			Assert.True(gate.IsJoined);
+			Assert.True(gate.CanSpawnTimeGate());
+
+			ZenvaTor.StartTimeGateSessionResponse.Status? started = null;
+			Assert.True(gate.StartTimeGateSession(a_status => started = a_status));
+			RunUntil(() => started.HasValue);
+			Assert.Equal(ZenvaTor.StartTimeGateSessionResponse.Status.FAIL_NONE, started.Value);
+			Assert.Equal(gateRef.m_timeGateDataID, Guid.Parse(Sent("StartTimeGateSession")["m_timeGateRef"].Value<string>("m_timeGateDataID")));
+
+			// The fight: the combat's time gate part counts the kills of the session.
+			TimeGateCombatManager combat = new TimeGateCombatManager();
+			combat.Start(gate);
+			Assert.True(gate.IsInSession);
+			for (int i = 0; i < 4; ++i)
+			{
+				combat.OnEnemyKilled();
+			}
+			combat.Stop();
+			Assert.False(gate.IsInSession);
+			Assert.Equal(4, gate.KillsInLastSession);
+
+			TimeGateInstance sessionHeard = null;
+			m_manager.OnTimeGateSession += a_gate => sessionHeard = a_gate;
+			ZenvaTor.SendTimeGateSessionResponse.Status? sent = null;
+			Assert.True(gate.SendTimeGateSession((a_status, a_gate) => sent = a_status));
+			RunUntil(() => sent.HasValue);
+
+			Assert.Equal(ZenvaTor.SendTimeGateSessionResponse.Status.NONE, sent.Value);
+			Assert.Equal(4, Sent("SendTimeGateSession").Value<int>("m_killsInSession"));
+			Assert.Same(gate, sessionHeard);
+			Assert.Equal(14, gate.TotalKillsAcquired);
+		}
+	
+		private int Count(string a_api)
+		{
+			lock (m_service.Received)
+			{
+				return m_service.Received.FindAll(a_entry => a_entry.Key.EndsWith("TimeGatesAPI/" + a_api)).Count;
+			}
+		}
+
+		[Fact]
+		public void AnUpdateTriedWhileSignedOutDoesNotBlockTheNextOne()
+		{
+			m_answers["GetTimeGateForPlayer"] = a_request => new ZenvaTor.GetTimeGateForPlayerResponse { m_status = ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_NON_ACTIVE };
+			Social.Active = null;
+			m_manager.UpdateMyTimeGateFromServer();
+			for (int i = 0; i < 3; ++i)
+			{
+				EngineLoop.RunFrame(0.02f);
+			}
+			Assert.Equal(0, Count("GetTimeGateForPlayer"));
+
+			SignIn();
+			m_manager.UpdateMyTimeGateFromServer();
+			RunUntil(() => Count("GetTimeGateForPlayer") == 1);
+		}
+
+		/// <summary>A mail as the mailbox service delivers it: one action whose first value is a_value in JSON text.</summary>
+		private static Platform.Mailbox.Message Mail(string a_key, string a_action, object a_value)
+		{
+			JObject json = new JObject
+			{
+				{ "category", "automatic" }, { "unread", "true" }, { "deleteMode", 0 }, { "createTime", "0" },
+				{ "expirationTime", 0 }, { "daysUntilExpiration", 7 }, { "messageKey", a_key }, { "sender", "TimeGates" },
+				{ "action", new JObject { { "consumed", new JObject { { a_action, false } } }, { a_action, new JObject { { "data", JsonConvert.SerializeObject(a_value) } } } } },
+			};
+			return Platform.Mailbox.Message.CreateMessageFromJson(json);
+		}
+
+		[Fact]
+		public void RewardMailMarksTheGateCollectableOnceAndOnlyAfterTheLoad()
+		{
+			m_answers["GetTimeGateForPlayer"] = a_request => new ZenvaTor.GetTimeGateForPlayerResponse { m_status = ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_NON_ACTIVE };
+			ZenvaTor.TimeGateRef gateRef = new ZenvaTor.TimeGateRef { m_timeGateDataID = Guid.NewGuid(), m_ownerHandleID = "h-bo" };
+			ZenvaTor.TimeGateDataClient finished = GateData(gateRef, 100, ME, "h-bo");
+			finished.m_state = ZenvaTor.TimeGateDataClient.EventState.FINISHED;
+			EverMailFactory mailFactory = new EverMailFactory();
+
+			// Before the manager has loaded, the reward mail is refused and no gate appears.
+			Assert.Null(mailFactory.ExtractMessageData(Mail("m-1", "TimeGateReward", finished)));
+			Assert.Empty(m_manager.TimeGateInstances);
+
+			m_manager.LoadFromPersistence();
+			Assert.IsType<EverMailFactory.EverTimeGateRewardMessage>(mailFactory.ExtractMessageData(Mail("m-1", "TimeGateReward", finished)));
+			Assert.IsType<EverMailFactory.EverTimeGateRewardMessage>(mailFactory.ExtractMessageData(Mail("m-2", "TimeGateReward", finished)));
+
+			TimeGateInstance gate = Assert.Single(m_manager.TimeGateInstances);
+			Assert.True(gate.IsReward);
+			Assert.True(gate.IsFinished);
+			Assert.Equal(100, gate.TotalKillsAcquired);
+			Assert.True(m_manager.HasReadyTimeGate);
+		}
+
+		[Fact]
+		public void InviteMailGivesAGateThatIsJoinedThroughTheServer()
+		{
+			m_answers["GetTimeGateForPlayer"] = a_request => new ZenvaTor.GetTimeGateForPlayerResponse { m_status = ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_NON_ACTIVE };
+			ZenvaTor.TimeGateRef gateRef = new ZenvaTor.TimeGateRef { m_timeGateDataID = Guid.NewGuid(), m_ownerHandleID = "h-bo" };
+			m_answers["GetTimeGate"] = a_request => new ZenvaTor.GetTimeGateResponse { m_status = ZenvaTor.GetTimeGateResponse.Status.OP_SUCCESS, m_timeGateData = GateData(gateRef, 5, "h-bo") };
+			m_answers["JoinTimeGate"] = a_request => new ZenvaTor.JoinTimeGateResponse { m_status = ZenvaTor.JoinTimeGateResponse.Status.SUCCESS, m_timeGateData = GateData(gateRef, 5, "h-bo", a_request.Value<string>("m_joinHandleID")) };
+			m_manager.LoadFromPersistence();
+			TimeGateInstance joined = null;
+			m_manager.OnTimeGateJoined += a_gate => joined = a_gate;
+
+			string key = Guid.NewGuid().ToString();
+			EverMailboxManager.Instance.AddMessage(new EverMailFactory().ExtractMessageData(Mail(key, "TimeGateInvite", gateRef)), null);
+			TimeGateInstance gate = Assert.Single(m_manager.TimeGateInstances);
+			Assert.True(gate.IsInvite);
+			RunUntil(() => gate.HasInstanceData);
+			Assert.False(gate.IsJoined);
+			Assert.False(gate.CanSpawnTimeGate());
+
+			ZenvaTor.JoinTimeGateResponse.Status? status = null;
+			Assert.True(gate.JoinTimeGateEvent(a_status => status = a_status));
+			RunUntil(() => status.HasValue);
+
+			Assert.Equal(ZenvaTor.JoinTimeGateResponse.Status.SUCCESS, status.Value);
+			Assert.Same(gate, joined);
+			Assert.False(gate.IsInvite);
+			Assert.True(gate.IsJoined);
+			Assert.True(gate.CanSpawnTimeGate());
+			Assert.False(EverMailboxManager.Instance.TimeGateInviteMessages.ContainsKey(key));
+		}
+}
+}
