@@ -49,6 +49,10 @@ namespace EverClicker.Tests
 			m_template.Generate();
 			SetField(m_template, "m_totalKillsNeeded", 100);
 			SetField(m_template, "m_sessionTimeLimitSeconds", 30f);
+			SetField(m_template, "m_participantLimit", 5);
+			SetField(m_template, "m_lootTableMostTotalKills", LootTable());
+			SetField(m_template, "m_lootTableKillStreak", LootTable());
+			SetField(m_template, "m_lootTableFinalHit", LootTable());
 			m_progression = ScriptableObject.CreateInstance<TimeGateProgression>();
 			m_progression.Generate();
 			SetField(m_progression, "m_timeGateTemplates", new List<TimeGateTemplate> { m_template });
@@ -82,6 +86,18 @@ namespace EverClicker.Tests
 				type = type.BaseType;
 			}
 			field.SetValue(a_target, a_value);
+		}
+
+		/// <summary>A loot table of one entry with no store item.</summary>
+		private static Platform.LootTables.LootTable LootTable()
+		{
+			Platform.LootTables.LootTable table = ScriptableObject.CreateInstance<Platform.LootTables.LootTable>();
+			Platform.LootTables.LootEntrySKU entry = new Platform.LootTables.LootEntrySKU();
+			SetField(entry, "m_weight", 1f);
+			Platform.LootTables.WeightedList list = new Platform.LootTables.WeightedList(typeof(Platform.LootTables.LootEntry));
+			list.Add(entry);
+			SetField(table, "m_table", list);
+			return table;
 		}
 
 		/// <summary>Puts a template into the asset cache as a load from the bundles would.</summary>
@@ -272,6 +288,60 @@ namespace EverClicker.Tests
 			Assert.True(gate.IsJoined);
 			Assert.True(gate.CanSpawnTimeGate());
 			Assert.False(EverMailboxManager.Instance.TimeGateInviteMessages.ContainsKey(key));
+		}
+
+		[Fact]
+		public void AKeyFromAWorldCreatesMyGateOnlyWhenTheServerConfirms()
+		{
+			ZenvaTor.TimeGateRef gateRef = new ZenvaTor.TimeGateRef { m_timeGateDataID = Guid.NewGuid(), m_ownerHandleID = ME };
+			ZenvaTor.CreateTimeGateResponse.Status answer = ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_FOR_USER_ALREADY_ACTIVE;
+			m_answers["CreateTimeGate"] = a_request => new ZenvaTor.CreateTimeGateResponse { m_status = answer, m_timeGateData = GateData(gateRef, 0, ME) };
+			m_answers["GetTimeGate"] = a_request => new ZenvaTor.GetTimeGateResponse { m_status = ZenvaTor.GetTimeGateResponse.Status.OP_SUCCESS, m_timeGateData = GateData(gateRef, 0, ME) };
+			GameObject worldObject = new GameObject("World");
+			try
+			{
+				worldObject.AddComponent<TemplateID>().Generate();
+				World world = worldObject.AddComponent<World>();
+
+				Assert.True(m_manager.CanDropTimeGateKey);
+				Assert.True(m_manager.CreateTimeGateKey(world, true));
+				Assert.False(m_manager.CanDropTimeGateKey);
+				Assert.False(m_manager.CreateTimeGateKey(world, false));
+				TimeGateManager.PersistedTimeGateKey key = m_manager.GetNextTimeGateKey();
+				Assert.True(m_manager.CanActivateTimeGateKey);
+
+				// The server refuses: the key stays for another try.
+				ZenvaTor.CreateTimeGateResponse.Status? status = null;
+				Assert.True(m_manager.CreateTimeGateEvent(key, a_status => status = a_status));
+				RunUntil(() => status.HasValue);
+				Assert.Equal(ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_FOR_USER_ALREADY_ACTIVE, status.Value);
+				JObject request = Sent("CreateTimeGate");
+				Assert.Equal(worldObject.GetComponent<TemplateID>().TID, request.Value<int>("m_worldTID"));
+				Assert.True(request.Value<bool>("m_miniBoss"));
+				Assert.Equal(m_template.TID, request.Value<int>("m_timeGateTID"));
+				Assert.Equal(5, request.Value<int>("m_participantLimit"));
+				Assert.Equal(ME, request.Value<string>("m_ownerHandleID"));
+				Assert.Same(key, m_manager.GetNextTimeGateKey());
+				Assert.False(m_manager.HasMyTimeGate);
+
+				// The server creates it: the key is spent and the gate is mine.
+				answer = ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_CREATE_SUCCESSFUL;
+				TimeGateInstance created = null;
+				m_manager.OnTimeGateCreate += a_gate => created = a_gate;
+				status = null;
+				Assert.True(m_manager.CreateTimeGateEvent(key, a_status => status = a_status));
+				RunUntil(() => status.HasValue);
+				Assert.Equal(ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_CREATE_SUCCESSFUL, status.Value);
+				Assert.Null(m_manager.GetNextTimeGateKey());
+				Assert.True(m_manager.HasMyTimeGate);
+				Assert.Same(created, m_manager.GetLocalUserTimeGate());
+				Assert.True(created.IsOwner);
+				Assert.False(m_manager.CanDropTimeGateKey);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(worldObject);
+			}
 		}
 }
 }
