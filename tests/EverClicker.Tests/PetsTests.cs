@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace EverClicker.Tests
+{
+	public class PetsTests : IDisposable
+	{
+		private readonly GameObject m_gameObject;
+		private readonly List<GameObject> m_created = new List<GameObject>();
+
+		public PetsTests()
+		{
+			// The game as far as pets reach it: its combat, and the global stats loaded from the game's stats asset.
+			m_gameObject = new GameObject("Game");
+			m_gameObject.SetActive(false);
+			Game.instance = m_gameObject.AddComponent<Game>();
+			Game.instance.Combat = new CombatManager();
+			StatsContainer stats = ScriptableObject.CreateInstance<StatsContainer>();
+			SetField(stats, "m_stats", new List<StatDescription>
+			{
+				new StatDescription { m_name = "GoldBoostFromPet", m_type = StatDescription.StatType.StatFloat, m_value = "50" },
+			});
+			GlobalStats.SetStatsContainer(stats);
+		}
+
+		public void Dispose()
+		{
+			foreach (GameObject created in m_created)
+			{
+				UnityEngine.Object.DestroyImmediate(created);
+			}
+			GlobalStats.SetStatsContainer(null);
+			Game.instance = null;
+			UnityEngine.Object.DestroyImmediate(m_gameObject);
+		}
+
+		private static void SetField(object a_target, string a_name, object a_value)
+		{
+			Type type = a_target.GetType();
+			FieldInfo field = null;
+			while (field == null && type != null)
+			{
+				field = type.GetField(a_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+				type = type.BaseType;
+			}
+			field.SetValue(a_target, a_value);
+		}
+
+		[Fact]
+		public void TheGoldTalentAddsItsBonusOnceWhileEnabledAndTakesItBackWhenDisabled()
+		{
+			GameObject pet = new GameObject("Pet");
+			m_created.Add(pet);
+			PetTalentGlobalGoldBonus talent = pet.AddComponent<PetTalentGlobalGoldBonus>();
+			talent.m_initialLevel = 3;
+			int modified = 0;
+			Game.instance.Combat.OnEnemyModified += () => ++modified;
+			Stat<double> goldBoost = GlobalStats.GetStat<double>("GoldBoostFromPet");
+
+			EngineLoop.RunFrame(0.02f);
+			EngineLoop.RunFrame(0.02f);
+			Assert.True(talent.IsActive);
+			Assert.Equal(80.0, goldBoost.Value);
+			Assert.Equal("30", talent.GetDescriptionValue());
+			Assert.Equal(1, modified);
+
+			// Another pet's bonus on the same stat stays when this one is taken away.
+			goldBoost.Set(goldBoost.Value + 5);
+			pet.SetActive(false);
+			Assert.False(talent.IsActive);
+			Assert.Equal(55.0, goldBoost.Value);
+
+			pet.SetActive(true);
+			EngineLoop.RunFrame(0.02f);
+			Assert.Equal(85.0, goldBoost.Value);
+			Assert.Equal(3, modified);
+		}
+	}
+}
