@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Asks the game service for the player's daily rewards ("DailyRewardsAPI/...", through
-/// KIServiceClient). A callback gets false and null when the request could not be sent or the
-/// service answered with an error.
+/// KIServiceClient). A callback gets false and an empty result when the request could not be sent
+/// or the service answered with an error.
 /// </summary>
 public class DailyRewardClient : Singleton<DailyRewardClient>
 {
@@ -51,19 +51,19 @@ public class DailyRewardClient : Singleton<DailyRewardClient>
 		Send("DailyRewardsAPI/GetDailyRewardSchedule", new Dictionary<string, object>(), a_onDone);
 	}
 
-	private static void Send<T>(string a_call, Dictionary<string, object> a_args, Action<bool, T> a_onDone) where T : class
+	private static void Send<T>(string a_call, Dictionary<string, object> a_args, Action<bool, T> a_onDone) where T : class, new()
 	{
 		bool sent = KIServiceClient.Request(a_call, a_args, (KIServiceClient.ServiceResponse a_response) =>
 		{
 			T result = ClientAPI.ValidateResponse<T>(a_response);
 			if (a_onDone != null)
 			{
-				a_onDone(result != null, result);
+				a_onDone(result != null, result ?? new T());
 			}
 		});
 		if (!sent && a_onDone != null)
 		{
-			a_onDone(false, null);
+			a_onDone(false, new T());
 		}
 	}
 }

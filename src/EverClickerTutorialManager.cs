@@ -443,9 +443,8 @@ public class EverClickerTutorialManager : TutorialManager
 	}
 
 	/// <summary>
-	/// A disabled container is recorded as disabled only when it is the first one for its event.
-	/// Once a list exists for that event, later containers are appended even if disabled, and
-	/// BeginTutorial then rejects them by ID.
+	/// A disabled container is never registered for its event; its ID is recorded as disabled, so
+	/// BeginTutorial rejects it.
 	/// </summary>
 	private void AddControllers(UIPopupSequenceContainer a_popupParamsContainer)
 	{
@@ -455,7 +454,7 @@ public class EverClickerTutorialManager : TutorialManager
 
 		ClickerTutorialEvents evt = container.m_triggerEvent;
 		List<UIPopupSequenceContainer> popupsForEvent = null;
-		if (m_activeTutorialMap.TryGetValue(evt, out popupsForEvent))
+		if (container.m_DisableTutorial == false && m_activeTutorialMap.TryGetValue(evt, out popupsForEvent))
 		{
 			if (popupsForEvent != null)
 				popupsForEvent.Add(a_popupParamsContainer);
