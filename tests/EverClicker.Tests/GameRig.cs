@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Instruction;
-using Platform.Utility;
 using UnityEngine;
 
 namespace EverClicker.Tests
