@@ -171,9 +171,9 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
                 else
                 {
                     m_chosen = new List<DailyReward>();
-                    // Random.Range with int arguments excludes the upper bound, so with 3 rewards
-                    // this picks index 0 or 1. With one reward it always picks index 0.
-                    m_chosen.Add( ladder.availableRewards[ UnityEngine.Random.Range( 0, ladder.availableRewards.Count - 1) ] );
+                    // Random.Range with int arguments excludes the upper bound, so any available
+                    // reward can be picked.
+                    m_chosen.Add( ladder.availableRewards[ UnityEngine.Random.Range( 0, ladder.availableRewards.Count) ] );
 
                     // Storing the pick as issued keeps later CSR opens of the same day showing the
                     // same reward.
@@ -218,7 +218,7 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
                 }
                 else
                 {
-                    reward = ladder.availableRewards[ UnityEngine.Random.Range( 0, ladder.availableRewards.Count - 1) ];
+                    reward = ladder.availableRewards[ UnityEngine.Random.Range( 0, ladder.availableRewards.Count) ];
                     // A placeholder pick is shown as a mystery only when the day has more than one
                     // possible reward.
                     rewardDisplay.m_useMysteryImage = ladder.availableRewards.Count > 1;
