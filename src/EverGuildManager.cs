@@ -415,7 +415,7 @@ public class EverGuildManager : GuildManager
     {
       { "a_data", data },
     };
-    return !SendCGSRequest("CSRAddAvatar", parameters, null);
+    return SendCGSRequest("CSRAddAvatar", parameters, null);
   }
 
   /// <summary>
@@ -430,7 +430,7 @@ public class EverGuildManager : GuildManager
     {
       { "a_data", data },
     };
-    return !SendCGSRequest("CSRRemoveAvatar", parameters, null);
+    return SendCGSRequest("CSRRemoveAvatar", parameters, null);
   }
 
   /// <summary>

@@ -117,8 +117,8 @@ public class EverLeaderboard
 		}
 
 		{
-			// Each load clears AllScores and every bucket in the handler, so only the result of
-			// this last query stays once it finishes.
+			// The board keeps the scores of every load, so the handler of this last query sorts
+			// the brackets' top scores together with the player's page.
 			m_isLoading = true;	
 			Leaderboard.LoadListScoresArgs loadUserArgs = new Leaderboard.LoadListScoresArgs();
 

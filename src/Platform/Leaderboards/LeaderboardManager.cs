@@ -68,7 +68,7 @@ namespace Platform.Leaderboards
 
 		/// <summary>
 		/// Loads the scores that a_board's settings ask for and adds them to it. a_scoreCallback gets
-		/// the scores of this load only, with their users loaded.
+		/// all the board's scores, those of earlier loads too, with the users of this load loaded.
 		/// </summary>
 		public void LoadScores(Leaderboard a_board, Action<bool> a_successCallback, Action<IScore[]> a_scoreCallback)
 		{
@@ -162,7 +162,7 @@ namespace Platform.Leaderboards
 			Notify(a_successCallback, response != null);
 			if (a_scoreCallback != null)
 			{
-				a_scoreCallback(scores.ToArray());
+				a_scoreCallback(a_board.scores);
 			}
 		}
 

@@ -273,8 +273,8 @@ namespace Platform.Mailbox
 			data.AddField("markAllRead", (a_markAllRead ? "true" : "false"));
 			data.AddField("automatic", (a_includeAutomatic ? "true" : "false"));
 			
-			// get local cached entries
-			List<Message> messages = m_localCache.GetEntries(cid);
+			// get local cached entries; a copy, so the server's mail does not join the local-only cache
+			List<Message> messages = new List<Message>(m_localCache.GetEntries(cid));
 			
 			// fire off a request
 			OBMELIO.Request request = OBMELIO.RequestContentsWithTransaction(sURL, cid, data, -1f, null, PreferredNetwork.UseDefault, false);

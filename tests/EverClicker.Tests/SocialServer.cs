@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Platform.Login;
+using Platform.Login.AuthV1;
+using Platform.Utility;
+using UnityEngine;
+using Xunit;
+
+namespace EverClicker.Tests
+{
+	/// <summary>
+	/// The game's services on one ServiceListener: the client config points the guild, mail, chat,
+	/// friends and leaderboard URLs and the service client at it, and each request is answered by
+	/// the route of its path (the part after the listener's base URL).
+	/// </summary>
+	public sealed class SocialServer : IDisposable
+	{
+		public readonly ServiceListener Listener = new ServiceListener();
+		public readonly Dictionary<string, Func<Dictionary<string, string>, string>> Routes = new Dictionary<string, Func<Dictionary<string, string>, string>>();
+
+		public SocialServer()
+		{
+			string url = Listener.BaseUrl;
+			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"),
+				"<Configuration><ServiceURL>" + url + "svc</ServiceURL><ServiceName>Ever</ServiceName><ServiceVersion>v1</ServiceVersion>" +
+				"<AppID>TestApp</AppID><AppVersion>1.2.3</AppVersion><GuildURL>" + url + "guild/</GuildURL><MailboxURL>" + url + "mail/</MailboxURL>" +
+				"<ChatURL>" + url + "chat/</ChatURL><FriendsURL>" + url + "friends/</FriendsURL><LeaderboardURL>" + url + "board/</LeaderboardURL></Configuration>");
+			ClientConfig.Instance().Load();
+			// The local player's relationships, which its handle polls for: none.
+			Routes["friends/getRelationships"] = a_form => "{\"status\":0,\"friendCount\":0,\"maxFriendCount\":100,\"incomingInvitations\":[],\"outgoingInvitations\":[],\"blocked\":[],\"socialGiftCount\":[],\"friends\":{\"kifriends\":[],\"recommendedSocialFriends\":[],\"recommendedStrangers\":[]}}";
+			Listener.Answer = a_form =>
+			{
+				string path = Listener.Received[Listener.Received.Count - 1].Key.Substring(1);
+				Func<Dictionary<string, string>, string> route;
+				return Routes.TryGetValue(path, out route) ? new KeyValuePair<int, string>(200, route(a_form)) : new KeyValuePair<int, string>(404, "no such service");
+			};
+		}
+
+		/// <summary>Forgets the requests received so far (each test starts with none).</summary>
+		public void Clear()
+		{
+			lock (Listener.Received)
+			{
+				Listener.Received.Clear();
+			}
+		}
+
+		/// <summary>A service client call (svc/Ever/v1/a_call) answering status 0 with a_result as its JSON result.</summary>
+		public void Service(string a_call, Func<Dictionary<string, string>, object> a_result)
+		{
+			Routes["svc/Ever/v1/" + a_call] = a_form => new JObject { ["status"] = 0, ["statusMessage"] = "OK", ["result"] = KIServiceClient.ToJson(a_result(a_form)) }.ToString();
+		}
+
+		/// <summary>The requests that reached a_path, in order.</summary>
+		public List<Dictionary<string, string>> Requests(string a_path)
+		{
+			List<Dictionary<string, string>> found = new List<Dictionary<string, string>>();
+			lock (Listener.Received)
+			{
+				foreach (KeyValuePair<string, Dictionary<string, string>> request in Listener.Received)
+				{
+					if (request.Key == "/" + a_path)
+					{
+						found.Add(request.Value);
+					}
+				}
+			}
+			return found;
+		}
+
+		/// <summary>Signs the device in as the anonymous platform does and gives it the player handle a_id/a_name.</summary>
+		public static void SignIn(string a_id, string a_name)
+		{
+			Social.Active = new KIWrapSocial(AuthenProvider.AP_ANON, new Anon());
+			((KIWrapLocalUser)Social.localUser).ReplacePlayerHandle(LocalPlayerHandle.CreateFromJSON(new JObject { ["playerId"] = a_id, ["playerHandle"] = a_name }));
+		}
+
+		public static void SignOut()
+		{
+			Social.Active = null;
+		}
+
+		/// <summary>
+		/// The game client with its constants, as it stands once the constants prefab is loaded: the
+		/// prefab's ClientConstants component (at its inspector defaults) handed to the client.
+		/// </summary>
+		public static GameClient StartGameClient()
+		{
+			GameObject constants = new GameObject("ClientConstants");
+			constants.AddComponent<ClientConstants>();
+			GameClient client = MonoSingleton<GameClient>.Instance;
+			typeof(GameClient).GetMethod("ClientConstantsCallback", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(client, new object[] { constants });
+			return client;
+		}
+
+		public static void StopGameClient()
+		{
+			if (MonoSingleton<GameClient>.HasInstance)
+			{
+				UnityEngine.Object.DestroyImmediate(MonoSingleton<GameClient>.Instance.ClientConstants.gameObject);
+				UnityEngine.Object.DestroyImmediate(MonoSingleton<GameClient>.Instance.gameObject);
+			}
+		}
+
+		/// <summary>Runs engine frames until a_done holds (at most 10 seconds).</summary>
+		public static void Run(Func<bool> a_done)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
+			{
+				EngineLoop.RunFrame(0.02f);
+				Thread.Sleep(2);
+			}
+			Assert.True(a_done(), "not done after 10 seconds");
+		}
+
+		public void Dispose()
+		{
+			Listener.Dispose();
+		}
+	}
+}
