@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core.Client;
 using Newtonsoft.Json.Linq;
-using Platform.Utility;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -19,6 +17,7 @@ namespace EverClicker.Tests
 			m_server.Clear();
 			LoginIDs.SetAll("cid-chat", "pid-chat", "support-chat");
 			SocialServer.SignIn("me", "Mira");
+			SocialServer.DropManagers();
 			SocialServer.StartGameClient();
 		}
 
@@ -26,17 +25,7 @@ namespace EverClicker.Tests
 		{
 			EverChat.DisconnectFromAllChatChannels();
 			EverChat.OnDisconnectedFromChat = null;
-			if (Singleton<GuildManager>.HasInstance)
-			{
-				Singleton<GuildManager>.DestroyInstance(GuildManager.Instance());
-			}
-			foreach (UnityEngine.Component manager in new UnityEngine.Component[] { MonoSingleton<ChatManager>.HasInstance ? ChatManager.Instance : null, MonoSingleton<GuildPersistManager>.HasInstance ? GuildPersistManager.Instance : null })
-			{
-				if (manager != null)
-				{
-					UnityEngine.Object.DestroyImmediate(manager.gameObject);
-				}
-			}
+			SocialServer.DropManagers();
 			SocialServer.StopGameClient();
 			SocialServer.SignOut();
 		}

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core.Client;
 using Newtonsoft.Json.Linq;
 using Platform.Login;
 using Platform.Login.AuthV1;
-using Platform.Utility;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -20,19 +18,13 @@ namespace EverClicker.Tests
 			m_server.Clear();
 			LoginIDs.SetAll("cid-friends", "pid-friends", "support-friends");
 			SocialServer.SignIn("me", "Mira");
+			SocialServer.DropManagers();
 		}
 
 		public void Dispose()
 		{
 			FriendManager.OnFriendDataUpdated = null;
-			if (Singleton<GuildManager>.HasInstance)
-			{
-				Singleton<GuildManager>.DestroyInstance(GuildManager.Instance());
-			}
-			if (MonoSingleton<FriendManager>.HasInstance)
-			{
-				UnityEngine.Object.DestroyImmediate(FriendManager.Instance.gameObject);
-			}
+			SocialServer.DropManagers();
 			SocialServer.SignOut();
 		}
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Core.Client;
 using Core.Common;
 using Newtonsoft.Json.Linq;
-using Platform.Utility;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -19,22 +18,13 @@ namespace EverClicker.Tests
 			m_server.Clear();
 			LoginIDs.SetAll("cid-guild", "pid-guild", "support-guild");
 			SocialServer.SignIn("me", "Mira");
+			SocialServer.DropManagers();
 		}
 
 		public void Dispose()
 		{
 			GuildManager.OnGuildCreated = null;
-			if (Singleton<GuildManager>.HasInstance)
-			{
-				Singleton<GuildManager>.DestroyInstance(GuildManager.Instance());
-			}
-			foreach (UnityEngine.Component manager in new UnityEngine.Component[] { MonoSingleton<FriendManager>.HasInstance ? FriendManager.Instance : null, MonoSingleton<GuildPersistManager>.HasInstance ? GuildPersistManager.Instance : null })
-			{
-				if (manager != null)
-				{
-					UnityEngine.Object.DestroyImmediate(manager.gameObject);
-				}
-			}
+			SocialServer.DropManagers();
 			SocialServer.SignOut();
 		}
 

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using UnityEngine;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -18,16 +16,23 @@ namespace EverClicker.Tests
 			// A fresh account each time, so no mail kept on the device by an earlier run shows up.
 			LoginIDs.SetAll(Guid.NewGuid().ToString("N"), "pid-mail", "support-mail");
 			SocialServer.SignIn(null, null);
+			// A mailbox another test's login left running would check its mail on its own timer.
+			DropMailbox();
 		}
 
 		public void Dispose()
+		{
+			DropMailbox();
+			SocialServer.SignOut();
+		}
+
+		private static void DropMailbox()
 		{
 			if (MailboxManager.HasInstance)
 			{
 				MailboxManager.Instance.PauseMailCheck();
 				UnityEngine.Object.DestroyImmediate(MailboxManager.Instance.gameObject);
 			}
-			SocialServer.SignOut();
 		}
 
 		/// <summary>A mail as the mailbox service lists it, carrying a_gift under the "Gift" action.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -21,7 +22,7 @@ namespace EverClicker.Tests
 	public sealed class SocialServer : IDisposable
 	{
 		public readonly ServiceListener Listener = new ServiceListener();
-		public readonly Dictionary<string, Func<Dictionary<string, string>, string>> Routes = new Dictionary<string, Func<Dictionary<string, string>, string>>();
+		public readonly ConcurrentDictionary<string, Func<Dictionary<string, string>, string>> Routes = new ConcurrentDictionary<string, Func<Dictionary<string, string>, string>>();
 
 		public SocialServer()
 		{
@@ -73,16 +74,43 @@ namespace EverClicker.Tests
 			return found;
 		}
 
-		/// <summary>Signs the device in as the anonymous platform does and gives it the player handle a_id/a_name.</summary>
+		/// <summary>
+		/// Signs the device in as the anonymous platform does and, unless a_id is null, gives it the
+		/// player handle a_id/a_name.
+		/// </summary>
 		public static void SignIn(string a_id, string a_name)
 		{
 			Social.Active = new KIWrapSocial(AuthenProvider.AP_ANON, new Anon());
-			((KIWrapLocalUser)Social.localUser).ReplacePlayerHandle(LocalPlayerHandle.CreateFromJSON(new JObject { ["playerId"] = a_id, ["playerHandle"] = a_name }));
+			if (a_id != null)
+			{
+				((KIWrapLocalUser)Social.localUser).ReplacePlayerHandle(LocalPlayerHandle.CreateFromJSON(new JObject { ["playerId"] = a_id, ["playerHandle"] = a_name }));
+			}
 		}
 
 		public static void SignOut()
 		{
 			Social.Active = null;
+		}
+
+		/// <summary>
+		/// Drops the guild manager and the guild, chat and friend managers, so the next use makes them
+		/// anew against this server (they read their URLs when made), and none keeps another test's
+		/// state or timers.
+		/// </summary>
+		public static void DropManagers()
+		{
+			if (Singleton<Core.Client.GuildManager>.HasInstance)
+			{
+				Singleton<Core.Client.GuildManager>.DestroyInstance(Core.Client.GuildManager.Instance());
+			}
+			Component[] managers = { MonoSingleton<ChatManager>.HasInstance ? ChatManager.Instance : null, MonoSingleton<FriendManager>.HasInstance ? FriendManager.Instance : null, MonoSingleton<GuildPersistManager>.HasInstance ? GuildPersistManager.Instance : null };
+			foreach (Component manager in managers)
+			{
+				if (manager != null)
+				{
+					UnityEngine.Object.DestroyImmediate(manager.gameObject);
+				}
+			}
 		}
 
 		/// <summary>
