@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// A spot in the combat scene where a hero running an ability, or the pet, is placed. Hero and Pet
-/// tell who holds the spot.
+/// tell who holds the spot; a hero holds it only while its ability action runs there.
 /// </summary>
 [Serializable]
 public class AbilityNode
@@ -13,6 +13,8 @@ public class AbilityNode
 
     [SerializeField]
     private Vector3 m_rotation;
+
+    private HeroInstance m_hero;
 
     public Vector3 Position
     {
@@ -24,7 +26,11 @@ public class AbilityNode
         get { return m_rotation; }
     }
 
-    public HeroInstance Hero { get; set; }
+    public HeroInstance Hero
+    {
+        get { return (m_hero != null && m_hero.HeroAbility != null && m_hero.HeroAbility.HasActiveContext) ? m_hero : null; }
+        set { m_hero = value; }
+    }
 
     public PetInstance Pet { get; set; }
 }

@@ -72,11 +72,11 @@ public class ApplyWeakSpotResult : ClickerEffects.ClickerResult
     }
   }
 
-  /// <summary>
-  /// The clone copies neither the TID nor the click results, so it starts no weak spot.
-  /// </summary>
   public override Result Clone()     
   {
-    return new ApplyWeakSpotResult(); 
+    ApplyWeakSpotResult clone = new ApplyWeakSpotResult();
+    clone.m_weakSpotDataTID = m_weakSpotDataTID;
+    clone.m_clickedWeakPointResults = m_clickedWeakPointResults.Clone() as ClickerEffects.ClickerResultList;
+    return clone; 
   }
 }

@@ -262,12 +262,6 @@ public class GameAction
 			}
 			else if(fKeyTime > a_pContext.LastActionTime)
 			{
-				// A negative last time is raised to zero so keyframes at exactly zero still fire
-				// once.
-				if(a_pContext.LastActionTime < 0 )
-				{
-					a_pContext.LastActionTime = 0;
-				}
 				keyFrame.ExecuteCommands(a_pContext);	
 			}
 		}

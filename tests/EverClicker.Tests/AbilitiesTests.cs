@@ -1,0 +1,556 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using ClickerEffects;
+using UnityEngine;
+using Xunit;
+
+namespace EverClicker.Tests
+{
+    /// <summary>
+    /// Hero abilities, effects and results, boosts, the feast hall, relics and the cauldron, driven
+    /// as the running game drives them.
+    /// </summary>
+    public class AbilitiesTests
+    {
+        [Fact]
+        public void AHeroAbilityRunsItsStatEffectForItsDurationAndThenCoolsDown()
+        {
+            using (World world = new World(Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0")))
+            {
+                HeroAbilityTemplate ability = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "50");
+                List<string> events = Record(ability);
+
+                Assert.True(ability.ExecuteAbility(false, false));
+                Assert.True(ability.IsOnCooldown);
+                Assert.Equal(30f, ability.CooldownRemainingSeconds);
+                Assert.Equal(10f, ability.ActiveTimeRemaining);
+                Assert.Equal(50L, GlobalStats.DPAttackAbilityBoost.Value);
+                Assert.False(ability.ExecuteAbility(false, false));
+
+                // No ability node is free for this hero, so the trigger comes a frame later.
+                world.Tick(0.5f);
+                Assert.Equal(new[] { "started", "triggered" }, events);
+
+                world.Tick(0.5f, 19);
+                Assert.Equal(50L, GlobalStats.DPAttackAbilityBoost.Value);
+                world.Tick(0.5f);
+                Assert.Equal(new[] { "started", "triggered", "complete" }, events);
+                world.Tick(0.5f);
+                Assert.Equal(0L, GlobalStats.DPAttackAbilityBoost.Value);
+
+                // The cooldown ran down with the active time and then by itself: 30 s in all.
+                world.Tick(0.5f, 37);
+                Assert.True(ability.IsOnCooldown);
+                world.Tick(0.5f);
+                Assert.False(ability.IsOnCooldown);
+                Assert.Equal(new[] { "started", "triggered", "complete", "ready" }, events);
+                Assert.True(ability.ExecuteAbility(false, false));
+            }
+        }
+
+        [Fact]
+        public void TheAbilityActionOnTheHeroVisualRunsEveryKeyFrameDueAtOnce()
+        {
+            using (World world = new World(
+                Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0"),
+                Stat("DPTBoost", StatDescription.StatType.StatInt, "0")))
+            {
+                GameAction action = new GameAction();
+                action.m_keyFrames.Add(Frame(0f, new ApplyEffectAction { m_pEffect = StatEffect("DPTBoost", "7", -1f) }));
+                action.m_keyFrames.Add(Frame(0f, new TriggerAbilityAction()));
+                action.m_keyFrames.Add(Frame(0.5f, new KeyFrameAction()));
+                HeroAbilityTemplate ability = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "50", action);
+                world.MakeCurrentHero(ability.Hero);
+                List<string> events = Record(ability);
+
+                Assert.True(ability.ExecuteAbility(false, false));
+                Assert.True(ability.HasActiveContext);
+                world.Tick(0.25f);
+                Assert.Equal(7L, GlobalStats.DPTBoost.Value);
+                Assert.Equal(new[] { "started", "triggered" }, events);
+
+                world.Tick(0.25f, 3);
+                Assert.False(ability.HasActiveContext);
+                Assert.Equal(new[] { "started", "triggered", "action complete" }, events);
+            }
+        }
+
+        [Fact]
+        public void TalentResultsFollowTheHeroAbilityAndARequirementKeepsAResultOff()
+        {
+            using (World world = new World(
+                Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0"),
+                Stat("CriticalChanceBase", StatDescription.StatType.StatFloat, "0"),
+                Stat("DPTBoost", StatDescription.StatType.StatInt, "0")))
+            {
+                HeroAbilityTemplate ability = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "50");
+                List<string> events = Record(ability);
+
+                // A purchased talent: its effect is applied for the hero as HeroTalentInstance does.
+                ClickerEffect talent = new ClickerEffect { m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT };
+                ClickerResult stronger = Result("ApplyIncreaseAbilityEffectsResult");
+                Set(stronger, "m_effectMultiplier", 1.5f);
+                talent.m_effectResults.AddResult(stronger);
+                talent.m_effectResults.AddResult(new ApplyAbilityActiveResult { m_effectToApply = StatEffect("CriticalChanceBase", "0.25", -1f) });
+                ApplyStatResult never = new ApplyStatResult { m_statName = "DPTBoost", m_statValue = "9" };
+                never.m_ResultRequirements.AddRequirement(new Requirement { m_applyNOT = true });
+                talent.m_effectResults.AddResult(never);
+                Singleton<EffectManager>.Instance().ApplyEffect(HeroParticipant(ability.Hero), talent, false);
+                Assert.Equal(0.0, GlobalStats.CriticalChanceBase.Value);
+
+                Assert.True(ability.ExecuteAbility(false, false));
+                Assert.Equal(75L, GlobalStats.DPAttackAbilityBoost.Value);
+                Assert.Equal(0.25, GlobalStats.CriticalChanceBase.Value, 5);
+                world.Tick(0.5f, 20);
+                Assert.Equal(0.0, GlobalStats.CriticalChanceBase.Value, 5);
+                Assert.Equal(0L, GlobalStats.DPTBoost.Value);
+
+                // A cooldown reset effect makes every hero ability ready again.
+                ClickerEffect reset = new ClickerEffect { m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT };
+                reset.m_effectResults.AddResult(Result("ApplyResetHeroCooldownsResult"));
+                Assert.True(ability.IsOnCooldown);
+                Singleton<EffectManager>.Instance().ApplyEffect(new EventParticipant(), reset);
+                Assert.False(ability.IsOnCooldown);
+                Assert.Equal("ready", events[events.Count - 1]);
+
+                Singleton<EffectManager>.Instance().RemoveEffect(talent);
+                Assert.Equal(1f, world.Game.QueryEffectModifiers(true));
+            }
+        }
+
+        [Fact]
+        public void ABoostRunsItsEffectForItsTimePlusTheFeastHallBonusAndSwitchesBoostTalents()
+        {
+            using (World world = new World(
+                Stat("DPTBoost", StatDescription.StatType.StatInt, "0"),
+                Stat("GoldDropBuff", StatDescription.StatType.StatFloat, "0"),
+                Stat("FeastHallBoostDurationModifier", StatDescription.StatType.StatFloat, "5")))
+            {
+                BoostAsset boost = ScriptableObject.CreateInstance<BoostAsset>();
+                Set(boost, "m_effect", StatEffect("DPTBoost", "100", 20f));
+                ClickerEffect talent = new ClickerEffect { m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT };
+                talent.m_effectResults.AddResult(new ApplyBoostActiveResult { m_effectToApply = StatEffect("GoldDropBuff", "0.5", -1f) });
+                Singleton<EffectManager>.Instance().ApplyEffect(new EventParticipant(), talent, false);
+                BoostAsset ended = null;
+                world.Game.OnBoostEffectEndedEvent += a => ended = a;
+
+                // As GameScreen.ActivateBoost uses a boost.
+                BoostInstance instance = new BoostInstance(boost);
+                bool expired = false;
+                instance.OnBoostExpiredEvent += () => expired = true;
+                instance.Activate();
+                world.Game.OnBoostUsed(boost);
+                Assert.True(instance.Active);
+                Assert.Equal(25f, instance.BoostTimerLength);
+                Assert.Equal(100L, GlobalStats.DPTBoost.Value);
+                Assert.Equal(0.5, GlobalStats.GoldDropBuff.Value, 5);
+
+                world.Tick(0.5f, 50);
+                Assert.True(instance.Active);
+                world.Tick(0.5f);
+                Assert.False(instance.Active);
+                Assert.True(expired);
+                Assert.Same(boost, ended);
+                Assert.Equal(0L, GlobalStats.DPTBoost.Value);
+                Assert.Equal(0.0, GlobalStats.GoldDropBuff.Value, 5);
+                UnityEngine.Object.DestroyImmediate(boost);
+            }
+        }
+
+        [Fact]
+        public void AnUpgradeSpellRaisesTheFeastHallAndItsBonusesUntilTheLastLevel()
+        {
+            using (World world = new World(FeastHallStats(Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0"))))
+            {
+                FeastHall hall = world.CreateFeastHall(2, 2);
+                HeroAbilityTemplate ability = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "50");
+                List<UpgradeSpellAsset> spells = hall.FeastHallProgression.FeastHallUpgradeLevels;
+
+                Assert.True(spells[0].Cast());
+                Assert.Equal(1, hall.GetFeastHallCurrentLevel());
+                Assert.Equal(1, hall.TableRank);
+                Assert.Equal(0.8, GlobalStats.FeastHallHeroCooldownModifier.Value, 5);
+                Assert.Equal(5.0, GlobalStats.FeastHallBoostDurationModifier.Value, 5);
+                Assert.Equal(1L, GlobalStats.LifetimeCastSpells.Value.LongValue());
+                Assert.True(ability.ExecuteAbility(false, false));
+                Assert.Equal(24f, ability.CooldownRemainingSeconds, 3);
+
+                // Every furniture rank is at its top, yet the hall level still rises.
+                Assert.True(spells[1].Cast());
+                Assert.Equal(2, hall.GetFeastHallCurrentLevel());
+                Assert.Equal(1, hall.TableRank);
+                Assert.Equal(0.6, GlobalStats.FeastHallHeroCooldownModifier.Value, 5);
+
+                // Past the last level the spell is given back and nothing changes.
+                Assert.True(spells[1].Cast());
+                Assert.Equal(2, hall.GetFeastHallCurrentLevel());
+                Assert.Equal(0.6, GlobalStats.FeastHallHeroCooldownModifier.Value, 5);
+            }
+        }
+
+        [Fact]
+        public void ARelicOfferIsKeptUntilRerolledAndARerollNeverOffersAHeroAgain()
+        {
+            using (World world = new World(FeastHallStats(
+                Stat("CurrentSelectedHeroEnchantWeapon", StatDescription.StatType.StatInt, "0"),
+                Stat("RelicRerollCount", StatDescription.StatType.StatInt, "0"))))
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    world.CreateAbility(30, 10f, "DPTBoost", "1");
+                }
+                FeastHall hall = world.CreateFeastHall(1, 1);
+                RelicSpellAsset relicSpell = ScriptableObject.CreateInstance<RelicSpellAsset>();
+                relicSpell.m_spellTab = SpellTab.Relic;
+                Assert.True(relicSpell.Cast());
+                Assert.Equal(0L, GlobalStats.LifetimeCastSpells.Value.LongValue());
+
+                HeroInstance first = hall.SelectRelic();
+                Assert.NotNull(first);
+                Assert.Same(first, hall.SelectRelic());
+                Assert.Equal(first.HeroTemplate.TID, GlobalStats.CurrentSelectedHeroEnchantWeapon.Value);
+
+                Assert.True(hall.RerollRelic());
+                HeroInstance second = hall.SelectedRelicHero;
+                Assert.NotSame(first, second);
+                Assert.True(hall.RerollRelic());
+                HeroInstance third = hall.SelectedRelicHero;
+                Assert.NotSame(first, third);
+                Assert.NotSame(second, third);
+                Assert.Equal(2L, GlobalStats.RelicRerollCount.Value);
+                Assert.False(hall.CanReroll());
+                Assert.False(hall.RerollRelic());
+
+                // A new visit to the hall offers the same hero again.
+                FeastHall nextVisit = world.CreateFeastHall(1, 1);
+                Assert.Same(third, nextVisit.SelectRelic());
+                UnityEngine.Object.DestroyImmediate(relicSpell);
+            }
+        }
+
+        [Fact]
+        public void FeedingTheCauldronAddsBuffedExperienceAndLevelsItUp()
+        {
+            using (World world = new World(FeastHallStats(
+                Stat("CauldronLevel", StatDescription.StatType.StatInt, "0"),
+                Stat("CauldronLevelXPFormula", StatDescription.StatType.StatBigInt, "100"),
+                Stat("CurrentCauldronEXP", StatDescription.StatType.StatBigInt, "0"),
+                Stat("DPTCauldronBonus", StatDescription.StatType.StatInt, "0"),
+                Stat("LifetimeAddedItemToCauldron", StatDescription.StatType.StatBigInt, "0"),
+                Stat("CauldronXPPercentBuff", StatDescription.StatType.StatFloat, "25"),
+                Stat("CauldronXPPercentBuffSkills", StatDescription.StatType.StatFloat, "25"))))
+            {
+                FeastHall hall = world.CreateFeastHall(1, 1);
+                CauldronView view = world.CreateCauldronView(hall);
+                ItemAsset food = ScriptableObject.CreateInstance<ItemAsset>();
+                Set(food, "m_experience", 40);
+                Assert.Equal(60, food.Experience);
+
+                view.AddItemWithCount(food, null, Vector3.zero);
+                Assert.Equal(0, hall.CauldronLevel);
+                Assert.Equal(60, view.CurrentEXP.Value.IntValue());
+                view.AddItemWithCount(food, null, Vector3.zero);
+                Assert.Equal(1, hall.CauldronLevel);
+                Assert.Equal(20, view.CurrentEXP.Value.IntValue());
+                Assert.Equal(2L, GlobalStats.LifetimeAddedItemToCauldron.Value.LongValue());
+
+                // While a spell is cast the cauldron takes nothing.
+                hall.IsCastingSpell = true;
+                view.AddItemWithCount(food, null, Vector3.zero);
+                Assert.Equal(20, view.CurrentEXP.Value.IntValue());
+                hall.IsCastingSpell = false;
+                world.Tick(0.5f, 4);
+                UnityEngine.Object.DestroyImmediate(food);
+            }
+        }
+
+        private static StatDescription Stat(string a_name, StatDescription.StatType a_type, string a_value)
+        {
+            return new StatDescription { m_name = a_name, m_type = a_type, m_value = a_value };
+        }
+
+        private static StatDescription[] FeastHallStats(params StatDescription[] a_more)
+        {
+            List<StatDescription> stats = new List<StatDescription>(a_more)
+            {
+                Stat("FeastHallLevel", StatDescription.StatType.StatBigInt, "0"),
+                Stat("FeastHallTableLevel", StatDescription.StatType.StatInt, "0"),
+                Stat("FeastHallChairLevel", StatDescription.StatType.StatInt, "0"),
+                Stat("FeastHallHallLevel", StatDescription.StatType.StatInt, "0"),
+                Stat("FeastHallDecorLevel", StatDescription.StatType.StatInt, "0"),
+                Stat("FeastHallBoostDurationModifier", StatDescription.StatType.StatFloat, "0"),
+                Stat("FeastHallCriticalChanceBonus", StatDescription.StatType.StatFloat, "0"),
+                Stat("LifetimeCastSpells", StatDescription.StatType.StatBigInt, "0"),
+                Stat("DPTBoost", StatDescription.StatType.StatInt, "0"),
+            };
+            return stats.ToArray();
+        }
+
+        /// <summary>
+        /// An effect adding a_value to a global stat, timed for a_duration seconds or, when
+        /// a_duration is negative, constant.
+        /// </summary>
+        private static ClickerEffect StatEffect(string a_stat, string a_value, float a_duration)
+        {
+            ClickerEffect effect = new ClickerEffect { m_fDuration = a_duration };
+            if (a_duration < 0f)
+            {
+                effect.m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT;
+            }
+            StatDescription.StatType type = a_value.Contains(".") ? StatDescription.StatType.StatFloat : StatDescription.StatType.StatInt;
+            effect.m_effectResults.AddResult(new ApplyStatResult { m_statName = a_stat, m_statValue = a_value, m_statType = type });
+            return effect;
+        }
+
+        /// <summary>A result of a type the game's data names, created as loading the data does.</summary>
+        private static ClickerResult Result(string a_typeName)
+        {
+            return (ClickerResult)Activator.CreateInstance(typeof(Game).Assembly.GetType(a_typeName), true);
+        }
+
+        private static KeyFrame Frame(float a_time, KeyFrameAction a_command)
+        {
+            KeyFrame frame = new KeyFrame { m_fTime = a_time };
+            frame.m_gameObjectCommands.Add(a_command);
+            return frame;
+        }
+
+        private static EventParticipant HeroParticipant(HeroInstance a_hero)
+        {
+            EventParticipant participant = new EventParticipant();
+            participant.AddData(new HeroEventData { HeroData = a_hero, EventCount = 1 });
+            return participant;
+        }
+
+        private static List<string> Record(HeroAbilityTemplate a_ability)
+        {
+            List<string> events = new List<string>();
+            a_ability.OnAbilityStartedEvent += a => events.Add("started");
+            a_ability.OnAbilityTriggeredEvent += a => events.Add("triggered");
+            a_ability.OnAbilityActionCompleteEvent += a => events.Add("action complete");
+            a_ability.OnAbilityCompleteEvent += a => events.Add("complete");
+            a_ability.OnAbilityReadyEvent += a => events.Add("ready");
+            return events;
+        }
+
+        private static void Set(object a_target, string a_field, object a_value)
+        {
+            for (Type t = a_target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(a_field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    field.SetValue(a_target, a_value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(a_target.GetType().Name, a_field);
+        }
+
+        /// <summary>
+        /// The running game as these parts see it: the game client with its event manager and
+        /// planet controller, the game instance, the global stats and the effect manager. Objects
+        /// the scene or the asset bundles would hold are built here with their serialized fields
+        /// set as the inspector sets them.
+        /// </summary>
+        private sealed class World : IDisposable
+        {
+            public readonly GameClient Client;
+            public readonly Game Game;
+            private readonly List<UnityEngine.Object> m_objects = new List<UnityEngine.Object>();
+
+            public World(params StatDescription[] a_stats)
+            {
+                List<StatDescription> stats = new List<StatDescription>(a_stats)
+                {
+                    Stat("FeastHallHeroCooldownModifier", StatDescription.StatType.StatFloat, "1"),
+                };
+                StatsContainer container = ScriptableObject.CreateInstance<StatsContainer>();
+                Set(container, "m_stats", stats);
+                GlobalStats.SetStatsContainer(container);
+                m_objects.Add(container);
+
+                GameObject clientObject = Track(new GameObject("GameClient"));
+                Client = clientObject.AddComponent<GameClient>();
+                Set(Client, "m_clientEventManager", clientObject.AddComponent<EventManager>());
+                GameObject planet = new GameObject("GlobalProgression");
+                planet.SetActive(false);
+                planet.transform.SetParent(clientObject.transform);
+                Client.PlanetController = planet.AddComponent<PlanetController>();
+
+                GameObject gameObject = Track(new GameObject("Game"));
+                gameObject.SetActive(false);
+                Game = gameObject.AddComponent<Game>();
+                Game.instance = Game;
+            }
+
+            private GameObject Track(GameObject a_object)
+            {
+                m_objects.Add(a_object);
+                return a_object;
+            }
+
+            /// <summary>
+            /// A hero with its ability as the ability prefab holds it: the template with an
+            /// ApplyStatAbility adding a_value to the global stat a_stat, and a_action as its
+            /// action.
+            /// </summary>
+            public HeroAbilityTemplate CreateAbility(int a_cooldown, float a_effectTime, string a_stat, string a_value, GameAction a_action = null)
+            {
+                GameObject abilityObject = Track(new GameObject("ability"));
+                ApplyStatAbility customizer = abilityObject.AddComponent<ApplyStatAbility>();
+                HeroAbilityTemplate ability = abilityObject.GetComponent<HeroAbilityTemplate>();
+                Set(customizer, "m_abilityTemplate", ability);
+                Set(customizer, "m_statResults", new List<ApplyStatResult> { new ApplyStatResult { m_statName = a_stat, m_statValue = a_value } });
+                Set(ability, "m_abilityCustomizer", customizer);
+                Set(ability, "m_iCoolDown", a_cooldown);
+                Set(ability, "m_fAbilityEffect", a_effectTime);
+                Set(ability, "m_AbilityAction", a_action ?? new GameAction());
+
+                HeroTemplateAsset template = ScriptableObject.CreateInstance<HeroTemplateAsset>();
+                template.Generate();
+                m_objects.Add(template);
+                HeroInstance hero = new HeroInstance(template, Client.HeroDataInstances.Count);
+                // What HeroInstance.InitHeroAbility does with the ability prefab it instantiates.
+                Set(hero, "m_ability", ability);
+                ability.Init(hero, template.TID);
+                Client.AddHeroInstance(hero);
+                EngineLoop.RunFrame(0f);
+                return ability;
+            }
+
+            /// <summary>
+            /// Makes a_hero the hero on screen, with a visual that runs game actions.
+            /// </summary>
+            public void MakeCurrentHero(HeroInstance a_hero)
+            {
+                GameObject visualObject = Track(new GameObject("HeroVisual"));
+                HeroVisual visual = visualObject.AddComponent<HeroVisual>();
+                Set(visual, "m_gameActionBehavior", visualObject.AddComponent<GameActionBehavior>());
+                Set(a_hero, "m_heroVisual", visual);
+                Set(Game, "m_currentHero", a_hero);
+                EngineLoop.RunFrame(0f);
+            }
+
+            /// <summary>
+            /// The feast hall as the scene holds it, with the progression GameClient loads:
+            /// a_levels upgrade spells, a_tableRanks table ranks, one rank of all other furniture,
+            /// and per-level bonuses.
+            /// </summary>
+            public FeastHall CreateFeastHall(int a_levels, int a_tableRanks)
+            {
+                FeastHallProgression progression = Track(new GameObject("FeastHallProgression")).AddComponent<FeastHallProgression>();
+                List<UpgradeSpellAsset> spells = new List<UpgradeSpellAsset>();
+                List<float> cooldowns = new List<float>();
+                List<float> crits = new List<float>();
+                List<float> durations = new List<float>();
+                for (int i = 0; i <= a_levels; i++)
+                {
+                    if (i < a_levels)
+                    {
+                        UpgradeSpellAsset spell = ScriptableObject.CreateInstance<UpgradeSpellAsset>();
+                        spell.m_spellTab = SpellTab.Upgrade;
+                        m_objects.Add(spell);
+                        spells.Add(spell);
+                    }
+                    cooldowns.Add(1f - 0.2f * i);
+                    crits.Add(0.05f * i);
+                    durations.Add(5f * i);
+                }
+                Set(progression, "m_feastHallUpgradeLevels", spells);
+                Set(progression, "m_heroCooldownModifiers", cooldowns);
+                Set(progression, "m_criticalChanceBonuses", crits);
+                Set(progression, "m_boostDurationModifiers", durations);
+                List<TableObject> tables = new List<TableObject>();
+                for (int i = 0; i < a_tableRanks; i++)
+                {
+                    tables.Add(new TableObject());
+                }
+                Set(progression, "m_tableRanks", tables);
+                Set(progression, "m_chairRanks", new List<ChairObject> { new ChairObject() });
+                Set(progression, "m_hallRanks", new List<HallObject> { new HallObject() });
+                Set(progression, "m_decorRanks", new List<DecorObject> { new DecorObject() });
+                Set(progression, "m_cauldronRanks", new List<CauldronObjects>());
+                Set(Client, "<FeastHallProgression>k__BackingField", progression);
+
+                GameObject ui = Track(new GameObject("FeastHallUI"));
+                GameObject canvas = new GameObject("Canvas");
+                canvas.transform.SetParent(ui.transform);
+                canvas.AddComponent<Canvas>();
+                GameObject hallObject = new GameObject("FeastHall");
+                hallObject.transform.SetParent(ui.transform);
+                UIManager uiManager = hallObject.AddComponent<UIManager>();
+                Set(uiManager, "<Canvas>k__BackingField", canvas.GetComponent<Canvas>());
+                FeastHall hall = hallObject.AddComponent<FeastHall>();
+                hall.m_uiManager = uiManager;
+                EngineLoop.RunFrame(0f);
+                return hall;
+            }
+
+            /// <summary>
+            /// The cauldron tab of the feast hall screen, and the cauldron the hall shows.
+            /// </summary>
+            public CauldronView CreateCauldronView(FeastHall a_hall)
+            {
+                GameObject cauldron = Track(new GameObject("Cauldron"));
+                CauldronBehaviour behaviour = cauldron.AddComponent<CauldronBehaviour>();
+                behaviour.m_animator = cauldron.AddComponent<Animator>();
+                Set(a_hall, "m_feastHallCauldronObj", cauldron);
+
+                GameObject tab = Track(new GameObject("CauldronTab"));
+                CauldronView view = tab.AddComponent<CauldronView>();
+                Set(view, "m_noItemPanel", Child(tab, "NoItems"));
+                Set(view, "m_addAllToggle", Child(tab, "AddAll"));
+                Set(view, "m_addOneToggle", Child(tab, "AddOne"));
+                Set(view, "m_dpsFXObject", Child(tab, "DPSFX"));
+                Set(view, "m_dpsText", Child(tab, "DPS").AddComponent<LocalizedText>());
+                Set(view, "m_experienceBar", Child(tab, "Experience").AddComponent<LocalizedText>());
+                Set(view, "m_fillBar", Child(tab, "Fill").AddComponent<UnityEngine.UI.Image>());
+                Set(view, "m_itemTossAnchorPoint", Child(tab, "TossStart").transform);
+                Set(view, "m_itemTossEndAnchorPoint", Child(tab, "TossEnd").transform);
+                Game.m_numericAbbreviator = new NumericAbbreviator();
+                Game.Combat = new CombatManager();
+                EngineLoop.RunFrame(0f);
+                return view;
+            }
+
+            private static GameObject Child(GameObject a_parent, string a_name)
+            {
+                GameObject child = new GameObject(a_name);
+                child.transform.SetParent(a_parent.transform);
+                return child;
+            }
+
+            /// <summary>
+            /// One frame of the running game: the engine frame, then the world tick and the
+            /// effect update of Game.TickWorld.
+            /// </summary>
+            public void Tick(float a_deltaTime, int a_frames = 1)
+            {
+                for (int i = 0; i < a_frames; i++)
+                {
+                    EngineLoop.RunFrame(a_deltaTime);
+                    if (Game.OnTickWorldEvent != null)
+                    {
+                        Game.OnTickWorldEvent(Time.deltaTime);
+                    }
+                    Singleton<EffectManager>.Instance().Update();
+                }
+            }
+
+            public void Dispose()
+            {
+                Singleton<EffectManager>.Instance().ExpireAll();
+                Singleton<EffectManager>.DestroyInstance(Singleton<EffectManager>.Instance());
+                Game.instance = null;
+                FeastHall.m_instance = null;
+                foreach (UnityEngine.Object o in m_objects)
+                {
+                    UnityEngine.Object.DestroyImmediate(o);
+                }
+                GlobalStats.SetStatsContainer(null);
+            }
+        }
+    }
+}
