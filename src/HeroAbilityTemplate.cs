@@ -739,8 +739,8 @@ public class HeroAbilityTemplate : MonoBehaviour
     if (CooldownRemainingSeconds <= 0)
     {
       CooldownRemainingSeconds = 0;
-      IsOnCooldown = false;
-      OnAbilityReady();
+      EndCoolDown();
+      return;
     }
     
     WriteToPersistence(true);

@@ -120,6 +120,41 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void OtherAbilitiesShortenCooldownsOnceAndOnlyReadyTheOnesCoolingDown()
+        {
+            using (World world = new World(Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0")))
+            {
+                Set(world.Client, "m_poolManager", new PoolManager());
+                HeroAbilityTemplate robot = world.CreateAbility<RobotCustomAbility>(30, 10f, null, c => Set(c, "m_cooldownModifier", 0.25f), "Robot");
+                HeroAbilityTemplate chef = world.CreateAbility<AdjustCooldownsAbility>(30, 10f, null, c => Set(c, "m_adjustCooldownsBy", 0.5f), "Chef");
+                HeroAbilityTemplate first = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "1");
+                HeroAbilityTemplate second = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "1");
+                HeroAbilityTemplate idle = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "1");
+                List<string> idleEvents = Record(idle);
+
+                // The robot's bonus is not its own, and the next ability to start spends it.
+                Assert.True(robot.ExecuteAbility(false, false));
+                Assert.Equal(30f, robot.CooldownRemainingSeconds);
+                Assert.True(first.ExecuteAbility(false, false));
+                Assert.Equal(22.5f, first.CooldownRemainingSeconds, 3);
+                Assert.True(second.ExecuteAbility(false, false));
+                Assert.Equal(30f, second.CooldownRemainingSeconds, 3);
+
+                // Once their active time is over, the chef takes half a full cooldown off the
+                // abilities cooling down; one that is ready stays as it is.
+                world.Tick(0.5f, 21);
+                Assert.Equal(12f, first.CooldownRemainingSeconds, 3);
+                Assert.True(chef.ExecuteAbility(false, false));
+                world.Tick(0.5f);
+                Assert.False(first.IsOnCooldown);
+                Assert.Equal(4f, second.CooldownRemainingSeconds, 3);
+                Assert.True(second.IsOnCooldown);
+                Assert.Empty(idleEvents);
+                Assert.False(idle.IsOnCooldown);
+            }
+        }
+
+        [Fact]
         public void ABoostRunsItsEffectForItsTimePlusTheFeastHallBonusAndSwitchesBoostTalents()
         {
             using (World world = new World(
@@ -398,11 +433,17 @@ namespace EverClicker.Tests
             /// </summary>
             public HeroAbilityTemplate CreateAbility(int a_cooldown, float a_effectTime, string a_stat, string a_value, GameAction a_action = null)
             {
+                return CreateAbility<ApplyStatAbility>(a_cooldown, a_effectTime, a_action, c => Set(c, "m_statResults",
+                    new List<ApplyStatResult> { new ApplyStatResult { m_statName = a_stat, m_statValue = a_value } }));
+            }
+
+            public HeroAbilityTemplate CreateAbility<T>(int a_cooldown, float a_effectTime, GameAction a_action, Action<T> a_setup, string a_heroName = "") where T : AbilityCustomizer
+            {
                 GameObject abilityObject = Track(new GameObject("ability"));
-                ApplyStatAbility customizer = abilityObject.AddComponent<ApplyStatAbility>();
+                T customizer = abilityObject.AddComponent<T>();
                 HeroAbilityTemplate ability = abilityObject.GetComponent<HeroAbilityTemplate>();
                 Set(customizer, "m_abilityTemplate", ability);
-                Set(customizer, "m_statResults", new List<ApplyStatResult> { new ApplyStatResult { m_statName = a_stat, m_statValue = a_value } });
+                a_setup(customizer);
                 Set(ability, "m_abilityCustomizer", customizer);
                 Set(ability, "m_iCoolDown", a_cooldown);
                 Set(ability, "m_fAbilityEffect", a_effectTime);
@@ -410,6 +451,7 @@ namespace EverClicker.Tests
 
                 HeroTemplateAsset template = ScriptableObject.CreateInstance<HeroTemplateAsset>();
                 template.Generate();
+                Set(template, "m_debugName", a_heroName);
                 m_objects.Add(template);
                 HeroInstance hero = new HeroInstance(template, Client.HeroDataInstances.Count);
                 // What HeroInstance.InitHeroAbility does with the ability prefab it instantiates.
