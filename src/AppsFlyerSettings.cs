@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using UnityEngine;
 
 /// <summary>
 /// AppsFlyer keys, read from the "AppsFlyer" resource with one "Key=Value" a line (Sandbox,
@@ -14,24 +12,7 @@ public class AppsFlyerSettings : IAppSettings
 
 	public void Load()
 	{
-		m_values.Clear();
-		TextAsset data = Resources.Load<TextAsset>("AppsFlyer");
-		if (data == null)
-		{
-			return;
-		}
-
-		using (StreamReader reader = new StreamReader(new MemoryStream(data.bytes)))
-		{
-			while (!reader.EndOfStream)
-			{
-				string[] parts = reader.ReadLine().Split(new char[] { '=' }, 2);
-				if (parts.Length == 2)
-				{
-					m_values[parts[0].Trim()] = parts[1].Trim();
-				}
-			}
-		}
+		BaseSettings.LoadKeyValues("AppsFlyer", m_values);
 	}
 
 	public void PopulateDictionary(Dictionary<string, string> a_dict)

@@ -17,8 +17,16 @@ public class BaseSettings : IAppSettings
 
 	public void Load()
 	{
-		m_values.Clear();
-		TextAsset data = Resources.Load<TextAsset>("BaseSettings");
+		LoadKeyValues("BaseSettings", m_values);
+	}
+
+	/// <summary>
+	/// Fills a_values from the text resource's "Key=Value" lines; a missing resource leaves it empty.
+	/// </summary>
+	public static void LoadKeyValues(string a_resource, Dictionary<string, string> a_values)
+	{
+		a_values.Clear();
+		TextAsset data = Resources.Load<TextAsset>(a_resource);
 		if (data == null)
 		{
 			return;
@@ -31,7 +39,7 @@ public class BaseSettings : IAppSettings
 				string[] parts = reader.ReadLine().Split(new char[] { '=' }, 2);
 				if (parts.Length == 2)
 				{
-					m_values[parts[0].Trim()] = parts[1].Trim();
+					a_values[parts[0].Trim()] = parts[1].Trim();
 				}
 			}
 		}
