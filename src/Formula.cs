@@ -794,6 +794,7 @@ public class Formula
     private FormulaNode TryParseExpression(string expression, System.Type resultType,
         BigInteger.RoundingModeType round, long roundToValue, StatsTable table, params char[] operators)
     {
+        int split = -1;
         for( int i = 0; i < expression.Length; ++i )
         {
             if( expression[i] == '(' )
@@ -812,8 +813,8 @@ public class Formula
             }
             else if( Array.IndexOf(operators, expression[i]) >= 0 )
             {
-                // The first matching operator from the left is the split point, so "a-b-c" becomes
-                // a - (b - c).
+                // The last matching operator is the split point, so "a-b-c" is (a - b) - c; only
+                // '^' splits at the first, so "a^b^c" is a ^ (b ^ c).
                 bool leftEmpty = i == 0;
                 if( !leftEmpty )
                 {
@@ -844,21 +845,11 @@ public class Formula
                 }
                 else
                 {
-                    // Binary expression
-                    FormulaNode lhs = ParseFormula(expression.Substring(0, i), resultType, round, roundToValue, table);
-                    if( lhs == null )
+                    split = i;
+                    if( expression[i] == '^' )
                     {
-                        throw new InvalidFormulaException("Missing left operand");
+                        break;
                     }
-
-                    FormulaNode rhs = ParseFormula(expression.Substring(i + 1), resultType, round, roundToValue, table);
-                    if( rhs == null )
-                    {
-                        throw new InvalidFormulaException("Missing right operand");
-                    }
-
-                    var op = ParseOperator(expression[i]);
-                    return MakeNode(op, lhs, rhs, round, resultType, roundToValue);
                 }
             }
             else if( IsNumber(expression[i]) )
@@ -906,6 +897,24 @@ public class Formula
                     throw new InvalidFormulaException("Invalid character");
                 }
             }
+        }
+        if( split >= 0 )
+        {
+            // Binary expression
+            FormulaNode lhs = ParseFormula(expression.Substring(0, split), resultType, round, roundToValue, table);
+            if( lhs == null )
+            {
+                throw new InvalidFormulaException("Missing left operand");
+            }
+
+            FormulaNode rhs = ParseFormula(expression.Substring(split + 1), resultType, round, roundToValue, table);
+            if( rhs == null )
+            {
+                throw new InvalidFormulaException("Missing right operand");
+            }
+
+            var op = ParseOperator(expression[split]);
+            return MakeNode(op, lhs, rhs, round, resultType, roundToValue);
         }
         // Null means this operator level did not occur at the top level, letting ParseFormula try
         // the next one.

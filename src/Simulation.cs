@@ -91,7 +91,7 @@ public class Simulation
 
     /// <summary>
     /// elapsedTicks is processed in chunks of at most 100 ticks. Click and pet damage are applied
-    /// again in every chunk, so a span longer than 100 ticks multiplies them.
+    /// once, with the first chunk.
     /// </summary>
     public void Run( long elapsedTicks, long attacks, long crits, BigInteger a_directDamage, BigInteger a_petDamage )
     {
@@ -124,6 +124,11 @@ public class Simulation
                     attackEvent.AddData( new BigIntegerData() { m_bigInteger = totalClickDamage } );
                     MonoSingleton<GameClient>.Instance.ClientEventManager.NotifyEvent( ClickerEvents.EVENT_ON_CLICK_DAMAGE_APPLIED, attackEvent );
                 }
+
+                attacks = 0;
+                crits = 0;
+                a_directDamage = BigInteger.CreateWithValueZero;
+                a_petDamage = BigInteger.CreateWithValueZero;
 
                 bool enemyAlive = CurrentEnemy.ApplyDamage( total );
                 if ( !enemyAlive )

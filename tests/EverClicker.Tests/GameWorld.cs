@@ -1,0 +1,62 @@
+using System;
+using Platform.Utility;
+using UnityEngine;
+using static EverClicker.Tests.StatAssets;
+
+namespace EverClicker.Tests
+{
+    /// <summary>
+    /// The parts of a started game that heroes and combat lean on, set up as the boot does them:
+    /// the global stats as a clone of the stats asset (Game.LoadPersistenceCR), the game client's
+    /// event manager, its client constants and its gold currency over the CurrentGold stat
+    /// (GameClient.Initialize, EverCurrencyManager.SetStatContainer), the asset manifest
+    /// (AssetFactory.Initialize) and the Game object. Dispose takes it all down again.
+    /// </summary>
+    internal sealed class GameWorld : IDisposable
+    {
+        public readonly GameClient Client;
+        public readonly Game Game;
+        private readonly bool m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
+
+        public GameWorld(StatsContainer a_globalStats, int a_fightsPerLevel = 10, int a_bossLevel = 10, int a_miniBossLevel = 5)
+        {
+            GlobalStats.SetStatsContainer(a_globalStats.Clone());
+            AssetFactory.Instance().VerifyLoaded();
+
+            Client = GameClient.Instance;
+            SetField(Client, "m_clientEventManager", Client.gameObject.AddComponent<EventManager>());
+            ClientConstants constants = Client.gameObject.AddComponent<ClientConstants>();
+            SetField(constants, "m_fightsPerLevel", a_fightsPerLevel);
+            SetField(constants, "m_bossLevel", a_bossLevel);
+            SetField(constants, "m_miniBossLevel", a_miniBossLevel);
+            typeof(GameClient).GetProperty("ClientConstants").SetValue(Client, constants);
+
+            EverCurrencyType gold = ScriptableObject.CreateInstance<EverCurrencyType>();
+            gold.m_tag = "Gold";
+            gold.m_statName = "CurrentGold";
+            gold.SetStatContainer(GlobalStats.Container);
+            SetField(Client, "m_gold", gold);
+
+            Game = new GameObject("Game").AddComponent<Game>();
+            Game.instance = Game;
+        }
+
+        public void Dispose()
+        {
+            UnityEngine.Object.DestroyImmediate(Game.gameObject);
+            Game.instance = null;
+            if (MonoSingleton<MarketingManager>.HasInstance)
+            {
+                UnityEngine.Object.DestroyImmediate(MarketingManager.Instance.gameObject);
+            }
+            UnityEngine.Object.DestroyImmediate(Client.gameObject);
+            if (m_ownsAssetFactory)
+            {
+                AssetFactory factory = AssetFactory.Instance();
+                Singleton<AssetFactory>.DestroyInstance(factory);
+                UnityEngine.Object.DestroyImmediate(factory.gameObject);
+            }
+            GlobalStats.SetStatsContainer(null);
+        }
+    }
+}
