@@ -1,10 +1,6 @@
 using Platform.Security;
 using Platform;
 
-/// <summary>
-/// Unlike the other secure stats, Add, Subtract and Set here neither mark the stat dirty nor write
-/// to the store.
-/// </summary>
 public class StatSecureLong : Stat<long> {
 
     SecureLong m_secureLong;
@@ -28,15 +24,21 @@ public class StatSecureLong : Stat<long> {
     public override void Add(long a_v) {
         Value = (long)StatMath.StatOperation.Perform<long>(
             StatMath.Operator.Addition, Value, a_v);
+        Dirty = true;
+        WriteToPersist();
     }
 
     public override void Subtract(long a_v) {
         Value = (long)StatMath.StatOperation.Perform<long>(
             StatMath.Operator.Subtraction, Value, a_v);
+        Dirty = true;
+        WriteToPersist();
     }
 
     public override void Set(long a_v) {
         Value = a_v;
+        Dirty = true;
+        WriteToPersist();
     }
 
     public override bool WriteToPersist() {

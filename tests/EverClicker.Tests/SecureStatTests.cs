@@ -85,5 +85,25 @@ namespace EverClicker.Tests
             Assert.True(fresh.LoadFromPersist());
             Assert.Equal("1000", fresh.Value.ToString());
         }
+
+        [Fact]
+        public void ASecureWholeNumberTellsItsFormulasAndItsStoreOfEachChange()
+        {
+            StatsContainer stats = Container("Stats",
+                Stat("PremiumLevel", Type.StatSecureInt, "1"),
+                Formula("PremiumBonus", Type.StatIntFormula, "PremiumLevel * 3", BigInteger.RoundingModeType.RoundDown, "PremiumLevel"));
+            Stat<long> level = stats.Table.GetStat<long>("PremiumLevel");
+            PersistedKeyValueStore store = new PersistedKeyValueStore();
+            level.BindToPersist(store);
+
+            level.Add(2);
+            Assert.Equal(9L, stats.Table.GetStat<long>("PremiumBonus").Value);
+            level.Set(4);
+            level.Subtract(1);
+            Assert.Equal(9L, stats.Table.GetStat<long>("PremiumBonus").Value);
+            byte[] saved;
+            Assert.True(store.Get<byte[]>("PremiumLevel", out saved));
+            Assert.Equal(3L, new Platform.Security.SecureLong { EncodedData = saved }.Data);
+        }
     }
 }
