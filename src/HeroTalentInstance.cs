@@ -51,13 +51,13 @@ public class HeroTalentInstance
 
     private void DiscountValueChangedHandler(double a_previousValue, double a_newValue)
     {
-        // Unsubscribed while recalculating so the handler cannot re-enter itself if the cost
-        // update changes the discount stat.
-        GlobalStats.HeroRelatedCostDiscount.Stat.OnStatValueChangedEvent -= DiscountValueChangedHandler;
         if (a_previousValue == a_newValue)
         {
             return;
         }
+        // Unsubscribed while recalculating so the handler cannot re-enter itself if the cost
+        // update changes the discount stat.
+        GlobalStats.HeroRelatedCostDiscount.Stat.OnStatValueChangedEvent -= DiscountValueChangedHandler;
 
         // The stat holds a percentage, e.g. 20 becomes a price multiplier of 0.8.
         CalculateDiscountCost(1d - a_newValue / 100.0);

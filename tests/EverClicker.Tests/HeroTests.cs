@@ -36,6 +36,8 @@ namespace EverClicker.Tests
                 Stat("HeroUnlockCost", Type.StatBigInt, "50"),
                 Formula("HeroBaseDPT", Type.StatBigIntFormula, "4 * HeroLevel", Round.RoundDown, "HeroLevel"),
                 Formula("HeroDPT", Type.StatBigIntFormula, "HeroBaseDPT * 1.5", Round.RoundDown, "HeroBaseDPT"),
+                Stat("HeroTalentLevel", Type.StatInt, "0"),
+                Formula("HeroTalentCost", Type.StatBigIntFormula, "100 * HeroTalentLevel", Round.RoundDown, "HeroTalentLevel"),
                 Stat("HeroBaseCost", Type.StatBigInt, "10"),
                 Stat("HeroLevelCostScalar", Type.StatFloat, "1.1"),
                 Stat("HeroLevelCostFinalLevel", Type.StatInt, "1"),
@@ -103,6 +105,27 @@ namespace EverClicker.Tests
                 locked.LevelUp(3);
                 Assert.Equal(6L, locked.HeroLevel);
                 Assert.Equal("13", GlobalStats.DPAttackBase.Value.ToString());
+            }
+        }
+
+        [Fact]
+        public void ATalentPriceFollowsEveryChangeOfTheHeroCostDiscount()
+        {
+            using (GameWorld world = new GameWorld(GlobalAsset()))
+            {
+                world.Game.m_numericAbbreviator = new NumericAbbreviator();
+                HeroTalentAsset talentAsset = ScriptableObject.CreateInstance<HeroTalentAsset>();
+                SetField(talentAsset, "m_level", 5);
+                HeroTemplateAsset template = Template(false);
+                template.Talent.TalentList.Add(talentAsset);
+                HeroTalentInstance talent = new HeroInstance(template, 0).CurrentTalent();
+
+                // 100 gold per talent level, less the 20% discount
+                Assert.Equal("400", talent.CostAsString());
+                GlobalStats.HeroRelatedCostDiscount.Set(20);
+                GlobalStats.HeroRelatedCostDiscount.Set(50);
+                Assert.Equal("250", talent.CostAsString());
+                Assert.Equal("250", talent.Cost().ToString());
             }
         }
     }
