@@ -49,6 +49,7 @@ namespace StandInServer
 			Route("/login/", new LoginService(accounts).Answer);
 			Route("/friends/", new FriendsService(accounts).Answer);
 			Route("/mailbox/", new MailboxService(accounts).Answer);
+			Route("/analytics/", new AnalyticsService(Path.Combine(a_dataFolder, "analytics.jsonl")).Answer);
 			Route("/version/", (a_call, a_method) => a_method == "ClientVersion.txt" ? JsonValue.Create(a_publishedVersion) : null);
 		}
 
