@@ -42,6 +42,12 @@ namespace EverClicker.Tests
 			return persistence;
 		}
 
+		/// <summary>PingService keeps the first ping address for the process; each test's server is elsewhere.</summary>
+		private static void ForgetPingAddress()
+		{
+			typeof(PingService).GetField("sm_serviceURL", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
 		/// <summary>Logs in as the start does and runs a_test; everything it made goes afterwards.</summary>
 		private static void LoggedIn(Action a_test)
 		{
@@ -56,8 +62,7 @@ namespace EverClicker.Tests
 			{
 				File.WriteAllText(configFile, shipped.Replace("127.0.0.1:8765/", "127.0.0.1:" + port + "/"));
 				ClientConfig.Instance().Load();
-				// PingService keeps the first ping address for the process; this server is elsewhere.
-				typeof(PingService).GetField("sm_serviceURL", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				ForgetPingAddress();
 				using (GameServer server = new GameServer(port, folder, "1.0.0/r1"))
 				{
 					server.Log = a_line => { };
@@ -89,6 +94,7 @@ namespace EverClicker.Tests
 				}
 				File.WriteAllText(configFile, shipped);
 				Directory.Delete(folder, true);
+				ForgetPingAddress();
 			}
 		}
 
