@@ -30,6 +30,7 @@ namespace EverClicker.Tests
 			int port = FreePort();
 			string shipped = PointAnalyticsAt(port);
 			HttpListener listener = Listen(port);
+			EndAnalytics();
 			BackupFile.Delete();
 			try
 			{
@@ -125,6 +126,7 @@ namespace EverClicker.Tests
 			int port = FreePort();
 			string shipped = PointAnalyticsAt(port);
 			HttpListener listener = null;
+			EndAnalytics();
 			BackupFile.Delete();
 			try
 			{
