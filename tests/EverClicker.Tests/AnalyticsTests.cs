@@ -30,7 +30,7 @@ namespace EverClicker.Tests
 			int port = FreePort();
 			string shipped = PointAnalyticsAt(port);
 			HttpListener listener = Listen(port);
-			EndAnalytics();
+			Leftovers.EndAnalytics();
 			BackupFile.Delete();
 			try
 			{
@@ -54,8 +54,9 @@ namespace EverClicker.Tests
 				{
 					UnityEngine.Object.DestroyImmediate(MonoSingleton<PremiumAvatarManager>.Instance.gameObject);
 				}
-				EndAnalytics();
+				Leftovers.EndAnalytics();
 				listener.Close();
+				Leftovers.Settle();
 				Restore(shipped);
 			}
 		}
@@ -126,7 +127,7 @@ namespace EverClicker.Tests
 			int port = FreePort();
 			string shipped = PointAnalyticsAt(port);
 			HttpListener listener = null;
-			EndAnalytics();
+			Leftovers.EndAnalytics();
 			BackupFile.Delete();
 			try
 			{
@@ -136,7 +137,7 @@ namespace EverClicker.Tests
 				queue.SubmitImmediate();
 				string backup = Path.Combine(Application.persistentDataPath, "BackupAnalytics");
 				Run(() => File.Exists(backup));
-				EndAnalytics();
+				Leftovers.EndAnalytics();
 
 				listener = Listen(port);
 				Task<HttpListenerContext> posted = listener.GetContextAsync();
@@ -154,12 +155,13 @@ namespace EverClicker.Tests
 			}
 			finally
 			{
-				EndAnalytics();
+				Leftovers.EndAnalytics();
 				BackupFile.Delete();
 				if (listener != null)
 				{
 					listener.Close();
 				}
+				Leftovers.Settle();
 				Restore(shipped);
 			}
 		}
@@ -239,20 +241,6 @@ namespace EverClicker.Tests
 				}
 			}
 			return null;
-		}
-
-		/// <summary>Drops the analytics singleton and its queue, so the next Init starts afresh.</summary>
-		private static void EndAnalytics()
-		{
-			GameObject queue = GameObject.Find("_AnalyticsQueue");
-			if (queue != null)
-			{
-				UnityEngine.Object.DestroyImmediate(queue);
-			}
-			if (Singleton<Analytics>.HasInstance)
-			{
-				Singleton<Analytics>.DestroyInstance(Analytics.Instance());
-			}
 		}
 
 		/// <summary>Runs engine frames until a_done holds (at most 10 seconds).</summary>

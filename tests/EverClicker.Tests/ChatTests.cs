@@ -23,6 +23,7 @@ namespace EverClicker.Tests
 
 		public void Dispose()
 		{
+			Leftovers.Settle();
 			EverChat.DisconnectFromAllChatChannels();
 			EverChat.OnDisconnectedFromChat = null;
 			SocialServer.DropManagers();

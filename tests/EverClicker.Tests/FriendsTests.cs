@@ -23,6 +23,7 @@ namespace EverClicker.Tests
 
 		public void Dispose()
 		{
+			Leftovers.Settle();
 			FriendManager.OnFriendDataUpdated = null;
 			SocialServer.DropManagers();
 			SocialServer.SignOut();

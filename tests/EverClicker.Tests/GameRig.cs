@@ -97,6 +97,7 @@ namespace EverClicker.Tests
 
 		public void Dispose()
 		{
+			Leftovers.Settle();
 			GlobalStats.SetStatsContainer(null);
 			if (TutorialManager.HasInstance)
 			{

@@ -43,6 +43,7 @@ namespace EverClicker.Tests
 
         public void Dispose()
         {
+            Leftovers.Settle();
             UnityEngine.Object.DestroyImmediate(Game.gameObject);
             Game.instance = null;
             if (MonoSingleton<MarketingManager>.HasInstance)

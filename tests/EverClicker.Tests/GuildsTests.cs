@@ -23,6 +23,7 @@ namespace EverClicker.Tests
 
 		public void Dispose()
 		{
+			Leftovers.Settle();
 			GuildManager.OnGuildCreated = null;
 			SocialServer.DropManagers();
 			SocialServer.SignOut();

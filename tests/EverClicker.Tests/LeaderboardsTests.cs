@@ -21,6 +21,7 @@ namespace EverClicker.Tests
 
 		public void Dispose()
 		{
+			Leftovers.Settle();
 			SocialServer.SignOut();
 		}
 

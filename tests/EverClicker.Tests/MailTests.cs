@@ -22,6 +22,7 @@ namespace EverClicker.Tests
 
 		public void Dispose()
 		{
+			Leftovers.Settle();
 			DropMailbox();
 			SocialServer.SignOut();
 		}

@@ -84,17 +84,8 @@ namespace EverClicker.Tests
 				{
 					Singleton<PersistenceManager>.DestroyInstance(Singleton<PersistenceManager>.Instance());
 				}
-				if (MonoSingleton<LoginManager>.HasInstance)
-				{
-					UnityEngine.Object.DestroyImmediate(MonoSingleton<LoginManager>.Instance.gameObject);
-				}
-				if (MonoSingleton<Platform.Login.AuthV1.LoginClient>.HasInstance)
-				{
-					UnityEngine.Object.DestroyImmediate(MonoSingleton<Platform.Login.AuthV1.LoginClient>.Instance.gameObject);
-				}
-				File.WriteAllText(configFile, shipped);
+				Leftovers.EndLogin(shipped);
 				Directory.Delete(folder, true);
-				ForgetPingAddress();
 			}
 		}
 

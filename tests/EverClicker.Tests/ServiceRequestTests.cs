@@ -75,15 +75,17 @@ namespace EverClicker.Tests
 
 		public void Dispose()
 		{
+			Leftovers.Settle();
 			m_listener.Stop();
 			if (m_shippedConfig != null)
 			{
 				File.WriteAllText(ConfigFile, m_shippedConfig);
+				ClientConfig.Instance().Load();
 			}
 		}
 	}
 
-	public class ServiceRequestTests : IClassFixture<ServiceListener>
+	public class ServiceRequestTests : IClassFixture<ServiceListener>, IDisposable
 	{
 		public class Profile
 		{
@@ -100,6 +102,11 @@ namespace EverClicker.Tests
 			{
 				m_service.Received.Clear();
 			}
+		}
+
+		public void Dispose()
+		{
+			Leftovers.Settle();
 		}
 
 		private static KeyValuePair<int, string> Ok(string a_json)

@@ -87,8 +87,20 @@ namespace EverClicker.Tests
 			}
 		}
 
+		/// <summary>
+		/// Signs the device out again. The relationship poll the player handle started (one for the
+		/// process, every 30 seconds, LocalPlayerHandle.Construct) and its passes asked for now end
+		/// first, and the next handle starts the poll afresh as the first one did.
+		/// </summary>
 		public static void SignOut()
 		{
+			FieldInfo polling = typeof(LocalPlayerHandle).GetField("sm_relationshipPolling", BindingFlags.Static | BindingFlags.NonPublic);
+			if (polling.GetValue(null) != null)
+			{
+				((Platform.Networking.RecurringWebRequest)polling.GetValue(null)).Stop();
+				polling.SetValue(null, null);
+			}
+			Runnable.Cancel("PollRelationshipStatus");
 			Social.Active = null;
 		}
 

@@ -50,16 +50,8 @@ namespace EverClicker.Tests
 			}
 			finally
 			{
-				// The login's managers go, so they hear no later test's requests.
-				if (MonoSingleton<LoginManager>.HasInstance)
-				{
-					UnityEngine.Object.DestroyImmediate(MonoSingleton<LoginManager>.Instance.gameObject);
-				}
-				if (MonoSingleton<Platform.Login.AuthV1.LoginClient>.HasInstance)
-				{
-					UnityEngine.Object.DestroyImmediate(MonoSingleton<Platform.Login.AuthV1.LoginClient>.Instance.gameObject);
-				}
-				File.WriteAllText(configFile, shipped);
+				// What the login started goes, so it hears and sends nothing in a later test.
+				Leftovers.EndLogin(shipped);
 				Directory.Delete(folder, true);
 			}
 		}

@@ -64,9 +64,17 @@ namespace EverClicker.Tests
 
 		public void Dispose()
 		{
+			Leftovers.Settle();
 			UnityEngine.Object.DestroyImmediate(m_manager.gameObject);
 			MonoSingleton<AssetCacher>.Instance.ClearItemFromCache(m_progression.TID);
-			Social.Active = null;
+			// The invite mail and the key's friend recommendations made the mailbox and friend managers.
+			if (MailboxManager.HasInstance)
+			{
+				MailboxManager.Instance.PauseMailCheck();
+				UnityEngine.Object.DestroyImmediate(MailboxManager.Instance.gameObject);
+			}
+			SocialServer.DropManagers();
+			SocialServer.SignOut();
 		}
 
 		/// <summary>The player signs in: the social platform wraps the local user and the login gives it its handle.</summary>
