@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using ClickerEffects;
 using UnityEngine;
 using Xunit;
@@ -90,7 +89,7 @@ namespace EverClicker.Tests
                 // A purchased talent: its effect is applied for the hero as HeroTalentInstance does.
                 ClickerEffect talent = new ClickerEffect { m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT };
                 ClickerResult stronger = Result("ApplyIncreaseAbilityEffectsResult");
-                Set(stronger, "m_effectMultiplier", 1.5f);
+                GameRig.SetField(stronger, "m_effectMultiplier", 1.5f);
                 talent.m_effectResults.AddResult(stronger);
                 talent.m_effectResults.AddResult(new ApplyAbilityActiveResult { m_effectToApply = StatEffect("CriticalChanceBase", "0.25", -1f) });
                 ApplyStatResult never = new ApplyStatResult { m_statName = "DPTBoost", m_statValue = "9" };
@@ -124,9 +123,9 @@ namespace EverClicker.Tests
         {
             using (World world = new World(Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0")))
             {
-                Set(world.Client, "m_poolManager", new PoolManager());
-                HeroAbilityTemplate robot = world.CreateAbility<RobotCustomAbility>(30, 10f, null, c => Set(c, "m_cooldownModifier", 0.25f), "Robot");
-                HeroAbilityTemplate chef = world.CreateAbility<AdjustCooldownsAbility>(30, 10f, null, c => Set(c, "m_adjustCooldownsBy", 0.5f), "Chef");
+                GameRig.SetField(world.Client, "m_poolManager", new PoolManager());
+                HeroAbilityTemplate robot = world.CreateAbility<RobotCustomAbility>(30, 10f, null, c => GameRig.SetField(c, "m_cooldownModifier", 0.25f), "Robot");
+                HeroAbilityTemplate chef = world.CreateAbility<AdjustCooldownsAbility>(30, 10f, null, c => GameRig.SetField(c, "m_adjustCooldownsBy", 0.5f), "Chef");
                 HeroAbilityTemplate first = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "1");
                 HeroAbilityTemplate second = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "1");
                 HeroAbilityTemplate idle = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "1");
@@ -163,7 +162,7 @@ namespace EverClicker.Tests
                 Stat("FeastHallBoostDurationModifier", StatDescription.StatType.StatFloat, "5")))
             {
                 BoostAsset boost = ScriptableObject.CreateInstance<BoostAsset>();
-                Set(boost, "m_effect", StatEffect("DPTBoost", "100", 20f));
+                GameRig.SetField(boost, "m_effect", StatEffect("DPTBoost", "100", 20f));
                 ClickerEffect talent = new ClickerEffect { m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT };
                 talent.m_effectResults.AddResult(new ApplyBoostActiveResult { m_effectToApply = StatEffect("GoldDropBuff", "0.5", -1f) });
                 Singleton<EffectManager>.Instance().ApplyEffect(new EventParticipant(), talent, false);
@@ -279,7 +278,7 @@ namespace EverClicker.Tests
                 FeastHall hall = world.CreateFeastHall(1, 1);
                 CauldronView view = world.CreateCauldronView(hall);
                 ItemAsset food = ScriptableObject.CreateInstance<ItemAsset>();
-                Set(food, "m_experience", 40);
+                GameRig.SetField(food, "m_experience", 40);
                 Assert.Equal(60, food.Experience);
 
                 view.AddItemWithCount(food, null, Vector3.zero);
@@ -369,20 +368,6 @@ namespace EverClicker.Tests
             return events;
         }
 
-        private static void Set(object a_target, string a_field, object a_value)
-        {
-            for (Type t = a_target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(a_field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(a_target, a_value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(a_target.GetType().Name, a_field);
-        }
-
         /// <summary>
         /// The running game as these parts see it: the game client with its event manager and
         /// planet controller, the game instance, the global stats and the effect manager. Objects
@@ -402,13 +387,13 @@ namespace EverClicker.Tests
                     Stat("FeastHallHeroCooldownModifier", StatDescription.StatType.StatFloat, "1"),
                 };
                 StatsContainer container = ScriptableObject.CreateInstance<StatsContainer>();
-                Set(container, "m_stats", stats);
+                GameRig.SetField(container, "m_stats", stats);
                 GlobalStats.SetStatsContainer(container);
                 m_objects.Add(container);
 
                 GameObject clientObject = Track(new GameObject("GameClient"));
                 Client = clientObject.AddComponent<GameClient>();
-                Set(Client, "m_clientEventManager", clientObject.AddComponent<EventManager>());
+                GameRig.SetField(Client, "m_clientEventManager", clientObject.AddComponent<EventManager>());
                 GameObject planet = new GameObject("GlobalProgression");
                 planet.SetActive(false);
                 planet.transform.SetParent(clientObject.transform);
@@ -433,7 +418,7 @@ namespace EverClicker.Tests
             /// </summary>
             public HeroAbilityTemplate CreateAbility(int a_cooldown, float a_effectTime, string a_stat, string a_value, GameAction a_action = null)
             {
-                return CreateAbility<ApplyStatAbility>(a_cooldown, a_effectTime, a_action, c => Set(c, "m_statResults",
+                return CreateAbility<ApplyStatAbility>(a_cooldown, a_effectTime, a_action, c => GameRig.SetField(c, "m_statResults",
                     new List<ApplyStatResult> { new ApplyStatResult { m_statName = a_stat, m_statValue = a_value } }));
             }
 
@@ -442,20 +427,20 @@ namespace EverClicker.Tests
                 GameObject abilityObject = Track(new GameObject("ability"));
                 T customizer = abilityObject.AddComponent<T>();
                 HeroAbilityTemplate ability = abilityObject.GetComponent<HeroAbilityTemplate>();
-                Set(customizer, "m_abilityTemplate", ability);
+                GameRig.SetField(customizer, "m_abilityTemplate", ability);
                 a_setup(customizer);
-                Set(ability, "m_abilityCustomizer", customizer);
-                Set(ability, "m_iCoolDown", a_cooldown);
-                Set(ability, "m_fAbilityEffect", a_effectTime);
-                Set(ability, "m_AbilityAction", a_action ?? new GameAction());
+                GameRig.SetField(ability, "m_abilityCustomizer", customizer);
+                GameRig.SetField(ability, "m_iCoolDown", a_cooldown);
+                GameRig.SetField(ability, "m_fAbilityEffect", a_effectTime);
+                GameRig.SetField(ability, "m_AbilityAction", a_action ?? new GameAction());
 
                 HeroTemplateAsset template = ScriptableObject.CreateInstance<HeroTemplateAsset>();
                 template.Generate();
-                Set(template, "m_debugName", a_heroName);
+                GameRig.SetField(template, "m_debugName", a_heroName);
                 m_objects.Add(template);
                 HeroInstance hero = new HeroInstance(template, Client.HeroDataInstances.Count);
                 // What HeroInstance.InitHeroAbility does with the ability prefab it instantiates.
-                Set(hero, "m_ability", ability);
+                GameRig.SetField(hero, "m_ability", ability);
                 ability.Init(hero, template.TID);
                 Client.AddHeroInstance(hero);
                 EngineLoop.RunFrame(0f);
@@ -469,9 +454,9 @@ namespace EverClicker.Tests
             {
                 GameObject visualObject = Track(new GameObject("HeroVisual"));
                 HeroVisual visual = visualObject.AddComponent<HeroVisual>();
-                Set(visual, "m_gameActionBehavior", visualObject.AddComponent<GameActionBehavior>());
-                Set(a_hero, "m_heroVisual", visual);
-                Set(Game, "m_currentHero", a_hero);
+                GameRig.SetField(visual, "m_gameActionBehavior", visualObject.AddComponent<GameActionBehavior>());
+                GameRig.SetField(a_hero, "m_heroVisual", visual);
+                GameRig.SetField(Game, "m_currentHero", a_hero);
                 EngineLoop.RunFrame(0f);
             }
 
@@ -500,21 +485,21 @@ namespace EverClicker.Tests
                     crits.Add(0.05f * i);
                     durations.Add(5f * i);
                 }
-                Set(progression, "m_feastHallUpgradeLevels", spells);
-                Set(progression, "m_heroCooldownModifiers", cooldowns);
-                Set(progression, "m_criticalChanceBonuses", crits);
-                Set(progression, "m_boostDurationModifiers", durations);
+                GameRig.SetField(progression, "m_feastHallUpgradeLevels", spells);
+                GameRig.SetField(progression, "m_heroCooldownModifiers", cooldowns);
+                GameRig.SetField(progression, "m_criticalChanceBonuses", crits);
+                GameRig.SetField(progression, "m_boostDurationModifiers", durations);
                 List<TableObject> tables = new List<TableObject>();
                 for (int i = 0; i < a_tableRanks; i++)
                 {
                     tables.Add(new TableObject());
                 }
-                Set(progression, "m_tableRanks", tables);
-                Set(progression, "m_chairRanks", new List<ChairObject> { new ChairObject() });
-                Set(progression, "m_hallRanks", new List<HallObject> { new HallObject() });
-                Set(progression, "m_decorRanks", new List<DecorObject> { new DecorObject() });
-                Set(progression, "m_cauldronRanks", new List<CauldronObjects>());
-                Set(Client, "<FeastHallProgression>k__BackingField", progression);
+                GameRig.SetField(progression, "m_tableRanks", tables);
+                GameRig.SetField(progression, "m_chairRanks", new List<ChairObject> { new ChairObject() });
+                GameRig.SetField(progression, "m_hallRanks", new List<HallObject> { new HallObject() });
+                GameRig.SetField(progression, "m_decorRanks", new List<DecorObject> { new DecorObject() });
+                GameRig.SetField(progression, "m_cauldronRanks", new List<CauldronObjects>());
+                GameRig.SetField(Client, "<FeastHallProgression>k__BackingField", progression);
 
                 GameObject ui = Track(new GameObject("FeastHallUI"));
                 GameObject canvas = new GameObject("Canvas");
@@ -523,7 +508,7 @@ namespace EverClicker.Tests
                 GameObject hallObject = new GameObject("FeastHall");
                 hallObject.transform.SetParent(ui.transform);
                 UIManager uiManager = hallObject.AddComponent<UIManager>();
-                Set(uiManager, "<Canvas>k__BackingField", canvas.GetComponent<Canvas>());
+                GameRig.SetField(uiManager, "<Canvas>k__BackingField", canvas.GetComponent<Canvas>());
                 FeastHall hall = hallObject.AddComponent<FeastHall>();
                 hall.m_uiManager = uiManager;
                 EngineLoop.RunFrame(0f);
@@ -538,19 +523,19 @@ namespace EverClicker.Tests
                 GameObject cauldron = Track(new GameObject("Cauldron"));
                 CauldronBehaviour behaviour = cauldron.AddComponent<CauldronBehaviour>();
                 behaviour.m_animator = cauldron.AddComponent<Animator>();
-                Set(a_hall, "m_feastHallCauldronObj", cauldron);
+                GameRig.SetField(a_hall, "m_feastHallCauldronObj", cauldron);
 
                 GameObject tab = Track(new GameObject("CauldronTab"));
                 CauldronView view = tab.AddComponent<CauldronView>();
-                Set(view, "m_noItemPanel", Child(tab, "NoItems"));
-                Set(view, "m_addAllToggle", Child(tab, "AddAll"));
-                Set(view, "m_addOneToggle", Child(tab, "AddOne"));
-                Set(view, "m_dpsFXObject", Child(tab, "DPSFX"));
-                Set(view, "m_dpsText", Child(tab, "DPS").AddComponent<LocalizedText>());
-                Set(view, "m_experienceBar", Child(tab, "Experience").AddComponent<LocalizedText>());
-                Set(view, "m_fillBar", Child(tab, "Fill").AddComponent<UnityEngine.UI.Image>());
-                Set(view, "m_itemTossAnchorPoint", Child(tab, "TossStart").transform);
-                Set(view, "m_itemTossEndAnchorPoint", Child(tab, "TossEnd").transform);
+                GameRig.SetField(view, "m_noItemPanel", Child(tab, "NoItems"));
+                GameRig.SetField(view, "m_addAllToggle", Child(tab, "AddAll"));
+                GameRig.SetField(view, "m_addOneToggle", Child(tab, "AddOne"));
+                GameRig.SetField(view, "m_dpsFXObject", Child(tab, "DPSFX"));
+                GameRig.SetField(view, "m_dpsText", Child(tab, "DPS").AddComponent<LocalizedText>());
+                GameRig.SetField(view, "m_experienceBar", Child(tab, "Experience").AddComponent<LocalizedText>());
+                GameRig.SetField(view, "m_fillBar", Child(tab, "Fill").AddComponent<UnityEngine.UI.Image>());
+                GameRig.SetField(view, "m_itemTossAnchorPoint", Child(tab, "TossStart").transform);
+                GameRig.SetField(view, "m_itemTossEndAnchorPoint", Child(tab, "TossEnd").transform);
                 Game.m_numericAbbreviator = new NumericAbbreviator();
                 Game.Combat = new CombatManager();
                 EngineLoop.RunFrame(0f);

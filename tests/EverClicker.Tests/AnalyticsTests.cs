@@ -1,11 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Platform.Analytics;
@@ -27,7 +25,7 @@ namespace EverClicker.Tests
 		[Fact]
 		public void AnEventTheGameLogsIsPostedToTheAnalyticsAddressWithItsFields()
 		{
-			int port = FreePort();
+			int port = GameRig.FreePort();
 			string shipped = PointAnalyticsAt(port);
 			HttpListener listener = Listen(port);
 			Leftovers.EndAnalytics();
@@ -40,7 +38,7 @@ namespace EverClicker.Tests
 				MonoSingleton<PremiumAvatarManager>.Instance.PremiumAvatarUnlock("PREMIUM_1", true);
 				// The queue sends every minute; its own call sends now.
 				GameObject.Find("_AnalyticsQueue").GetComponent<Queue>().SubmitImmediate();
-				Run(() => posted.IsCompleted);
+				GameRig.RunUntil(() => posted.IsCompleted);
 
 				Assert.Equal("/analytics/logFlexEventBatch", posted.Result.Request.Url.AbsolutePath);
 				JObject sent = (JObject)Assert.Single(Answer(posted.Result));
@@ -124,7 +122,7 @@ namespace EverClicker.Tests
 		[Fact]
 		public void EventsKeptWhileOfflineAreSentAtTheNextStartBetweenOfflineMarkers()
 		{
-			int port = FreePort();
+			int port = GameRig.FreePort();
 			string shipped = PointAnalyticsAt(port);
 			HttpListener listener = null;
 			Leftovers.EndAnalytics();
@@ -136,13 +134,13 @@ namespace EverClicker.Tests
 				Queue queue = GameObject.Find("_AnalyticsQueue").GetComponent<Queue>();
 				queue.SubmitImmediate();
 				string backup = Path.Combine(Application.persistentDataPath, "BackupAnalytics");
-				Run(() => File.Exists(backup));
+				GameRig.RunUntil(() => File.Exists(backup));
 				Leftovers.EndAnalytics();
 
 				listener = Listen(port);
 				Task<HttpListenerContext> posted = listener.GetContextAsync();
 				Analytics.Instance().Init();
-				Run(() => posted.IsCompleted);
+				GameRig.RunUntil(() => posted.IsCompleted);
 
 				JArray sent = Answer(posted.Result);
 				Assert.Equal(new[] { "OFFLINETRANSITION", "QUESTSTART", "OFFLINETRANSITION" }, sent.Select(a_event => (string)a_event["eventType"]));
@@ -191,15 +189,6 @@ namespace EverClicker.Tests
 			Assert.Null(Event.FromString("{\"hero_tid\":42}", Event.Source.BackupFile));
 		}
 
-		private static int FreePort()
-		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
-		}
-
 		/// <summary>Points the shipped ClientConfig.xml's AnalyticsURL at a_port; returns the shipped text.</summary>
 		private static string PointAnalyticsAt(int a_port)
 		{
@@ -207,7 +196,7 @@ namespace EverClicker.Tests
 			string shipped = File.ReadAllText(configFile);
 			File.WriteAllText(configFile, shipped.Replace("127.0.0.1:8765/analytics/", "127.0.0.1:" + a_port + "/analytics/"));
 			ClientConfig.Instance().Load();
-			Run(() => ClientConfig.Instance().IsInitialized);
+			GameRig.RunUntil(() => ClientConfig.Instance().IsInitialized);
 			return shipped;
 		}
 
@@ -215,7 +204,7 @@ namespace EverClicker.Tests
 		{
 			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"), a_shipped);
 			ClientConfig.Instance().Load();
-			Run(() => ClientConfig.Instance().IsInitialized);
+			GameRig.RunUntil(() => ClientConfig.Instance().IsInitialized);
 		}
 
 		private static HttpListener Listen(int a_port)
@@ -241,18 +230,6 @@ namespace EverClicker.Tests
 				}
 			}
 			return null;
-		}
-
-		/// <summary>Runs engine frames until a_done holds (at most 10 seconds).</summary>
-		private static void Run(Func<bool> a_done)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
-			{
-				EngineLoop.RunFrame(0.02f);
-				Thread.Sleep(5);
-			}
-			Assert.True(a_done(), "not done after 10 seconds");
 		}
 	}
 }

@@ -51,7 +51,7 @@ namespace EverClicker.Tests
 			m_server.Routes["chat/getMessages"] = a_form => new JObject { ["status"] = 0, ["messages"] = new JArray(a_messages) }.ToString();
 			List<Platform.Chat.Message> received = null;
 			EverChat.PollChannel(CHANNEL, 60f, 7 * EverChat.MINUTES_PER_DAY, a_batch => received = received ?? a_batch);
-			SocialServer.Run(() => received != null);
+			GameRig.RunUntil(() => received != null);
 			return received;
 		}
 
@@ -75,7 +75,7 @@ namespace EverClicker.Tests
 			Poll();
 
 			EverChat.SendMemberPromotedMessage(CHANNEL, "Bob", "Officer");
-			SocialServer.Run(() => m_server.Requests("chat/postMessage").Count == 1);
+			GameRig.RunUntil(() => m_server.Requests("chat/postMessage").Count == 1);
 			Dictionary<string, string> posted = m_server.Requests("chat/postMessage")[0];
 			Assert.Equal("true", posted["systemMessage"]);
 			EverChat.DisconnectFromAllChatChannels();
@@ -88,13 +88,13 @@ namespace EverClicker.Tests
 		{
 			m_server.Service("EverGuildAPI/CreateGuild", a_form => new JObject { ["ErrorCode"] = 0, ["Guild"] = new JObject { ["guildId"] = "g1", ["name"] = "Knights", ["memberChatChannel"] = CHANNEL } });
 			EverGuildManager.Instance().CreateGuild("Knights", "We ride", "banner-3");
-			SocialServer.Run(() => EverGuildManager.Instance().LocalPlayerIsGuildMember);
+			GameRig.RunUntil(() => EverGuildManager.Instance().LocalPlayerIsGuildMember);
 			m_server.Routes["chat/getMessages"] = a_form => "{\"status\":2602,\"statusMessage\":\"Not a member\"}";
 			bool disconnected = false;
 			EverChat.OnDisconnectedFromChat = () => disconnected = true;
 
 			EverChat.PollChannel(CHANNEL, 60f, 60, a_batch => { });
-			SocialServer.Run(() => disconnected);
+			GameRig.RunUntil(() => disconnected);
 
 			Assert.False(EverChat.CurrentlyPollingChannels);
 			Assert.False(EverGuildManager.Instance().LocalPlayerIsGuildMember);

@@ -54,7 +54,7 @@ namespace EverClicker.Tests
 			bool updated = false;
 			FriendManager.OnFriendDataUpdated = () => updated = true;
 			Assert.True(FriendManager.Instance.UpdateFriends());
-			SocialServer.Run(() => updated);
+			GameRig.RunUntil(() => updated);
 		}
 
 		[Fact]

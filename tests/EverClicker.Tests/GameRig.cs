@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Instruction;
 using UnityEngine;
+using Xunit;
 
 namespace EverClicker.Tests
 {
@@ -73,6 +78,28 @@ namespace EverClicker.Tests
 			{
 				EngineLoop.RunFrame(0.02f);
 			}
+		}
+
+		/// <summary>Runs engine frames until a_done holds (at most 10 seconds).</summary>
+		public static void RunUntil(Func<bool> a_done)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
+			{
+				EngineLoop.RunFrame(0.02f);
+				Thread.Sleep(2);
+			}
+			Assert.True(a_done(), "not done after 10 seconds");
+		}
+
+		/// <summary>A port of this machine that nothing listens on.</summary>
+		public static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		public static void SetField(object a_target, string a_name, object a_value)

@@ -1,6 +1,7 @@
 using System;
 using Platform.Utility;
 using UnityEngine;
+using static EverClicker.Tests.GameRig;
 using static EverClicker.Tests.StatAssets;
 
 namespace EverClicker.Tests

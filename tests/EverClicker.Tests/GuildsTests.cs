@@ -43,7 +43,7 @@ namespace EverClicker.Tests
 			GuildManager.OnGuildCreated = (a_code, a_guild) => { code = a_code; created = a_guild; };
 
 			EverGuildManager.Instance().CreateGuild("Knights", "We ride", "banner-3", "Hello", GuildRecruitmentStatus.INVITE);
-			SocialServer.Run(() => code != null);
+			GameRig.RunUntil(() => code != null);
 
 			Assert.Equal(GuildErrorCode.None, code);
 			Assert.Equal("Knights", created.Name);
@@ -63,7 +63,7 @@ namespace EverClicker.Tests
 			List<GuildMemberInfo> members = null;
 
 			EverGuildManager.Instance().GetMembers("g1", (a_code, a_members) => members = a_members);
-			SocialServer.Run(() => members != null);
+			GameRig.RunUntil(() => members != null);
 
 			Assert.Equal(new[] { "boss", "me", "kim", "lee" }, members.Select(a_member => a_member.PlayerID));
 			Assert.Equal(1, EverGuildManager.Instance().LocalGuildLeaderCount);
@@ -80,7 +80,7 @@ namespace EverClicker.Tests
 			GuildErrorCode? code = null;
 
 			EverGuildManager.Instance().SearchGuilds<EverGuildInfo>("Kn", 20, (a_code, a_guilds) => { code = a_code; found = a_guilds; });
-			SocialServer.Run(() => code != null);
+			GameRig.RunUntil(() => code != null);
 
 			Assert.Equal(GuildErrorCode.None, code);
 			Assert.Equal("Knights", Assert.Single(found).Name);
@@ -89,7 +89,7 @@ namespace EverClicker.Tests
 			m_server.Routes["guild/searchGuilds"] = a_form => "{\"status\":0}";
 			code = null;
 			EverGuildManager.Instance().SearchGuilds<EverGuildInfo>("Zz", 20, (a_code, a_guilds) => { code = a_code; found = a_guilds; });
-			SocialServer.Run(() => code != null);
+			GameRig.RunUntil(() => code != null);
 
 			Assert.Equal(GuildErrorCode.SearchFail, code);
 			Assert.Null(found);
@@ -101,7 +101,7 @@ namespace EverClicker.Tests
 			m_server.Service("EverGuildAPI/CSRAddAvatar", a_form => new JObject { ["ErrorCode"] = 0 });
 
 			Assert.True(EverGuildManager.Instance().CSRAddAvatar("avatar-9"));
-			SocialServer.Run(() => m_server.Requests("svc/Ever/v1/EverGuildAPI/CSRAddAvatar").Count == 1);
+			GameRig.RunUntil(() => m_server.Requests("svc/Ever/v1/EverGuildAPI/CSRAddAvatar").Count == 1);
 			Assert.True(EverGuildManager.Instance().CSRRemoveAvatar("avatar-9"));
 		}
 	}

@@ -2,6 +2,7 @@ using UnityEngine;
 using Xunit;
 using Round = BigInteger.RoundingModeType;
 using Type = StatDescription.StatType;
+using static EverClicker.Tests.GameRig;
 using static EverClicker.Tests.StatAssets;
 
 namespace EverClicker.Tests

@@ -53,7 +53,7 @@ namespace EverClicker.Tests
 			int loaded = 0;
 			a_board.LeaderboardLoadedEvent += a_loaded => ++loaded;
 			a_load();
-			SocialServer.Run(() => loaded == a_loads);
+			GameRig.RunUntil(() => loaded == a_loads);
 		}
 
 		[Fact]

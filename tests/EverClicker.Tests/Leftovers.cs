@@ -43,6 +43,12 @@ namespace EverClicker.Tests
 			Reachability.ReportAnswer(true);
 		}
 
+		/// <summary>PingService keeps the first ping address for the process; each test's server is elsewhere.</summary>
+		public static void ForgetPingAddress()
+		{
+			typeof(PingService).GetField("sm_serviceURL", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
 		/// <summary>Drops the analytics singleton and its queue, so the next Init starts afresh.</summary>
 		public static void EndAnalytics()
 		{
@@ -58,14 +64,24 @@ namespace EverClicker.Tests
 		}
 
 		/// <summary>
-		/// Takes down what a login (GameClient.LoginAuto) started: the set-up GameClient.OnLoggedInCR
-		/// has still to run, the server time, analytics, marketing, mailbox and user managers, the
-		/// login's own managers, the signed-in player and the ping address; then puts the shipped
-		/// a_config back into ClientConfig.xml and reloads it, so no later test uses the closed
-		/// server's addresses.
+		/// Takes down what a login (GameClient.LoginAuto) started: the persistence, the set-up
+		/// GameClient.OnLoggedInCR has still to run, the server time, analytics, marketing, mailbox and
+		/// user managers, the login's own managers, the signed-in player and the ping address; then
+		/// puts the shipped a_config back into ClientConfig.xml and reloads it, so no later test uses
+		/// the closed server's addresses.
 		/// </summary>
 		public static void EndLogin(string a_config)
 		{
+			// The persistence that Game.OnLoadPersist starts once logged in, with its files.
+			if (PersistClient.HasInstance)
+			{
+				PersistClient.Instance().DeleteAllLocalObjects();
+				UnityEngine.Object.DestroyImmediate(PersistClient.Instance().gameObject);
+			}
+			if (Singleton<PersistenceManager>.HasInstance)
+			{
+				Singleton<PersistenceManager>.DestroyInstance(Singleton<PersistenceManager>.Instance());
+			}
 			Runnable.Cancel("StartServerTimeClasses");
 			Runnable.Cancel("AnalyticMarketingInitCR");
 			if (MailboxManager.HasInstance)
@@ -94,7 +110,7 @@ namespace EverClicker.Tests
 				}
 			}
 			SocialServer.SignOut();
-			typeof(PingService).GetField("sm_serviceURL", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			ForgetPingAddress();
 			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"), a_config);
 			ClientConfig.Instance().Load();
 			Assert.True(ClientConfig.Instance().IsInitialized);

@@ -56,7 +56,7 @@ namespace EverClicker.Tests
 			bool retrieved = false;
 			mailbox.OnMailRetrieved += () => retrieved = true;
 			mailbox.Init();
-			SocialServer.Run(() => retrieved);
+			GameRig.RunUntil(() => retrieved);
 			return mailbox;
 		}
 
@@ -82,7 +82,7 @@ namespace EverClicker.Tests
 			bool? deleted = null;
 
 			mailbox.DeleteMessage("m2", a_success => deleted = a_success);
-			SocialServer.Run(() => deleted != null);
+			GameRig.RunUntil(() => deleted != null);
 
 			Assert.True(deleted);
 			Assert.Empty(mailbox.Mail);

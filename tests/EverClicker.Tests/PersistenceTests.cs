@@ -1,13 +1,4 @@
-using System;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
 using Platform.Utility;
-using StandInServer;
-using UnityEngine;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -20,17 +11,6 @@ namespace EverClicker.Tests
 	/// </summary>
 	public class PersistenceTests
 	{
-		private static void Run(Func<bool> a_done)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
-			{
-				EngineLoop.RunFrame(0.02f);
-				Thread.Sleep(2);
-			}
-			Assert.True(a_done(), "not done after 10 seconds");
-		}
-
 		private static PersistenceManager StartPersistence()
 		{
 			PersistenceManager persistence = Singleton<PersistenceManager>.Instance();
@@ -38,61 +18,14 @@ namespace EverClicker.Tests
 			persistence.OnReady += () => ready = true;
 			// As Game.OnLoadPersist: an automatic login starts persistence forced.
 			persistence.StartPersistence(GameClient.LoginData.m_auto);
-			Run(() => ready);
+			GameRig.RunUntil(() => ready);
 			return persistence;
-		}
-
-		/// <summary>PingService keeps the first ping address for the process; each test's server is elsewhere.</summary>
-		private static void ForgetPingAddress()
-		{
-			typeof(PingService).GetField("sm_serviceURL", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		}
-
-		/// <summary>Logs in as the start does and runs a_test; everything it made goes afterwards.</summary>
-		private static void LoggedIn(Action a_test)
-		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			string folder = Path.Combine(Path.GetTempPath(), "persist-test-" + Guid.NewGuid().ToString("N"));
-			string configFile = Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml");
-			string shipped = File.ReadAllText(configFile);
-			try
-			{
-				File.WriteAllText(configFile, shipped.Replace("127.0.0.1:8765/", "127.0.0.1:" + port + "/"));
-				ClientConfig.Instance().Load();
-				ForgetPingAddress();
-				using (GameServer server = new GameServer(port, folder, "1.0.0/r1"))
-				{
-					server.Log = a_line => { };
-					server.Start();
-					Run(() => ClientConfig.Instance().IsInitialized);
-					Assert.True(GameClient.LoginAuto());
-					Run(() => GameClient.LoginManagerInitialized);
-					a_test();
-				}
-			}
-			finally
-			{
-				if (PersistClient.HasInstance)
-				{
-					PersistClient.Instance().DeleteAllLocalObjects();
-					UnityEngine.Object.DestroyImmediate(PersistClient.Instance().gameObject);
-				}
-				if (Singleton<PersistenceManager>.HasInstance)
-				{
-					Singleton<PersistenceManager>.DestroyInstance(Singleton<PersistenceManager>.Instance());
-				}
-				Leftovers.EndLogin(shipped);
-				Directory.Delete(folder, true);
-			}
 		}
 
 		[Fact]
 		public void ThePlayersSavedDataIsThereAgainWhenTheGameStartsNext()
 		{
-			LoggedIn(() =>
+			StartTests.LoggedIn(a_folder =>
 			{
 				PersistenceManager persistence = StartPersistence();
 				InventoryManager.PersistedData saved = persistence.GetObject<InventoryManager.PersistedData>();
@@ -115,7 +48,7 @@ namespace EverClicker.Tests
 		[Fact]
 		public void AFlushEndsEvenWhenTheServerCannotTakeTheData()
 		{
-			LoggedIn(() =>
+			StartTests.LoggedIn(a_folder =>
 			{
 				PersistenceManager persistence = StartPersistence();
 				persistence.SaveObject(persistence.GetObject<InventoryManager.PersistedData>());
@@ -123,7 +56,7 @@ namespace EverClicker.Tests
 				// As after a purchase (ItemPurchasePopup.WriteToPersistence); logging off waits for it.
 				persistence.Flush();
 				Assert.True(persistence.IsFlushingData);
-				Run(() => !persistence.IsFlushingData);
+				GameRig.RunUntil(() => !persistence.IsFlushingData);
 			});
 		}
 	}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,7 +18,7 @@ namespace EverClicker.Tests
 			Game.instance = m_gameObject.AddComponent<Game>();
 			Game.instance.Combat = new CombatManager();
 			StatsContainer stats = ScriptableObject.CreateInstance<StatsContainer>();
-			SetField(stats, "m_stats", new List<StatDescription>
+			GameRig.SetField(stats, "m_stats", new List<StatDescription>
 			{
 				new StatDescription { m_name = "GoldBoostFromPet", m_type = StatDescription.StatType.StatFloat, m_value = "50" },
 			});
@@ -35,18 +34,6 @@ namespace EverClicker.Tests
 			GlobalStats.SetStatsContainer(null);
 			Game.instance = null;
 			UnityEngine.Object.DestroyImmediate(m_gameObject);
-		}
-
-		private static void SetField(object a_target, string a_name, object a_value)
-		{
-			Type type = a_target.GetType();
-			FieldInfo field = null;
-			while (field == null && type != null)
-			{
-				field = type.GetField(a_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				type = type.BaseType;
-			}
-			field.SetValue(a_target, a_value);
 		}
 
 		[Fact]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -28,10 +27,7 @@ namespace EverClicker.Tests
 
 		public ServiceListener()
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = GameRig.FreePort();
 			BaseUrl = "http://127.0.0.1:" + port + "/";
 			m_listener.Prefixes.Add(BaseUrl);
 			m_listener.Start();
@@ -120,13 +116,7 @@ namespace EverClicker.Tests
 			bool done = false;
 			KIServiceClient.ServiceResponse response = null;
 			Assert.True(KIServiceClient.Request(a_call, a_args, (KIServiceClient.ServiceResponse a_response) => { response = a_response; done = true; }));
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!done && clock.Elapsed < TimeSpan.FromSeconds(10))
-			{
-				EngineLoop.RunFrame(0.02f);
-				Thread.Sleep(5);
-			}
-			Assert.True(done, "no answer came back");
+			GameRig.RunUntil(() => done);
 			return response;
 		}
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Platform.Login;
 using Platform.Login.AuthV1;
@@ -145,18 +143,6 @@ namespace EverClicker.Tests
 				UnityEngine.Object.DestroyImmediate(MonoSingleton<GameClient>.Instance.ClientConstants.gameObject);
 				UnityEngine.Object.DestroyImmediate(MonoSingleton<GameClient>.Instance.gameObject);
 			}
-		}
-
-		/// <summary>Runs engine frames until a_done holds (at most 10 seconds).</summary>
-		public static void Run(Func<bool> a_done)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
-			{
-				EngineLoop.RunFrame(0.02f);
-				Thread.Sleep(2);
-			}
-			Assert.True(a_done(), "not done after 10 seconds");
 		}
 
 		public void Dispose()

@@ -1,10 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json;
-using System.Threading;
 using Platform.Utility;
 using StandInServer;
 using UnityEngine;
@@ -15,37 +11,29 @@ namespace EverClicker.Tests
 	public class StartTests
 	{
 		/// <summary>
-		/// The start's login step as Launcher makes it (GameClient.LoginAuto once the client config is
-		/// read), against the server stand-in at the addresses of the shipped ClientConfig.xml.
+		/// Logs in as the start does (GameClient.LoginAuto once the client config is read), against
+		/// the server stand-in at the addresses of the shipped ClientConfig.xml, and runs a_test with
+		/// the server's folder; everything the login made goes afterwards.
 		/// </summary>
-		[Fact]
-		public void TheStartLogsTheDeviceInToItsAnonymousAccountWithAPlayerHandle()
+		internal static void LoggedIn(Action<string> a_test)
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			string folder = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
+			int port = GameRig.FreePort();
+			string folder = Path.Combine(Path.GetTempPath(), "login-test-" + Guid.NewGuid().ToString("N"));
 			string configFile = Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml");
 			string shipped = File.ReadAllText(configFile);
 			try
 			{
 				File.WriteAllText(configFile, shipped.Replace("127.0.0.1:8765/", "127.0.0.1:" + port + "/"));
 				ClientConfig.Instance().Load();
+				Leftovers.ForgetPingAddress();
 				using (GameServer server = new GameServer(port, folder, "1.0.0/r1"))
 				{
 					server.Log = a_line => { };
 					server.Start();
-					Run(() => ClientConfig.Instance().IsInitialized);
-
+					GameRig.RunUntil(() => ClientConfig.Instance().IsInitialized);
 					Assert.True(GameClient.LoginAuto());
-					Run(() => GameClient.LoginManagerInitialized);
-
-					Account account = Assert.Single(JsonSerializer.Deserialize<Account[]>(File.ReadAllText(Path.Combine(folder, "accounts.json"))));
-					Assert.Equal(account.Cid, LoginIDs.CID);
-					Assert.True(MonoSingleton<LoginManager>.Instance.LoggedIn);
-					Assert.True(MonoSingleton<EverUserManager>.Instance.HasLocalPlayerHandle);
-					Assert.Equal(account.Handle, MonoSingleton<EverUserManager>.Instance.LocalPlayerHandle.userName);
+					GameRig.RunUntil(() => GameClient.LoginManagerInitialized);
+					a_test(folder);
 				}
 			}
 			finally
@@ -56,16 +44,18 @@ namespace EverClicker.Tests
 			}
 		}
 
-		/// <summary>Runs engine frames until a_done holds (at most 10 seconds).</summary>
-		private static void Run(Func<bool> a_done)
+		/// <summary>The start's login step as Launcher makes it.</summary>
+		[Fact]
+		public void TheStartLogsTheDeviceInToItsAnonymousAccountWithAPlayerHandle()
 		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
+			LoggedIn(a_folder =>
 			{
-				EngineLoop.RunFrame(0.02f);
-				Thread.Sleep(5);
-			}
-			Assert.True(a_done(), "not done after 10 seconds");
+				Account account = Assert.Single(JsonSerializer.Deserialize<Account[]>(File.ReadAllText(Path.Combine(a_folder, "accounts.json"))));
+				Assert.Equal(account.Cid, LoginIDs.CID);
+				Assert.True(MonoSingleton<LoginManager>.Instance.LoggedIn);
+				Assert.True(MonoSingleton<EverUserManager>.Instance.HasLocalPlayerHandle);
+				Assert.Equal(account.Handle, MonoSingleton<EverUserManager>.Instance.LocalPlayerHandle.userName);
+			});
 		}
 	}
 }

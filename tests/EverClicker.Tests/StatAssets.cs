@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 namespace EverClicker.Tests
@@ -10,18 +9,6 @@ namespace EverClicker.Tests
     /// </summary>
     internal static class StatAssets
     {
-        public static void SetField(object a_target, string a_field, object a_value)
-        {
-            System.Type type = a_target.GetType();
-            FieldInfo field = null;
-            while (field == null && type != null)
-            {
-                field = type.GetField(a_field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                type = type.BaseType;
-            }
-            field.SetValue(a_target, a_value);
-        }
-
         public static StatDescription Stat(string a_name, StatDescription.StatType a_type, string a_value, params string[] a_dependents)
         {
             return new StatDescription
@@ -45,7 +32,7 @@ namespace EverClicker.Tests
         {
             StatsContainer container = ScriptableObject.CreateInstance<StatsContainer>();
             container.name = a_name;
-            SetField(container, "m_stats", new List<StatDescription>(a_stats));
+            GameRig.SetField(container, "m_stats", new List<StatDescription>(a_stats));
             return container;
         }
     }

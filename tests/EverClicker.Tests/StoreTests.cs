@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Accounting;
 using UnityEngine;
 using Xunit;
@@ -55,7 +54,7 @@ namespace EverClicker.Tests
 			File.WriteAllText(m_configFile, "<Configuration><LoginURL>" + url + "login/</LoginURL><StoreURL>" + url + "store/</StoreURL>" +
 				"<LedgerURL>" + url + "ledger/</LedgerURL><AppID>TestApp</AppID><AppVersion>1.2.3</AppVersion></Configuration>");
 			ClientConfig.Instance().Load();
-			ForgetPingAddress();
+			Leftovers.ForgetPingAddress();
 			Service.Answer = a_form =>
 			{
 				string path = Service.Received[Service.Received.Count - 1].Key;
@@ -86,29 +85,12 @@ namespace EverClicker.Tests
 			try
 			{
 				Singleton<EverStoreManager>.Instance().Start();
-				Run(() => Singleton<EverStoreManager>.Instance().IsReady() && Store.Manager.IsOpen && Store.Catalog.IsCatalogLoaded && Store.Catalog.GetItem("ore_pack") != null);
+				GameRig.RunUntil(() => Singleton<EverStoreManager>.Instance().IsReady() && Store.Manager.IsOpen && Store.Catalog.IsCatalogLoaded && Store.Catalog.GetItem("ore_pack") != null);
 			}
 			finally
 			{
 				File.Delete(currencies);
 			}
-		}
-
-		/// <summary>PingService keeps the first ping address for the process; each test's server is elsewhere.</summary>
-		private static void ForgetPingAddress()
-		{
-			typeof(PingService).GetField("sm_serviceURL", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		}
-
-		public static void Run(Func<bool> a_done)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
-			{
-				EngineLoop.RunFrame(0.02f);
-				Thread.Sleep(2);
-			}
-			Assert.True(a_done(), "not done after 10 seconds");
 		}
 
 		public static string LedgerFile { get { return OS.GetStableFilesDirectory(false) + "/Ledger.db"; } }
@@ -142,7 +124,7 @@ namespace EverClicker.Tests
 				UnityEngine.Object.DestroyImmediate(Platform.Utility.MonoSingleton<MarketingManager>.Instance.gameObject);
 			}
 			Service.Dispose();
-			ForgetPingAddress();
+			Leftovers.ForgetPingAddress();
 			File.Delete(LedgerFile);
 			File.Delete(Path.Combine(OS.GetStableFilesDirectory(), "Catalog.json"));
 			if (m_shippedConfig != null)
@@ -170,7 +152,7 @@ namespace EverClicker.Tests
 			Store.Purchasing.Response response = null;
 			Assert.Equal(EverStoreManager.CanPurchaseResults.OK, EverStoreManager.Purchase(a_sku, a_response => response = a_response));
 			// Each purchase has the catalog fetched again (StoreScreen.OnPurchaseFinished).
-			StoreFixture.Run(() => response != null && Store.Catalog.IsCatalogLoaded);
+			GameRig.RunUntil(() => response != null && Store.Catalog.IsCatalogLoaded);
 			return response;
 		}
 
@@ -221,7 +203,7 @@ namespace EverClicker.Tests
 
 			// Both sides of the purchase reach the ledger's SQLite file under one transaction.
 			List<StoreFixture.LedgerRow> rows = null;
-			StoreFixture.Run(() => (rows = StoreFixture.LedgerRows().Where(a_row => a_row.reason == "Purchase" && !earlier.Contains(a_row.transRefNum)).ToList()).Count == 2);
+			GameRig.RunUntil(() => (rows = StoreFixture.LedgerRows().Where(a_row => a_row.reason == "Purchase" && !earlier.Contains(a_row.transRefNum)).ToList()).Count == 2);
 			StoreFixture.LedgerRow paid = Assert.Single(rows, a_row => a_row.currencyType == StoreFixture.GEMS);
 			StoreFixture.LedgerRow granted = Assert.Single(rows, a_row => a_row.currencyType == StoreFixture.ORE);
 			Assert.Equal(-5, paid.amount);
@@ -265,19 +247,19 @@ namespace EverClicker.Tests
 		public void LedgerEntriesLeaveTheSQLiteStoreOnlyOnceTheServerHasTakenThem()
 		{
 			Gems.Add(3, new PurchaseInfo(Ledger.Reason.Reward));
-			StoreFixture.Run(() => StoreFixture.LedgerRows().Any(a_row => a_row.reason == "Reward"));
+			GameRig.RunUntil(() => StoreFixture.LedgerRows().Any(a_row => a_row.reason == "Reward"));
 			int uploads = Requests("/ledger/updateBalanceBatch").Count;
 
 			m_store.LedgerAnswer = "{\"status\":1,\"statusMessage\":\"Try later\"}";
 			Ledger.UploadLedger();
-			StoreFixture.Run(() => Requests("/ledger/updateBalanceBatch").Count == uploads + 1);
+			GameRig.RunUntil(() => Requests("/ledger/updateBalanceBatch").Count == uploads + 1);
 			Stopwatch answered = Stopwatch.StartNew();
-			StoreFixture.Run(() => answered.Elapsed > TimeSpan.FromSeconds(0.5));
+			GameRig.RunUntil(() => answered.Elapsed > TimeSpan.FromSeconds(0.5));
 			Assert.Contains(StoreFixture.LedgerRows(), a_row => a_row.reason == "Reward");
 
 			m_store.LedgerAnswer = "{\"status\":0,\"result\":[]}";
 			Ledger.UploadLedger();
-			StoreFixture.Run(() => StoreFixture.LedgerRows().Count == 0);
+			GameRig.RunUntil(() => StoreFixture.LedgerRows().Count == 0);
 			KeyValuePair<string, Dictionary<string, string>> upload = Requests("/ledger/updateBalanceBatch").Last();
 			Assert.Contains("\"reason\":\"Reward\"", upload.Value["data"]);
 			m_store.LedgerAnswer = "{\"status\":1,\"statusMessage\":\"Try later\"}";

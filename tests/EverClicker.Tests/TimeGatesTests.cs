@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Reflection;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Platform.Login;
@@ -47,19 +45,19 @@ namespace EverClicker.Tests
 			// The time gate data the asset bundles hold: a progression with one template.
 			m_template = ScriptableObject.CreateInstance<TimeGateTemplate>();
 			m_template.Generate();
-			SetField(m_template, "m_totalKillsNeeded", 100);
-			SetField(m_template, "m_sessionTimeLimitSeconds", 30f);
-			SetField(m_template, "m_participantLimit", 5);
-			SetField(m_template, "m_lootTableMostTotalKills", LootTable());
-			SetField(m_template, "m_lootTableKillStreak", LootTable());
-			SetField(m_template, "m_lootTableFinalHit", LootTable());
+			GameRig.SetField(m_template, "m_totalKillsNeeded", 100);
+			GameRig.SetField(m_template, "m_sessionTimeLimitSeconds", 30f);
+			GameRig.SetField(m_template, "m_participantLimit", 5);
+			GameRig.SetField(m_template, "m_lootTableMostTotalKills", LootTable());
+			GameRig.SetField(m_template, "m_lootTableKillStreak", LootTable());
+			GameRig.SetField(m_template, "m_lootTableFinalHit", LootTable());
 			m_progression = ScriptableObject.CreateInstance<TimeGateProgression>();
 			m_progression.Generate();
-			SetField(m_progression, "m_timeGateTemplates", new List<TimeGateTemplate> { m_template });
+			GameRig.SetField(m_progression, "m_timeGateTemplates", new List<TimeGateTemplate> { m_template });
 			AssetLoaded(m_progression);
 
 			m_manager = MonoSingleton<TimeGateManager>.Instance;
-			SetField(m_manager, "m_progressionTID", m_progression.TID);
+			GameRig.SetField(m_manager, "m_progressionTID", m_progression.TID);
 		}
 
 		public void Dispose()
@@ -84,27 +82,15 @@ namespace EverClicker.Tests
 			((KIWrapLocalUser)Social.localUser).UpdatePlayerHandle(LocalPlayerHandle.CreateFromJSON(JObject.Parse("{\"playerId\":\"" + ME + "\",\"playerHandle\":\"Ada\"}")));
 		}
 
-		private static void SetField(object a_target, string a_name, object a_value)
-		{
-			Type type = a_target.GetType();
-			FieldInfo field = null;
-			while (field == null && type != null)
-			{
-				field = type.GetField(a_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				type = type.BaseType;
-			}
-			field.SetValue(a_target, a_value);
-		}
-
 		/// <summary>A loot table of one entry with no store item.</summary>
 		private static Platform.LootTables.LootTable LootTable()
 		{
 			Platform.LootTables.LootTable table = ScriptableObject.CreateInstance<Platform.LootTables.LootTable>();
 			Platform.LootTables.LootEntrySKU entry = new Platform.LootTables.LootEntrySKU();
-			SetField(entry, "m_weight", 1f);
+			GameRig.SetField(entry, "m_weight", 1f);
 			Platform.LootTables.WeightedList list = new Platform.LootTables.WeightedList(typeof(Platform.LootTables.LootEntry));
 			list.Add(entry);
-			SetField(table, "m_table", list);
+			GameRig.SetField(table, "m_table", list);
 			return table;
 		}
 
@@ -119,17 +105,6 @@ namespace EverClicker.Tests
 			infoType.GetField("m_ttl").SetValue(info, 1);
 			infoType.GetField("m_object").SetValue(info, a_asset);
 			((System.Collections.IDictionary)cacheField.GetValue(cacher))[a_asset.TID] = info;
-		}
-
-		private static void RunUntil(Func<bool> a_done)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!a_done() && clock.Elapsed < TimeSpan.FromSeconds(10))
-			{
-				EngineLoop.RunFrame(0.02f);
-				Thread.Sleep(5);
-			}
-			Assert.True(a_done(), "no answer came back");
 		}
 
 		private JObject Sent(string a_api)
@@ -167,7 +142,7 @@ namespace EverClicker.Tests
 			m_answers["SendTimeGateSession"] = a_request => new ZenvaTor.SendTimeGateSessionResponse { m_status = ZenvaTor.SendTimeGateSessionResponse.Status.NONE, m_timeGateData = GateData(gateRef, 10 + a_request.Value<int>("m_killsInSession"), ME, "h-bo") };
 
 			m_manager.UpdateMyTimeGateFromServer();
-			RunUntil(() => m_manager.HasActiveLocalTimeGate && m_manager.GetLocalUserTimeGate().HasInstanceData);
+			GameRig.RunUntil(() => m_manager.HasActiveLocalTimeGate && m_manager.GetLocalUserTimeGate().HasInstanceData);
 
 			TimeGateInstance gate = m_manager.GetLocalUserTimeGate();
 			Assert.True(m_manager.HasMyTimeGate);
@@ -178,7 +153,7 @@ namespace EverClicker.Tests
 
 			ZenvaTor.StartTimeGateSessionResponse.Status? started = null;
 			Assert.True(gate.StartTimeGateSession(a_status => started = a_status));
-			RunUntil(() => started.HasValue);
+			GameRig.RunUntil(() => started.HasValue);
 			Assert.Equal(ZenvaTor.StartTimeGateSessionResponse.Status.FAIL_NONE, started.Value);
 			Assert.Equal(gateRef.m_timeGateDataID, Guid.Parse(Sent("StartTimeGateSession")["m_timeGateRef"].Value<string>("m_timeGateDataID")));
 
@@ -198,7 +173,7 @@ namespace EverClicker.Tests
 			m_manager.OnTimeGateSession += a_gate => sessionHeard = a_gate;
 			ZenvaTor.SendTimeGateSessionResponse.Status? sent = null;
 			Assert.True(gate.SendTimeGateSession((a_status, a_gate) => sent = a_status));
-			RunUntil(() => sent.HasValue);
+			GameRig.RunUntil(() => sent.HasValue);
 
 			Assert.Equal(ZenvaTor.SendTimeGateSessionResponse.Status.NONE, sent.Value);
 			Assert.Equal(4, Sent("SendTimeGateSession").Value<int>("m_killsInSession"));
@@ -228,7 +203,7 @@ namespace EverClicker.Tests
 
 			SignIn();
 			m_manager.UpdateMyTimeGateFromServer();
-			RunUntil(() => Count("GetTimeGateForPlayer") == 1);
+			GameRig.RunUntil(() => Count("GetTimeGateForPlayer") == 1);
 		}
 
 		/// <summary>A mail as the mailbox service delivers it: one action whose first value is a_value in JSON text.</summary>
@@ -282,13 +257,13 @@ namespace EverClicker.Tests
 			EverMailboxManager.Instance.AddMessage(new EverMailFactory().ExtractMessageData(Mail(key, "TimeGateInvite", gateRef)), null);
 			TimeGateInstance gate = Assert.Single(m_manager.TimeGateInstances);
 			Assert.True(gate.IsInvite);
-			RunUntil(() => gate.HasInstanceData);
+			GameRig.RunUntil(() => gate.HasInstanceData);
 			Assert.False(gate.IsJoined);
 			Assert.False(gate.CanSpawnTimeGate());
 
 			ZenvaTor.JoinTimeGateResponse.Status? status = null;
 			Assert.True(gate.JoinTimeGateEvent(a_status => status = a_status));
-			RunUntil(() => status.HasValue);
+			GameRig.RunUntil(() => status.HasValue);
 
 			Assert.Equal(ZenvaTor.JoinTimeGateResponse.Status.SUCCESS, status.Value);
 			Assert.Same(gate, joined);
@@ -321,7 +296,7 @@ namespace EverClicker.Tests
 				// The server refuses: the key stays for another try.
 				ZenvaTor.CreateTimeGateResponse.Status? status = null;
 				Assert.True(m_manager.CreateTimeGateEvent(key, a_status => status = a_status));
-				RunUntil(() => status.HasValue);
+				GameRig.RunUntil(() => status.HasValue);
 				Assert.Equal(ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_FOR_USER_ALREADY_ACTIVE, status.Value);
 				JObject request = Sent("CreateTimeGate");
 				Assert.Equal(worldObject.GetComponent<TemplateID>().TID, request.Value<int>("m_worldTID"));
@@ -338,7 +313,7 @@ namespace EverClicker.Tests
 				m_manager.OnTimeGateCreate += a_gate => created = a_gate;
 				status = null;
 				Assert.True(m_manager.CreateTimeGateEvent(key, a_status => status = a_status));
-				RunUntil(() => status.HasValue);
+				GameRig.RunUntil(() => status.HasValue);
 				Assert.Equal(ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_CREATE_SUCCESSFUL, status.Value);
 				Assert.Null(m_manager.GetNextTimeGateKey());
 				Assert.True(m_manager.HasMyTimeGate);
