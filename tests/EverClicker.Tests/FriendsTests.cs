@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Platform.Login;
 using Platform.Login.AuthV1;
@@ -75,6 +76,31 @@ namespace EverClicker.Tests
 			Assert.False(kim.UpdateNeeded);
 			Assert.Equal(new[] { "kim", "leonard" }, JObject.Parse(Assert.Single(m_server.Requests("svc/Ever/v1/FriendsAPI/GetFriendData"))["a_data"])["m_playerHandleIDs"].Select(a_id => (string)a_id));
 			Assert.Equal("g5", Assert.Single(m_server.Requests("guild/getGuild"))["guildId"]);
+		}
+
+		/// <summary>
+		/// Collecting one type of gift takes only those from the friend's list, whether the friends
+		/// service takes the collection or the gifts are put back. (The friends address is read once
+		/// a process, so it may be another test's server.)
+		/// </summary>
+		[Fact]
+		public void CollectingOneTypeOfGiftLeavesAFriendsOtherGiftsAsTheyWere()
+		{
+			m_server.Routes["friends/collectSocialGifts"] = a_form => "{\"status\":0}";
+			LocalPlayerHandle me = ((KIWrapLocalUser)UnityEngine.Social.localUser).playerHandle;
+			// The sign-in's first relationship poll ends, then the friends part of one arrives.
+			Leftovers.Settle();
+			typeof(LocalPlayerHandle).GetMethod("ParseFriends", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(me, new object[]
+			{
+				new JObject { ["kifriends"] = new JArray(new JObject { ["playerId"] = "kim", ["playerHandle"] = "KIM", ["receivedSocialGifts"] = new JArray("energy", "heart", "energy") }) },
+			});
+			Assert.Equal(3, Assert.Single(me.SocialGifts).Value.Count);
+
+			bool done = false;
+			me.CollectGifts(User("kim"), "heart", a_status => done = true);
+			GameRig.RunUntil(() => done);
+
+			Assert.Equal(2, Assert.Single(me.SocialGifts).Value.Count(a_gift => a_gift == "energy"));
 		}
 
 		[Fact]

@@ -37,7 +37,7 @@ namespace Platform.Login
 				if (gifts.Count == 0)
 					continue;
 				taken[pair.Key] = gifts;
-				List<string> left = pair.Value.Except(gifts).ToList();
+				List<string> left = pair.Value.Where(a_gift => a_giftName != null && a_gift != a_giftName).ToList();
 				if (left.Count == 0)
 					m_receivedGifts.Remove(pair.Key);
 				else
