@@ -379,6 +379,15 @@ public class HeroAbilityTemplate : MonoBehaviour
     m_transitionActive = false;
   }
 
+  /// <summary>
+  /// A copy that runs beside a hero's own ability: no persist id of its own, so its record never
+  /// takes the place of the hero's.
+  /// </summary>
+  public void Init(HeroInstance a_heroInstance)
+  {
+    Hero = a_heroInstance;
+  }
+
   public void Init(HeroInstance a_heroInstance, int a_heroID)
   {
     Hero = a_heroInstance;

@@ -110,7 +110,7 @@ public class ScientistCustomAbility : AbilityCustomizer
             }
 
             this.m_abilityCopy = AssetFactory.Instance().InstantiateComponent<HeroAbilityTemplate>(templateId.TID);
-            this.m_abilityCopy.Init(this.SourceAbilityTemplate.Hero, this.SourceAbilityTemplate.Hero.HeroTemplate.HeroID);
+            this.m_abilityCopy.Init(this.SourceAbilityTemplate.Hero);
 
             // The coroutine waits one frame before subscribing and running the copy.
             Runnable.Run(this.StartCopyAbilityCR(), "StartCopyAbilityCR");
