@@ -19,7 +19,7 @@ public class ApplicationSettings
 
 	public void OnCreateInstance()
 	{
-		foreach (Type type in typeof(IAppSettings).Assembly.GetTypes())
+		foreach (Type type in typeof(IAppSettings).Assembly.GetCachedTypes())
 		{
 			if (type.IsAbstract || !typeof(IAppSettings).IsAssignableFrom(type))
 			{

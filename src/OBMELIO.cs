@@ -137,6 +137,10 @@ public partial class OBMELIO : MonoSingleton<OBMELIO>
 				sm_active.Remove(request);
 			}
 		}
+		if (sm_waiting.Count == 0)
+		{
+			return;
+		}
 		int depth = ApplicationSettings.Instance().GetValue<int>("OBMELIO.QueueDepth");
 		while (sm_waiting.Count > 0 && (sm_active.Count < depth || depth <= 0))
 		{

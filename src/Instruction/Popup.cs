@@ -164,7 +164,7 @@ namespace Instruction
 					{
 					case 1:
 						{
-							var highlightObj = GameObject_Extension.FindOrFindClone(name);
+							var highlightObj = name.FindOrFindClone();
 							if (!highlightObj)
 								break;
 							var highlightTransform = highlightObj.transform;

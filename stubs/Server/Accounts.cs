@@ -44,6 +44,7 @@ namespace StandInServer
 			return a_cid != null && m_byCid.TryGetValue(a_cid, out account) ? account : null;
 		}
 
+		/// <summary>A new account for the device; the caller saves it with Save.</summary>
 		public Account Create(string a_deviceId)
 		{
 			int number = m_byCid.Count + 1;
@@ -57,7 +58,6 @@ namespace StandInServer
 				HandleId = Guid.NewGuid().ToString("N"),
 			};
 			m_byCid[account.Cid] = account;
-			Save();
 			return account;
 		}
 

@@ -44,7 +44,6 @@ namespace UnityEngine
 
 			if (place != null) { root.transform.position = place.Item1; root.transform.rotation = place.Item2; }
 			foreach (GameObject g in made) g.m_building = false;
-			root.m_activeSent = false;
 			foreach (GameObject g in made) g.m_activeSent = false;
 			EngineLoop.RefreshActive(root);
 			return map[original];
@@ -92,7 +91,7 @@ namespace UnityEngine
 					if (engine && t == typeof(Transform) && (f.Name == "m_parent" || f.Name == "m_children")) continue;
 					if (!engine && !IsSerialized(f)) continue;
 					object v = f.GetValue(src);
-					f.SetValue(dst, CopyValue(v, f.FieldType, map, depth));
+					f.SetValue(dst, CopyValue(v, map, depth));
 				}
 			}
 		}
@@ -109,7 +108,7 @@ namespace UnityEngine
 			return v is Object o && map.TryGetValue(o, out mapped) ? mapped : v;
 		}
 
-		private static object CopyValue(object v, Type declared, Dictionary<Object, Object> map, int depth)
+		private static object CopyValue(object v, Dictionary<Object, Object> map, int depth)
 		{
 			if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum) return v;
 			if (v is Object) return Remap(v, map);
@@ -118,14 +117,14 @@ namespace UnityEngine
 			if (v is Array a)
 			{
 				Array na = (Array)a.Clone();
-				for (int i = 0; i < na.Length; i++) na.SetValue(CopyValue(a.GetValue(i), a.GetType().GetElementType(), map, depth + 1), i);
+				for (int i = 0; i < na.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
 				return na;
 			}
 			Type vt = v.GetType();
 			if (vt.IsGenericType && vt.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				IList nl = (IList)Activator.CreateInstance(vt);
-				foreach (object item in (IList)v) nl.Add(CopyValue(item, vt.GetGenericArguments()[0], map, depth + 1));
+				foreach (object item in (IList)v) nl.Add(CopyValue(item, map, depth + 1));
 				return nl;
 			}
 			if (vt.IsDefined(typeof(SerializableAttribute), false) && !vt.IsValueType && vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null && !typeof(Delegate).IsAssignableFrom(vt) && !(v is IDictionary))

@@ -40,12 +40,12 @@ namespace UnityEngine
 			SceneManager.ProcessPendingLoad();
 			RunStarts();
 			foreach (MonoBehaviour mb in s_behaviours.ToArray())
-				if (mb.m_started && IsRunning(mb)) Send(mb, "Update");
+				if (mb.m_started && mb.m_enableSent) Send(mb, "Update");
 			foreach (Coroutine c in s_coroutines.ToArray())
 				if (c.Due(Coroutine.Wait.NextFrame)) c.Step();
 			RunStarts();
 			foreach (MonoBehaviour mb in s_behaviours.ToArray())
-				if (mb.m_started && IsRunning(mb)) Send(mb, "LateUpdate");
+				if (mb.m_started && mb.m_enableSent) Send(mb, "LateUpdate");
 			foreach (Coroutine c in s_coroutines.ToArray())
 				if (c.Due(Coroutine.Wait.EndOfFrame)) c.Step();
 			while (s_destroyQueue.Count > 0)
@@ -84,8 +84,6 @@ namespace UnityEngine
 
 		internal static void RequestQuit() { s_quitRequested = true; }
 
-		private static bool IsRunning(MonoBehaviour mb) { return Object.IsAlive(mb) && mb.m_enabled && mb.m_gameObject.activeInHierarchy; }
-
 		private static void RunStarts()
 		{
 			bool any = true;
@@ -94,7 +92,7 @@ namespace UnityEngine
 				any = false;
 				foreach (MonoBehaviour mb in s_behaviours.ToArray())
 				{
-					if (mb.m_started || !mb.m_enableSent || !IsRunning(mb)) continue;
+					if (mb.m_started || !mb.m_enableSent) continue;
 					mb.m_started = true;
 					any = true;
 					Send(mb, "Start");
@@ -254,14 +252,10 @@ namespace UnityEngine
 
 		private static void SendTo(ScriptableObject so, string message)
 		{
-			for (Type t = so.GetType(); t != null && t != typeof(ScriptableObject); t = t.BaseType)
-			{
-				MethodInfo m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-				if (m == null) continue;
-				try { m.Invoke(so, null); }
-				catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-				return;
-			}
+			MethodInfo m = FindMethod(so.GetType(), message, 0);
+			if (m == null) return;
+			try { m.Invoke(so, null); }
+			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
 		}
 
 		// ---- finding ----

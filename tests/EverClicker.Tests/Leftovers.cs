@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using Platform.Analytics;
 using Platform.Utility;
 using UnityEngine;
@@ -33,13 +31,7 @@ namespace EverClicker.Tests
 		/// </summary>
 		public static void Settle()
 		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (RequestsOut && clock.Elapsed < TimeSpan.FromSeconds(10))
-			{
-				EngineLoop.RunFrame(0.02f);
-				Thread.Sleep(2);
-			}
-			Assert.False(RequestsOut, "requests still out after 10 seconds");
+			GameRig.RunUntil(() => !RequestsOut);
 			Reachability.ReportAnswer(true);
 		}
 

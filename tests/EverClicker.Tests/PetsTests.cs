@@ -47,8 +47,7 @@ namespace EverClicker.Tests
 			Game.instance.Combat.OnEnemyModified += () => ++modified;
 			Stat<double> goldBoost = GlobalStats.GetStat<double>("GoldBoostFromPet");
 
-			EngineLoop.RunFrame(0.02f);
-			EngineLoop.RunFrame(0.02f);
+			GameRig.RunFrames(2);
 			Assert.True(talent.IsActive);
 			Assert.Equal(80.0, goldBoost.Value);
 			Assert.Equal("30", talent.GetDescriptionValue());

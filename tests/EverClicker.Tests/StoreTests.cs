@@ -26,7 +26,6 @@ namespace EverClicker.Tests
 		public string LedgerAnswer = "{\"status\":1,\"statusMessage\":\"Try later\"}";
 
 		private readonly string m_configFile = Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml");
-		private readonly string m_shippedConfig;
 
 		private const string CATALOG = "{\"status\":0,\"categories\":[" +
 			"{\"name\":\"Gems\",\"displayName\":\"Gems\",\"position\":2,\"skus\":[\"gem_pack\"]}," +
@@ -48,7 +47,6 @@ namespace EverClicker.Tests
 
 		public StoreFixture()
 		{
-			m_shippedConfig = File.Exists(m_configFile) ? File.ReadAllText(m_configFile) : null;
 			Service = new ServiceListener();
 			string url = Service.BaseUrl;
 			File.WriteAllText(m_configFile, "<Configuration><LoginURL>" + url + "login/</LoginURL><StoreURL>" + url + "store/</StoreURL>" +
@@ -127,10 +125,6 @@ namespace EverClicker.Tests
 			Leftovers.ForgetPingAddress();
 			File.Delete(LedgerFile);
 			File.Delete(Path.Combine(OS.GetStableFilesDirectory(), "Catalog.json"));
-			if (m_shippedConfig != null)
-			{
-				File.WriteAllText(m_configFile, m_shippedConfig);
-			}
 		}
 	}
 

@@ -195,10 +195,7 @@ namespace EverClicker.Tests
 			m_answers["GetTimeGateForPlayer"] = a_request => new ZenvaTor.GetTimeGateForPlayerResponse { m_status = ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_NON_ACTIVE };
 			Social.Active = null;
 			m_manager.UpdateMyTimeGateFromServer();
-			for (int i = 0; i < 3; ++i)
-			{
-				EngineLoop.RunFrame(0.02f);
-			}
+			GameRig.RunFrames(3);
 			Assert.Equal(0, Count("GetTimeGateForPlayer"));
 
 			SignIn();

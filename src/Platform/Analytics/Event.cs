@@ -104,7 +104,7 @@ namespace Platform.Analytics
 					JToken formatToken = jo["event_type"];
 					if (formatToken != null)
 					{
-						string format = formatToken.Value<string>();
+						string format = formatToken.Convert<JToken, string>();
 
 						// remove the format member
 						jo.Remove("event_type");

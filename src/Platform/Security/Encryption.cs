@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -21,6 +22,8 @@ namespace Platform.Security
 		private const int TagSize = 32;
 
 		private static string s_deviceId;
+		/// <summary>The encryption and MAC keys of each key source, derived once.</summary>
+		private static readonly ConcurrentDictionary<string, byte[][]> s_keys = new ConcurrentDictionary<string, byte[][]>();
 
 		public static string PersistDataPath { get; set; }
 
@@ -106,9 +109,13 @@ namespace Platform.Security
 				}
 				source = "DeviceSpecific|" + s_deviceId;
 			}
-			byte[] seed = SHA256.HashData(Encoding.UTF8.GetBytes(source));
-			a_encKey = HMACSHA256.HashData(seed, Encoding.UTF8.GetBytes("enc"));
-			a_macKey = HMACSHA256.HashData(seed, Encoding.UTF8.GetBytes("mac"));
+			byte[][] keys = s_keys.GetOrAdd(source, a_source =>
+			{
+				byte[] seed = SHA256.HashData(Encoding.UTF8.GetBytes(a_source));
+				return new byte[][] { HMACSHA256.HashData(seed, Encoding.UTF8.GetBytes("enc")), HMACSHA256.HashData(seed, Encoding.UTF8.GetBytes("mac")) };
+			});
+			a_encKey = keys[0];
+			a_macKey = keys[1];
 		}
 	}
 }

@@ -60,11 +60,7 @@ namespace UnityEngine
 		{
 			uint crc = 0xFFFFFFFF;
 			foreach (byte b in Encoding.UTF8.GetBytes(name ?? string.Empty))
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++)
-					crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
-			}
+				crc = ImageHeader.Crc(crc, b);
 			return (int)~crc;
 		}
 

@@ -7,7 +7,7 @@ namespace UnityEngine
 		public bool Raycast(Ray ray, out float enter)
 		{
 			float along = Vector3.Dot(ray.direction, normal);
-			float toPlane = -Vector3.Dot(ray.origin, normal) - distance;
+			float toPlane = -GetDistanceToPoint(ray.origin);
 			if (Mathf.Abs(along) < 1e-6f)
 			{
 				enter = 0f;

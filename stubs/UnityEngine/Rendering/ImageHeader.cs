@@ -132,7 +132,7 @@ namespace UnityEngine
 			s.Write(tail, 0, 4);
 		}
 
-		static uint Crc(uint crc, byte b)
+		internal static uint Crc(uint crc, byte b)
 		{
 			crc ^= b;
 			for (int k = 0; k < 8; k++)
