@@ -11,7 +11,8 @@ namespace UnityEngine
 	/// (its constructor and field initializers run), then its serialized fields are copied as the
 	/// engine does: public fields and [SerializeField] ones of the game's scripts, every field of the
 	/// engine's own components. Arrays, lists and [Serializable] classes are copied, and references
-	/// to objects inside the copied hierarchy point to their copies.
+	/// to objects inside the copied hierarchy point to their copies. A UnityEvent keeps its
+	/// persistent calls (pointing to the copies of their targets), not its runtime listeners.
 	/// </summary>
 	internal static class Cloner
 	{
@@ -112,7 +113,12 @@ namespace UnityEngine
 		{
 			if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum) return v;
 			if (v is Object) return Remap(v, map);
-			if (v is Events.UnityEventBase) return Activator.CreateInstance(v.GetType(), true);
+			if (v is Events.UnityEventBase ev)
+			{
+				Events.UnityEventBase ne = (Events.UnityEventBase)Activator.CreateInstance(v.GetType(), true);
+				foreach (Events.PersistentCall pc in ev.m_persistentCalls) ne.m_persistentCalls.Add(pc.CopyFor((Object)Remap(pc.m_target, map)));
+				return ne;
+			}
 			if (depth >= MaxDepth) return v;
 			if (v is Array a)
 			{

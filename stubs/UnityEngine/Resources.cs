@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Resources, loading TextAssets from the Resources folder of the game's data (Application.dataPath/Resources).
+// Stand-in for the Unity engine: Resources, loading the assets of the Resources folder of the game's data (Application.dataPath/Resources): prefabs and ScriptableObjects (see AssetLoader) and TextAssets.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,12 +12,15 @@ namespace UnityEngine
 
 	/// <summary>
 	/// The files of Application.dataPath/Resources (shipped from src/Resources) are the assets: the
-	/// path "a/b" names the file a/b with any extension, and loads as a TextAsset. There are no other
-	/// kinds of asset, so any other type loads as null, as an absent asset does in the engine.
+	/// path "a/b" names the file a/b with any extension. A ".prefab" file loads as its root
+	/// GameObject, an ".asset" file as its ScriptableObject (see AssetLoader), any file as a
+	/// TextAsset. Asking for a Component type gives that component of a prefab's root; a type the
+	/// asset is not loads as null, as an absent asset does in the engine. Each file loads once.
 	/// </summary>
 	public static partial class Resources
 	{
 		private static readonly Dictionary<string, TextAsset> s_loaded = new Dictionary<string, TextAsset>();
+		private static readonly Dictionary<string, Object> s_assets = new Dictionary<string, Object>();
 
 		private static string Root { get { return Path.Combine(Application.dataPath, "Resources"); } }
 
@@ -25,22 +28,49 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			if (path == null || !systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
+			if (path == null) return null;
 			string dir = Path.GetDirectoryName(Path.Combine(Root, path));
 			string file = Path.GetFileName(path);
 			if (!Directory.Exists(dir)) return null;
 			foreach (string f in Directory.GetFiles(dir))
-				if (Path.GetFileNameWithoutExtension(f) == file || Path.GetFileName(f) == file) return LoadFile(f);
+				if (Path.GetFileNameWithoutExtension(f) == file || Path.GetFileName(f) == file)
+				{
+					Object o = LoadAs(f, systemTypeInstance);
+					if (o != null) return o;
+				}
 			return null;
 		}
 		public static T[] LoadAll<T>(string path) where T : Object { return Array.ConvertAll(LoadAll(path, typeof(T)), o => (T)o); }
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
 			string dir = Path.Combine(Root, path ?? string.Empty);
-			if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) || !Directory.Exists(dir)) return new Object[0];
+			if (!Directory.Exists(dir)) return new Object[0];
 			List<Object> all = new List<Object>();
-			foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories)) all.Add(LoadFile(f));
+			foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+			{
+				Object o = LoadAs(f, systemTypeInstance);
+				if (o != null) all.Add(o);
+			}
 			return all.ToArray();
+		}
+
+		/// <summary>The file's asset as the type asked for, or null.</summary>
+		private static Object LoadAs(string file, Type type)
+		{
+			if (AssetLoader.IsAssetFile(file))
+			{
+				Object main = LoadAsset(file);
+				if (type.IsInstanceOfType(main)) return main;
+				if (main is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+				if (type != typeof(TextAsset)) return null;
+			}
+			return type.IsAssignableFrom(typeof(TextAsset)) ? LoadFile(file) : null;
+		}
+		private static Object LoadAsset(string file)
+		{
+			Object o;
+			if (!s_assets.TryGetValue(file, out o) || !o) o = AssetLoader.Read(file, main => s_assets[file] = main);
+			return o;
 		}
 		private static TextAsset LoadFile(string file)
 		{
