@@ -115,8 +115,6 @@ public class AudioManager : MonoSingleton<AudioManager> {
 		}
 
 		set {
-			// The value is only persisted here. The getter reads MasterAudio's current state, so
-			// the two can differ until the settings are applied.
 			PersistentAudioSettings.MusicMuted = value;
 		}
 	}

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
 using System.IO;
 
 namespace MetadataGen
@@ -361,7 +363,7 @@ namespace MetadataGen
 			TypeBuilder typeBuilder = template.DynamicType as TypeBuilder;
 			if (typeBuilder == null) return;
 
-			foreach (CustomAttributeBuilder builder in BuildAttribs(s, template.FullName, template.CustomAttributes))
+			foreach (CustomAttributeBuilder builder in BuildAttribs(s, template.FullName, template.CustomAttributes, typeBuilder.SetCustomAttribute))
 			{                
 				try
 				{
@@ -374,7 +376,8 @@ namespace MetadataGen
 			}
 		}
 
-        static List<CustomAttributeBuilder> BuildAttribs(State s, string parentName, List<AttributeTemplate> customAttributes)
+        // a_setBlob sets an attribute given as its encoded blob, for the attributes BuildAttribs cannot put into a builder.
+        static List<CustomAttributeBuilder> BuildAttribs(State s, string parentName, List<AttributeTemplate> customAttributes, Action<ConstructorInfo, byte[]> a_setBlob)
         {
             List<CustomAttributeBuilder> result = new List<CustomAttributeBuilder>();
             foreach (AttributeTemplate attrib in customAttributes)
@@ -410,7 +413,13 @@ namespace MetadataGen
                         cTor = attribTemplate.DynamicCTor as ConstructorInfo;
                     }
 
-                    if (cTor != null)
+                    // A persisted assembly's enum builder has no type code, so CustomAttributeBuilder takes no value
+                    // for a field of an enum built here (PropertyFlagsAttribute.m_nFlags): such an attribute is encoded here.
+                    if (cTor != null && fieldInfos.Exists(x => x.FieldType.IsEnum && Type.GetTypeCode(x.FieldType) == TypeCode.Object))
+                    {
+                        a_setBlob(cTor, EncodeNamedFields(fieldInfos, fieldConstructorArgs));
+                    }
+                    else if (cTor != null)
                     {
                         // Throws when arguments do not fit the constructor or field types; the
                         // error is logged and the attribute skipped.
@@ -425,6 +434,28 @@ namespace MetadataGen
             }
             return result;
         }
+
+		// The blob of an attribute built with no constructor arguments: each named field with its enum or primitive value.
+		static byte[] EncodeNamedFields(List<FieldInfo> a_fields, List<object> a_values)
+		{
+			BlobBuilder blob = new BlobBuilder();
+			new BlobEncoder(blob).CustomAttributeSignature(out FixedArgumentsEncoder fixedArgs, out CustomAttributeNamedArgumentsEncoder namedArgs);
+			NamedArgumentsEncoder args = namedArgs.Count(a_fields.Count);
+			for (int i = 0; i < a_fields.Count; i++)
+			{
+				args.AddArgument(true, out NamedArgumentTypeEncoder type, out NameEncoder name, out LiteralEncoder literal);
+				Type fieldType = a_fields[i].FieldType;
+				if (fieldType.IsEnum)
+					type.ScalarType().Enum(fieldType.FullName);
+				else if (fieldType == typeof(string))
+					type.ScalarType().String();
+				else
+					type.ScalarType().PrimitiveType((PrimitiveSerializationTypeCode)(Type.GetTypeCode(fieldType) - 1));
+				name.Name(a_fields[i].Name);
+				literal.Scalar().Constant(a_values[i]);
+			}
+			return blob.ToArray();
+		}
 
 		static void BindAllMembers(State s)
 		{
@@ -512,7 +543,7 @@ namespace MetadataGen
                     }
 
                     string name = template.FullName + "." + member.Name;
-                    foreach (CustomAttributeBuilder builder in BuildAttribs(s, name, member.CustomAttributes))
+                    foreach (CustomAttributeBuilder builder in BuildAttribs(s, name, member.CustomAttributes, fieldBuilder.SetCustomAttribute))
                     {
                         try
                         {

@@ -521,12 +521,14 @@ namespace DarkTonic.MasterAudio
 				MasterAudio.PlaylistMasterVolume = MusicVolume.Value;
 		}
 
+		// A setting set is kept and applied to the mixer at once, so the mixer's state reads back what was set.
 		private static void SetInt(string a_key, int? a_value)
 		{
 			if (a_value.HasValue)
 				PlayerPrefs.SetInt(a_key, a_value.Value);
 			else
 				PlayerPrefs.DeleteKey(a_key);
+			RestoreMasterSettings();
 		}
 
 		private static void SetFloat(string a_key, float? a_value)
@@ -535,6 +537,7 @@ namespace DarkTonic.MasterAudio
 				PlayerPrefs.SetFloat(a_key, a_value.Value);
 			else
 				PlayerPrefs.DeleteKey(a_key);
+			RestoreMasterSettings();
 		}
 	}
 }
