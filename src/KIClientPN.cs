@@ -1,22 +1,25 @@
 using System;
-using System.Collections.Generic;
+using UnityEngine;
 using Platform.Logging;
 using Platform.Utility;
 
 /// <summary>
-/// The push notification client: registers the device with the push service, keeps the local
-/// notifications scheduled on the device by id, and hands each notification that reaches the
-/// running game to OnHandleNotification. This player has no push service, so Register leaves the
-/// device unregistered and Token empty.
+/// The push notification client over the device's notification service (Java class
+/// com.SelnoDex.player.PushNotifications): registers the device and raises OnRegistered with the
+/// token the service gives, schedules and cancels the local notifications the service keeps on the
+/// device by id, and hands each notification that falls due while the game runs to
+/// OnHandleNotification.
 /// </summary>
 public class KIClientPN : MonoSingleton<KIClientPN>, IPushNotificationManager
 {
 	private const string SUBSYSTEM = "KIClientPN";
 
-	private Dictionary<int, PushNotificationArgs> m_localNotifications = new Dictionary<int, PushNotificationArgs>();
-	private string m_token = string.Empty;
+	private static AndroidJavaClass m_service = new AndroidJavaClass("com.SelnoDex.player.PushNotifications");
 
-	// Raised by the push service when the device's registration changes; none here raises them.
+	private string m_token = string.Empty;
+	private ServiceListener m_listener;
+
+	// Raised when the service answers a registration, and when it drops it.
 	public event EventHandler OnRegistered;
 	public event EventHandler OnUnRegistered;
 	public event EventHandler OnHandleNotification;
@@ -36,9 +39,15 @@ public class KIClientPN : MonoSingleton<KIClientPN>, IPushNotificationManager
 		get { return m_token; }
 	}
 
+	private ServiceListener Listener
+	{
+		get { return m_listener ?? (m_listener = new ServiceListener(this)); }
+	}
+
 	public void Register()
 	{
-		Logger.LogStatus(SUBSYSTEM, "Register - no push service on this player; the device stays unregistered");
+		Logger.LogStatus(SUBSYSTEM, "Register");
+		m_service.CallStatic("Register", Listener);
 	}
 
 	/// <summary>
@@ -47,44 +56,62 @@ public class KIClientPN : MonoSingleton<KIClientPN>, IPushNotificationManager
 	/// </summary>
 	public void CreateLocalNotification(string a_sTitle, string a_sData, int a_iNotificationTime, int a_iNotificationID, bool a_bForceSchedule = false)
 	{
-		if (!a_bForceSchedule && m_localNotifications.ContainsKey(a_iNotificationID))
+		if (!a_bForceSchedule && m_service.CallStatic<bool>("IsScheduled", a_iNotificationID))
 		{
 			Logger.LogWarning(SUBSYSTEM, "CreateLocalNotification - id " + a_iNotificationID + " is already scheduled");
 			return;
 		}
-		m_localNotifications[a_iNotificationID] = new PushNotificationArgs(a_iNotificationID, a_sTitle, a_sData, DateTime.UtcNow.AddSeconds(a_iNotificationTime));
+		m_service.CallStatic("Schedule", a_iNotificationID, a_sTitle, a_sData, a_iNotificationTime);
+		Logger.LogStatus(SUBSYSTEM, "Scheduled local notification " + a_iNotificationID + " in " + a_iNotificationTime + " s: " + a_sTitle);
 	}
 
 	public void CancelLocalNotification(int a_iNotificationID)
 	{
-		m_localNotifications.Remove(a_iNotificationID);
+		m_service.CallStatic("Cancel", a_iNotificationID);
 	}
 
 	/// <summary>
-	/// A local notification that comes due while the game runs is delivered to the game, once.
+	/// A local notification that has come due, while the game runs or since it last ran, is
+	/// delivered to the game, once.
 	/// </summary>
 	private void Update()
 	{
-		if (m_localNotifications.Count == 0)
+		m_service.CallStatic("DeliverDue", Listener);
+	}
+
+	/// <summary>The service's listener interface: the Java side calls these.</summary>
+	private class ServiceListener : AndroidJavaProxy
+	{
+		private readonly KIClientPN m_client;
+
+		public ServiceListener(KIClientPN a_client) : base("com.SelnoDex.player.PushNotifications$Listener")
 		{
-			return;
+			m_client = a_client;
 		}
 
-		List<PushNotificationArgs> due = new List<PushNotificationArgs>();
-		foreach (PushNotificationArgs notification in m_localNotifications.Values)
+		public void onRegistered(string a_token)
 		{
-			if (notification.FireTime <= DateTime.UtcNow)
+			m_client.m_token = a_token;
+			if (m_client.OnRegistered != null)
 			{
-				due.Add(notification);
+				m_client.OnRegistered(m_client, EventArgs.Empty);
 			}
 		}
 
-		foreach (PushNotificationArgs notification in due)
+		public void onUnregistered()
 		{
-			m_localNotifications.Remove(notification.ID);
-			if (OnHandleNotification != null)
+			m_client.m_token = string.Empty;
+			if (m_client.OnUnRegistered != null)
 			{
-				OnHandleNotification(this, notification);
+				m_client.OnUnRegistered(m_client, EventArgs.Empty);
+			}
+		}
+
+		public void onNotification(int a_id, string a_title, string a_text, DateTime a_fireTime)
+		{
+			if (m_client.OnHandleNotification != null)
+			{
+				m_client.OnHandleNotification(m_client, new PushNotificationArgs(a_id, a_title, a_text, a_fireTime));
 			}
 		}
 	}

@@ -12,6 +12,7 @@ using UnityEngine.SceneManagement;
 /// Starts the game as the engine's player does: sets the run's folders, loads the first scene,
 /// which holds the boot object with its Launcher component, and runs frames until the game quits
 /// (Application.Quit), Ctrl+C, or the time given by --seconds. The game's log goes to the console.
+/// Actions typed on standard input stand in for the touch screen and the device's keys (TypedInput).
 /// Unless --no-server, it first starts the game's server stand-in (stubs/Server) on this machine, on
 /// the port of the LoginURL in ClientConfig.xml (or --server-port), keeping its data in the run folder.
 /// Usage: Player [--run FOLDER] [--seconds N] [--fps N] [--scene NAME] [--server-port N] [--no-server]
@@ -87,6 +88,7 @@ internal static class Player
 		EngineLoop.RunFrame(0f);
 		new GameObject("Launcher").AddComponent(launcher);
 
+		TypedInput.Start();
 		Stopwatch clock = Stopwatch.StartNew();
 		double last = 0;
 		while (!EngineLoop.HasQuit)
@@ -95,6 +97,7 @@ internal static class Player
 			double now = clock.Elapsed.TotalSeconds;
 			double wait = last + 1.0 / rate - now;
 			if (wait > 0) { Thread.Sleep(TimeSpan.FromSeconds(wait)); now = clock.Elapsed.TotalSeconds; }
+			TypedInput.ApplyNext();
 			EngineLoop.RunFrame((float)Math.Min(now - last, MaximumDeltaTime));
 			last = now;
 			if (stop || Time.unscaledTime >= seconds) Application.Quit();

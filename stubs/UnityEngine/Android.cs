@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the Android Java bridge. A Java class is the .NET class of the same full name that
 // the loaded assemblies (or those they reference) hold, as plug-ins bring their Java side along; calls go to its public
-// methods by name, and the Java side calls back into an AndroidJavaProxy through Invoke. A class that nothing holds is
+// methods by name, GetStatic reads its public static field, and the Java side calls back into an AndroidJavaProxy through
+// Invoke. A class that nothing holds is
 // inert, as on a desktop player (calls do nothing and give default values).
 using System;
 using System.Collections.Generic;
@@ -25,7 +26,11 @@ namespace UnityEngine
 		public void CallStatic(string methodName, params object[] args) { Invoke(null, methodName, args); }
 		public T CallStatic<T>(string methodName, params object[] args) { return Result<T>(Invoke(null, methodName, args)); }
 		public T Get<T>(string fieldName) { return default(T); }
-		public T GetStatic<T>(string fieldName) { return default(T); }
+		public T GetStatic<T>(string fieldName)
+		{
+			FieldInfo field = m_javaType != null ? m_javaType.GetField(fieldName, BindingFlags.Public | BindingFlags.Static) : null;
+			return field != null ? Result<T>(field.GetValue(null)) : default(T);
+		}
 		public IntPtr GetRawClass() { return IntPtr.Zero; }
 		public void Dispose() { }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Application, the player's folders, platform and lifetime, as a desktop player.
+// Stand-in for the Unity engine: Application, the player's folders, platform and lifetime, as the game's Android player.
 using System;
 using System.IO;
 
@@ -15,9 +15,9 @@ namespace UnityEngine
 		public static string streamingAssetsPath { get; internal set; }
 		public static string persistentDataPath { get; internal set; }
 
-		public static RuntimePlatform platform { get; } = OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return false; } }
+		public static bool isMobilePlatform { get { return true; } }
 		public static bool isPlaying { get { return true; } }
 		public static string unityVersion { get { return "5.6.0f1"; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
@@ -25,7 +25,7 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = -1;
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
-		/// <summary>Desktop player: the URL is only logged.</summary>
+		/// <summary>No browser on this device: the URL is only logged.</summary>
 		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
 		/// <summary>The player quits at the end of the frame.</summary>
 		public static void Quit() { EngineLoop.RequestQuit(); }

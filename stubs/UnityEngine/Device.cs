@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: the device classes (SystemInfo, Screen, Input, Handheld, Profiler, Shader.WarmupAllShaders, QualitySettings), inert as on a desktop player.
+// Stand-in for the Unity engine: the device classes (SystemInfo, Screen, Input, Handheld, Profiler, Shader.WarmupAllShaders, QualitySettings), inert but for the keys the host presses.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -33,13 +34,27 @@ namespace UnityEngine
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { Screen.width = width; Screen.height = height; }
 	}
 
-	/// <summary>No keyboard or mouse reaches the console player: nothing is ever pressed.</summary>
+	/// <summary>No touch screen or mouse reaches the console player; a key is down only when the host presses it (PressKey).</summary>
 	public static partial class Input
 	{
+		static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
+
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static bool GetKey(KeyCode key) { return false; }
-		public static bool GetKeyUp(KeyCode key) { return false; }
+		public static bool GetKey(KeyCode key) { return s_down.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
+		public static bool GetKeyUp(KeyCode key) { return s_up.Contains(key); }
 		public static bool GetMouseButton(int button) { return false; }
+
+		/// <summary>Not in Unity's API: a key tap. The key is down from now through the next frame and comes up in the frame after.</summary>
+		public static void PressKey(KeyCode key) { s_down.Add(key); }
+
+		internal static void EndFrame()
+		{
+			s_up.Clear();
+			s_up.UnionWith(s_down);
+			s_down.Clear();
+		}
 	}
 
 	public static partial class Handheld

@@ -12,7 +12,7 @@ namespace UnityEngine
 	/// frame. A frame: Time advances; a pending scene load happens; Start goes to the behaviours that
 	/// have not started; Update; coroutines waiting on a frame, on seconds or on an
 	/// AsyncOperation resume; LateUpdate; coroutines waiting for the end of the frame resume; objects
-	/// given to Destroy are destroyed. Messages are the behaviours' own methods, found by name.
+	/// given to Destroy are destroyed; keys pressed come up. Messages are the behaviours' own methods, found by name.
 	/// </summary>
 	public static partial class EngineLoop
 	{
@@ -54,6 +54,7 @@ namespace UnityEngine
 				s_destroyQueue.Clear();
 				foreach (Object o in due) if (Object.IsAlive(o)) DestroyNow(o);
 			}
+			Input.EndFrame();
 			if (s_quitRequested) Quit();
 		}
 
