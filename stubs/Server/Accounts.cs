@@ -15,6 +15,7 @@ namespace StandInServer
 		public string Handle { get; set; }
 		public string HandleId { get; set; }
 		public long LastActivity { get; set; }
+		public string PushToken { get; set; }
 	}
 
 	/// <summary>

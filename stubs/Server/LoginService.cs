@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the login service (ClientConfig LoginURL): ping, device login, ack, server time, player handles.
+// Stand-in for the game's server: the login service (ClientConfig LoginURL): ping, device login, ack, server time, player handles, push tokens.
 using System;
 using System.Text.Json.Nodes;
 
@@ -37,8 +37,23 @@ namespace StandInServer
 					return m_accounts.Find(a_call.Field("cid")) != null ? GameServer.Ok() : InvalidAccount();
 				case "getAvatarImageList":
 					return GameServer.Ok(new JsonObject { ["result"] = new JsonArray() });
+				case "registerPushToken":
+					return RegisterPushToken(a_call);
 			}
 			return null;
+		}
+
+		/// <summary>Keeps the device's push token on its account (an empty one unregisters).</summary>
+		private JsonNode RegisterPushToken(Call a_call)
+		{
+			Account account = m_accounts.Find(a_call.Field("cid"));
+			if (account == null)
+			{
+				return InvalidAccount();
+			}
+			account.PushToken = a_call.Field("pushToken");
+			m_accounts.Save();
+			return GameServer.Ok();
 		}
 
 		/// <summary>The answer to a call for an account this server does not have.</summary>
