@@ -1,11 +1,12 @@
 // Stand-in for the Unity engine: the Android Java bridge. A Java class is the .NET class of the same full name that
 // the loaded assemblies (or those they reference) hold, as plug-ins bring their Java side along; calls go to its public
-// methods by name, GetStatic reads its public static field, and the Java side calls back into an AndroidJavaProxy through
-// Invoke. A class that nothing holds is
+// methods by name (raw JNI calls through handles to the class, its methods and the strings), GetStatic reads its public
+// static field, and the Java side calls back into an AndroidJavaProxy through Invoke. A class that nothing holds is
 // inert, as on a desktop player (calls do nothing and give default values).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
@@ -31,7 +32,7 @@ namespace UnityEngine
 			FieldInfo field = m_javaType != null ? m_javaType.GetField(fieldName, BindingFlags.Public | BindingFlags.Static) : null;
 			return field != null ? Result<T>(field.GetValue(null)) : default(T);
 		}
-		public IntPtr GetRawClass() { return IntPtr.Zero; }
+		public IntPtr GetRawClass() { return AndroidJNI.NewRef(m_javaType); }
 		public void Dispose() { }
 
 		private object Invoke(object a_target, string a_method, object[] a_args)
@@ -108,21 +109,41 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>
+	/// Raw JNI: a reference (class, method id, string) is a handle to the .NET object, and a static
+	/// void call goes to the stand-in's method with the references' objects as arguments.
+	/// </summary>
 	public static partial class AndroidJNI
 	{
 		public static int AttachCurrentThread() { return 0; }
 		public static int DetachCurrentThread() { return 0; }
 		public static int PushLocalFrame(int capacity) { return 0; }
 		public static IntPtr PopLocalFrame(IntPtr ptr) { return IntPtr.Zero; }
-		public static IntPtr NewStringUTF(string bytes) { return IntPtr.Zero; }
-		public static IntPtr NewGlobalRef(IntPtr obj) { return IntPtr.Zero; }
-		public static void DeleteGlobalRef(IntPtr obj) { }
-		public static void DeleteLocalRef(IntPtr obj) { }
-		public static void CallStaticVoidMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) { }
+		public static IntPtr NewStringUTF(string bytes) { return NewRef(bytes); }
+		public static IntPtr NewGlobalRef(IntPtr obj) { return NewRef(Target(obj)); }
+		public static void DeleteGlobalRef(IntPtr obj) { if (obj != IntPtr.Zero) GCHandle.FromIntPtr(obj).Free(); }
+		public static void DeleteLocalRef(IntPtr obj) { DeleteGlobalRef(obj); }
+
+		public static void CallStaticVoidMethod(IntPtr clazz, IntPtr methodID, jvalue[] args)
+		{
+			MethodInfo method = Target(methodID) as MethodInfo;
+			if (method == null) return;
+			object[] values = new object[method.GetParameters().Length];
+			for (int i = 0; i < values.Length; ++i) values[i] = Target(args[i].l);
+			method.Invoke(null, values);
+		}
+
+		internal static IntPtr NewRef(object a_target) { return a_target == null ? IntPtr.Zero : GCHandle.ToIntPtr(GCHandle.Alloc(a_target)); }
+		internal static object Target(IntPtr a_ref) { return a_ref == IntPtr.Zero ? null : GCHandle.FromIntPtr(a_ref).Target; }
 	}
 
 	public static partial class AndroidJNIHelper
 	{
-		public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature, bool isStatic) { return IntPtr.Zero; }
+		/// <summary>The class's public method of that name and kind (static or not).</summary>
+		public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature, bool isStatic)
+		{
+			Type type = AndroidJNI.Target(javaClass) as Type;
+			return type == null ? IntPtr.Zero : AndroidJNI.NewRef(type.GetMethod(methodName, BindingFlags.Public | (isStatic ? BindingFlags.Static : BindingFlags.Instance)));
+		}
 	}
 }
