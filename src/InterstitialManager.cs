@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Platform.Utility;
 using Logger = Platform.Logging.Logger;
@@ -29,15 +30,72 @@ public class InterstitialManager : MonoSingleton<InterstitialManager>
 	}
 
 	/// <summary>
-	/// This player has no web view: nothing is shown, none of the events above is raised, and the answer is false,
-	/// so the callers carry on as after any failed display.
+	/// Shows the pages in turn in the device's web view; OnAllInterstitialsClosed follows the last.
 	/// </summary>
 	/// <param name="a_pages">The pages to show in turn.</param>
 	/// <param name="a_isOffer">True for marketing offers, false for the daily news.</param>
 	/// <returns>True if the pages are shown.</returns>
 	public bool DisplayInterstitials(List<WebViewWrapper.WebViewData> a_pages, bool a_isOffer)
 	{
-		Logger.LogWarning(SUBSYSTEM, string.Format("DisplayInterstitials - no web view on this player, {0} page(s) not shown. Offer[{1}]", a_pages == null ? 0 : a_pages.Count, a_isOffer));
-		return false;
+		Logger.LogStatus(SUBSYSTEM, string.Format("DisplayInterstitials - {0} page(s). Offer[{1}]", a_pages == null ? 0 : a_pages.Count, a_isOffer));
+		if (a_pages == null || a_pages.Count == 0)
+		{
+			return false;
+		}
+		StartCoroutine(ShowInTurn(a_pages));
+		return true;
+	}
+
+	private IEnumerator ShowInTurn(List<WebViewWrapper.WebViewData> a_pages)
+	{
+		foreach (WebViewWrapper.WebViewData page in a_pages)
+		{
+			string link = null;
+			yield return WebViewWrapper.Show(page, a_link => link = a_link);
+			if (link != null)
+			{
+				yield return FollowLink(link);
+			}
+		}
+
+		if (OnAllInterstitialsClosed != null)
+		{
+			OnAllInterstitialsClosed();
+		}
+	}
+
+	/// <summary>
+	/// A page's link "shop://SKU" opens the shop at that item; "iap://SKU" buys it, and the next page follows once
+	/// the player has seen the purchase's result.
+	/// </summary>
+	private IEnumerator FollowLink(string a_link)
+	{
+		int schemeEnd = a_link.IndexOf("://");
+		string sku = a_link.Substring(schemeEnd + 3).TrimEnd('/');
+		Logger.LogStatus(SUBSYSTEM, "FollowLink - " + a_link);
+		if (a_link.Remove(schemeEnd) == "shop")
+		{
+			if (OnOpenShopEvent != null)
+			{
+				OnOpenShopEvent(sku);
+			}
+			yield break;
+		}
+
+		Store.Purchasing.Response response = null;
+		Store.Purchasing.Purchase(sku, a_response => response = a_response);
+		while (response == null)
+		{
+			yield return null;
+		}
+		bool seen = OnStorePurchase == null;
+		if (!seen)
+		{
+			OnStorePurchase(response, () => seen = true);
+		}
+		while (!seen)
+		{
+			yield return null;
+		}
 	}
 }
