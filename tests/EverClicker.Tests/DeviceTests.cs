@@ -1,8 +1,6 @@
 using System.Globalization;
 using System.IO;
-using System.Text.Json;
 using Platform.Utility;
-using StandInServer;
 using UnityEngine;
 using Xunit;
 
@@ -11,23 +9,28 @@ namespace EverClicker.Tests
 	/// <summary>The game on its Android device: the device's country, push token and local notifications.</summary>
 	public class DeviceTests
 	{
-		/// <summary>The privacy policy settings ship with no region list; the test names the device's country.</summary>
+		/// <summary>The shipped privacy policy settings ask consent (version 1) in DE; the machine's culture is German.</summary>
 		[Fact]
 		public void OptingInToThePrivacyPolicyIsKeptForTheDevicesCountry()
 		{
-			string country = RegionInfo.CurrentRegion.TwoLetterISORegionName;
-			using (GameRig rig = new GameRig())
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			try
 			{
-				rig.WriteResource("../StreamingAssets/PrivacyPolicySettings.txt", "http://127.0.0.1/privacy/{LOCALE}\n\n" + country + ":2\n");
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 				PrivacyPolicy.Instance().LoadLocal();
 				PlayerPrefs.DeleteKey(PrivacyPolicy.OPT_IN_KEY);
 				bool updateRequired;
 				Assert.False(PrivacyPolicy.HasOptedIn(out updateRequired));
+				Assert.True(updateRequired);
 
 				Assert.True(PrivacyPolicy.OptIn());
 				Assert.True(PrivacyPolicy.HasOptedIn(out updateRequired));
 				Assert.False(updateRequired);
-				Assert.Equal(country + "=2", PlayerPrefs.GetString(PrivacyPolicy.OPT_IN_KEY));
+				Assert.Equal("DE=1", PlayerPrefs.GetString(PrivacyPolicy.OPT_IN_KEY));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
 				PlayerPrefs.DeleteKey(PrivacyPolicy.OPT_IN_KEY);
 			}
 		}
@@ -41,10 +44,10 @@ namespace EverClicker.Tests
 				try
 				{
 					MonoSingleton<EverClickerNotificationManager>.Instance.Register();
-					GameRig.RunUntil(() => Assert.Single(JsonSerializer.Deserialize<Account[]>(File.ReadAllText(accounts))).PushToken != null);
 
 					Assert.NotEmpty(KIClientPN.Instance().Token);
-					Assert.Equal(KIClientPN.Instance().Token, JsonSerializer.Deserialize<Account[]>(File.ReadAllText(accounts))[0].PushToken);
+					// The server writes the account file as it takes the token.
+					GameRig.RunUntil(() => File.ReadAllText(accounts).Contains("\"PushToken\":\"" + KIClientPN.Instance().Token + "\""));
 				}
 				finally
 				{

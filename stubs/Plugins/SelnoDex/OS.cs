@@ -22,8 +22,12 @@ namespace com.SelnoDex.player
 
 		public static bool InstalledFromAmazon() { return false; }
 
-		/// <summary>The country of the machine's culture ("IV" where the culture names none).</summary>
-		public static string GetCountryCode() { return RegionInfo.CurrentRegion.TwoLetterISORegionName; }
+		/// <summary>The country of the machine's current culture ("IV" where the culture names none).</summary>
+		public static string GetCountryCode()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			return (culture.IsNeutralCulture || culture.Name.Length == 0 ? RegionInfo.CurrentRegion : new RegionInfo(culture.Name)).TwoLetterISORegionName;
+		}
 
 		/// <summary>The size of the app's file of that name in its internal files folder; 0 when there is none.</summary>
 		public static long GetOSFileSize(string a_fileName)
