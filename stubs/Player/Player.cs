@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Starts the game as the engine's player does: sets the run's folders, loads the first scene,
-/// which holds the boot object with its Launcher component, and runs frames until the game quits
+/// which holds the boot object with its Launcher component (and the canvas and audio objects the start looks for), and runs frames until the game quits
 /// (Application.Quit), Ctrl+C, or the time given by --seconds. The game's log goes to the console.
 /// Unless --no-server, it first starts the game's server stand-in (stubs/Server) on this machine, on
 /// the port of the LoginURL in ClientConfig.xml (or --server-port), keeping its data in the run folder.
@@ -86,6 +86,14 @@ internal static class Player
 		SceneManager.LoadScene(scene);
 		EngineLoop.RunFrame(0f);
 		new GameObject("Launcher").AddComponent(launcher);
+		// The first scene's other objects that the start looks for: the UI canvas the title menu
+		// goes on, and the audio plug-in's MasterAudio (kept across scenes) with its PlaylistController.
+		new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+		GameObject audio = new GameObject("MasterAudio");
+		audio.SetActive(false);
+		audio.AddComponent<DarkTonic.MasterAudio.MasterAudio>().persistBetweenScenes = true;
+		new GameObject("PlaylistController", typeof(DarkTonic.MasterAudio.PlaylistController)).transform.SetParent(audio.transform);
+		audio.SetActive(true);
 
 		Stopwatch clock = Stopwatch.StartNew();
 		double last = 0;

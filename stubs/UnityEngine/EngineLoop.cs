@@ -260,7 +260,7 @@ namespace UnityEngine
 
 		// ---- finding ----
 
-		/// <summary>Objects of the type: components and GameObjects (active ones only unless includeInactive), and ScriptableObjects.</summary>
+		/// <summary>Objects of the type: components and GameObjects (active ones only unless includeInactive), and ScriptableObjects; as in the engine, the array's element type is the type asked for.</summary>
 		internal static Object[] FindObjects(Type type, bool includeInactive)
 		{
 			List<Object> found = new List<Object>();
@@ -273,7 +273,10 @@ namespace UnityEngine
 			}
 			foreach (ScriptableObject so in s_scriptableObjects)
 				if (type.IsInstanceOfType(so)) found.Add(so);
-			return found.ToArray();
+			if (!typeof(Object).IsAssignableFrom(type)) return found.ToArray();
+			Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(typed);
+			return typed;
 		}
 	}
 }

@@ -16,8 +16,8 @@ namespace EverClicker.Tests
 			m_server = a_server;
 			m_server.Clear();
 			LoginIDs.SetAll("cid-chat", "pid-chat", "support-chat");
-			SocialServer.SignIn("me", "Mira");
 			SocialServer.DropManagers();
+			SocialServer.SignIn("me", "Mira");
 			SocialServer.StartGameClient();
 		}
 

@@ -18,8 +18,8 @@ namespace EverClicker.Tests
 			m_server = a_server;
 			m_server.Clear();
 			LoginIDs.SetAll("cid-friends", "pid-friends", "support-friends");
-			SocialServer.SignIn("me", "Mira");
 			SocialServer.DropManagers();
+			SocialServer.SignIn("me", "Mira");
 		}
 
 		public void Dispose()

@@ -9,7 +9,7 @@ namespace EverClicker.Tests
     /// <summary>
     /// The parts of a started game that heroes and combat lean on, set up as the boot does them:
     /// the global stats as a clone of the stats asset (Game.LoadPersistenceCR), the game client's
-    /// event manager, its client constants and its gold currency over the CurrentGold stat
+    /// event manager, its shipped client constants and gold currency bound to the global stats
     /// (GameClient.Initialize, EverCurrencyManager.SetStatContainer), the asset manifest
     /// (AssetFactory.Initialize) and the Game object. Dispose takes it all down again.
     /// </summary>
@@ -19,24 +19,17 @@ namespace EverClicker.Tests
         public readonly Game Game;
         private readonly bool m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
 
-        public GameWorld(StatsContainer a_globalStats, int a_fightsPerLevel = 10, int a_bossLevel = 10, int a_miniBossLevel = 5)
+        public GameWorld(StatsContainer a_globalStats)
         {
             GlobalStats.SetStatsContainer(a_globalStats.Clone());
             AssetFactory.Instance().VerifyLoaded();
 
             Client = GameClient.Instance;
             SetField(Client, "m_clientEventManager", Client.gameObject.AddComponent<EventManager>());
-            ClientConstants constants = Client.gameObject.AddComponent<ClientConstants>();
-            SetField(constants, "m_fightsPerLevel", a_fightsPerLevel);
-            SetField(constants, "m_bossLevel", a_bossLevel);
-            SetField(constants, "m_miniBossLevel", a_miniBossLevel);
-            typeof(GameClient).GetProperty("ClientConstants").SetValue(Client, constants);
+            typeof(GameClient).GetProperty("ClientConstants").SetValue(Client, AssetFactory.Instance().LoadAsset<ClientConstants>(GameClient.CLIENT_CONSTANTS_TID));
 
-            EverCurrencyType gold = ScriptableObject.CreateInstance<EverCurrencyType>();
-            gold.m_tag = "Gold";
-            gold.m_statName = "CurrentGold";
-            gold.SetStatContainer(GlobalStats.Container);
-            SetField(Client, "m_gold", gold);
+            Singleton<EverCurrencyManager>.Instance().SetStatContainer(GlobalStats.Container);
+            SetField(Client, "m_gold", Singleton<EverCurrencyManager>.Instance().GetCurrency("Gold"));
 
             Game = new GameObject("Game").AddComponent<Game>();
             Game.instance = Game;
@@ -58,6 +51,7 @@ namespace EverClicker.Tests
                 Singleton<AssetFactory>.DestroyInstance(factory);
                 UnityEngine.Object.DestroyImmediate(factory.gameObject);
             }
+            Singleton<EverCurrencyManager>.Instance().SetStatContainer(null);
             GlobalStats.SetStatsContainer(null);
         }
     }

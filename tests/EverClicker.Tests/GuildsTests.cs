@@ -17,8 +17,8 @@ namespace EverClicker.Tests
 			m_server = a_server;
 			m_server.Clear();
 			LoginIDs.SetAll("cid-guild", "pid-guild", "support-guild");
-			SocialServer.SignIn("me", "Mira");
 			SocialServer.DropManagers();
+			SocialServer.SignIn("me", "Mira");
 		}
 
 		public void Dispose()

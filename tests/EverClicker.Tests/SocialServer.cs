@@ -74,10 +74,12 @@ namespace EverClicker.Tests
 
 		/// <summary>
 		/// Signs the device in as the anonymous platform does and, unless a_id is null, gives it the
-		/// player handle a_id/a_name.
+		/// player handle a_id/a_name. As at the start, the core managers come first: the
+		/// LoginManager's start opens the login client, which sets the social platform signed in here.
 		/// </summary>
 		public static void SignIn(string a_id, string a_name)
 		{
+			MonoSingleton<LoginManager>.Instance.Start();
 			Social.Active = new KIWrapSocial(AuthenProvider.AP_ANON, new Anon());
 			if (a_id != null)
 			{
@@ -88,7 +90,7 @@ namespace EverClicker.Tests
 		/// <summary>
 		/// Signs the device out again. The relationship poll the player handle started (one for the
 		/// process, every 30 seconds, LocalPlayerHandle.Construct) and its passes asked for now end
-		/// first, and the next handle starts the poll afresh as the first one did.
+		/// first, and the next handle starts the poll afresh as the first one did; the core managers go.
 		/// </summary>
 		public static void SignOut()
 		{
@@ -99,6 +101,10 @@ namespace EverClicker.Tests
 				polling.SetValue(null, null);
 			}
 			Runnable.Cancel("PollRelationshipStatus");
+			if (MonoSingleton<LoginManager>.HasInstance)
+			{
+				UnityEngine.Object.DestroyImmediate(MonoSingleton<LoginManager>.Instance.gameObject);
+			}
 			Social.Active = null;
 		}
 
@@ -125,12 +131,11 @@ namespace EverClicker.Tests
 
 		/// <summary>
 		/// The game client with its constants, as it stands once the constants prefab is loaded: the
-		/// prefab's ClientConstants component (at its inspector defaults) handed to the client.
+		/// shipped prefab handed to the client.
 		/// </summary>
 		public static GameClient StartGameClient()
 		{
-			GameObject constants = new GameObject("ClientConstants");
-			constants.AddComponent<ClientConstants>();
+			GameObject constants = Resources.Load<GameObject>("ClientConstants");
 			GameClient client = MonoSingleton<GameClient>.Instance;
 			typeof(GameClient).GetMethod("ClientConstantsCallback", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(client, new object[] { constants });
 			return client;
@@ -140,7 +145,6 @@ namespace EverClicker.Tests
 		{
 			if (MonoSingleton<GameClient>.HasInstance)
 			{
-				UnityEngine.Object.DestroyImmediate(MonoSingleton<GameClient>.Instance.ClientConstants.gameObject);
 				UnityEngine.Object.DestroyImmediate(MonoSingleton<GameClient>.Instance.gameObject);
 			}
 		}

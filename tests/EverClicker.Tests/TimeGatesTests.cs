@@ -78,6 +78,7 @@ namespace EverClicker.Tests
 		/// <summary>The player signs in: the social platform wraps the local user and the login gives it its handle.</summary>
 		private static void SignIn()
 		{
+			MonoSingleton<LoginManager>.Instance.Start();
 			Social.Active = new KIWrapSocial(AuthenProvider.AP_ANON, Social.Active);
 			((KIWrapLocalUser)Social.localUser).UpdatePlayerHandle(LocalPlayerHandle.CreateFromJSON(JObject.Parse("{\"playerId\":\"" + ME + "\",\"playerHandle\":\"Ada\"}")));
 		}
