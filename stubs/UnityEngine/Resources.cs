@@ -57,12 +57,11 @@ namespace UnityEngine
 		/// <summary>The file's asset as the type asked for, or null.</summary>
 		private static Object LoadAs(string file, Type type)
 		{
-			if (AssetLoader.IsAssetFile(file))
+			if (AssetLoader.IsAssetFile(file) && type != typeof(TextAsset))
 			{
 				Object main = LoadAsset(file);
 				if (type.IsInstanceOfType(main)) return main;
-				if (main is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
-				if (type != typeof(TextAsset)) return null;
+				return main is GameObject go && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
 			}
 			return type.IsAssignableFrom(typeof(TextAsset)) ? LoadFile(file) : null;
 		}
