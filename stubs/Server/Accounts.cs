@@ -15,11 +15,13 @@ namespace StandInServer
 		public string Handle { get; set; }
 		public string HandleId { get; set; }
 		public long LastActivity { get; set; }
+		public string AvatarKey { get; set; }
 	}
 
 	/// <summary>
 	/// The accounts the server has made. A device logging in with no known cid gets a new anonymous
-	/// account with a generated player handle; the file keeps them from one run to the next.
+	/// account with a generated player handle; the file keeps them from one run to the next. Safe
+	/// to use from the server's thread and its host's.
 	/// </summary>
 	public sealed class Accounts
 	{
@@ -41,29 +43,66 @@ namespace StandInServer
 		public Account Find(string a_cid)
 		{
 			Account account;
-			return a_cid != null && m_byCid.TryGetValue(a_cid, out account) ? account : null;
+			lock (m_byCid)
+			{
+				return a_cid != null && m_byCid.TryGetValue(a_cid, out account) ? account : null;
+			}
+		}
+
+		public IEnumerable<Account> All
+		{
+			get { lock (m_byCid) { return new List<Account>(m_byCid.Values); } }
+		}
+
+		/// <summary>The account whose player handle has id a_handleId.</summary>
+		public Account FindHandle(string a_handleId)
+		{
+			foreach (Account account in All)
+			{
+				if (account.HandleId == a_handleId)
+				{
+					return account;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>The account whose player handle is named a_name.</summary>
+		public Account FindName(string a_name)
+		{
+			foreach (Account account in All)
+			{
+				if (account.Handle == a_name)
+				{
+					return account;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>A new account for the device; the caller saves it with Save.</summary>
 		public Account Create(string a_deviceId)
 		{
-			int number = m_byCid.Count + 1;
-			Account account = new Account
+			lock (m_byCid)
 			{
-				Cid = Guid.NewGuid().ToString("N"),
-				Pid = Guid.NewGuid().ToString("N"),
-				SupportId = (100000 + number).ToString(),
-				DeviceId = a_deviceId,
-				Handle = "Player" + number,
-				HandleId = Guid.NewGuid().ToString("N"),
-			};
-			m_byCid[account.Cid] = account;
-			return account;
+				int number = m_byCid.Count + 1;
+				Account account = new Account
+				{
+					Cid = Guid.NewGuid().ToString("N"),
+					Pid = Guid.NewGuid().ToString("N"),
+					SupportId = (100000 + number).ToString(),
+					DeviceId = a_deviceId,
+					Handle = "Player" + number,
+					HandleId = Guid.NewGuid().ToString("N"),
+				};
+				m_byCid[account.Cid] = account;
+				return account;
+			}
 		}
 
 		public void Save()
 		{
-			File.WriteAllText(m_file, JsonSerializer.Serialize(new List<Account>(m_byCid.Values)));
+			File.WriteAllText(m_file, JsonSerializer.Serialize(All));
 		}
 	}
 }

@@ -20,12 +20,68 @@ namespace StandInServer
 			string value;
 			return Form.TryGetValue(a_name, out value) ? value : null;
 		}
+
+		/// <summary>The JSON form field a_name (the service client's arguments), or null.</summary>
+		public JsonNode Json(string a_name = "a_data")
+		{
+			string text = Field(a_name);
+			return string.IsNullOrEmpty(text) ? null : JsonNode.Parse(text);
+		}
+
+		/// <summary>The caller's contact id: "cid" of the web services, "ContactID" of the service client.</summary>
+		public string Cid
+		{
+			get { return Field("cid") ?? Field("ContactID"); }
+		}
+	}
+
+	/// <summary>
+	/// What a service keeps: one JSON object in a file of the server's data folder, written back
+	/// after each change.
+	/// </summary>
+	public sealed class Kept
+	{
+		private readonly string m_file;
+		public readonly JsonObject Root;
+
+		public Kept(string a_folder, string a_name)
+		{
+			m_file = Path.Combine(a_folder, a_name);
+			Root = File.Exists(m_file) ? JsonNode.Parse(File.ReadAllText(m_file)).AsObject() : new JsonObject();
+		}
+
+		/// <summary>The object under a_key, made empty the first time.</summary>
+		public JsonObject Of(string a_key)
+		{
+			if (!(Root[a_key] is JsonObject found))
+			{
+				Root[a_key] = found = new JsonObject();
+			}
+			return found;
+		}
+
+		/// <summary>The array under a_key of a_object, made empty the first time.</summary>
+		public static JsonArray List(JsonObject a_object, string a_key)
+		{
+			if (!(a_object[a_key] is JsonArray found))
+			{
+				a_object[a_key] = found = new JsonArray();
+			}
+			return found;
+		}
+
+		public void Save()
+		{
+			File.WriteAllText(m_file, Root.ToJsonString());
+		}
 	}
 
 	/// <summary>
 	/// Listens on http://127.0.0.1:port/ and hands each request to the service whose path prefix it
 	/// starts with (the prefixes are the addresses of ClientConfig.xml). A path no service knows
-	/// gets 404. What the services keep (accounts, saved games) lives in the data folder.
+	/// gets 404. What the services keep (accounts, guilds, mail, saved games...) lives in the data
+	/// folder; what no client sends (the store catalog, the daily reward schedule, offers, promo
+	/// codes, the news) is read from the Data folder beside this assembly.
 	/// </summary>
 	public sealed class GameServer : IDisposable
 	{
@@ -35,6 +91,9 @@ namespace StandInServer
 
 		public int Port { get; private set; }
 		public string DataFolder { get; private set; }
+		public Accounts Accounts { get; private set; }
+		/// <summary>Hears each call as it arrives (path and form), before it is answered.</summary>
+		public Action<Call> Heard;
 		/// <summary>Where the server says what it got and answered; Console by default.</summary>
 		public Action<string> Log = Console.WriteLine;
 
@@ -45,12 +104,53 @@ namespace StandInServer
 			Port = a_port;
 			DataFolder = a_dataFolder;
 			Directory.CreateDirectory(a_dataFolder);
-			Accounts accounts = new Accounts(Path.Combine(a_dataFolder, "accounts.json"));
+			Accounts accounts = Accounts = new Accounts(Path.Combine(a_dataFolder, "accounts.json"));
+			FriendsService friends = new FriendsService(accounts, a_dataFolder);
+			GuildService guilds = new GuildService(accounts, a_dataFolder);
+			TimeGatesService timeGates = new TimeGatesService(accounts, a_dataFolder);
+			DailyRewardsService dailyRewards = new DailyRewardsService(accounts, a_dataFolder);
 			Route("/login/", new LoginService(accounts).Answer);
-			Route("/friends/", new FriendsService(accounts).Answer);
-			Route("/mailbox/", new MailboxService(accounts).Answer);
+			Route("/friends/", friends.Answer);
+			Route("/mailbox/", new MailboxService(accounts, a_dataFolder).Answer);
+			Route("/guild/", guilds.Answer);
+			Route("/chat/", new ChatService(accounts, guilds, a_dataFolder).Answer);
+			Route("/leaderboard/", new LeaderboardService(accounts, friends, a_dataFolder).Answer);
+			Route("/persist/", new PersistService(accounts, a_dataFolder).Answer);
+			Route("/store/", new StoreService(accounts).Answer);
+			Route("/ledger/", new LedgerService(accounts, Path.Combine(a_dataFolder, "ledger.jsonl")).Answer);
+			Route("/ads/", new AdsService(accounts).Answer);
+			Route("/news/", (a_call, a_method) => JsonValue.Create(File.ReadAllText(Shipped("News.html"))));
 			Route("/analytics/", new AnalyticsService(Path.Combine(a_dataFolder, "analytics.jsonl")).Answer);
 			Route("/version/", (a_call, a_method) => a_method == "ClientVersion.txt" ? JsonValue.Create(a_publishedVersion) : null);
+			// The service client's calls: [internal/]NAME/VERSION/API/Call, the result as JSON text.
+			Dictionary<string, Func<Call, string, JsonNode>> apis = new Dictionary<string, Func<Call, string, JsonNode>>
+			{
+				{ "EverGuildAPI", guilds.Service },
+				{ "FriendsAPI", friends.Service },
+				{ "TimeGatesAPI", timeGates.Service },
+				{ "DailyRewardsAPI", dailyRewards.Service },
+			};
+			Route("/service/", (a_call, a_method) =>
+			{
+				string[] parts = a_method.Split('/');
+				Func<Call, string, JsonNode> api;
+				if (parts.Length < 2 || !apis.TryGetValue(parts[parts.Length - 2], out api))
+				{
+					return null;
+				}
+				if (accounts.Find(a_call.Cid) == null)
+				{
+					return LoginService.InvalidAccount();
+				}
+				JsonNode result = api(a_call, parts[parts.Length - 1]);
+				return result == null ? null : Ok(new JsonObject { ["result"] = result.ToJsonString() });
+			});
+		}
+
+		/// <summary>A data file of the stand-in (stubs/Server/Data), shipped beside this assembly.</summary>
+		public static string Shipped(string a_name)
+		{
+			return Path.Combine(AppContext.BaseDirectory, "ServerData", a_name);
 		}
 
 		private void Route(string a_prefix, Func<Call, string, JsonNode> a_service)
@@ -105,6 +205,10 @@ namespace StandInServer
 			JsonNode answer = null;
 			lock (m_lock)
 			{
+				if (Heard != null)
+				{
+					Heard(call);
+				}
 				foreach (KeyValuePair<string, Func<Call, string, JsonNode>> route in m_routes)
 				{
 					if (call.Path.StartsWith(route.Key, StringComparison.Ordinal))

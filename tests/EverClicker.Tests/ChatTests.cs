@@ -1,22 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json.Linq;
+using Core.Client;
 using Xunit;
 
 namespace EverClicker.Tests
 {
 	public class ChatTests : IClassFixture<SocialServer>, IDisposable
 	{
-		private const string CHANNEL = "g1-chat";
 		private readonly SocialServer m_server;
 
 		public ChatTests(SocialServer a_server)
 		{
 			m_server = a_server;
 			m_server.Clear();
-			LoginIDs.SetAll("cid-chat", "pid-chat", "support-chat");
-			SocialServer.SignIn("me", "Mira");
 			SocialServer.DropManagers();
 			SocialServer.StartGameClient();
 		}
@@ -26,74 +23,67 @@ namespace EverClicker.Tests
 			Leftovers.Settle();
 			EverChat.DisconnectFromAllChatChannels();
 			EverChat.OnDisconnectedFromChat = null;
+			GuildManager.OnGuildCreated = null;
 			SocialServer.DropManagers();
 			SocialServer.StopGameClient();
 			SocialServer.SignOut();
 		}
 
-		/// <summary>A channel message as the chat service lists it; a_player null makes it a system message.</summary>
-		private static JObject Said(string a_text, string a_player)
+		/// <summary>The signed-in player makes a guild and gives its member chat channel.</summary>
+		private static string CreateGuild(string a_name)
 		{
-			JObject message = new JObject { ["message"] = a_text, ["systemMessage"] = (a_player == null).ToJavaBool(), ["status"] = "Approved", ["channelName"] = CHANNEL, ["createTime"] = "2026-01-02T03:04:05Z" };
-			if (a_player != null)
-			{
-				message["externalMessageId"] = "x-" + a_text.Length;
-				message["kiRepresentitive"] = "false";
-				message["playerId"] = a_player.ToLower();
-				message["playerHandle"] = a_player;
-			}
-			return message;
+			bool created = false;
+			GuildManager.OnGuildCreated = (a_code, a_guild) => created = true;
+			EverGuildManager.Instance().CreateGuild(a_name, "We ride", "banner-3");
+			GameRig.RunUntil(() => created && EverGuildManager.Instance().LocalPlayerIsGuildMember);
+			return EverGuildManager.Instance().GuildMemberChatChannel;
 		}
 
 		/// <summary>Polls the channel as the chat manager does and gives the first batch handed back.</summary>
-		private List<Platform.Chat.Message> Poll(params JObject[] a_messages)
+		private static List<Platform.Chat.Message> Poll(string a_channel)
 		{
-			m_server.Routes["chat/getMessages"] = a_form => new JObject { ["status"] = 0, ["messages"] = new JArray(a_messages) }.ToString();
 			List<Platform.Chat.Message> received = null;
-			EverChat.PollChannel(CHANNEL, 60f, 7 * EverChat.MINUTES_PER_DAY, a_batch => received = received ?? a_batch);
+			EverChat.PollChannel(a_channel, 60f, 7 * EverChat.MINUTES_PER_DAY, a_batch => received = received ?? a_batch);
 			GameRig.RunUntil(() => received != null);
 			return received;
 		}
 
 		[Fact]
-		public void PolledGuildChannelGivesPlayerMessagesAndLocalizedGuildEvents()
+		public void PostedPlayerMessagesAndGuildEventsComeBackFromThePolledChannel()
 		{
-			List<Platform.Chat.Message> received = Poll(Said("I owe you 5$$", "Bob"), Said("[MemberJoined|bob|MEMBER,Bob]", null), Said("$GuildWeekComplete=1200$", null));
+			m_server.SignIn("Bob");
+			string channel = CreateGuild("Knights");
+			Assert.Empty(Poll(channel));
 
-			Assert.Equal(new[] { "I owe you 5$", "Bob joined the guild.", "The guild finished the week with 1,200 points!" }, received.Select(a_message => a_message.Text));
+			Action[] posts = { () => EverChat.SendChatMessage(channel, "I owe you 5$"), () => EverChat.SendMemberJoinedMessage(channel, "Bob"), () => EverChat.SendMemberPromotedMessage(channel, "Bob", "Officer") };
+			for (int i = 0; i < posts.Length; ++i)
+			{
+				posts[i]();
+				GameRig.RunUntil(() => m_server.Requests("chat/postMessage").Count == i + 1);
+			}
+			EverChat.DisconnectFromAllChatChannels();
+			List<Platform.Chat.Message> received = Poll(channel);
+
+			Assert.Equal(new[] { "I owe you 5$", "Bob joined the guild.", "Bob is now Officer." }, received.Select(a_message => a_message.Text));
 			Assert.Equal("Bob", received[0].Author.userName);
 			Assert.Equal(EverChat.GameEventType.MemberJoined, ((EverChat.GameEventMessage)received[1]).Type);
-			Dictionary<string, string> request = Assert.Single(m_server.Requests("chat/getMessages"));
-			Assert.Equal(CHANNEL, request["chatChannel"]);
-			Assert.Equal("30", request["maxMessageCount"]);
-		}
-
-		[Fact]
-		public void APromotionSentToTheChannelReadsBackAsItsEvent()
-		{
-			m_server.Routes["chat/postMessage"] = a_form => "{\"status\":0,\"externalMessageId\":\"x9\"}";
-			Poll();
-
-			EverChat.SendMemberPromotedMessage(CHANNEL, "Bob", "Officer");
-			GameRig.RunUntil(() => m_server.Requests("chat/postMessage").Count == 1);
-			Dictionary<string, string> posted = m_server.Requests("chat/postMessage")[0];
-			Assert.Equal("true", posted["systemMessage"]);
-			EverChat.DisconnectFromAllChatChannels();
-
-			Assert.Equal("Bob is now Officer.", Assert.Single(Poll(Said(posted["messageToPost"], null))).Text);
+			Assert.Equal("true", m_server.Requests("chat/postMessage")[2]["systemMessage"]);
+			Assert.Equal("30", m_server.Requests("chat/getMessages")[1]["maxMessageCount"]);
 		}
 
 		[Fact]
 		public void NotBeingAChannelMemberDisconnectsTheChatAndDropsTheLocalGuild()
 		{
-			m_server.Service("EverGuildAPI/CreateGuild", a_form => new JObject { ["ErrorCode"] = 0, ["Guild"] = new JObject { ["guildId"] = "g1", ["name"] = "Knights", ["memberChatChannel"] = CHANNEL } });
-			EverGuildManager.Instance().CreateGuild("Knights", "We ride", "banner-3");
-			GameRig.RunUntil(() => EverGuildManager.Instance().LocalPlayerIsGuildMember);
-			m_server.Routes["chat/getMessages"] = a_form => "{\"status\":2602,\"statusMessage\":\"Not a member\"}";
+			m_server.SignIn("Mira");
+			string channel = CreateGuild("Owls");
+			// Support deletes the guild: its channel is no one's any more.
+			bool deleted = false;
+			EverGuildManager.Instance().CSRDeleteGuild(EverGuildManager.Instance().LocalGuildInfo.GuildID, a_response => deleted = true);
+			GameRig.RunUntil(() => deleted);
 			bool disconnected = false;
 			EverChat.OnDisconnectedFromChat = () => disconnected = true;
 
-			EverChat.PollChannel(CHANNEL, 60f, 60, a_batch => { });
+			EverChat.PollChannel(channel, 60f, 60, a_batch => { });
 			GameRig.RunUntil(() => disconnected);
 
 			Assert.False(EverChat.CurrentlyPollingChannels);

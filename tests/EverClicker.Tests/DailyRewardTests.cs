@@ -7,32 +7,22 @@ using Xunit;
 
 namespace EverClicker.Tests
 {
-	public class DailyRewardTests : IClassFixture<ServiceListener>
+	public class DailyRewardTests : IClassFixture<SocialServer>
 	{
-		private const string REWARDS = "/svc/Ever/v1/DailyRewardsAPI/GetDailyRewards";
-		private const string SCHEDULE = "/svc/Ever/v1/DailyRewardsAPI/GetDailyRewardSchedule";
+		private readonly SocialServer m_server;
 
-		private readonly ServiceListener m_service;
-
-		public DailyRewardTests(ServiceListener a_service)
+		public DailyRewardTests(SocialServer a_server)
 		{
-			m_service = a_service;
-			lock (m_service.Received)
-			{
-				m_service.Received.Clear();
-			}
-		}
-
-		private static KeyValuePair<int, string> Ok(string a_result)
-		{
-			return new KeyValuePair<int, string>(200, "{\"status\":0,\"statusMessage\":\"OK\",\"result\":\"" + a_result.Replace("\"", "\\\"") + "\"}");
+			m_server = a_server;
+			m_server.Clear();
+			m_server.SignIn("Ada");
 		}
 
 		/// <summary>
 		/// Runs a daily reward check as the game's OnShowDailyRewards does, on the game screen, until
 		/// the manager tells its listeners it is done or the time runs out; returns whether it did.
 		/// </summary>
-		private static bool RunCheck()
+		internal static bool RunCheck()
 		{
 			using (GameRig rig = new GameRig())
 			{
@@ -66,25 +56,47 @@ namespace EverClicker.Tests
 		}
 
 		[Fact]
-		public void ACheckWithNoRewardDueAsksTheServiceOnceAndEnds()
+		public void TheFirstCheckOfADayGetsTheFirstDaysRewardAndTheNextAsksOnceAndEnds()
 		{
-			m_service.Answer = a_form => Ok("{\"chosenRewards\":[]}");
+			DailyRewardClient.RewardResults first = null;
+			DailyRewardClient.Instance().GetDailyRewards((a_success, a_results) => first = a_results, true, 1, false);
+			GameRig.RunUntil(() => first != null);
+			DailyReward reward = Assert.Single(first.chosenRewards);
+			Assert.Equal("KI-EVER-RESOURCE-1", reward.TemplateId);
+			Assert.Equal(100, reward.Quantity);
+			m_server.Clear();
 
 			Assert.True(RunCheck());
 
-			KeyValuePair<string, Dictionary<string, string>> request = Assert.Single(m_service.Received);
-			Assert.Equal(REWARDS, request.Key);
-			Assert.Equal("1", request.Value["a_count"]);
+			Assert.Equal("1", Assert.Single(m_server.Requests("service/clicker/v1/DailyRewardsAPI/GetDailyRewards"))["a_count"]);
+			Assert.Empty(m_server.Requests("service/clicker/v1/DailyRewardsAPI/GetDailyRewardSchedule"));
+		}
+	}
+
+	/// <summary>A daily reward check against a service that fails (an answer the stand-in never gives).</summary>
+	public class DailyRewardFailureTests : IClassFixture<ServiceListener>
+	{
+		private const string SCHEDULE = "/svc/Ever/v1/DailyRewardsAPI/GetDailyRewardSchedule";
+
+		private readonly ServiceListener m_service;
+
+		public DailyRewardFailureTests(ServiceListener a_service)
+		{
+			m_service = a_service;
+			lock (m_service.Received)
+			{
+				m_service.Received.Clear();
+			}
 		}
 
 		[Fact]
 		public void ACheckWhoseScheduleCannotBeFetchedStillEnds()
 		{
 			m_service.Answer = a_form => a_form.ContainsKey("a_choose")
-				? Ok("{\"chosenRewards\":[{\"templateId\":\"gems\",\"quantity\":5}]}")
+				? new KeyValuePair<int, string>(200, "{\"status\":0,\"statusMessage\":\"OK\",\"result\":\"{\\\"chosenRewards\\\":[{\\\"templateId\\\":\\\"gems\\\",\\\"quantity\\\":5}]}\"}")
 				: new KeyValuePair<int, string>(503, "down for maintenance");
 
-			Assert.True(RunCheck());
+			Assert.True(DailyRewardTests.RunCheck());
 
 			Assert.Equal(2, m_service.Received.Count);
 			Assert.Equal(SCHEDULE, m_service.Received[1].Key);

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Core.Client;
 using Newtonsoft.Json.Linq;
 using Platform.Login;
 using Platform.Login.AuthV1;
+using StandInServer;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -17,8 +19,6 @@ namespace EverClicker.Tests
 		{
 			m_server = a_server;
 			m_server.Clear();
-			LoginIDs.SetAll("cid-friends", "pid-friends", "support-friends");
-			SocialServer.SignIn("me", "Mira");
 			SocialServer.DropManagers();
 		}
 
@@ -26,28 +26,26 @@ namespace EverClicker.Tests
 		{
 			Leftovers.Settle();
 			FriendManager.OnFriendDataUpdated = null;
+			GuildManager.OnGuildCreated = null;
 			SocialServer.DropManagers();
 			SocialServer.SignOut();
 		}
 
 		/// <summary>A user with a player handle, as the social layer loads one by its handle.</summary>
-		private static KIWrapUser User(string a_id)
+		private static KIWrapUser User(Account a_account)
 		{
-			KIWrapUser user = new KIWrapUser(Anon.CreateAnonymousUser("account-" + a_id));
-			user.UpdatePlayerHandle(PlayerHandle.CreateFromJSON(new JObject { ["playerId"] = a_id, ["playerHandle"] = a_id.ToUpper() }));
+			KIWrapUser user = new KIWrapUser(Anon.CreateAnonymousUser("account-" + a_account.HandleId));
+			user.UpdatePlayerHandle(PlayerHandle.CreateFromJSON(new JObject { ["playerId"] = a_account.HandleId, ["playerHandle"] = a_account.Handle }));
 			return user;
 		}
 
-		/// <summary>The friend data service: each asked handle has its id's length in stars; "kim" is in guild g5.</summary>
-		private void AnswerFriendData()
+		/// <summary>The signed-in player posts its friend data, as FriendManager.PostFriendData sends it.</summary>
+		private static void PostFriendData(Account a_player, long a_stars, string a_guildId)
 		{
-			m_server.Service("FriendsAPI/GetFriendData", a_form => new ZenvaTor.GetFriendDataResponse
-			{
-				m_friendDataList = JObject.Parse(a_form["a_data"])["m_playerHandleIDs"].Select(a_id => new ZenvaTor.FriendDataClient
-				{
-					m_handleID = (string)a_id, m_totalStars = ((string)a_id).Length, m_highestLevel = 100, m_guildID = (string)a_id == "kim" ? "g5" : null,
-				}).ToList(),
-			});
+			bool posted = false;
+			ZenvaTor.SetFriendDataRequest data = new ZenvaTor.SetFriendDataRequest { m_handleID = a_player.HandleId, m_totalStars = a_stars, m_highestLevel = 100, m_guildID = a_guildId };
+			Assert.True(KIServiceClient.Request("FriendsAPI/SetFriendData", new Dictionary<string, object> { { "a_data", data } }, a_response => posted = true));
+			GameRig.RunUntil(() => posted);
 		}
 
 		private static void Update()
@@ -61,21 +59,27 @@ namespace EverClicker.Tests
 		[Fact]
 		public void UpdatedFriendsGetTheirStarsLevelAndGuild()
 		{
-			AnswerFriendData();
-			m_server.Routes["guild/getGuild"] = a_form => new JObject { ["status"] = 0, ["guildId"] = a_form["guildId"], ["name"] = "Owls", ["bannerImageUrl"] = "http://banners/owl.png" }.ToString();
-			FriendManager.EverFriendData kim = FriendManager.Instance.GetEverFriendData(User("kim"));
-			FriendManager.EverFriendData leo = FriendManager.Instance.GetEverFriendData(User("leonard"));
+			Account kim = m_server.SignIn("Kim");
+			bool created = false;
+			GuildManager.OnGuildCreated = (a_code, a_guild) => created = true;
+			EverGuildManager.Instance().CreateGuild("Owls", "Hoo", "banner-1");
+			GameRig.RunUntil(() => created);
+			PostFriendData(kim, 3, EverGuildManager.Instance().LocalGuildInfo.GuildID);
+			Account leo = m_server.SignIn("Leonard");
+			PostFriendData(leo, 7, null);
+			SocialServer.DropManagers();
+			m_server.SignIn("Mira");
+			FriendManager.EverFriendData kimData = FriendManager.Instance.GetEverFriendData(User(kim));
+			FriendManager.EverFriendData leoData = FriendManager.Instance.GetEverFriendData(User(leo));
 
 			Update();
 
-			Assert.Equal(3, kim.TotalStars);
-			Assert.Equal(100, kim.HighestLevel);
-			Assert.Equal("Owls", kim.GuildName);
-			Assert.Equal(7, leo.TotalStars);
-			Assert.False(leo.HasGuild);
-			Assert.False(kim.UpdateNeeded);
-			Assert.Equal(new[] { "kim", "leonard" }, JObject.Parse(Assert.Single(m_server.Requests("svc/Ever/v1/FriendsAPI/GetFriendData"))["a_data"])["m_playerHandleIDs"].Select(a_id => (string)a_id));
-			Assert.Equal("g5", Assert.Single(m_server.Requests("guild/getGuild"))["guildId"]);
+			Assert.Equal(3, kimData.TotalStars);
+			Assert.Equal(100, kimData.HighestLevel);
+			Assert.Equal("Owls", kimData.GuildName);
+			Assert.Equal(7, leoData.TotalStars);
+			Assert.False(leoData.HasGuild);
+			Assert.False(kimData.UpdateNeeded);
 		}
 
 		/// <summary>
@@ -86,7 +90,7 @@ namespace EverClicker.Tests
 		[Fact]
 		public void CollectingOneTypeOfGiftLeavesAFriendsOtherGiftsAsTheyWere()
 		{
-			m_server.Routes["friends/collectSocialGifts"] = a_form => "{\"status\":0}";
+			m_server.SignIn("Mira");
 			LocalPlayerHandle me = ((KIWrapLocalUser)UnityEngine.Social.localUser).playerHandle;
 			// The sign-in's first relationship poll ends, then the friends part of one arrives.
 			Leftovers.Settle();
@@ -97,7 +101,9 @@ namespace EverClicker.Tests
 			Assert.Equal(3, Assert.Single(me.SocialGifts).Value.Count);
 
 			bool done = false;
-			me.CollectGifts(User("kim"), "heart", a_status => done = true);
+			KIWrapUser kim = new KIWrapUser(Anon.CreateAnonymousUser("account-kim"));
+			kim.UpdatePlayerHandle(PlayerHandle.CreateFromJSON(new JObject { ["playerId"] = "kim", ["playerHandle"] = "KIM" }));
+			me.CollectGifts(kim, "heart", a_status => done = true);
 			GameRig.RunUntil(() => done);
 
 			Assert.Equal(2, Assert.Single(me.SocialGifts).Value.Count(a_gift => a_gift == "energy"));
@@ -106,12 +112,13 @@ namespace EverClicker.Tests
 		[Fact]
 		public void FriendsAreAskedForInBatchesOfTheBatchingLimit()
 		{
-			AnswerFriendData();
-			List<FriendManager.EverFriendData> friends = Enumerable.Range(0, FriendManager.UPDATE_BATCHING_LIMIT + 1).Select(a_index => FriendManager.Instance.GetEverFriendData(User("f" + a_index))).ToList();
+			List<Account> accounts = Enumerable.Range(0, FriendManager.UPDATE_BATCHING_LIMIT + 1).Select(a_index => m_server.SignIn("F" + a_index)).ToList();
+			m_server.SignIn("Mira");
+			List<FriendManager.EverFriendData> friends = accounts.Select(a_account => FriendManager.Instance.GetEverFriendData(User(a_account))).ToList();
 
 			Update();
 
-			Assert.Equal(new[] { FriendManager.UPDATE_BATCHING_LIMIT, 1 }, m_server.Requests("svc/Ever/v1/FriendsAPI/GetFriendData").Select(a_request => JObject.Parse(a_request["a_data"])["m_playerHandleIDs"].Count()));
+			Assert.Equal(new[] { FriendManager.UPDATE_BATCHING_LIMIT, 1 }, m_server.Sent("FriendsAPI/GetFriendData").Select(a_request => a_request["m_playerHandleIDs"].Count()));
 			Assert.All(friends, a_friend => Assert.True(a_friend.HasFriendData));
 		}
 	}

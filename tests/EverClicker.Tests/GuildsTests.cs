@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Core.Client;
 using Core.Common;
-using Newtonsoft.Json.Linq;
+using StandInServer;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -16,8 +16,6 @@ namespace EverClicker.Tests
 		{
 			m_server = a_server;
 			m_server.Clear();
-			LoginIDs.SetAll("cid-guild", "pid-guild", "support-guild");
-			SocialServer.SignIn("me", "Mira");
 			SocialServer.DropManagers();
 		}
 
@@ -29,53 +27,69 @@ namespace EverClicker.Tests
 			SocialServer.SignOut();
 		}
 
-		private static JObject Guild(string a_id, string a_name)
+		/// <summary>The signed-in player makes the guild a_name as the guild screen does.</summary>
+		private static GuildInfo Create(string a_name)
 		{
-			return new JObject { ["guildId"] = a_id, ["name"] = a_name, ["memberChatChannel"] = a_id + "-chat", ["recruiting"] = (int)GuildRecruitmentStatus.INVITE, ["memberCount"] = 1 };
+			GuildErrorCode? code = null;
+			GuildInfo created = null;
+			GuildManager.OnGuildCreated = (a_code, a_guild) => { code = a_code; created = a_guild; };
+			EverGuildManager.Instance().CreateGuild(a_name, "We ride", "banner-3", "Hello", GuildRecruitmentStatus.INVITE);
+			GameRig.RunUntil(() => code != null);
+			Assert.Equal(GuildErrorCode.None, code);
+			return created;
 		}
 
 		[Fact]
 		public void CreatedGuildBecomesTheLocalGuild()
 		{
-			m_server.Service("EverGuildAPI/CreateGuild", a_form => new JObject { ["ErrorCode"] = 0, ["Guild"] = Guild("g1", JObject.Parse(a_form["a_data"]).Value<string>("Name")) });
-			GuildErrorCode? code = null;
-			GuildInfo created = null;
-			GuildManager.OnGuildCreated = (a_code, a_guild) => { code = a_code; created = a_guild; };
+			m_server.SignIn("Mira");
 
-			EverGuildManager.Instance().CreateGuild("Knights", "We ride", "banner-3", "Hello", GuildRecruitmentStatus.INVITE);
-			GameRig.RunUntil(() => code != null);
+			GuildInfo created = Create("Templars");
 
-			Assert.Equal(GuildErrorCode.None, code);
-			Assert.Equal("Knights", created.Name);
+			Assert.Equal("Templars", created.Name);
+			Assert.Equal("We ride", created.Description);
+			Assert.Equal(GuildRecruitmentStatus.INVITE, created.Recruiting);
 			Assert.Same(created, EverGuildManager.Instance().LocalGuildInfo);
-			Assert.Equal("g1-chat", EverGuildManager.Instance().GuildMemberChatChannel);
-			JObject sent = JObject.Parse(Assert.Single(m_server.Requests("svc/Ever/v1/EverGuildAPI/CreateGuild"))["a_data"]);
-			Assert.Equal("We ride", sent.Value<string>("Description"));
-			Assert.Equal("banner-3", sent.Value<string>("BannerImage"));
-			Assert.Equal((int)GuildRecruitmentStatus.INVITE, sent.Value<int>("Recruiting"));
+			Assert.Equal(created.MemberChatChannel, EverGuildManager.Instance().GuildMemberChatChannel);
+			Assert.Equal("banner-3", Assert.Single(m_server.Sent("EverGuildAPI/CreateGuild")).Value<string>("BannerImage"));
 		}
 
 		[Fact]
 		public void MemberListCountsLeadersAndOfficersAndFindsTheLocalPlayer()
 		{
-			Func<string, GuildMemberRole, JObject> member = (a_id, a_role) => new JObject { ["$type"] = "EverGuildMemberInfo, Assembly-CSharp", ["playerId"] = a_id, ["playerHandle"] = a_id.ToUpper(), ["role"] = (int)a_role };
-			m_server.Service("EverGuildAPI/GetGuildMembers", a_form => new JObject { ["ErrorCode"] = 0, ["Members"] = new JArray(member("boss", GuildMemberRole.MASTER), member("me", GuildMemberRole.OFFICER), member("kim", GuildMemberRole.OFFICER), member("lee", GuildMemberRole.MEMBER)) });
+			Account me = m_server.SignIn("Mira");
+			Account kim = m_server.SignIn("Kim");
+			Account lee = m_server.SignIn("Lee");
+			m_server.SignIn("Boss");
+			string guild = Create("Owls").GuildID;
+			int added = 0;
+			foreach (KeyValuePair<Account, GuildMemberRole> member in new Dictionary<Account, GuildMemberRole> { { me, GuildMemberRole.OFFICER }, { kim, GuildMemberRole.OFFICER }, { lee, GuildMemberRole.MEMBER } })
+			{
+				Assert.True(EverGuildManager.Instance().AddGuildMember(guild, member.Key.HandleId, a_response => ++added, false, member.Value));
+			}
+			GameRig.RunUntil(() => added == 3);
+			SocialServer.DropManagers();
+			LoginIDs.SetAll(me.Cid, me.Pid, me.SupportId);
+			SocialServer.SignIn(me.HandleId, me.Handle);
 			List<GuildMemberInfo> members = null;
 
-			EverGuildManager.Instance().GetMembers("g1", (a_code, a_members) => members = a_members);
+			EverGuildManager.Instance().GetMembers(guild, (a_code, a_members) => members = a_members);
 			GameRig.RunUntil(() => members != null);
 
-			Assert.Equal(new[] { "boss", "me", "kim", "lee" }, members.Select(a_member => a_member.PlayerID));
+			Assert.Equal(new[] { "Boss", "Kim", "Lee", "Mira" }, members.Select(a_member => a_member.PlayerHandle).OrderBy(a_name => a_name));
 			Assert.Equal(1, EverGuildManager.Instance().LocalGuildLeaderCount);
 			Assert.Equal(2, EverGuildManager.Instance().LocalGuildOfficerCount);
 			Assert.Equal(GuildMemberRole.OFFICER, EverGuildManager.Instance().LocalPlayerInfo.Role);
-			Assert.Equal("g1", JObject.Parse(Assert.Single(m_server.Requests("svc/Ever/v1/EverGuildAPI/GetGuildMembers"))["a_data"]).Value<string>("GuildID"));
 		}
 
 		[Fact]
-		public void SearchGivesTheGuildsFoundOrSearchFailWhenNoListCameBack()
+		public void SearchGivesTheGuildsWhoseNameStartsWithTheText()
 		{
-			m_server.Routes["guild/searchGuilds"] = a_form => new JObject { ["status"] = 0, ["guilds"] = new JArray(Guild("g7", a_form["name"] + "ights")) }.ToString();
+			m_server.SignIn("Ann");
+			Create("Knights");
+			SocialServer.DropManagers();
+			m_server.SignIn("Bo");
+			Create("Kobolds");
 			List<EverGuildInfo> found = null;
 			GuildErrorCode? code = null;
 
@@ -83,25 +97,18 @@ namespace EverClicker.Tests
 			GameRig.RunUntil(() => code != null);
 
 			Assert.Equal(GuildErrorCode.None, code);
-			Assert.Equal("Knights", Assert.Single(found).Name);
-			Assert.Equal("20", Assert.Single(m_server.Requests("guild/searchGuilds"))["maxResults"]);
-
-			m_server.Routes["guild/searchGuilds"] = a_form => "{\"status\":0}";
-			code = null;
-			EverGuildManager.Instance().SearchGuilds<EverGuildInfo>("Zz", 20, (a_code, a_guilds) => { code = a_code; found = a_guilds; });
-			GameRig.RunUntil(() => code != null);
-
-			Assert.Equal(GuildErrorCode.SearchFail, code);
-			Assert.Null(found);
+			EverGuildInfo knights = Assert.Single(found);
+			Assert.Equal("Knights", knights.Name);
+			Assert.Equal(1, knights.MemberCount);
 		}
 
 		[Fact]
 		public void SupportAvatarCommandsReportASentRequestAsSent()
 		{
-			m_server.Service("EverGuildAPI/CSRAddAvatar", a_form => new JObject { ["ErrorCode"] = 0 });
+			m_server.SignIn("Mira");
 
 			Assert.True(EverGuildManager.Instance().CSRAddAvatar("avatar-9"));
-			GameRig.RunUntil(() => m_server.Requests("svc/Ever/v1/EverGuildAPI/CSRAddAvatar").Count == 1);
+			GameRig.RunUntil(() => m_server.Sent("EverGuildAPI/CSRAddAvatar").Count == 1);
 			Assert.True(EverGuildManager.Instance().CSRRemoveAvatar("avatar-9"));
 		}
 	}

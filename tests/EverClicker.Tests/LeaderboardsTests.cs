@@ -2,27 +2,33 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace EverClicker.Tests
 {
-	public class LeaderboardsTests : IClassFixture<SocialServer>, IDisposable
+	public class LeaderboardsTests : IDisposable
 	{
-		private readonly SocialServer m_server;
-
-		public LeaderboardsTests(SocialServer a_server)
-		{
-			m_server = a_server;
-			m_server.Clear();
-			LoginIDs.SetAll("cid-board", "pid-board", "support-board");
-			SocialServer.SignIn("me", "Mira");
-		}
+		/// <summary>A server of its own for each test, whose boards hold only the test's scores.</summary>
+		private readonly SocialServer m_server = new SocialServer();
 
 		public void Dispose()
 		{
 			Leftovers.Settle();
 			SocialServer.SignOut();
+			m_server.Dispose();
+		}
+
+		/// <summary>Each player signs in and reports its stars and highest level as the game does; the last one stays signed in.</summary>
+		private void Report(params (string Name, long Stars, long Level)[] a_players)
+		{
+			foreach ((string Name, long Stars, long Level) player in a_players)
+			{
+				m_server.SignIn(player.Name);
+				int reports = m_server.Requests("leaderboard/reportScores").Count;
+				new EverLeaderboard("NewGameCount").ReportScore(player.Stars, player.Level);
+				GameRig.RunUntil(() => m_server.Requests("leaderboard/reportScores").Count == reports + 1);
+				Leftovers.Settle();
+			}
 		}
 
 		/// <summary>
@@ -42,12 +48,6 @@ namespace EverClicker.Tests
 			return board;
 		}
 
-		/// <summary>A score entry as the leaderboard service lists it.</summary>
-		private static JObject Score(string a_player, long a_stars, long a_level, int a_rank)
-		{
-			return new JObject { ["playerId"] = a_player.ToLower(), ["playerHandle"] = a_player, ["score"] = EverLeaderboardScore.ConvertToScore(a_stars, a_level), ["xp"] = 0, ["rank"] = a_rank, ["total"] = 9, ["timestamp"] = "1767225600000" };
-		}
-
 		private static void WaitForLoads(EverLeaderboard a_board, int a_loads, Action a_load)
 		{
 			int loaded = 0;
@@ -57,41 +57,34 @@ namespace EverClicker.Tests
 		}
 
 		[Fact]
-		public void FriendsLeaderboardSortsTheScoresIntoStarBracketsAndFindsTheLocalPlayer()
+		public void LeaderboardSortsTheReportedScoresIntoStarBracketsAndFindsTheLocalPlayer()
 		{
-			m_server.Routes["board/loadScores"] = a_form => new JObject { ["status"] = 0, ["scores"] = new JArray(Score("Kim", 3, 90, 3), Score("Mira", 12, 400, 2), Score("Ann", 60, 900, 1), Score("Bo", 8, 20, 4)) }.ToString();
+			Report(("Kim", 3, 90), ("Ann", 60, 900), ("Bo", 8, 20), ("Mira", 12, 400));
 			EverLeaderboard board = Board(50, 5, 0);
 
-			WaitForLoads(board, 1, () => board.LoadFriends(true, false, false));
+			WaitForLoads(board, 1, () => board.LoadFriends(false, false, false));
 
 			Assert.Equal(new[] { "Ann" }, board.Buckets[0].Scores.Select(a_score => a_score.UserName));
 			Assert.Equal(new[] { "Mira", "Bo" }, board.Buckets[1].Scores.Select(a_score => a_score.UserName));
 			Assert.Equal(new[] { "Kim" }, board.Buckets[2].Scores.Select(a_score => a_score.UserName));
 			Assert.Equal(12, board.LocalUserScore.Stars);
 			Assert.Equal(400, board.LocalUserScore.HighestLevel);
-			Dictionary<string, string> request = Assert.Single(m_server.Requests("board/loadScores"));
-			Assert.Equal("NewGameCount", request["leaderboardName"]);
-			Assert.Equal("true", request["includeKIFriends"]);
+			Assert.Equal("NewGameCount", Assert.Single(m_server.Requests("leaderboard/loadScores"))["leaderboardName"]);
 		}
 
 		[Fact]
 		public void GlobalLeaderboardKeepsEachBracketsTopScoresBesideThePlayersPage()
 		{
-			// The top scores of each bracket are asked by score range; the player's page by its padding.
-			m_server.Routes["board/loadScores"] = a_form => new JObject
-			{
-				["status"] = 0,
-				["scores"] = a_form.ContainsKey("contextPadding") && a_form["contextPadding"] == "2" ? new JArray(Score("Mira", 12, 400, 7), Score("Bo", 11, 20, 8))
-					: a_form["max"] == "-1" ? new JArray(Score("Ann", 60, 900, 1)) : new JArray(Score("Kim", 49, 90, 2)),
-			}.ToString();
+			Report(("Ann", 60, 900), ("Kim", 49, 90), ("Bo", 11, 20), ("Mira", 12, 400));
 			EverLeaderboard board = Board(50, 0);
 
-			WaitForLoads(board, 3, () => board.LoadGlobal(false, false, false, 10, 2));
+			// A page of one: each bracket's top score, then the player with one score either side.
+			WaitForLoads(board, 3, () => board.LoadGlobal(false, false, false, 1, 1));
 
 			Assert.Equal(new[] { "Ann" }, board.Buckets[0].Scores.Select(a_score => a_score.UserName));
 			Assert.Equal(new[] { "Kim", "Mira", "Bo" }, board.Buckets[1].Scores.Select(a_score => a_score.UserName));
 			Assert.Equal(12, board.LocalUserScore.Stars);
-			Assert.Equal(new[] { "-1", EverLeaderboardScore.ConvertToScore(49, 1000).ToString(), EverLeaderboardScore.ConvertToScore(1000, 2000).ToString() }, m_server.Requests("board/loadScores").Select(a_request => a_request["max"]));
+			Assert.Equal(new[] { "-1", EverLeaderboardScore.ConvertToScore(49, 1000).ToString(), EverLeaderboardScore.ConvertToScore(1000, 2000).ToString() }, m_server.Requests("leaderboard/loadScores").Select(a_request => a_request["max"]));
 		}
 	}
 }

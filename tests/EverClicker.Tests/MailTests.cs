@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
-using Newtonsoft.Json.Linq;
+using Platform.Login;
+using Platform.Login.AuthV1;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -13,9 +15,7 @@ namespace EverClicker.Tests
 		{
 			m_server = a_server;
 			m_server.Clear();
-			// A fresh account each time, so no mail kept on the device by an earlier run shows up.
-			LoginIDs.SetAll(Guid.NewGuid().ToString("N"), "pid-mail", "support-mail");
-			SocialServer.SignIn(null, null);
+			m_server.SignIn("Mira");
 			// A mailbox another test's login left running would check its mail on its own timer.
 			DropMailbox();
 		}
@@ -36,37 +36,36 @@ namespace EverClicker.Tests
 			}
 		}
 
-		/// <summary>A mail as the mailbox service lists it, carrying a_gift under the "Gift" action.</summary>
-		private static JObject Mail(string a_key, JObject a_gift)
+		/// <summary>
+		/// The mailbox starts as the login starts it, support sends the player a gift notice as the
+		/// mailbox manager does, and frames run until the next mail check is handled.
+		/// </summary>
+		private static MailboxManager SendAndDownload(params SocialGift[] a_gifts)
 		{
-			return new JObject
-			{
-				["messageKey"] = a_key, ["category"] = "gift", ["unread"] = "true", ["priority"] = "low", ["deleteMode"] = 0,
-				["createTime"] = "2026-01-02T03:04:05Z", ["expirationTime"] = 0, ["daysUntilExpiration"] = 7,
-				["subject"] = "A present", ["body"] = "For you",
-				["action"] = new JObject { ["consumed"] = new JObject { ["Gift"] = false }, ["Gift"] = a_gift },
-			};
-		}
-
-		/// <summary>Starts the mailbox as the login does and runs frames until the first download is handled.</summary>
-		private MailboxManager Download(params JObject[] a_mail)
-		{
-			m_server.Routes["mail/receiveMessages"] = a_form => new JObject { ["status"] = 0, ["messages"] = new JArray(a_mail) }.ToString();
 			MailboxManager mailbox = MailboxManager.Instance;
 			bool retrieved = false;
 			mailbox.OnMailRetrieved += () => retrieved = true;
 			mailbox.Init();
 			GameRig.RunUntil(() => retrieved);
+			Assert.Empty(mailbox.Mail);
+			bool? sent = null;
+			mailbox.SendCustomerSupportNotice((IAuthUser)UnityEngine.Social.localUser, "A present", "For you", a_gifts, (a_success, a_unknown) => sent = a_success);
+			GameRig.RunUntil(() => sent != null);
+			Assert.True(sent);
+			// The player checks the mail again.
+			retrieved = false;
+			mailbox.PauseMailCheck();
+			mailbox.ResumeMailCheck();
+			GameRig.RunUntil(() => retrieved);
 			return mailbox;
 		}
 
 		[Fact]
-		public void DownloadedGiftMailIsBuiltIntoAGiftByTheMailFactory()
+		public void SentGiftMailIsReceivedAndBuiltIntoAGiftByTheMailFactory()
 		{
-			MailboxManager mailbox = Download(Mail("m1", new JObject { ["KI-EVER-PREMIUM-1"] = 50, ["KI-EVER-GOLD"] = 100 }));
+			MailboxManager mailbox = SendAndDownload(new SocialGift("KI-EVER-PREMIUM-1", 50), new SocialGift("KI-EVER-GOLD", 100));
 
 			EverMailFactory.EverMailMessage mail = Assert.IsType<EverMailFactory.EverMailMessage>(Assert.Single(mailbox.Mail));
-			Assert.Equal("m1", mail.Key);
 			Assert.Equal("A present", mail.Subject);
 			Assert.Equal(Gift.GEMS, mail.Type);
 			Assert.Equal(50, mail.Amount);
@@ -77,16 +76,16 @@ namespace EverClicker.Tests
 		[Fact]
 		public void DeletedMailIsDeletedOnTheServer()
 		{
-			m_server.Routes["mail/deleteMessage"] = a_form => "{\"status\":0}";
-			EverMailboxManager mailbox = (EverMailboxManager)Download(Mail("m2", new JObject { ["KI-EVER-GOLD"] = 5 }));
+			EverMailboxManager mailbox = (EverMailboxManager)SendAndDownload(new SocialGift("KI-EVER-GOLD", 5));
+			string key = Assert.Single(mailbox.Mail).Key;
 			bool? deleted = null;
 
-			mailbox.DeleteMessage("m2", a_success => deleted = a_success);
+			mailbox.DeleteMessage(key, a_success => deleted = a_success);
 			GameRig.RunUntil(() => deleted != null);
 
 			Assert.True(deleted);
 			Assert.Empty(mailbox.Mail);
-			Assert.Equal("m2", Assert.Single(m_server.Requests("mail/deleteMessage"))["messageKey"]);
+			Assert.DoesNotContain(key, File.ReadAllText(Path.Combine(m_server.Server.DataFolder, "mail.json")));
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using Platform.Utility;
 using Xunit;
 
@@ -6,8 +7,8 @@ namespace EverClicker.Tests
 	/// <summary>
 	/// Saving and loading the player's data as the game does once logged in (Game.OnLoadPersist:
 	/// PersistenceManager.StartPersistence, objects through GetObject and SaveObject, a flush after
-	/// a purchase). The login is the start's, against the server stand-in, which keeps no saved
-	/// games (its persist address answers 404), so the data lives in the device's files only.
+	/// a purchase). The login is the start's, against the server stand-in, which keeps the saved
+	/// objects of the account.
 	/// </summary>
 	public class PersistenceTests
 	{
@@ -23,7 +24,7 @@ namespace EverClicker.Tests
 		}
 
 		[Fact]
-		public void ThePlayersSavedDataIsThereAgainWhenTheGameStartsNext()
+		public void ThePlayersSavedDataComesBackFromTheServerWhenTheGameStartsNextOnAnEmptyDevice()
 		{
 			StartTests.LoggedIn(a_folder =>
 			{
@@ -31,8 +32,11 @@ namespace EverClicker.Tests
 				InventoryManager.PersistedData saved = persistence.GetObject<InventoryManager.PersistedData>();
 				saved.m_items.Add(new InventoryManager.PersistedItem(42, 3));
 				persistence.SaveObject(saved);
+				persistence.Flush();
+				GameRig.RunUntil(() => !persistence.IsFlushingData);
 
-				// The next start: new managers that have only the device's files.
+				// The next start: new managers, on a device whose files are gone.
+				PersistClient.Instance().DeleteAllLocalObjects();
 				UnityEngine.Object.DestroyImmediate(PersistClient.Instance().gameObject);
 				Singleton<PersistenceManager>.DestroyInstance(persistence);
 				persistence = StartPersistence();
@@ -46,7 +50,7 @@ namespace EverClicker.Tests
 		}
 
 		[Fact]
-		public void AFlushEndsEvenWhenTheServerCannotTakeTheData()
+		public void AFlushEndsOnceTheServerHasTakenTheData()
 		{
 			StartTests.LoggedIn(a_folder =>
 			{
@@ -57,6 +61,7 @@ namespace EverClicker.Tests
 				persistence.Flush();
 				Assert.True(persistence.IsFlushingData);
 				GameRig.RunUntil(() => !persistence.IsFlushingData);
+				Assert.Contains(typeof(InventoryManager.PersistedData).FullName, System.Text.RegularExpressions.Regex.Unescape(File.ReadAllText(Path.Combine(a_folder, "persist.json"))));
 			});
 		}
 	}

@@ -1,75 +1,81 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Platform.Login;
 using Platform.Login.AuthV1;
 using Platform.Utility;
+using StandInServer;
 using UnityEngine;
 using Xunit;
 
 namespace EverClicker.Tests
 {
 	/// <summary>
-	/// The game's services on one ServiceListener: the client config points the guild, mail, chat,
-	/// friends and leaderboard URLs and the service client at it, and each request is answered by
-	/// the route of its path (the part after the listener's base URL).
+	/// The game's server stand-in (stubs/Server) on a free port, with the shipped ClientConfig.xml
+	/// pointed at it as the game reads it; what reached it is kept for the tests to look at. The
+	/// shipped config comes back on Dispose.
 	/// </summary>
 	public sealed class SocialServer : IDisposable
 	{
-		public readonly ServiceListener Listener = new ServiceListener();
-		public readonly ConcurrentDictionary<string, Func<Dictionary<string, string>, string>> Routes = new ConcurrentDictionary<string, Func<Dictionary<string, string>, string>>();
+		public readonly GameServer Server;
+		private readonly List<Call> m_heard = new List<Call>();
+		private readonly string m_folder = Path.Combine(Path.GetTempPath(), "stand-in-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_shipped;
+		private static string ConfigFile { get { return Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"); } }
 
 		public SocialServer()
 		{
-			string url = Listener.BaseUrl;
-			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"),
-				"<Configuration><ServiceURL>" + url + "svc</ServiceURL><ServiceName>Ever</ServiceName><ServiceVersion>v1</ServiceVersion>" +
-				"<AppID>TestApp</AppID><AppVersion>1.2.3</AppVersion><GuildURL>" + url + "guild/</GuildURL><MailboxURL>" + url + "mail/</MailboxURL>" +
-				"<ChatURL>" + url + "chat/</ChatURL><FriendsURL>" + url + "friends/</FriendsURL><LeaderboardURL>" + url + "board/</LeaderboardURL></Configuration>");
+			int port = GameRig.FreePort();
+			m_shipped = File.ReadAllText(ConfigFile);
+			File.WriteAllText(ConfigFile, m_shipped.Replace("127.0.0.1:8765/", "127.0.0.1:" + port + "/"));
 			ClientConfig.Instance().Load();
-			// The local player's relationships, which its handle polls for: none.
-			Routes["friends/getRelationships"] = a_form => "{\"status\":0,\"friendCount\":0,\"maxFriendCount\":100,\"incomingInvitations\":[],\"outgoingInvitations\":[],\"blocked\":[],\"socialGiftCount\":[],\"friends\":{\"kifriends\":[],\"recommendedSocialFriends\":[],\"recommendedStrangers\":[]}}";
-			Listener.Answer = a_form =>
-			{
-				string path = Listener.Received[Listener.Received.Count - 1].Key.Substring(1);
-				Func<Dictionary<string, string>, string> route;
-				return Routes.TryGetValue(path, out route) ? new KeyValuePair<int, string>(200, route(a_form)) : new KeyValuePair<int, string>(404, "no such service");
-			};
+			Leftovers.ForgetPingAddress();
+			Server = new GameServer(port, m_folder, "1.0.0/r1");
+			Server.Log = a_line => { };
+			Server.Heard = a_call => { lock (m_heard) { m_heard.Add(a_call); } };
+			Server.Start();
+			GameRig.RunUntil(() => ClientConfig.Instance().IsInitialized);
 		}
 
 		/// <summary>Forgets the requests received so far (each test starts with none).</summary>
 		public void Clear()
 		{
-			lock (Listener.Received)
+			lock (m_heard)
 			{
-				Listener.Received.Clear();
+				m_heard.Clear();
 			}
 		}
 
-		/// <summary>A service client call (svc/Ever/v1/a_call) answering status 0 with a_result as its JSON result.</summary>
-		public void Service(string a_call, Func<Dictionary<string, string>, object> a_result)
-		{
-			Routes["svc/Ever/v1/" + a_call] = a_form => new JObject { ["status"] = 0, ["statusMessage"] = "OK", ["result"] = KIServiceClient.ToJson(a_result(a_form)) }.ToString();
-		}
-
-		/// <summary>The requests that reached a_path, in order.</summary>
+		/// <summary>The form fields of the requests that reached a_path (under the server's root), in order.</summary>
 		public List<Dictionary<string, string>> Requests(string a_path)
 		{
-			List<Dictionary<string, string>> found = new List<Dictionary<string, string>>();
-			lock (Listener.Received)
+			lock (m_heard)
 			{
-				foreach (KeyValuePair<string, Dictionary<string, string>> request in Listener.Received)
-				{
-					if (request.Key == "/" + a_path)
-					{
-						found.Add(request.Value);
-					}
-				}
+				return m_heard.Where(a_call => a_call.Path == "/" + a_path).Select(a_call => a_call.Form).ToList();
 			}
-			return found;
+		}
+
+		/// <summary>The a_data arguments of the service client's calls of a_call ("API/Call"), in order.</summary>
+		public List<JObject> Sent(string a_call)
+		{
+			return Requests("service/clicker/v1/" + a_call).Select(a_form => JObject.Parse(a_form["a_data"])).ToList();
+		}
+
+		/// <summary>
+		/// A new account on the server, as its first login makes it, named a_name, signed in on the
+		/// device as the login leaves it: its ids set and its player handle given to the local user.
+		/// </summary>
+		public Account SignIn(string a_name)
+		{
+			Account account = Server.Accounts.Create("device-" + a_name);
+			account.Handle = a_name;
+			Server.Accounts.Save();
+			LoginIDs.SetAll(account.Cid, account.Pid, account.SupportId);
+			SignIn(account.HandleId, account.Handle);
+			return account;
 		}
 
 		/// <summary>
@@ -147,7 +153,11 @@ namespace EverClicker.Tests
 
 		public void Dispose()
 		{
-			Listener.Dispose();
+			Leftovers.Settle();
+			Server.Dispose();
+			File.WriteAllText(ConfigFile, m_shipped);
+			ClientConfig.Instance().Load();
+			Directory.Delete(m_folder, true);
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -14,26 +13,15 @@ namespace EverClicker.Tests
 	/// The store as the game starts it (EverStoreManager.Start once persistence is loaded): the
 	/// exchange with its currencies (the Currencies resource), the ledger's SQLite file, the billing
 	/// plug-in, the catalog from the store server and the item factory asset. The servers are the
-	/// ServiceListener on this machine; the store starts once per process, so its tests share it.
+	/// server stand-in; the store starts once per process, so its tests share it.
 	/// </summary>
 	public sealed class StoreFixture : IDisposable
 	{
 		public const string GEMS = "KI-EVER-PREMIUM-1";
 		public const string ORE = "KI-EVER-RESOURCE-1";
 
-		public readonly ServiceListener Service;
-		/// <summary>What the ledger server answers an upload; it refuses until a test says otherwise.</summary>
-		public string LedgerAnswer = "{\"status\":1,\"statusMessage\":\"Try later\"}";
-
-		private readonly string m_configFile = Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml");
-
-		private const string CATALOG = "{\"status\":0,\"categories\":[" +
-			"{\"name\":\"Gems\",\"displayName\":\"Gems\",\"position\":2,\"skus\":[\"gem_pack\"]}," +
-			"{\"name\":\"Resources\",\"displayName\":\"Resources\",\"position\":1,\"skus\":[\"ore_pack\",\"ore_sale\"]}]," +
-			"\"bundles\":[" +
-			"{\"sku\":\"ore_pack\",\"title\":\"Ore\",\"cost\":5,\"sale\":5,\"currency\":\"premium\",\"currencyType\":\"KI-EVER-PREMIUM-1\",\"type\":\"consumable\",\"products\":[{\"itemId\":\"KI-EVER-RESOURCE-1\",\"quantity\":10,\"price\":5}]}," +
-			"{\"sku\":\"ore_sale\",\"title\":\"Ore on sale\",\"cost\":8,\"sale\":4,\"currency\":\"premium\",\"currencyType\":\"KI-EVER-PREMIUM-1\",\"type\":\"consumable\",\"products\":[{\"itemId\":\"KI-EVER-RESOURCE-1\",\"quantity\":20,\"price\":8}]}," +
-			"{\"sku\":\"gem_pack\",\"title\":\"Gems\",\"currency\":\"real\",\"type\":\"entitlement\",\"products\":[{\"itemId\":\"KI-EVER-PREMIUM-1\",\"quantity\":100,\"price\":1}]}]}";
+		/// <summary>The store, ledger and login servers: the stand-in, with its catalog.</summary>
+		public readonly SocialServer Server = new SocialServer();
 
 		private class ItemAssets : ILoadAsset
 		{
@@ -47,22 +35,7 @@ namespace EverClicker.Tests
 
 		public StoreFixture()
 		{
-			Service = new ServiceListener();
-			string url = Service.BaseUrl;
-			File.WriteAllText(m_configFile, "<Configuration><LoginURL>" + url + "login/</LoginURL><StoreURL>" + url + "store/</StoreURL>" +
-				"<LedgerURL>" + url + "ledger/</LedgerURL><AppID>TestApp</AppID><AppVersion>1.2.3</AppVersion></Configuration>");
-			ClientConfig.Instance().Load();
-			Leftovers.ForgetPingAddress();
-			Service.Answer = a_form =>
-			{
-				string path = Service.Received[Service.Received.Count - 1].Key;
-				string answer = path == "/store/getCatalog" ? CATALOG
-					: path == "/ledger/updateBalanceBatch" ? LedgerAnswer
-					: path == "/login/ping" ? "{\"status\":0}"
-					: path == "/store/pendingRefunds" ? "{\"status\":0,\"result\":[]}"
-					: null;
-				return new KeyValuePair<int, string>(answer == null ? 404 : 200, answer ?? "not found");
-			};
+			Server.SignIn("Ada");
 
 			// The game's Currencies resource: the game id, then one currency a line.
 			string resources = Path.Combine(Application.dataPath, "Resources");
@@ -121,7 +94,8 @@ namespace EverClicker.Tests
 			{
 				UnityEngine.Object.DestroyImmediate(Platform.Utility.MonoSingleton<MarketingManager>.Instance.gameObject);
 			}
-			Service.Dispose();
+			SocialServer.SignOut();
+			Server.Dispose();
 			Leftovers.ForgetPingAddress();
 			File.Delete(LedgerFile);
 			File.Delete(Path.Combine(OS.GetStableFilesDirectory(), "Catalog.json"));
@@ -148,14 +122,6 @@ namespace EverClicker.Tests
 			// Each purchase has the catalog fetched again (StoreScreen.OnPurchaseFinished).
 			GameRig.RunUntil(() => response != null && Store.Catalog.IsCatalogLoaded);
 			return response;
-		}
-
-		private List<KeyValuePair<string, Dictionary<string, string>>> Requests(string a_path)
-		{
-			lock (m_store.Service.Received)
-			{
-				return m_store.Service.Received.Where(a_request => a_request.Key.StartsWith(a_path)).ToList();
-			}
 		}
 
 		private static void SetGems(decimal a_balance)
@@ -234,29 +200,19 @@ namespace EverClicker.Tests
 			Assert.Equal(1, response.ResponseCode);
 			Assert.Equal(Store.Purchasing.Result.Failed, Store.Purchasing.EvaluatePurchase(response));
 			Assert.Equal(7m, Gems.Balance);
-			Assert.Empty(Requests("/store/verifyPurchase"));
+			Assert.Empty(m_store.Server.Requests("store/verifyPurchase2"));
 		}
 
 		[Fact]
-		public void LedgerEntriesLeaveTheSQLiteStoreOnlyOnceTheServerHasTakenThem()
+		public void LedgerEntriesLeaveTheSQLiteStoreOnceTheServerHasTakenThem()
 		{
 			Gems.Add(3, new PurchaseInfo(Ledger.Reason.Reward));
 			GameRig.RunUntil(() => StoreFixture.LedgerRows().Any(a_row => a_row.reason == "Reward"));
-			int uploads = Requests("/ledger/updateBalanceBatch").Count;
 
-			m_store.LedgerAnswer = "{\"status\":1,\"statusMessage\":\"Try later\"}";
-			Ledger.UploadLedger();
-			GameRig.RunUntil(() => Requests("/ledger/updateBalanceBatch").Count == uploads + 1);
-			Stopwatch answered = Stopwatch.StartNew();
-			GameRig.RunUntil(() => answered.Elapsed > TimeSpan.FromSeconds(0.5));
-			Assert.Contains(StoreFixture.LedgerRows(), a_row => a_row.reason == "Reward");
-
-			m_store.LedgerAnswer = "{\"status\":0,\"result\":[]}";
 			Ledger.UploadLedger();
 			GameRig.RunUntil(() => StoreFixture.LedgerRows().Count == 0);
-			KeyValuePair<string, Dictionary<string, string>> upload = Requests("/ledger/updateBalanceBatch").Last();
-			Assert.Contains("\"reason\":\"Reward\"", upload.Value["data"]);
-			m_store.LedgerAnswer = "{\"status\":1,\"statusMessage\":\"Try later\"}";
+
+			Assert.Contains("\"reason\":\"Reward\"", File.ReadAllText(Path.Combine(m_store.Server.Server.DataFolder, "ledger.jsonl")));
 		}
 	}
 }

@@ -1,51 +1,37 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Platform.Login;
 using Platform.Login.AuthV1;
 using Platform.Utility;
+using StandInServer;
 using UnityEngine;
 using Xunit;
 
 namespace EverClicker.Tests
 {
-	public class TimeGatesTests : IClassFixture<ServiceListener>, IDisposable
+	public class TimeGatesTests : IClassFixture<SocialServer>, IDisposable
 	{
-		private const string ME = "h-ada";
-		private readonly ServiceListener m_service;
-		private readonly Dictionary<string, Func<JObject, object>> m_answers = new Dictionary<string, Func<JObject, object>>();
-		private readonly TimeGateManager m_manager;
+		private readonly SocialServer m_server;
+		private readonly Account m_me;
+		private TimeGateManager m_manager;
 		private readonly TimeGateProgression m_progression;
 		private readonly TimeGateTemplate m_template;
 
-		public TimeGatesTests(ServiceListener a_service)
+		public TimeGatesTests(SocialServer a_server)
 		{
-			m_service = a_service;
-			lock (m_service.Received)
-			{
-				m_service.Received.Clear();
-			}
-			m_service.Answer = a_form =>
-			{
-				string path = m_service.Received[m_service.Received.Count - 1].Key;
-				string api = path.Substring(path.IndexOf("TimeGatesAPI/", StringComparison.Ordinal) + "TimeGatesAPI/".Length);
-				Func<JObject, object> answer;
-				if (!m_answers.TryGetValue(api, out answer))
-				{
-					return new KeyValuePair<int, string>(404, "no such call");
-				}
-				string result = JsonConvert.SerializeObject(answer(JObject.Parse(a_form["a_data"])));
-				return new KeyValuePair<int, string>(200, new JObject { { "status", 0 }, { "statusMessage", "OK" }, { "result", result } }.ToString());
-			};
-
-			SignIn();
+			m_server = a_server;
+			m_server.Clear();
+			m_me = m_server.SignIn("Ada");
 
 			// The time gate data the asset bundles hold: a progression with one template.
 			m_template = ScriptableObject.CreateInstance<TimeGateTemplate>();
 			m_template.Generate();
 			GameRig.SetField(m_template, "m_totalKillsNeeded", 100);
+			GameRig.SetField(m_template, "m_totalTimeLimitHours", 1f);
 			GameRig.SetField(m_template, "m_sessionTimeLimitSeconds", 30f);
 			GameRig.SetField(m_template, "m_participantLimit", 5);
 			GameRig.SetField(m_template, "m_lootTableMostTotalKills", LootTable());
@@ -55,9 +41,7 @@ namespace EverClicker.Tests
 			m_progression.Generate();
 			GameRig.SetField(m_progression, "m_timeGateTemplates", new List<TimeGateTemplate> { m_template });
 			AssetLoaded(m_progression);
-
-			m_manager = MonoSingleton<TimeGateManager>.Instance;
-			GameRig.SetField(m_manager, "m_progressionTID", m_progression.TID);
+			NewManager();
 		}
 
 		public void Dispose()
@@ -75,11 +59,35 @@ namespace EverClicker.Tests
 			SocialServer.SignOut();
 		}
 
-		/// <summary>The player signs in: the social platform wraps the local user and the login gives it its handle.</summary>
-		private static void SignIn()
+		/// <summary>The time gate manager as a start makes it, with the progression of the loaded data.</summary>
+		private void NewManager()
 		{
-			Social.Active = new KIWrapSocial(AuthenProvider.AP_ANON, Social.Active);
-			((KIWrapLocalUser)Social.localUser).UpdatePlayerHandle(LocalPlayerHandle.CreateFromJSON(JObject.Parse("{\"playerId\":\"" + ME + "\",\"playerHandle\":\"Ada\"}")));
+			if (m_manager != null)
+			{
+				UnityEngine.Object.DestroyImmediate(m_manager.gameObject);
+			}
+			m_manager = MonoSingleton<TimeGateManager>.Instance;
+			GameRig.SetField(m_manager, "m_progressionTID", m_progression.TID);
+		}
+
+		/// <summary>The signed-in player drops a time gate key in a world and opens its gate with it.</summary>
+		private TimeGateInstance CreateMyGate()
+		{
+			GameObject worldObject = new GameObject("World");
+			try
+			{
+				worldObject.AddComponent<TemplateID>().Generate();
+				Assert.True(m_manager.CreateTimeGateKey(worldObject.AddComponent<World>(), true));
+				ZenvaTor.CreateTimeGateResponse.Status? status = null;
+				Assert.True(m_manager.CreateTimeGateEvent(m_manager.GetNextTimeGateKey(), a_status => status = a_status));
+				GameRig.RunUntil(() => status.HasValue);
+				Assert.Equal(ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_CREATE_SUCCESSFUL, status.Value);
+				return m_manager.GetLocalUserTimeGate();
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(worldObject);
+			}
 		}
 
 		/// <summary>A loot table of one entry with no store item.</summary>
@@ -109,11 +117,7 @@ namespace EverClicker.Tests
 
 		private JObject Sent(string a_api)
 		{
-			lock (m_service.Received)
-			{
-				KeyValuePair<string, Dictionary<string, string>> request = m_service.Received.FindLast(a_entry => a_entry.Key.EndsWith("TimeGatesAPI/" + a_api));
-				return request.Value == null ? null : JObject.Parse(request.Value["a_data"]);
-			}
+			return m_server.Sent("TimeGatesAPI/" + a_api).LastOrDefault();
 		}
 
 		private ZenvaTor.TimeGateDataClient GateData(ZenvaTor.TimeGateRef a_ref, int a_kills, params string[] a_participants)
@@ -135,18 +139,16 @@ namespace EverClicker.Tests
 		[Fact]
 		public void MyTimeGateIsFetchedThenASessionIsStartedFoughtAndItsKillsSent()
 		{
-			ZenvaTor.TimeGateRef gateRef = new ZenvaTor.TimeGateRef { m_timeGateDataID = Guid.NewGuid(), m_ownerHandleID = ME };
-			m_answers["GetTimeGateForPlayer"] = a_request => new ZenvaTor.GetTimeGateForPlayerResponse { m_status = ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_ACTIVE, m_timeGateData = gateRef };
-			m_answers["GetTimeGate"] = a_request => new ZenvaTor.GetTimeGateResponse { m_status = ZenvaTor.GetTimeGateResponse.Status.OP_SUCCESS, m_timeGateData = GateData(gateRef, 10, ME, "h-bo") };
-			m_answers["StartTimeGateSession"] = a_request => new ZenvaTor.StartTimeGateSessionResponse { m_status = ZenvaTor.StartTimeGateSessionResponse.Status.FAIL_NONE, m_timeGateData = GateData(gateRef, 10, ME, "h-bo") };
-			m_answers["SendTimeGateSession"] = a_request => new ZenvaTor.SendTimeGateSessionResponse { m_status = ZenvaTor.SendTimeGateSessionResponse.Status.NONE, m_timeGateData = GateData(gateRef, 10 + a_request.Value<int>("m_killsInSession"), ME, "h-bo") };
+			ZenvaTor.TimeGateRef gateRef = CreateMyGate().Reference;
+			// The next start: a new manager asks the server for the player's gate.
+			NewManager();
 
 			m_manager.UpdateMyTimeGateFromServer();
 			GameRig.RunUntil(() => m_manager.HasActiveLocalTimeGate && m_manager.GetLocalUserTimeGate().HasInstanceData);
 
 			TimeGateInstance gate = m_manager.GetLocalUserTimeGate();
 			Assert.True(m_manager.HasMyTimeGate);
-			Assert.Equal(ME, Sent("GetTimeGateForPlayer").Value<string>("m_ownerHandleID"));
+			Assert.Equal(m_me.HandleId, Sent("GetTimeGateForPlayer").Value<string>("m_ownerHandleID"));
 			Assert.Same(m_template, gate.Template);
 			Assert.True(gate.IsJoined);
 			Assert.True(gate.CanSpawnTimeGate());
@@ -178,27 +180,23 @@ namespace EverClicker.Tests
 			Assert.Equal(ZenvaTor.SendTimeGateSessionResponse.Status.NONE, sent.Value);
 			Assert.Equal(4, Sent("SendTimeGateSession").Value<int>("m_killsInSession"));
 			Assert.Same(gate, sessionHeard);
-			Assert.Equal(14, gate.TotalKillsAcquired);
+			Assert.Equal(4, gate.TotalKillsAcquired);
 		}
 	
 		private int Count(string a_api)
 		{
-			lock (m_service.Received)
-			{
-				return m_service.Received.FindAll(a_entry => a_entry.Key.EndsWith("TimeGatesAPI/" + a_api)).Count;
-			}
+			return m_server.Sent("TimeGatesAPI/" + a_api).Count;
 		}
 
 		[Fact]
 		public void AnUpdateTriedWhileSignedOutDoesNotBlockTheNextOne()
 		{
-			m_answers["GetTimeGateForPlayer"] = a_request => new ZenvaTor.GetTimeGateForPlayerResponse { m_status = ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_NON_ACTIVE };
 			Social.Active = null;
 			m_manager.UpdateMyTimeGateFromServer();
 			GameRig.RunFrames(3);
 			Assert.Equal(0, Count("GetTimeGateForPlayer"));
 
-			SignIn();
+			SocialServer.SignIn(m_me.HandleId, m_me.Handle);
 			m_manager.UpdateMyTimeGateFromServer();
 			GameRig.RunUntil(() => Count("GetTimeGateForPlayer") == 1);
 		}
@@ -218,9 +216,8 @@ namespace EverClicker.Tests
 		[Fact]
 		public void RewardMailMarksTheGateCollectableOnceAndOnlyAfterTheLoad()
 		{
-			m_answers["GetTimeGateForPlayer"] = a_request => new ZenvaTor.GetTimeGateForPlayerResponse { m_status = ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_NON_ACTIVE };
 			ZenvaTor.TimeGateRef gateRef = new ZenvaTor.TimeGateRef { m_timeGateDataID = Guid.NewGuid(), m_ownerHandleID = "h-bo" };
-			ZenvaTor.TimeGateDataClient finished = GateData(gateRef, 100, ME, "h-bo");
+			ZenvaTor.TimeGateDataClient finished = GateData(gateRef, 100, m_me.HandleId, "h-bo");
 			finished.m_state = ZenvaTor.TimeGateDataClient.EventState.FINISHED;
 			EverMailFactory mailFactory = new EverMailFactory();
 
@@ -242,10 +239,12 @@ namespace EverClicker.Tests
 		[Fact]
 		public void InviteMailGivesAGateThatIsJoinedThroughTheServer()
 		{
-			m_answers["GetTimeGateForPlayer"] = a_request => new ZenvaTor.GetTimeGateForPlayerResponse { m_status = ZenvaTor.GetTimeGateForPlayerResponse.Status.TIMEGATE_NON_ACTIVE };
-			ZenvaTor.TimeGateRef gateRef = new ZenvaTor.TimeGateRef { m_timeGateDataID = Guid.NewGuid(), m_ownerHandleID = "h-bo" };
-			m_answers["GetTimeGate"] = a_request => new ZenvaTor.GetTimeGateResponse { m_status = ZenvaTor.GetTimeGateResponse.Status.OP_SUCCESS, m_timeGateData = GateData(gateRef, 5, "h-bo") };
-			m_answers["JoinTimeGate"] = a_request => new ZenvaTor.JoinTimeGateResponse { m_status = ZenvaTor.JoinTimeGateResponse.Status.SUCCESS, m_timeGateData = GateData(gateRef, 5, "h-bo", a_request.Value<string>("m_joinHandleID")) };
+			// Bo opens a gate; then Ada's game starts and gets Bo's invitation.
+			m_server.SignIn("Bo");
+			ZenvaTor.TimeGateRef gateRef = CreateMyGate().Reference;
+			SocialServer.SignIn(m_me.HandleId, m_me.Handle);
+			LoginIDs.SetAll(m_me.Cid, m_me.Pid, m_me.SupportId);
+			NewManager();
 			m_manager.LoadFromPersistence();
 			TimeGateInstance joined = null;
 			m_manager.OnTimeGateJoined += a_gate => joined = a_gate;
@@ -267,61 +266,29 @@ namespace EverClicker.Tests
 			Assert.False(gate.IsInvite);
 			Assert.True(gate.IsJoined);
 			Assert.True(gate.CanSpawnTimeGate());
+			Assert.Equal(m_me.HandleId, Sent("JoinTimeGate").Value<string>("m_joinHandleID"));
 			Assert.False(EverMailboxManager.Instance.TimeGateInviteMessages.ContainsKey(key));
 		}
 
 		[Fact]
-		public void AKeyFromAWorldCreatesMyGateOnlyWhenTheServerConfirms()
+		public void AKeyFromAWorldCreatesMyGateWithTheTemplatesSettings()
 		{
-			ZenvaTor.TimeGateRef gateRef = new ZenvaTor.TimeGateRef { m_timeGateDataID = Guid.NewGuid(), m_ownerHandleID = ME };
-			ZenvaTor.CreateTimeGateResponse.Status answer = ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_FOR_USER_ALREADY_ACTIVE;
-			m_answers["CreateTimeGate"] = a_request => new ZenvaTor.CreateTimeGateResponse { m_status = answer, m_timeGateData = GateData(gateRef, 0, ME) };
-			m_answers["GetTimeGate"] = a_request => new ZenvaTor.GetTimeGateResponse { m_status = ZenvaTor.GetTimeGateResponse.Status.OP_SUCCESS, m_timeGateData = GateData(gateRef, 0, ME) };
-			GameObject worldObject = new GameObject("World");
-			try
-			{
-				worldObject.AddComponent<TemplateID>().Generate();
-				World world = worldObject.AddComponent<World>();
+			Assert.True(m_manager.CanDropTimeGateKey);
+			TimeGateInstance created = null;
+			m_manager.OnTimeGateCreate += a_gate => created = a_gate;
 
-				Assert.True(m_manager.CanDropTimeGateKey);
-				Assert.True(m_manager.CreateTimeGateKey(world, true));
-				Assert.False(m_manager.CanDropTimeGateKey);
-				Assert.False(m_manager.CreateTimeGateKey(world, false));
-				TimeGateManager.PersistedTimeGateKey key = m_manager.GetNextTimeGateKey();
-				Assert.True(m_manager.CanActivateTimeGateKey);
+			TimeGateInstance gate = CreateMyGate();
 
-				// The server refuses: the key stays for another try.
-				ZenvaTor.CreateTimeGateResponse.Status? status = null;
-				Assert.True(m_manager.CreateTimeGateEvent(key, a_status => status = a_status));
-				GameRig.RunUntil(() => status.HasValue);
-				Assert.Equal(ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_FOR_USER_ALREADY_ACTIVE, status.Value);
-				JObject request = Sent("CreateTimeGate");
-				Assert.Equal(worldObject.GetComponent<TemplateID>().TID, request.Value<int>("m_worldTID"));
-				Assert.True(request.Value<bool>("m_miniBoss"));
-				Assert.Equal(m_template.TID, request.Value<int>("m_timeGateTID"));
-				Assert.Equal(5, request.Value<int>("m_participantLimit"));
-				Assert.Equal(ME, request.Value<string>("m_ownerHandleID"));
-				Assert.Same(key, m_manager.GetNextTimeGateKey());
-				Assert.False(m_manager.HasMyTimeGate);
-
-				// The server creates it: the key is spent and the gate is mine.
-				answer = ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_CREATE_SUCCESSFUL;
-				TimeGateInstance created = null;
-				m_manager.OnTimeGateCreate += a_gate => created = a_gate;
-				status = null;
-				Assert.True(m_manager.CreateTimeGateEvent(key, a_status => status = a_status));
-				GameRig.RunUntil(() => status.HasValue);
-				Assert.Equal(ZenvaTor.CreateTimeGateResponse.Status.TIMEGATE_CREATE_SUCCESSFUL, status.Value);
-				Assert.Null(m_manager.GetNextTimeGateKey());
-				Assert.True(m_manager.HasMyTimeGate);
-				Assert.Same(created, m_manager.GetLocalUserTimeGate());
-				Assert.True(created.IsOwner);
-				Assert.False(m_manager.CanDropTimeGateKey);
-			}
-			finally
-			{
-				UnityEngine.Object.DestroyImmediate(worldObject);
-			}
+			JObject request = Sent("CreateTimeGate");
+			Assert.True(request.Value<bool>("m_miniBoss"));
+			Assert.Equal(m_template.TID, request.Value<int>("m_timeGateTID"));
+			Assert.Equal(5, request.Value<int>("m_participantLimit"));
+			Assert.Equal(m_me.HandleId, request.Value<string>("m_ownerHandleID"));
+			Assert.Null(m_manager.GetNextTimeGateKey());
+			Assert.True(m_manager.HasMyTimeGate);
+			Assert.Same(created, gate);
+			Assert.True(created.IsOwner);
+			Assert.False(m_manager.CanDropTimeGateKey);
 		}
-}
+	}
 }

@@ -322,9 +322,9 @@ namespace Platform.Mailbox
 						// parse each message node for info
 						foreach (JObject mailNode in mailArray.Children())
 						{
-							// Skip messages from orphaned devices
+							// Skip messages from orphaned devices (a sender object named "org.device"; a player sends its handle id)
 							var sender = mailNode.Value<JToken>("sender");
-							if (sender != null && sender.Value<string>("name") == "org.device") {
+							if (sender is JObject && sender.Value<string>("name") == "org.device") {
 								continue;
 							}
 
