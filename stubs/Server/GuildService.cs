@@ -299,6 +299,10 @@ namespace StandInServer
 					}
 					return Code(member == null ? "Unknown" : "None");
 				case "SeizeGuildMaster":
+					if (member == null)
+					{
+						return Code("Unknown");
+					}
 					foreach (JsonNode other in Kept.List(a_guild, "members"))
 					{
 						if ((int)other["role"] == 2)
