@@ -7,7 +7,8 @@ namespace StandInServer
 	/// <summary>
 	/// Keeps the time gates in timegates.json, as the client reads them (TimeGateDataClient): a
 	/// gate is made from what its owner sends (template, kills needed, time limit, session interval,
-	/// participant limit), players join it up to the limit, and each session's kills add up until
+	/// participant limit), players join it up to the limit (with no session yet, so none to wait
+	/// for), and each session's kills add up until
 	/// the kills needed are reached or the time runs out. An owner has one open gate at a time.
 	/// </summary>
 	public sealed class TimeGatesService
@@ -26,7 +27,12 @@ namespace StandInServer
 
 		private static string Time(DateTime a_time)
 		{
-			return a_time.ToUniversalTime().ToString("o");
+			return DateTime.SpecifyKind(a_time, DateTimeKind.Utc).ToString("o");
+		}
+
+		private static DateTime When(JsonNode a_time)
+		{
+			return DateTime.Parse((string)a_time, null, System.Globalization.DateTimeStyles.RoundtripKind);
 		}
 
 		private static JsonObject Answer(int a_status, JsonNode a_gate)
@@ -51,7 +57,7 @@ namespace StandInServer
 			{
 				return null;
 			}
-			if (DateTime.Parse((string)gate["m_eventExpireDateTime"]).ToUniversalTime() < DateTime.UtcNow)
+			if (When(gate["m_eventExpireDateTime"]) < DateTime.UtcNow)
 			{
 				gate["m_state"] = FINISHED;
 			}
@@ -75,7 +81,7 @@ namespace StandInServer
 			return new JsonObject
 			{
 				["m_userHandleID"] = a_handleId, ["m_userGuildID"] = a_guildId, ["m_earnedGuildPoints"] = 0,
-				["m_nextSessionDateTime"] = Time(DateTime.UtcNow), ["m_hasOpenSession"] = false, ["m_sessionKills"] = new JsonArray(),
+				["m_nextSessionDateTime"] = Time(DateTime.MinValue), ["m_hasOpenSession"] = false, ["m_sessionKills"] = new JsonArray(),
 			};
 		}
 
@@ -130,7 +136,7 @@ namespace StandInServer
 					answer = Answer(invited, gate);
 					break;
 				case "StartTimeGateSession":
-					int started = gate == null ? 1 : !open ? 2 : participant == null ? 3 : DateTime.Parse((string)participant["m_nextSessionDateTime"]).ToUniversalTime() > DateTime.UtcNow ? 4 : 0;
+					int started = gate == null ? 1 : !open ? 2 : participant == null ? 3 : When(participant["m_nextSessionDateTime"]) > DateTime.UtcNow ? 4 : 0;
 					if (started == 0)
 					{
 						participant["m_hasOpenSession"] = true;
@@ -159,7 +165,7 @@ namespace StandInServer
 					{
 						if ((bool)request["m_resetCooldown"])
 						{
-							participant["m_nextSessionDateTime"] = Time(DateTime.UtcNow);
+							participant["m_nextSessionDateTime"] = Time(DateTime.MinValue);
 						}
 						if ((bool)request["m_resetSessions"])
 						{
