@@ -33,9 +33,11 @@ namespace EverClicker.Tests
 			}
 		}
 
+		public readonly StandInServer.Account Account;
+
 		public StoreFixture()
 		{
-			Server.SignIn("Ada");
+			Account = Server.SignIn("Ada");
 
 			// The game's Currencies resource: the game id, then one currency a line.
 			string resources = Path.Combine(Application.dataPath, "Resources");
@@ -209,6 +211,16 @@ namespace EverClicker.Tests
 			Gems.Add(3, new PurchaseInfo(Ledger.Reason.Reward));
 			GameRig.RunUntil(() => StoreFixture.LedgerRows().Any(a_row => a_row.reason == "Reward"));
 
+			// An account the server does not know: the upload is refused and the entries stay.
+			LoginIDs.SetAll("cid-unknown", "pid-unknown", "support-unknown");
+			int uploads = m_store.Server.Requests("ledger/updateBalanceBatch").Count;
+			Ledger.UploadLedger();
+			GameRig.RunUntil(() => m_store.Server.Requests("ledger/updateBalanceBatch").Count == uploads + 1);
+			Leftovers.Settle();
+			GameRig.RunFrames(10);
+			Assert.Contains(StoreFixture.LedgerRows(), a_row => a_row.reason == "Reward");
+
+			LoginIDs.SetAll(m_store.Account.Cid, m_store.Account.Pid, m_store.Account.SupportId);
 			Ledger.UploadLedger();
 			GameRig.RunUntil(() => StoreFixture.LedgerRows().Count == 0);
 
