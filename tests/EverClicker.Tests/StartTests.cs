@@ -17,30 +17,20 @@ namespace EverClicker.Tests
 		/// </summary>
 		internal static void LoggedIn(Action<string> a_test)
 		{
-			int port = GameRig.FreePort();
-			string folder = Path.Combine(Path.GetTempPath(), "login-test-" + Guid.NewGuid().ToString("N"));
-			string configFile = Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml");
-			string shipped = File.ReadAllText(configFile);
-			try
+			string shipped = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"));
+			using (SocialServer server = new SocialServer())
 			{
-				File.WriteAllText(configFile, shipped.Replace("127.0.0.1:8765/", "127.0.0.1:" + port + "/"));
-				ClientConfig.Instance().Load();
-				Leftovers.ForgetPingAddress();
-				using (GameServer server = new GameServer(port, folder, "1.0.0/r1"))
+				try
 				{
-					server.Log = a_line => { };
-					server.Start();
-					GameRig.RunUntil(() => ClientConfig.Instance().IsInitialized);
 					Assert.True(GameClient.LoginAuto());
 					GameRig.RunUntil(() => GameClient.LoginManagerInitialized);
-					a_test(folder);
+					a_test(server.Server.DataFolder);
 				}
-			}
-			finally
-			{
-				// What the login started goes, so it hears and sends nothing in a later test.
-				Leftovers.EndLogin(shipped);
-				Directory.Delete(folder, true);
+				finally
+				{
+					// What the login started goes, so it hears and sends nothing in a later test.
+					Leftovers.EndLogin(shipped);
+				}
 			}
 		}
 
