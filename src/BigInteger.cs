@@ -58,6 +58,8 @@ public class BigInteger : IComparable<BigInteger>
 
 	public static BigInteger CreateWithValue(long a_value) { return new BigInteger(a_value); }
 
+	public static BigInteger ConvertFromString(string a_value) { return new BigInteger(a_value); }
+
 	public static bool TryParse(string a_value, out BigInteger a_result)
 	{
 		System.Numerics.BigInteger v;
