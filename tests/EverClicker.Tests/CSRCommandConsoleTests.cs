@@ -1,4 +1,7 @@
 using Platform.CSR;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using ReturnType = Platform.CSR.CSRCommandProcessor.CommandResult.ReturnType;
 
@@ -36,6 +39,49 @@ namespace EverClicker.Tests
             {
                 CSRCommandProcessor.UnregisterCommands(this);
             }
+        }
+
+        // The console as GameClient.Initialize creates it: its button opens the menu, and a command
+        // typed into the menu's input field runs when Enter ends the edit, its answer in the output.
+        [Fact]
+        public void CommandTypedIntoTheConsoleRunsAndAnswers()
+        {
+            using (GameRig rig = new GameRig("CurrentGold"))
+            {
+                EverCurrencyType gold = rig.Keep(ScriptableObject.CreateInstance<EverCurrencyType>());
+                gold.m_statName = "CurrentGold";
+                gold.SetStatContainer(GlobalStats.Container);
+                GameRig.SetField(GameClient.Instance, "m_gold", gold);
+                CSRManager manager = CSRManager.Instance;
+                try
+                {
+                    ExecuteEvents.Execute(manager.transform.GetChild(0).gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+                    InputField input = Object.FindObjectOfType<InputField>();
+                    Text output = GameObject.Find("Output").GetComponent<Text>();
+
+                    Type(input, "SetGold 500");
+                    Assert.Equal("500", gold.Get().ToString());
+                    Type(input, "SetGold lots");
+                    Assert.Contains("SetGold - NewValue[500] OldValue[0]", output.text);
+                    Assert.Contains("Cannot convert arg[lots] to type[BigInteger]", output.text);
+                    Assert.Equal("500", gold.Get().ToString());
+                }
+                finally
+                {
+                    Object.DestroyImmediate(manager.gameObject);
+                    CSRCommandProcessor.UnregisterAllCommands();
+                }
+            }
+        }
+
+        private static void Type(InputField a_input, string a_line)
+        {
+            a_input.OnPointerClick(new PointerEventData(null));
+            foreach (char c in a_line + "\n")
+            {
+                a_input.ProcessEvent(Event.KeyboardEvent(c == '\n' ? "return" : c.ToString()));
+            }
+            GameRig.RunFrames(2);
         }
     }
 }
