@@ -1,27 +1,16 @@
 using System.Collections.Generic;
 using Xunit;
-using Round = BigInteger.RoundingModeType;
-using Type = StatDescription.StatType;
-using static EverClicker.Tests.StatAssets;
 
 namespace EverClicker.Tests
 {
     public class CombatTests
     {
-        private static StatsContainer GlobalAsset()
+        // A player who taps for 5 (a crit, three times a tap, for 15) and whose awakened hero deals 2 a
+        // second: HeroInstance.ApplyHeroDPT adds the hero's DPT to the global DPT list.
+        private static void Player()
         {
-            return Container("GlobalStats",
-                Stat("CurrentLevel", Type.StatInt, "1"),
-                Stat("HighestLevel", Type.StatInt, "1"),
-                Stat("TicksPerSecond", Type.StatInt, "10"),
-                Formula("EnemyHealthMax", Type.StatBigIntFormula, "10 * CurrentLevel", Round.RoundUp, "CurrentLevel"),
-                Formula("BossHealthMax", Type.StatBigIntFormula, "EnemyHealthMax * 10", Round.RoundUp, "EnemyHealthMax"),
-                Formula("GoldDropAmount", Type.StatBigIntFormula, "3 * CurrentLevel", Round.RoundUp, "CurrentLevel"),
-                Formula("BossGoldDropAmount", Type.StatBigIntFormula, "GoldDropAmount * 5", Round.RoundUp, "GoldDropAmount"),
-                Stat("DPAttack", Type.StatBigInt, "5"),
-                Stat("DPCrit", Type.StatBigInt, "15"),
-                Stat("DPTFormula", Type.StatBigInt, "2"),
-                Stat("DPS", Type.StatBigInt, "2"));
+            GlobalStats.DPAttackBase.Set(5);
+            ((StatList<BigInteger>)GlobalStats.DPT.Stat).AddStat(new Stat<BigInteger>("HeroDPT", 2));
         }
 
         // CombatManager.Init hands the simulation its attack and death callbacks
@@ -36,8 +25,9 @@ namespace EverClicker.Tests
         [Fact]
         public void ClicksAndDamageOverTimeKillTheLevelsEnemyWhichDropsItsGoldAndTheFightAdvances()
         {
-            using (new GameWorld(GlobalAsset()))
+            using (new GameWorld())
             {
+                Player();
                 List<string> log = new List<string>();
                 Simulation sim = Sim(log);
                 // CombatManager.BindToSim: the enemy of the fight's level
@@ -67,8 +57,9 @@ namespace EverClicker.Tests
         [Fact]
         public void ClicksOfOneFrameCountOnceHoweverLongTheFrame()
         {
-            using (new GameWorld(GlobalAsset()))
+            using (new GameWorld())
             {
+                Player();
                 List<string> log = new List<string>();
                 Simulation sim = Sim(log);
                 sim.SetEnemy(new Simulation.Enemy(1, 1000, 1));
@@ -82,7 +73,7 @@ namespace EverClicker.Tests
         [Fact]
         public void BossLevelsGetTheBossEnemyAndTheLevelIsPutBack()
         {
-            using (new GameWorld(GlobalAsset()))
+            using (new GameWorld())
             {
                 Simulation sim = Sim(new List<string>());
                 GlobalStats.CurrentLevel.Set(2);

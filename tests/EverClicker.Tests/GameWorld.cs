@@ -2,13 +2,12 @@ using System;
 using Platform.Utility;
 using UnityEngine;
 using static EverClicker.Tests.GameRig;
-using static EverClicker.Tests.StatAssets;
 
 namespace EverClicker.Tests
 {
     /// <summary>
     /// The parts of a started game that heroes and combat lean on, set up as the boot does them:
-    /// the global stats as a clone of the stats asset (Game.LoadPersistenceCR), the game client's
+    /// the global stats as a clone of the shipped stats asset (Game.LoadPersistenceCR), the game client's
     /// event manager, its client constants and its gold currency over the CurrentGold stat
     /// (GameClient.Initialize, EverCurrencyManager.SetStatContainer), the asset manifest
     /// (AssetFactory.Initialize) and the Game object. Dispose takes it all down again.
@@ -19,9 +18,9 @@ namespace EverClicker.Tests
         public readonly Game Game;
         private readonly bool m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
 
-        public GameWorld(StatsContainer a_globalStats, int a_fightsPerLevel = 10, int a_bossLevel = 10, int a_miniBossLevel = 5)
+        public GameWorld(int a_fightsPerLevel = 10, int a_bossLevel = 10, int a_miniBossLevel = 5)
         {
-            GlobalStats.SetStatsContainer(a_globalStats.Clone());
+            GlobalStats.SetStatsContainer(Resources.Load<StatsContainer>("Stats/GlobalStats").Clone());
             AssetFactory.Instance().VerifyLoaded();
 
             Client = GameClient.Instance;

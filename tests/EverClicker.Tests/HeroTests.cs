@@ -1,60 +1,33 @@
 using UnityEngine;
 using Xunit;
 using Round = BigInteger.RoundingModeType;
-using Type = StatDescription.StatType;
-using static EverClicker.Tests.GameRig;
-using static EverClicker.Tests.StatAssets;
 
 namespace EverClicker.Tests
 {
     public class HeroTests
     {
-        private static StatsContainer GlobalAsset()
+        // The game's shipped hero template, as HeroProgressionAsset loads it
+        private static HeroTemplateAsset Template(string a_name)
         {
-            return Container("GlobalStats",
-                Stat("CurrentGold", Type.StatSecureBigInt, "1000"),
-                Stat("HeroRelatedCostDiscount", Type.StatFloat, "20"),
-                Stat("TotalHeroLevelsPurchased", Type.StatBigInt, "0"),
-                Stat("DPAttackBase", Type.StatBigInt, "1"),
-                Stat("DPT", Type.StatBigIntList, "0"),
-                Stat("DPTBase", Type.StatBigIntList, "0"));
+            return Resources.Load<HeroTemplateAsset>("Heroes/" + a_name);
         }
 
-        // A hero template asset as the inspector fills it, with the stats its formulas grow by
-        private static HeroTemplateAsset Template(bool a_unlockable)
+        // A player holding 1000 gold with a 20% hero cost discount
+        private static GameWorld World()
         {
-            HeroTemplateAsset template = ScriptableObject.CreateInstance<HeroTemplateAsset>();
-            SetField(template, "m_debugName", "Fighter");
-            SetField(template, "m_DPCPerLevel", 2);
-            SetField(template, "m_unlockable", a_unlockable);
-            SetField(template, "m_statsContainer", Container("FighterStats",
-                Stat("HeroIndex", Type.StatInt, "0"),
-                Stat("HeroAwake", Type.StatInt, "0"),
-                Stat("HeroUnlocked", Type.StatInt, "0"),
-                Stat("HeroLevel", Type.StatInt, "1"),
-                Stat("HerosHighestObtainedLevel", Type.StatInt, "1"),
-                Stat("HeroLifetimeAwakens", Type.StatInt, "0"),
-                Stat("HeroUnlockCost", Type.StatBigInt, "50"),
-                Formula("HeroBaseDPT", Type.StatBigIntFormula, "4 * HeroLevel", Round.RoundDown, "HeroLevel"),
-                Formula("HeroDPT", Type.StatBigIntFormula, "HeroBaseDPT * 1.5", Round.RoundDown, "HeroBaseDPT"),
-                Stat("HeroTalentLevel", Type.StatInt, "0"),
-                Formula("HeroTalentCost", Type.StatBigIntFormula, "100 * HeroTalentLevel", Round.RoundDown, "HeroTalentLevel"),
-                Stat("HeroBaseCost", Type.StatBigInt, "10"),
-                Stat("HeroLevelCostScalar", Type.StatFloat, "1.1"),
-                Stat("HeroLevelCostFinalLevel", Type.StatInt, "1"),
-                Formula("HeroLevelCostTotal", Type.StatBigIntFormula,
-                    "HeroBaseCost * (HeroLevelCostScalar ^ HeroLevelCostFinalLevel - HeroLevelCostScalar ^ HeroLevel) / (HeroLevelCostScalar - 1)",
-                    Round.RoundUp, "HeroBaseCost", "HeroLevelCostScalar", "HeroLevelCostFinalLevel", "HeroLevel")));
-            return template;
+            GameWorld world = new GameWorld();
+            GlobalStats.CurrentGold.Set(1000);
+            GlobalStats.HeroRelatedCostDiscount.Set(20);
+            return world;
         }
 
         [Fact]
         public void AHeroIsAwakenedForGoldAndItsLevelsRaiseTheDamageItAdds()
         {
-            using (GameWorld world = new GameWorld(GlobalAsset()))
+            using (GameWorld world = World())
             {
                 // HeroProgressionAsset makes one instance per template
-                HeroInstance hero = new HeroInstance(Template(false), 0);
+                HeroInstance hero = new HeroInstance(Template("Fighter"), 0);
                 Assert.False(hero.IsAwakened);
                 // 50 gold less the 20% hero cost discount
                 Assert.Equal("40", hero.AwakenCost.ToString());
@@ -85,9 +58,9 @@ namespace EverClicker.Tests
         [Fact]
         public void OnlyAnUnlockedHeroAwakensAndOnlyOnce()
         {
-            using (GameWorld world = new GameWorld(GlobalAsset()))
+            using (GameWorld world = World())
             {
-                HeroInstance locked = new HeroInstance(Template(true), 1);
+                HeroInstance locked = new HeroInstance(Template("Ranger"), 1);
                 locked.Awaken();
                 Assert.False(locked.IsAwakened);
                 Assert.Equal("1000", world.Client.CurrentGold.ToString());
@@ -96,8 +69,8 @@ namespace EverClicker.Tests
                 Assert.False(locked.Unlock());
                 locked.Awaken();
                 locked.Awaken();
-                Assert.Equal("960", world.Client.CurrentGold.ToString());
-                Assert.Equal("6", GlobalStats.DPT.Value.ToString());
+                Assert.Equal("840", world.Client.CurrentGold.ToString());
+                Assert.Equal("18", GlobalStats.DPT.Value.ToString());
                 Assert.Equal("1", GlobalStats.TotalHeroLevelsPurchased.Value.ToString());
 
                 // levels bought in two steps add the click damage of each level once
@@ -105,21 +78,17 @@ namespace EverClicker.Tests
                 locked.LevelUp(2);
                 locked.LevelUp(3);
                 Assert.Equal(6L, locked.HeroLevel);
-                Assert.Equal("13", GlobalStats.DPAttackBase.Value.ToString());
+                Assert.Equal("7", GlobalStats.DPAttackBase.Value.ToString());
             }
         }
 
         [Fact]
         public void ATalentPriceFollowsEveryChangeOfTheHeroCostDiscount()
         {
-            using (GameWorld world = new GameWorld(GlobalAsset()))
+            using (GameWorld world = World())
             {
                 world.Game.m_numericAbbreviator = new NumericAbbreviator();
-                HeroTalentAsset talentAsset = ScriptableObject.CreateInstance<HeroTalentAsset>();
-                SetField(talentAsset, "m_level", 5);
-                HeroTemplateAsset template = Template(false);
-                template.Talent.TalentList.Add(talentAsset);
-                HeroTalentInstance talent = new HeroInstance(template, 0).CurrentTalent();
+                HeroTalentInstance talent = new HeroInstance(Template("Fighter"), 0).CurrentTalent();
 
                 // 100 gold per talent level, less the 20% discount
                 Assert.Equal("400", talent.CostAsString());
