@@ -15,9 +15,10 @@ namespace EverClicker.Tests
         [Fact]
         public void AHeroAbilityRunsItsStatEffectForItsDurationAndThenCoolsDown()
         {
-            using (World world = new World(Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0")))
+            using (World world = new World())
             {
-                HeroAbilityTemplate ability = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "50");
+                // The Fighter's ability: 50 more click damage for 10 seconds, every 30 seconds
+                HeroAbilityTemplate ability = world.Hire("Fighter");
                 List<string> events = Record(ability);
 
                 Assert.True(ability.ExecuteAbility(false, false));
@@ -51,15 +52,16 @@ namespace EverClicker.Tests
         [Fact]
         public void TheAbilityActionOnTheHeroVisualRunsEveryKeyFrameDueAtOnce()
         {
-            using (World world = new World(
-                Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0"),
-                Stat("DPTBoost", StatDescription.StatType.StatInt, "0")))
+            using (World world = new World())
             {
                 GameAction action = new GameAction();
-                action.m_keyFrames.Add(Frame(0f, new ApplyEffectAction { m_pEffect = StatEffect("DPTBoost", "7", -1f) }));
+                action.m_keyFrames.Add(Frame(0f, new ApplyEffectAction { m_pEffect = StatEffect("DPTBoost", "7") }));
                 action.m_keyFrames.Add(Frame(0f, new TriggerAbilityAction()));
                 action.m_keyFrames.Add(Frame(0.5f, new KeyFrameAction()));
-                HeroAbilityTemplate ability = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "50", action);
+                HeroAbilityTemplate ability = world.Hire("Fighter");
+                // An action the shipped ability does not hold, initialised as the ability's Start does
+                GameRig.SetField(ability, "m_AbilityAction", action);
+                action.Initialize(ability.gameObject);
                 world.MakeCurrentHero(ability.Hero);
                 List<string> events = Record(ability);
 
@@ -78,12 +80,9 @@ namespace EverClicker.Tests
         [Fact]
         public void TalentResultsFollowTheHeroAbilityAndARequirementKeepsAResultOff()
         {
-            using (World world = new World(
-                Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0"),
-                Stat("CriticalChanceBase", StatDescription.StatType.StatFloat, "0"),
-                Stat("DPTBoost", StatDescription.StatType.StatInt, "0")))
+            using (World world = new World())
             {
-                HeroAbilityTemplate ability = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "50");
+                HeroAbilityTemplate ability = world.Hire("Fighter");
                 List<string> events = Record(ability);
 
                 // A purchased talent: its effect is applied for the hero as HeroTalentInstance does.
@@ -91,18 +90,18 @@ namespace EverClicker.Tests
                 ClickerResult stronger = Result("ApplyIncreaseAbilityEffectsResult");
                 GameRig.SetField(stronger, "m_effectMultiplier", 1.5f);
                 talent.m_effectResults.AddResult(stronger);
-                talent.m_effectResults.AddResult(new ApplyAbilityActiveResult { m_effectToApply = StatEffect("CriticalChanceBase", "0.25", -1f) });
+                talent.m_effectResults.AddResult(new ApplyAbilityActiveResult { m_effectToApply = StatEffect("CriticalChanceBase", "0.25") });
                 ApplyStatResult never = new ApplyStatResult { m_statName = "DPTBoost", m_statValue = "9" };
                 never.m_ResultRequirements.AddRequirement(new Requirement { m_applyNOT = true });
                 talent.m_effectResults.AddResult(never);
                 Singleton<EffectManager>.Instance().ApplyEffect(HeroParticipant(ability.Hero), talent, false);
-                Assert.Equal(0.0, GlobalStats.CriticalChanceBase.Value);
+                Assert.Equal(0.05, GlobalStats.CriticalChanceBase.Value, 5);
 
                 Assert.True(ability.ExecuteAbility(false, false));
                 Assert.Equal(75L, GlobalStats.DPAttackAbilityBoost.Value);
-                Assert.Equal(0.25, GlobalStats.CriticalChanceBase.Value, 5);
+                Assert.Equal(0.3, GlobalStats.CriticalChanceBase.Value, 5);
                 world.Tick(0.5f, 20);
-                Assert.Equal(0.0, GlobalStats.CriticalChanceBase.Value, 5);
+                Assert.Equal(0.05, GlobalStats.CriticalChanceBase.Value, 5);
                 Assert.Equal(0L, GlobalStats.DPTBoost.Value);
 
                 // A cooldown reset effect makes every hero ability ready again.
@@ -121,14 +120,13 @@ namespace EverClicker.Tests
         [Fact]
         public void OtherAbilitiesShortenCooldownsOnceAndOnlyReadyTheOnesCoolingDown()
         {
-            using (World world = new World(Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0")))
+            using (World world = new World())
             {
-                GameRig.SetField(world.Client, "m_poolManager", new PoolManager());
-                HeroAbilityTemplate robot = world.CreateAbility<RobotCustomAbility>(30, 10f, null, c => GameRig.SetField(c, "m_cooldownModifier", 0.25f), "Robot");
-                HeroAbilityTemplate chef = world.CreateAbility<AdjustCooldownsAbility>(30, 10f, null, c => GameRig.SetField(c, "m_adjustCooldownsBy", 0.5f), "Chef");
-                HeroAbilityTemplate first = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "1");
-                HeroAbilityTemplate second = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "1");
-                HeroAbilityTemplate idle = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "1");
+                HeroAbilityTemplate robot = world.CreateAbility<RobotCustomAbility>(c => GameRig.SetField(c, "m_cooldownModifier", 0.25f), "Robot");
+                HeroAbilityTemplate chef = world.CreateAbility<AdjustCooldownsAbility>(c => GameRig.SetField(c, "m_adjustCooldownsBy", 0.5f), "Chef");
+                HeroAbilityTemplate first = world.Hire("Fighter");
+                HeroAbilityTemplate second = world.Hire("Ranger");
+                HeroAbilityTemplate idle = world.CreateAbility<ApplyStatAbility>(c => { }, "Idle");
                 List<string> idleEvents = Record(idle);
 
                 // The robot's bonus is not its own, and the next ability to start spends it.
@@ -156,15 +154,13 @@ namespace EverClicker.Tests
         [Fact]
         public void ABoostRunsItsEffectForItsTimePlusTheFeastHallBonusAndSwitchesBoostTalents()
         {
-            using (World world = new World(
-                Stat("DPTBoost", StatDescription.StatType.StatInt, "0"),
-                Stat("GoldDropBuff", StatDescription.StatType.StatFloat, "0"),
-                Stat("FeastHallBoostDurationModifier", StatDescription.StatType.StatFloat, "5")))
+            using (World world = new World())
             {
-                BoostAsset boost = ScriptableObject.CreateInstance<BoostAsset>();
-                GameRig.SetField(boost, "m_effect", StatEffect("DPTBoost", "100", 20f));
-                ClickerEffect talent = new ClickerEffect { m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT };
-                talent.m_effectResults.AddResult(new ApplyBoostActiveResult { m_effectToApply = StatEffect("GoldDropBuff", "0.5", -1f) });
+                // The DoubleDamage boost: 100% more hero damage for 20 seconds; the feast hall adds 5
+                GlobalStats.FeastHallBoostDurationModifier.Set(5);
+                BoostAsset boost = Resources.Load<BoostAsset>("Boosts/DoubleDamage");
+                // The Ranger's talent: 50% more gold while a boost runs (HeroTalentInstance applies a copy)
+                ClickerEffect talent = Resources.Load<HeroTalentAsset>("Heroes/RangerTalent").Effect.Clone();
                 Singleton<EffectManager>.Instance().ApplyEffect(new EventParticipant(), talent, false);
                 BoostAsset ended = null;
                 world.Game.OnBoostEffectEndedEvent += a => ended = a;
@@ -188,17 +184,16 @@ namespace EverClicker.Tests
                 Assert.Same(boost, ended);
                 Assert.Equal(0L, GlobalStats.DPTBoost.Value);
                 Assert.Equal(0.0, GlobalStats.GoldDropBuff.Value, 5);
-                UnityEngine.Object.DestroyImmediate(boost);
             }
         }
 
         [Fact]
         public void AnUpgradeSpellRaisesTheFeastHallAndItsBonusesUntilTheLastLevel()
         {
-            using (World world = new World(FeastHallStats(Stat("DPAttackAbilityBoost", StatDescription.StatType.StatInt, "0"))))
+            using (World world = new World())
             {
-                FeastHall hall = world.CreateFeastHall(2, 2);
-                HeroAbilityTemplate ability = world.CreateAbility(30, 10f, "DPAttackAbilityBoost", "50");
+                FeastHall hall = world.CreateFeastHall();
+                HeroAbilityTemplate ability = world.Hire("Fighter");
                 List<UpgradeSpellAsset> spells = hall.FeastHallProgression.FeastHallUpgradeLevels;
 
                 Assert.True(spells[0].Cast());
@@ -226,17 +221,14 @@ namespace EverClicker.Tests
         [Fact]
         public void ARelicOfferIsKeptUntilRerolledAndARerollNeverOffersAHeroAgain()
         {
-            using (World world = new World(FeastHallStats(
-                Stat("CurrentSelectedHeroEnchantWeapon", StatDescription.StatType.StatInt, "0"),
-                Stat("RelicRerollCount", StatDescription.StatType.StatInt, "0"))))
+            using (World world = new World())
             {
-                for (int i = 0; i < 3; i++)
-                {
-                    world.CreateAbility(30, 10f, "DPTBoost", "1");
-                }
-                FeastHall hall = world.CreateFeastHall(1, 1);
-                RelicSpellAsset relicSpell = ScriptableObject.CreateInstance<RelicSpellAsset>();
-                relicSpell.m_spellTab = SpellTab.Relic;
+                world.Hire("Fighter");
+                // Only unlocked heroes are offered; the Ranger is unlocked by the zodiac
+                Assert.True(world.Hire("Ranger").Hero.Unlock());
+                world.CreateAbility<ApplyStatAbility>(c => { }, "Third");
+                FeastHall hall = world.CreateFeastHall();
+                RelicSpellAsset relicSpell = Resources.Load<RelicSpellAsset>("Spells/Relic");
                 Assert.True(relicSpell.Cast());
                 Assert.Equal(0L, GlobalStats.LifetimeCastSpells.Value.LongValue());
 
@@ -257,28 +249,22 @@ namespace EverClicker.Tests
                 Assert.False(hall.RerollRelic());
 
                 // A new visit to the hall offers the same hero again.
-                FeastHall nextVisit = world.CreateFeastHall(1, 1);
+                FeastHall nextVisit = world.CreateFeastHall();
                 Assert.Same(third, nextVisit.SelectRelic());
-                UnityEngine.Object.DestroyImmediate(relicSpell);
             }
         }
 
         [Fact]
         public void FeedingTheCauldronAddsBuffedExperienceAndLevelsItUp()
         {
-            using (World world = new World(FeastHallStats(
-                Stat("CauldronLevel", StatDescription.StatType.StatInt, "0"),
-                Stat("CauldronLevelXPFormula", StatDescription.StatType.StatBigInt, "100"),
-                Stat("CurrentCauldronEXP", StatDescription.StatType.StatBigInt, "0"),
-                Stat("DPTCauldronBonus", StatDescription.StatType.StatInt, "0"),
-                Stat("LifetimeAddedItemToCauldron", StatDescription.StatType.StatBigInt, "0"),
-                Stat("CauldronXPPercentBuff", StatDescription.StatType.StatFloat, "25"),
-                Stat("CauldronXPPercentBuffSkills", StatDescription.StatType.StatFloat, "25"))))
+            using (World world = new World())
             {
-                FeastHall hall = world.CreateFeastHall(1, 1);
+                // Skills and talents adding 25% and 25% to the cauldron's experience
+                GlobalStats.CauldronXPPercentBuff.Set(25);
+                GlobalStats.CauldronXPPercentBuffSkills.Set(25);
+                FeastHall hall = world.CreateFeastHall();
                 CauldronView view = world.CreateCauldronView(hall);
-                ItemAsset food = ScriptableObject.CreateInstance<ItemAsset>();
-                GameRig.SetField(food, "m_experience", 40);
+                ItemAsset food = Resources.Load<ItemAsset>("Items/Stew");
                 Assert.Equal(60, food.Experience);
 
                 view.AddItemWithCount(food, null, Vector3.zero);
@@ -295,43 +281,15 @@ namespace EverClicker.Tests
                 Assert.Equal(20, view.CurrentEXP.Value.IntValue());
                 hall.IsCastingSpell = false;
                 world.Tick(0.5f, 4);
-                UnityEngine.Object.DestroyImmediate(food);
             }
-        }
-
-        private static StatDescription Stat(string a_name, StatDescription.StatType a_type, string a_value)
-        {
-            return new StatDescription { m_name = a_name, m_type = a_type, m_value = a_value };
-        }
-
-        private static StatDescription[] FeastHallStats(params StatDescription[] a_more)
-        {
-            List<StatDescription> stats = new List<StatDescription>(a_more)
-            {
-                Stat("FeastHallLevel", StatDescription.StatType.StatBigInt, "0"),
-                Stat("FeastHallTableLevel", StatDescription.StatType.StatInt, "0"),
-                Stat("FeastHallChairLevel", StatDescription.StatType.StatInt, "0"),
-                Stat("FeastHallHallLevel", StatDescription.StatType.StatInt, "0"),
-                Stat("FeastHallDecorLevel", StatDescription.StatType.StatInt, "0"),
-                Stat("FeastHallBoostDurationModifier", StatDescription.StatType.StatFloat, "0"),
-                Stat("FeastHallCriticalChanceBonus", StatDescription.StatType.StatFloat, "0"),
-                Stat("LifetimeCastSpells", StatDescription.StatType.StatBigInt, "0"),
-                Stat("DPTBoost", StatDescription.StatType.StatInt, "0"),
-            };
-            return stats.ToArray();
         }
 
         /// <summary>
-        /// An effect adding a_value to a global stat, timed for a_duration seconds or, when
-        /// a_duration is negative, constant.
+        /// A constant effect adding a_value to a global stat.
         /// </summary>
-        private static ClickerEffect StatEffect(string a_stat, string a_value, float a_duration)
+        private static ClickerEffect StatEffect(string a_stat, string a_value)
         {
-            ClickerEffect effect = new ClickerEffect { m_fDuration = a_duration };
-            if (a_duration < 0f)
-            {
-                effect.m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT;
-            }
+            ClickerEffect effect = new ClickerEffect { m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT };
             StatDescription.StatType type = a_value.Contains(".") ? StatDescription.StatType.StatFloat : StatDescription.StatType.StatInt;
             effect.m_effectResults.AddResult(new ApplyStatResult { m_statName = a_stat, m_statValue = a_value, m_statType = type });
             return effect;
@@ -370,8 +328,9 @@ namespace EverClicker.Tests
 
         /// <summary>
         /// The running game as these parts see it: the game client with its event manager and
-        /// planet controller, the game instance, the global stats and the effect manager. Objects
-        /// the scene or the asset bundles would hold are built here with their serialized fields
+        /// planet controller, the game instance, the global stats (a clone of the shipped stats
+        /// asset) and the effect manager. Heroes, the feast hall progression and the items are
+        /// the shipped assets; the scene's objects are built here with their serialized fields
         /// set as the inspector sets them.
         /// </summary>
         private sealed class World : IDisposable
@@ -379,21 +338,18 @@ namespace EverClicker.Tests
             public readonly GameClient Client;
             public readonly Game Game;
             private readonly List<UnityEngine.Object> m_objects = new List<UnityEngine.Object>();
+            private readonly bool m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
 
-            public World(params StatDescription[] a_stats)
+            public World()
             {
-                List<StatDescription> stats = new List<StatDescription>(a_stats)
-                {
-                    Stat("FeastHallHeroCooldownModifier", StatDescription.StatType.StatFloat, "1"),
-                };
-                StatsContainer container = ScriptableObject.CreateInstance<StatsContainer>();
-                GameRig.SetField(container, "m_stats", stats);
+                StatsContainer container = Resources.Load<StatsContainer>("Stats/GlobalStats").Clone();
                 GlobalStats.SetStatsContainer(container);
                 m_objects.Add(container);
 
                 GameObject clientObject = Track(new GameObject("GameClient"));
                 Client = clientObject.AddComponent<GameClient>();
                 GameRig.SetField(Client, "m_clientEventManager", clientObject.AddComponent<EventManager>());
+                GameRig.SetField(Client, "m_poolManager", new PoolManager());
                 GameObject planet = new GameObject("GlobalProgression");
                 planet.SetActive(false);
                 planet.transform.SetParent(clientObject.transform);
@@ -412,17 +368,19 @@ namespace EverClicker.Tests
             }
 
             /// <summary>
-            /// A hero with its ability as the ability prefab holds it: the template with an
-            /// ApplyStatAbility adding a_value to the global stat a_stat, and a_action as its
-            /// action.
+            /// The shipped hero a_name as HeroProgressionAsset makes it, with the copy of its
+            /// ability prefab that HeroInstance.InitHeroAbility instantiates.
             /// </summary>
-            public HeroAbilityTemplate CreateAbility(int a_cooldown, float a_effectTime, string a_stat, string a_value, GameAction a_action = null)
+            public HeroAbilityTemplate Hire(string a_name)
             {
-                return CreateAbility<ApplyStatAbility>(a_cooldown, a_effectTime, a_action, c => GameRig.SetField(c, "m_statResults",
-                    new List<ApplyStatResult> { new ApplyStatResult { m_statName = a_stat, m_statValue = a_value } }));
+                return Add(new HeroInstance(Resources.Load<HeroTemplateAsset>("Heroes/" + a_name), Client.HeroDataInstances.Count));
             }
 
-            public HeroAbilityTemplate CreateAbility<T>(int a_cooldown, float a_effectTime, GameAction a_action, Action<T> a_setup, string a_heroName = "") where T : AbilityCustomizer
+            /// <summary>
+            /// A further hero, which the game does not ship: a copy of the Fighter under its own
+            /// id, whose ability is an ability object with the customizer T.
+            /// </summary>
+            public HeroAbilityTemplate CreateAbility<T>(Action<T> a_setup, string a_heroName) where T : AbilityCustomizer
             {
                 GameObject abilityObject = Track(new GameObject("ability"));
                 T customizer = abilityObject.AddComponent<T>();
@@ -430,21 +388,27 @@ namespace EverClicker.Tests
                 GameRig.SetField(customizer, "m_abilityTemplate", ability);
                 a_setup(customizer);
                 GameRig.SetField(ability, "m_abilityCustomizer", customizer);
-                GameRig.SetField(ability, "m_iCoolDown", a_cooldown);
-                GameRig.SetField(ability, "m_fAbilityEffect", a_effectTime);
-                GameRig.SetField(ability, "m_AbilityAction", a_action ?? new GameAction());
+                GameRig.SetField(ability, "m_iCoolDown", 30);
+                GameRig.SetField(ability, "m_fAbilityEffect", 10f);
 
-                HeroTemplateAsset template = ScriptableObject.CreateInstance<HeroTemplateAsset>();
+                HeroTemplateAsset template = UnityEngine.Object.Instantiate(Resources.Load<HeroTemplateAsset>("Heroes/Fighter"));
                 template.Generate();
                 GameRig.SetField(template, "m_debugName", a_heroName);
+                GameRig.SetField(template, "m_abilityPrefabID", 0);
                 m_objects.Add(template);
                 HeroInstance hero = new HeroInstance(template, Client.HeroDataInstances.Count);
                 // What HeroInstance.InitHeroAbility does with the ability prefab it instantiates.
                 GameRig.SetField(hero, "m_ability", ability);
                 ability.Init(hero, template.TID);
-                Client.AddHeroInstance(hero);
+                return Add(hero);
+            }
+
+            private HeroAbilityTemplate Add(HeroInstance a_hero)
+            {
+                Track(a_hero.HeroAbility.gameObject);
+                Client.AddHeroInstance(a_hero);
                 EngineLoop.RunFrame(0f);
-                return ability;
+                return a_hero.HeroAbility;
             }
 
             /// <summary>
@@ -461,44 +425,14 @@ namespace EverClicker.Tests
             }
 
             /// <summary>
-            /// The feast hall as the scene holds it, with the progression GameClient loads:
-            /// a_levels upgrade spells, a_tableRanks table ranks, one rank of all other furniture,
-            /// and per-level bonuses.
+            /// The feast hall as the scene holds it, with the shipped progression GameClient
+            /// loads: two upgrade spells, two table ranks, one rank of all other furniture, and
+            /// per-level bonuses.
             /// </summary>
-            public FeastHall CreateFeastHall(int a_levels, int a_tableRanks)
+            public FeastHall CreateFeastHall()
             {
-                FeastHallProgression progression = Track(new GameObject("FeastHallProgression")).AddComponent<FeastHallProgression>();
-                List<UpgradeSpellAsset> spells = new List<UpgradeSpellAsset>();
-                List<float> cooldowns = new List<float>();
-                List<float> crits = new List<float>();
-                List<float> durations = new List<float>();
-                for (int i = 0; i <= a_levels; i++)
-                {
-                    if (i < a_levels)
-                    {
-                        UpgradeSpellAsset spell = ScriptableObject.CreateInstance<UpgradeSpellAsset>();
-                        spell.m_spellTab = SpellTab.Upgrade;
-                        m_objects.Add(spell);
-                        spells.Add(spell);
-                    }
-                    cooldowns.Add(1f - 0.2f * i);
-                    crits.Add(0.05f * i);
-                    durations.Add(5f * i);
-                }
-                GameRig.SetField(progression, "m_feastHallUpgradeLevels", spells);
-                GameRig.SetField(progression, "m_heroCooldownModifiers", cooldowns);
-                GameRig.SetField(progression, "m_criticalChanceBonuses", crits);
-                GameRig.SetField(progression, "m_boostDurationModifiers", durations);
-                List<TableObject> tables = new List<TableObject>();
-                for (int i = 0; i < a_tableRanks; i++)
-                {
-                    tables.Add(new TableObject());
-                }
-                GameRig.SetField(progression, "m_tableRanks", tables);
-                GameRig.SetField(progression, "m_chairRanks", new List<ChairObject> { new ChairObject() });
-                GameRig.SetField(progression, "m_hallRanks", new List<HallObject> { new HallObject() });
-                GameRig.SetField(progression, "m_decorRanks", new List<DecorObject> { new DecorObject() });
-                GameRig.SetField(progression, "m_cauldronRanks", new List<CauldronObjects>());
+                FeastHallProgression progression = UnityEngine.Object.Instantiate(Resources.Load<FeastHallProgression>("Progression/FeastHallProgression"));
+                Track(progression.gameObject);
                 GameRig.SetField(Client, "<FeastHallProgression>k__BackingField", progression);
 
                 GameObject ui = Track(new GameObject("FeastHallUI"));
@@ -577,6 +511,12 @@ namespace EverClicker.Tests
                     UnityEngine.Object.DestroyImmediate(o);
                 }
                 GlobalStats.SetStatsContainer(null);
+                if (m_ownsAssetFactory)
+                {
+                    AssetFactory factory = AssetFactory.Instance();
+                    Singleton<AssetFactory>.DestroyInstance(factory);
+                    UnityEngine.Object.DestroyImmediate(factory.gameObject);
+                }
             }
         }
     }

@@ -17,12 +17,7 @@ namespace EverClicker.Tests
 			m_gameObject.SetActive(false);
 			Game.instance = m_gameObject.AddComponent<Game>();
 			Game.instance.Combat = new CombatManager();
-			StatsContainer stats = ScriptableObject.CreateInstance<StatsContainer>();
-			GameRig.SetField(stats, "m_stats", new List<StatDescription>
-			{
-				new StatDescription { m_name = "GoldBoostFromPet", m_type = StatDescription.StatType.StatFloat, m_value = "50" },
-			});
-			GlobalStats.SetStatsContainer(stats);
+			GlobalStats.SetStatsContainer(Resources.Load<StatsContainer>("Stats/GlobalStats").Clone());
 		}
 
 		public void Dispose()
@@ -39,29 +34,29 @@ namespace EverClicker.Tests
 		[Fact]
 		public void TheGoldTalentAddsItsBonusOnceWhileEnabledAndTakesItBackWhenDisabled()
 		{
-			GameObject pet = new GameObject("Pet");
+			// The shipped pet's visual, as the pool makes it for PetInstance, with its level 1 talent of 10% gold.
+			GameObject pet = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Pets/GoldPetVisual"));
 			m_created.Add(pet);
-			PetTalentGlobalGoldBonus talent = pet.AddComponent<PetTalentGlobalGoldBonus>();
-			talent.m_initialLevel = 3;
+			PetTalentGlobalGoldBonus talent = pet.GetComponent<PetTalentGlobalGoldBonus>();
 			int modified = 0;
 			Game.instance.Combat.OnEnemyModified += () => ++modified;
 			Stat<double> goldBoost = GlobalStats.GetStat<double>("GoldBoostFromPet");
 
 			GameRig.RunFrames(2);
 			Assert.True(talent.IsActive);
-			Assert.Equal(80.0, goldBoost.Value);
-			Assert.Equal("30", talent.GetDescriptionValue());
+			Assert.Equal(10.0, goldBoost.Value);
+			Assert.Equal("10", talent.GetDescriptionValue());
 			Assert.Equal(1, modified);
 
 			// Another pet's bonus on the same stat stays when this one is taken away.
 			goldBoost.Set(goldBoost.Value + 5);
 			pet.SetActive(false);
 			Assert.False(talent.IsActive);
-			Assert.Equal(55.0, goldBoost.Value);
+			Assert.Equal(5.0, goldBoost.Value);
 
 			pet.SetActive(true);
 			EngineLoop.RunFrame(0.02f);
-			Assert.Equal(85.0, goldBoost.Value);
+			Assert.Equal(15.0, goldBoost.Value);
 			Assert.Equal(3, modified);
 		}
 	}
