@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Platform.Utility;
 using UnityEngine;
 using static EverClicker.Tests.GameRig;
@@ -17,6 +18,7 @@ namespace EverClicker.Tests
         public readonly GameClient Client;
         public readonly Game Game;
         private readonly bool m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
+        private readonly List<HeroInstance> m_heroes = new List<HeroInstance>();
 
         public GameWorld()
         {
@@ -34,9 +36,24 @@ namespace EverClicker.Tests
             Game.instance = Game;
         }
 
+        /// <summary>
+        /// The shipped hero a_name, made as HeroProgressionAsset makes the hero at a_index, with
+        /// the copy of its ability prefab that HeroInstance instantiates.
+        /// </summary>
+        public HeroInstance Hero(string a_name, int a_index)
+        {
+            HeroInstance hero = new HeroInstance(AssetFactory.Instance().LoadAsset<HeroTemplateAsset>(new AssetPath("Heroes/" + a_name + ".asset")), a_index);
+            m_heroes.Add(hero);
+            return hero;
+        }
+
         public void Dispose()
         {
             Leftovers.Settle();
+            foreach (HeroInstance hero in m_heroes)
+            {
+                UnityEngine.Object.DestroyImmediate(hero.HeroAbility.gameObject);
+            }
             UnityEngine.Object.DestroyImmediate(Game.gameObject);
             Game.instance = null;
             if (MonoSingleton<MarketingManager>.HasInstance)

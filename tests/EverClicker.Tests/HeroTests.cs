@@ -1,4 +1,3 @@
-using UnityEngine;
 using Xunit;
 using Round = BigInteger.RoundingModeType;
 
@@ -6,12 +5,6 @@ namespace EverClicker.Tests
 {
     public class HeroTests
     {
-        // The game's shipped hero template, as HeroProgressionAsset loads it
-        private static HeroTemplateAsset Template(string a_name)
-        {
-            return Resources.Load<HeroTemplateAsset>("Heroes/" + a_name);
-        }
-
         // A player holding 1000 gold with a 20% hero cost discount
         private static GameWorld World()
         {
@@ -26,8 +19,7 @@ namespace EverClicker.Tests
         {
             using (GameWorld world = World())
             {
-                // HeroProgressionAsset makes one instance per template
-                HeroInstance hero = new HeroInstance(Template("Fighter"), 0);
+                HeroInstance hero = world.Hero("Fighter", 0);
                 Assert.False(hero.IsAwakened);
                 // 50 gold less the 20% hero cost discount
                 Assert.Equal("40", hero.AwakenCost.ToString());
@@ -60,7 +52,7 @@ namespace EverClicker.Tests
         {
             using (GameWorld world = World())
             {
-                HeroInstance locked = new HeroInstance(Template("Ranger"), 1);
+                HeroInstance locked = world.Hero("Ranger", 1);
                 locked.Awaken();
                 Assert.False(locked.IsAwakened);
                 Assert.Equal("1000", world.Client.CurrentGold.ToString());
@@ -88,7 +80,7 @@ namespace EverClicker.Tests
             using (GameWorld world = World())
             {
                 world.Game.m_numericAbbreviator = new NumericAbbreviator();
-                HeroTalentInstance talent = new HeroInstance(Template("Fighter"), 0).CurrentTalent();
+                HeroTalentInstance talent = world.Hero("Fighter", 0).CurrentTalent();
 
                 // 100 gold per talent level, less the 20% discount
                 Assert.Equal("400", talent.CostAsString());
