@@ -1,14 +1,14 @@
 using System;
+using System.Collections.Generic;
 using Platform.Utility;
 using UnityEngine;
 using static EverClicker.Tests.GameRig;
-using static EverClicker.Tests.StatAssets;
 
 namespace EverClicker.Tests
 {
     /// <summary>
     /// The parts of a started game that heroes and combat lean on, set up as the boot does them:
-    /// the global stats as a clone of the stats asset (Game.LoadPersistenceCR), the game client's
+    /// the global stats as a clone of the shipped stats asset (Game.LoadPersistenceCR), the game client's
     /// event manager, its shipped client constants and gold currency bound to the global stats
     /// (GameClient.Initialize, EverCurrencyManager.SetStatContainer), the asset manifest
     /// (AssetFactory.Initialize) and the Game object. Dispose takes it all down again.
@@ -18,11 +18,12 @@ namespace EverClicker.Tests
         public readonly GameClient Client;
         public readonly Game Game;
         private readonly bool m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
+        private readonly List<HeroInstance> m_heroes = new List<HeroInstance>();
 
-        public GameWorld(StatsContainer a_globalStats)
+        public GameWorld()
         {
-            GlobalStats.SetStatsContainer(a_globalStats.Clone());
             AssetFactory.Instance().VerifyLoaded();
+            GlobalStats.SetStatsContainer(AssetFactory.Instance().LoadAsset<StatsContainer>(GameClient.STATS_ASSET_TID).Clone());
 
             Client = GameClient.Instance;
             SetField(Client, "m_clientEventManager", Client.gameObject.AddComponent<EventManager>());
@@ -35,9 +36,24 @@ namespace EverClicker.Tests
             Game.instance = Game;
         }
 
+        /// <summary>
+        /// The shipped hero a_name, made as HeroProgressionAsset makes the hero at a_index, with
+        /// the copy of its ability prefab that HeroInstance instantiates.
+        /// </summary>
+        public HeroInstance Hero(string a_name, int a_index)
+        {
+            HeroInstance hero = new HeroInstance(AssetFactory.Instance().LoadAsset<HeroTemplateAsset>(new AssetPath("Heroes/" + a_name + ".asset")), a_index);
+            m_heroes.Add(hero);
+            return hero;
+        }
+
         public void Dispose()
         {
             Leftovers.Settle();
+            foreach (HeroInstance hero in m_heroes)
+            {
+                UnityEngine.Object.DestroyImmediate(hero.HeroAbility.gameObject);
+            }
             UnityEngine.Object.DestroyImmediate(Game.gameObject);
             Game.instance = null;
             if (MonoSingleton<MarketingManager>.HasInstance)
