@@ -121,6 +121,7 @@ namespace UnityEngine
 					Debug.LogError(file + ": " + target.GetType().Name + " has no field " + p.Name);
 				}
 			FillEmpty(target, 0);
+			if (target is ISerializationCallbackReceiver receiver) receiver.OnAfterDeserialize();
 		}
 
 		private static FieldInfo FindField(Type type, string name)

@@ -21,7 +21,6 @@ namespace EverClicker.Tests
 	public sealed class GameRig : IDisposable
 	{
 		private readonly List<UnityEngine.Object> m_objects = new List<UnityEngine.Object>();
-		private readonly List<string> m_files = new List<string>();
 
 		public readonly Game Game;
 		public readonly Canvas Canvas;
@@ -61,15 +60,6 @@ namespace EverClicker.Tests
 		{
 			m_objects.Add(a_object);
 			return a_object;
-		}
-
-		/// <summary>Writes a text asset under the game's Resources folder for this test.</summary>
-		public void WriteResource(string a_path, string a_text)
-		{
-			string file = Path.Combine(Application.dataPath, "Resources", a_path);
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, a_text);
-			m_files.Add(file);
 		}
 
 		public static void RunFrames(int a_count)
@@ -142,10 +132,6 @@ namespace EverClicker.Tests
 				{
 					UnityEngine.Object.DestroyImmediate(o);
 				}
-			}
-			foreach (string file in m_files)
-			{
-				File.Delete(file);
 			}
 			EngineLoop.RunFrame(0.02f);
 		}

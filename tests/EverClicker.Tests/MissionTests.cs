@@ -8,8 +8,10 @@ using Xunit;
 namespace EverClicker.Tests
 {
 	/// <summary>
-	/// The achievement arcs as the game ships them: a list asset naming arc assets, each a JSON text
-	/// asset saved by the game's own serializer, loaded by AchievementsManger from Resources.
+	/// The achievement arcs as the game ships them (Achievements/EverMissionArcList.json naming
+	/// Achievements/ClickArc.json, JSON text assets in the game's serializer form), loaded by
+	/// AchievementsManger from Resources: two missions on the lifetime clicks (10 and 25), rewarded
+	/// with 5 and 10 points of DPS bonus.
 	/// </summary>
 	public sealed class AchievementData : IDisposable
 	{
@@ -24,45 +26,11 @@ namespace EverClicker.Tests
 			// Logged in anonymously, as LoginClient leaves the social platform.
 			Social.Active = new Platform.Login.AuthV1.AuthProviderAnon().Create();
 			Rig.Events.RegisterForEvent(ClickerEvents.EVENT_ON_ACHIEVEMENT_AWARD, OnAward);
-
-			EverMissionArc clicks = new EverMissionArc();
-			clicks.ArcID = 7;
-			clicks.arcType = ArcType.LINEAR;
-			clicks.missions = new Mission[] { ClickMission(1, "10", "5"), ClickMission(2, "25", "10") };
-			Rig.WriteResource("Achievements/ClickArc.json", Save(clicks));
-
-			EverMissionArcList list = new EverMissionArcList();
-			EverMissionArcAsset asset = new EverMissionArcAsset();
-			asset.SetAssetName("Achievements/ClickArc.json");
-			list.missionArcs.Add(asset);
-			Rig.WriteResource("Achievements/EverMissionArcList.json", Save(list));
 		}
 
 		private void OnAward(EventParticipant a_participant, ClickerEvents a_event)
 		{
 			Awards.Add(new KeyValuePair<EventParticipant, ClickerEvents>(a_participant, a_event));
-		}
-
-		/// <summary>A mission on the player's lifetime clicks, rewarded with a DPS bonus.</summary>
-		private static EverClickerMission ClickMission(int a_id, string a_threshold, string a_bonus)
-		{
-			EverClickerMission mission = new EverClickerMission();
-			mission.missionID = a_id;
-			EverClickerStat stat = new EverClickerStat();
-			GameRig.SetField(stat, "m_StatName", PlayerAchievementStat.LifetimeClicks);
-			GameRig.SetField(mission, "m_Stat", stat);
-			mission.requirements.AddRequirement(new EverClickerRequirement { m_ThreasholdValue = a_threshold });
-			mission.results.AddResult(new ApplyStatResult { m_statName = BONUS, m_statType = StatDescription.StatType.StatBigInt, m_statValue = a_bonus });
-			return mission;
-		}
-
-		private static string Save(object a_asset)
-		{
-			SerializerJSON serializer = new SerializerJSON();
-			serializer.Save(a_asset);
-			string json = string.Empty;
-			serializer.GetJSON(ref json);
-			return json;
 		}
 
 		public static AchievementsManger LoadedManager()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Accounting;
 using UnityEngine;
 using Xunit;
@@ -12,8 +11,9 @@ namespace EverClicker.Tests
 {
 	/// <summary>
 	/// The store as the game starts it (EverStoreManager.Start once persistence is loaded): the
-	/// exchange with its currencies (the Currencies resource), the ledger's SQLite file, the billing
-	/// plug-in, the catalog from the store server and the item factory asset. The servers are the
+	/// exchange with its shipped currencies (the Currencies resource: gems are KI-EVER-PREMIUM-1 and
+	/// essence KI-EVER-RESOURCE-1), the ledger's SQLite file, the billing plug-in, the catalog from
+	/// the store server and the shipped item factory asset (ItemFactory). The servers are the
 	/// ServiceListener on this machine; the store starts once per process, so its tests share it.
 	/// </summary>
 	public sealed class StoreFixture : IDisposable
@@ -35,16 +35,6 @@ namespace EverClicker.Tests
 			"{\"sku\":\"ore_sale\",\"title\":\"Ore on sale\",\"cost\":8,\"sale\":4,\"currency\":\"premium\",\"currencyType\":\"KI-EVER-PREMIUM-1\",\"type\":\"consumable\",\"products\":[{\"itemId\":\"KI-EVER-RESOURCE-1\",\"quantity\":20,\"price\":8}]}," +
 			"{\"sku\":\"gem_pack\",\"title\":\"Gems\",\"currency\":\"real\",\"type\":\"entitlement\",\"products\":[{\"itemId\":\"KI-EVER-PREMIUM-1\",\"quantity\":100,\"price\":1}]}]}";
 
-		private class ItemAssets : ILoadAsset
-		{
-			public Factory m_factory;
-
-			public T LoadAsset<T>(AssetPath a_path) where T : UnityEngine.Object
-			{
-				return a_path.FileNameWithoutExtension == "ItemFactory" ? m_factory as T : null;
-			}
-		}
-
 		public StoreFixture()
 		{
 			Service = new ServiceListener();
@@ -64,31 +54,8 @@ namespace EverClicker.Tests
 				return new KeyValuePair<int, string>(answer == null ? 404 : 200, answer ?? "not found");
 			};
 
-			// The game's Currencies resource: the game id, then one currency a line.
-			string resources = Path.Combine(Application.dataPath, "Resources");
-			string currencies = Path.Combine(resources, "Currencies.txt");
-			Directory.CreateDirectory(resources);
-			File.WriteAllText(currencies, "EVER\nPremium:Gems:0\nResource:Ore:0\n");
-
-			// The item factory asset, its creators serialized as the inspector keeps them.
-			Factory factory = ScriptableObject.CreateInstance<Factory>();
-			typeof(Factory).GetField("m_creatorStore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(factory, new List<string>
-			{
-				"{\"Type\":\"EverCurrencyCreator\",\"Object\":{\"Name\":\"KI-EVER-RESOURCE-1\",\"m_id\":11,\"m_quantity\":1}}",
-				"{\"Type\":\"EverCurrencyCreator\",\"Object\":{\"Name\":\"KI-EVER-PREMIUM-1\",\"m_id\":12,\"m_quantity\":1}}",
-			});
-			factory.OnAfterDeserialize();
-			Factory.SetAssetLoader(new ItemAssets { m_factory = factory });
-
-			try
-			{
-				Singleton<EverStoreManager>.Instance().Start();
-				GameRig.RunUntil(() => Singleton<EverStoreManager>.Instance().IsReady() && Store.Manager.IsOpen && Store.Catalog.IsCatalogLoaded && Store.Catalog.GetItem("ore_pack") != null);
-			}
-			finally
-			{
-				File.Delete(currencies);
-			}
+			Singleton<EverStoreManager>.Instance().Start();
+			GameRig.RunUntil(() => Singleton<EverStoreManager>.Instance().IsReady() && Store.Manager.IsOpen && Store.Catalog.IsCatalogLoaded && Store.Catalog.GetItem("ore_pack") != null);
 		}
 
 		public static string LedgerFile { get { return OS.GetStableFilesDirectory(false) + "/Ledger.db"; } }
@@ -116,7 +83,6 @@ namespace EverClicker.Tests
 			Singleton<EverStoreManager>.Instance().Stop();
 			Store.Catalog.Stop();
 			Store.Purchasing.Stop();
-			Factory.SetAssetLoader(null);
 			if (Platform.Utility.MonoSingleton<MarketingManager>.HasInstance)
 			{
 				UnityEngine.Object.DestroyImmediate(Platform.Utility.MonoSingleton<MarketingManager>.Instance.gameObject);
