@@ -17,15 +17,21 @@ namespace EverClicker.Tests
 		/// holder, as assets are out of the scene) of tutorial containers, each with one dialog step
 		/// closed by pressing the attack button.
 		/// </summary>
-		private sealed class TutorialData
+		private sealed class TutorialData : System.IDisposable
 		{
 			public readonly GameRig Rig = new GameRig();
 			public readonly TutorialDataObject Data;
 			public readonly GameObject Holder;
 			public readonly GameObject DialogPrefab;
 			public readonly Button Attack;
+			private readonly bool m_ownsAssetFactory;
 
-			public TutorialData()
+			/// <summary>
+			/// With a_shipped, the game client gets the shipped ClientConstants prefab, which names the
+			/// shipped tutorial data (Tutorial/TutorialData: tutorial 101 on meeting an enemy, one
+			/// dialog step closed by pressing the attack button) that the tutorial manager loads.
+			/// </summary>
+			public TutorialData(bool a_shipped = false)
 			{
 				Rig.Game.Combat = new CombatManager();
 				Holder = Rig.Keep(new GameObject("Prefabs"));
@@ -38,11 +44,20 @@ namespace EverClicker.Tests
 				attack.transform.SetParent(Rig.Canvas.transform, false);
 				Attack = attack.AddComponent<Button>();
 
-				Data = Rig.Keep(ScriptableObject.CreateInstance<TutorialDataObject>());
-				GameObject constants = new GameObject("ClientConstants");
-				constants.transform.SetParent(Holder.transform, false);
-				ClientConstants clientConstants = constants.AddComponent<ClientConstants>();
-				GameRig.SetField(clientConstants, "m_tutorialDataObjectInstance", Data);
+				GameObject constants;
+				if (a_shipped)
+				{
+					m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
+					constants = AssetFactory.Instance().LoadAsset<GameObject>(GameClient.CLIENT_CONSTANTS_TID);
+				}
+				else
+				{
+					Data = Rig.Keep(ScriptableObject.CreateInstance<TutorialDataObject>());
+					constants = new GameObject("ClientConstants");
+					constants.transform.SetParent(Holder.transform, false);
+					ClientConstants clientConstants = constants.AddComponent<ClientConstants>();
+					GameRig.SetField(clientConstants, "m_tutorialDataObjectInstance", Data);
+				}
 				typeof(GameClient).GetMethod("ClientConstantsCallback", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameClient.Instance, new object[] { constants });
 			}
 
@@ -90,6 +105,17 @@ namespace EverClicker.Tests
 				return manager;
 			}
 
+			public void Dispose()
+			{
+				Rig.Dispose();
+				if (m_ownsAssetFactory)
+				{
+					AssetFactory factory = AssetFactory.Instance();
+					Singleton<AssetFactory>.DestroyInstance(factory);
+					Object.DestroyImmediate(factory.gameObject);
+				}
+			}
+
 			public void PressAttack()
 			{
 				ExecuteEvents.Execute(Attack.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
@@ -97,12 +123,10 @@ namespace EverClicker.Tests
 		}
 
 		[Fact]
-		public void ATutorialBegunByItsEventCompletesWhenItsStepConditionHolds()
+		public void TheFirstShippedTutorialBegunByItsEventCompletesWhenItsStepConditionHolds()
 		{
-			TutorialData tutorial = new TutorialData();
-			using (tutorial.Rig)
+			using (TutorialData tutorial = new TutorialData(true))
 			{
-				EverClickerPopupSequenceContainer container = tutorial.AddTutorial(101);
 				EverClickerTutorialManager manager = TutorialData.LoadedManager();
 				List<EventParticipant> completions = new List<EventParticipant>();
 				manager.OnTutorialCompleted += a_data => completions.Add(a_data);
@@ -118,7 +142,7 @@ namespace EverClicker.Tests
 				Assert.False(manager.IsTutorialRunning(101));
 				Assert.Null(Object.FindObjectOfType<Popup>());
 				EventParticipant completion = Assert.Single(completions);
-				Assert.Same(container, completion.GetDataByType<TutorialCompleteData>().m_container);
+				Assert.Equal(101, completion.GetDataByType<TutorialCompleteData>().m_container.m_sequenceParams.ID);
 			}
 		}
 
