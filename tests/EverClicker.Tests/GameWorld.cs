@@ -18,6 +18,7 @@ namespace EverClicker.Tests
         public readonly GameClient Client;
         public readonly Game Game;
         private readonly bool m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
+        private readonly bool m_ownsPersistence = !Singleton<PersistenceManager>.HasInstance;
 
         public GameWorld(StatsContainer a_globalStats, int a_fightsPerLevel = 10, int a_bossLevel = 10, int a_miniBossLevel = 5)
         {
@@ -57,6 +58,11 @@ namespace EverClicker.Tests
                 AssetFactory factory = AssetFactory.Instance();
                 Singleton<AssetFactory>.DestroyInstance(factory);
                 UnityEngine.Object.DestroyImmediate(factory.gameObject);
+            }
+            // The persistence that the inventory and the spirits read and write, with its data.
+            if (m_ownsPersistence && Singleton<PersistenceManager>.HasInstance)
+            {
+                Singleton<PersistenceManager>.DestroyInstance(Singleton<PersistenceManager>.Instance());
             }
             GlobalStats.SetStatsContainer(null);
         }
