@@ -17,7 +17,7 @@ namespace EverClicker.Tests
         private const int ACORN = 1001;
         private const int CHALICE = 1002;
 
-        /// <summary>GameClient.Initialize: the shipped constants, the pool, the inventory's item lists; the exchange.</summary>
+        /// <summary>GameClient.Initialize: the pool and the inventory's item lists; the exchange.</summary>
         private static GameWorld ItemWorld()
         {
             GameWorld world = new GameWorld(Container("GlobalStats",
@@ -25,8 +25,6 @@ namespace EverClicker.Tests
                 Stat("NewGameCount", Type.StatInt, "0"),
                 Stat("TotalStars", Type.StatInt, "0"),
                 Stat("LifetimeEarnedItems", Type.StatBigInt, "0")));
-            GameObject constants = AssetFactory.Instance().LoadAsset<GameObject>(GameClient.CLIENT_CONSTANTS_TID);
-            typeof(GameClient).GetProperty("ClientConstants").SetValue(world.Client, constants.GetComponent<ClientConstants>());
             SetField(world.Client, "m_poolManager", new PoolManager());
             // CombatManager's preload keeps a loot bag warm in the pool.
             world.Client.PoolObject(world.Client.ClientConstants.m_NormalLootPrefab);
