@@ -19,6 +19,7 @@ namespace EverClicker.Tests
         public readonly Game Game;
         private readonly bool m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
         private readonly List<HeroInstance> m_heroes = new List<HeroInstance>();
+        private readonly bool m_ownsPersistence = !Singleton<PersistenceManager>.HasInstance;
 
         public GameWorld()
         {
@@ -68,6 +69,11 @@ namespace EverClicker.Tests
                 UnityEngine.Object.DestroyImmediate(factory.gameObject);
             }
             Singleton<EverCurrencyManager>.Instance().SetStatContainer(null);
+            // The persistence that the inventory and the spirits read and write, with its data.
+            if (m_ownsPersistence && Singleton<PersistenceManager>.HasInstance)
+            {
+                Singleton<PersistenceManager>.DestroyInstance(Singleton<PersistenceManager>.Instance());
+            }
             GlobalStats.SetStatsContainer(null);
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Accounting;
 using UnityEngine;
 using Xunit;
@@ -11,8 +10,9 @@ namespace EverClicker.Tests
 {
 	/// <summary>
 	/// The store as the game starts it (EverStoreManager.Start once persistence is loaded): the
-	/// exchange with its currencies (the Currencies resource), the ledger's SQLite file, the billing
-	/// plug-in, the catalog from the store server and the item factory asset. The servers are the
+	/// exchange with its shipped currencies (the Currencies resource: gems are KI-EVER-PREMIUM-1 and
+	/// essence KI-EVER-RESOURCE-1), the ledger's SQLite file, the billing plug-in, the catalog from
+	/// the store server and the shipped item factory asset (ItemFactory). The servers are the
 	/// server stand-in; the store starts once per process, so its tests share it.
 	/// </summary>
 	public sealed class StoreFixture : IDisposable
@@ -23,47 +23,14 @@ namespace EverClicker.Tests
 		/// <summary>The store, ledger and login servers: the stand-in, with its catalog.</summary>
 		public readonly SocialServer Server = new SocialServer();
 
-		private class ItemAssets : ILoadAsset
-		{
-			public Factory m_factory;
-
-			public T LoadAsset<T>(AssetPath a_path) where T : UnityEngine.Object
-			{
-				return a_path.FileNameWithoutExtension == "ItemFactory" ? m_factory as T : null;
-			}
-		}
-
 		public readonly StandInServer.Account Account;
 
 		public StoreFixture()
 		{
 			Account = Server.SignIn("Ada");
 
-			// The game's Currencies resource: the game id, then one currency a line.
-			string resources = Path.Combine(Application.dataPath, "Resources");
-			string currencies = Path.Combine(resources, "Currencies.txt");
-			Directory.CreateDirectory(resources);
-			File.WriteAllText(currencies, "EVER\nPremium:Gems:0\nResource:Ore:0\n");
-
-			// The item factory asset, its creators serialized as the inspector keeps them.
-			Factory factory = ScriptableObject.CreateInstance<Factory>();
-			typeof(Factory).GetField("m_creatorStore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(factory, new List<string>
-			{
-				"{\"Type\":\"EverCurrencyCreator\",\"Object\":{\"Name\":\"KI-EVER-RESOURCE-1\",\"m_id\":11,\"m_quantity\":1}}",
-				"{\"Type\":\"EverCurrencyCreator\",\"Object\":{\"Name\":\"KI-EVER-PREMIUM-1\",\"m_id\":12,\"m_quantity\":1}}",
-			});
-			factory.OnAfterDeserialize();
-			Factory.SetAssetLoader(new ItemAssets { m_factory = factory });
-
-			try
-			{
-				Singleton<EverStoreManager>.Instance().Start();
-				GameRig.RunUntil(() => Singleton<EverStoreManager>.Instance().IsReady() && Store.Manager.IsOpen && Store.Catalog.IsCatalogLoaded && Store.Catalog.GetItem("ore_pack") != null);
-			}
-			finally
-			{
-				File.Delete(currencies);
-			}
+			Singleton<EverStoreManager>.Instance().Start();
+			GameRig.RunUntil(() => Singleton<EverStoreManager>.Instance().IsReady() && Store.Manager.IsOpen && Store.Catalog.IsCatalogLoaded && Store.Catalog.GetItem("ore_pack") != null);
 		}
 
 		public static string LedgerFile { get { return OS.GetStableFilesDirectory(false) + "/Ledger.db"; } }
@@ -91,7 +58,7 @@ namespace EverClicker.Tests
 			Singleton<EverStoreManager>.Instance().Stop();
 			Store.Catalog.Stop();
 			Store.Purchasing.Stop();
-			Factory.SetAssetLoader(null);
+			Leftovers.ReopenExchange();
 			if (Platform.Utility.MonoSingleton<MarketingManager>.HasInstance)
 			{
 				UnityEngine.Object.DestroyImmediate(Platform.Utility.MonoSingleton<MarketingManager>.Instance.gameObject);
