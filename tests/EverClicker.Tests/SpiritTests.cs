@@ -17,6 +17,7 @@ namespace EverClicker.Tests
                     Platform.Security.Encryption.PersistDataPath = OS.GetStableFilesDirectory(false);
                     Accounting.Exchange.Start();
                     RunUntil(() => Accounting.Exchange.IsInitialized);
+                    Singleton<EverCurrencyManager>.Instance().HookupCoreCurrencies();
                     EverCurrencyType essence = Singleton<EverCurrencyManager>.Instance().GetCurrency("Essence");
                     SetField(world.Client, "m_essence", essence);
                     BigInteger before = essence.Get();
