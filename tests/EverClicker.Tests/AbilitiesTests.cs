@@ -572,6 +572,7 @@ namespace EverClicker.Tests
                 Singleton<EffectManager>.DestroyInstance(Singleton<EffectManager>.Instance());
                 Game.instance = null;
                 FeastHall.m_instance = null;
+                Leftovers.EndCoreManagers();
                 foreach (UnityEngine.Object o in m_objects)
                 {
                     UnityEngine.Object.DestroyImmediate(o);

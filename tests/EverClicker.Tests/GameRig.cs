@@ -134,6 +134,7 @@ namespace EverClicker.Tests
 			{
 				DestroySingleton(PelletixServerTime.Instance);
 			}
+			Leftovers.EndCoreManagers();
 			DestroySingleton(GameClient.Instance);
 			Game.instance = null;
 			foreach (UnityEngine.Object o in m_objects)

@@ -40,10 +40,7 @@ namespace EverClicker.Tests
             Leftovers.Settle();
             UnityEngine.Object.DestroyImmediate(Game.gameObject);
             Game.instance = null;
-            if (MonoSingleton<MarketingManager>.HasInstance)
-            {
-                UnityEngine.Object.DestroyImmediate(MarketingManager.Instance.gameObject);
-            }
+            Leftovers.EndCoreManagers();
             UnityEngine.Object.DestroyImmediate(Client.gameObject);
             if (m_ownsAssetFactory)
             {

@@ -56,6 +56,31 @@ namespace EverClicker.Tests
 		}
 
 		/// <summary>
+		/// Takes down the core managers: making any of them instantiates CoreManagers.prefab, which
+		/// brings them all on one object, and its LoginManager, once started, hears the account
+		/// answers of every request and has opened the login client, which goes too.
+		/// </summary>
+		public static void EndCoreManagers()
+		{
+			Component[] managers =
+			{
+				MonoSingleton<CoreGameData>.HasInstance ? MonoSingleton<CoreGameData>.Instance : null,
+				MonoSingleton<LoginManager>.HasInstance ? MonoSingleton<LoginManager>.Instance : null,
+				MonoSingleton<EverUserManager>.HasInstance ? MonoSingleton<EverUserManager>.Instance : null,
+				MonoSingleton<MarketingManager>.HasInstance ? MarketingManager.Instance : null,
+				MonoSingleton<FriendManager>.HasInstance ? FriendManager.Instance : null,
+				MonoSingleton<Platform.Login.AuthV1.LoginClient>.HasInstance ? MonoSingleton<Platform.Login.AuthV1.LoginClient>.Instance : null,
+			};
+			foreach (Component manager in managers)
+			{
+				if (manager != null)
+				{
+					UnityEngine.Object.DestroyImmediate(manager.gameObject);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Takes down what a login (GameClient.LoginAuto) started: the persistence, the set-up
 		/// GameClient.OnLoggedInCR has still to run, the server time, analytics, marketing, mailbox and
 		/// user managers, the login's own managers, the signed-in player and the ping address; then

@@ -35,7 +35,7 @@ namespace EverClicker.Tests
 			finally
 			{
 				News.Delete("news-reader");
-				Object.DestroyImmediate(marketing.gameObject);
+				Leftovers.EndCoreManagers();
 				Object.DestroyImmediate(InterstitialManager.Instance.gameObject);
 			}
 		}

@@ -90,7 +90,8 @@ namespace EverClicker.Tests
 		/// <summary>
 		/// Signs the device out again. The relationship poll the player handle started (one for the
 		/// process, every 30 seconds, LocalPlayerHandle.Construct) and its passes asked for now end
-		/// first, and the next handle starts the poll afresh as the first one did; the core managers go.
+		/// first, and the next handle starts the poll afresh as the first one did; the core managers and
+		/// the login client go.
 		/// </summary>
 		public static void SignOut()
 		{
@@ -101,10 +102,7 @@ namespace EverClicker.Tests
 				polling.SetValue(null, null);
 			}
 			Runnable.Cancel("PollRelationshipStatus");
-			if (MonoSingleton<LoginManager>.HasInstance)
-			{
-				UnityEngine.Object.DestroyImmediate(MonoSingleton<LoginManager>.Instance.gameObject);
-			}
+			Leftovers.EndCoreManagers();
 			Social.Active = null;
 		}
 
