@@ -86,8 +86,16 @@ namespace StandInServer
 				catch (Exception e)
 				{
 					Log("Server: " + context.Request.Url.AbsolutePath + " failed: " + e);
-					context.Response.StatusCode = 500;
-					context.Response.Close();
+					// No 500 can go out once the client has dropped the connection (Answer's write or
+					// Close then threw, and the response may already be closed).
+					try
+					{
+						context.Response.StatusCode = 500;
+						context.Response.Close();
+					}
+					catch (Exception)
+					{
+					}
 				}
 			}
 		}

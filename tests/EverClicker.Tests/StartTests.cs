@@ -21,25 +21,25 @@ namespace EverClicker.Tests
 			string folder = Path.Combine(Path.GetTempPath(), "login-test-" + Guid.NewGuid().ToString("N"));
 			string configFile = Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml");
 			string shipped = File.ReadAllText(configFile);
+			GameServer server = new GameServer(port, folder, "1.0.0/r1");
 			try
 			{
 				File.WriteAllText(configFile, shipped.Replace("127.0.0.1:8765/", "127.0.0.1:" + port + "/"));
 				ClientConfig.Instance().Load();
 				Leftovers.ForgetPingAddress();
-				using (GameServer server = new GameServer(port, folder, "1.0.0/r1"))
-				{
-					server.Log = a_line => { };
-					server.Start();
-					GameRig.RunUntil(() => ClientConfig.Instance().IsInitialized);
-					Assert.True(GameClient.LoginAuto());
-					GameRig.RunUntil(() => GameClient.LoginManagerInitialized);
-					a_test(folder);
-				}
+				server.Log = a_line => { };
+				server.Start();
+				GameRig.RunUntil(() => ClientConfig.Instance().IsInitialized);
+				Assert.True(GameClient.LoginAuto());
+				GameRig.RunUntil(() => GameClient.LoginManagerInitialized);
+				a_test(folder);
 			}
 			finally
 			{
-				// What the login started goes, so it hears and sends nothing in a later test.
+				// What the login started goes, so it hears and sends nothing in a later test; the
+				// server goes after it, so none of the login's requests is cut off on the way.
 				Leftovers.EndLogin(shipped);
+				server.Dispose();
 				Directory.Delete(folder, true);
 			}
 		}
