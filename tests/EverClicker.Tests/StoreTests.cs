@@ -117,10 +117,7 @@ namespace EverClicker.Tests
 			Store.Catalog.Stop();
 			Store.Purchasing.Stop();
 			Factory.SetAssetLoader(null);
-			if (Platform.Utility.MonoSingleton<MarketingManager>.HasInstance)
-			{
-				UnityEngine.Object.DestroyImmediate(Platform.Utility.MonoSingleton<MarketingManager>.Instance.gameObject);
-			}
+			Leftovers.EndCoreManagers();
 			Service.Dispose();
 			Leftovers.ForgetPingAddress();
 			File.Delete(LedgerFile);
