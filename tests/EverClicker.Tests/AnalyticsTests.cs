@@ -54,8 +54,8 @@ namespace EverClicker.Tests
 				}
 				Leftovers.EndAnalytics();
 				listener.Close();
-				Leftovers.Settle();
 				Restore(shipped);
+				Leftovers.Settle();
 			}
 		}
 
@@ -159,8 +159,8 @@ namespace EverClicker.Tests
 				{
 					listener.Close();
 				}
-				Leftovers.Settle();
 				Restore(shipped);
+				Leftovers.Settle();
 			}
 		}
 

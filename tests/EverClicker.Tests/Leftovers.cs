@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using Platform.Analytics;
 using Platform.Utility;
 using UnityEngine;
@@ -31,8 +32,16 @@ namespace EverClicker.Tests
 		/// </summary>
 		public static void Settle()
 		{
-			GameRig.RunUntil(() => !RequestsOut);
+			Exception unsettled = Record.Exception(() => GameRig.RunUntil(() => !RequestsOut));
 			Reachability.ReportAnswer(true);
+			if (unsettled != null)
+			{
+				// One that never ends (a handler of its answer threw, say) would hold the queue in
+				// every later test: it is dropped before that is reported.
+				((IList)sm_active.GetValue(null)).Clear();
+				((IList)sm_waiting.GetValue(null)).Clear();
+				ExceptionDispatchInfo.Throw(unsettled);
+			}
 		}
 
 		/// <summary>PingService keeps the first ping address for the process; each test's server is elsewhere.</summary>
@@ -106,7 +115,9 @@ namespace EverClicker.Tests
 				MailboxManager.Instance.PauseMailCheck();
 			}
 			// The answers still to come reach the managers that asked, not new ones made for them.
-			Settle();
+			// When some never come, that is reported once the rest has gone all the same, so the
+			// later tests do not fail after this one.
+			Exception unsettled = Record.Exception(Settle);
 			EndAnalytics();
 			Component[] managers =
 			{
@@ -131,6 +142,10 @@ namespace EverClicker.Tests
 			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"), a_config);
 			ClientConfig.Instance().Load();
 			Assert.True(ClientConfig.Instance().IsInitialized);
+			if (unsettled != null)
+			{
+				ExceptionDispatchInfo.Throw(unsettled);
+			}
 		}
 	}
 }

@@ -69,14 +69,21 @@ namespace EverClicker.Tests
 			}
 		}
 
+		/// <summary>The listener stops and the shipped config is back even when a request never ended.</summary>
 		public void Dispose()
 		{
-			Leftovers.Settle();
-			m_listener.Stop();
-			if (m_shippedConfig != null)
+			try
 			{
-				File.WriteAllText(ConfigFile, m_shippedConfig);
-				ClientConfig.Instance().Load();
+				Leftovers.Settle();
+			}
+			finally
+			{
+				m_listener.Stop();
+				if (m_shippedConfig != null)
+				{
+					File.WriteAllText(ConfigFile, m_shippedConfig);
+					ClientConfig.Instance().Load();
+				}
 			}
 		}
 	}
