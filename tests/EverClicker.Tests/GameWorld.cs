@@ -57,10 +57,7 @@ namespace EverClicker.Tests
             }
             UnityEngine.Object.DestroyImmediate(Game.gameObject);
             Game.instance = null;
-            if (MonoSingleton<MarketingManager>.HasInstance)
-            {
-                UnityEngine.Object.DestroyImmediate(MarketingManager.Instance.gameObject);
-            }
+            Leftovers.EndCoreManagers();
             UnityEngine.Object.DestroyImmediate(Client.gameObject);
             if (m_ownsAssetFactory)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using Platform.Analytics;
 using Platform.Utility;
 using UnityEngine;
@@ -31,8 +32,16 @@ namespace EverClicker.Tests
 		/// </summary>
 		public static void Settle()
 		{
-			GameRig.RunUntil(() => !RequestsOut);
+			Exception unsettled = Record.Exception(() => GameRig.RunUntil(() => !RequestsOut));
 			Reachability.ReportAnswer(true);
+			if (unsettled != null)
+			{
+				// One that never ends (a handler of its answer threw, say) would hold the queue in
+				// every later test: it is dropped before that is reported.
+				((IList)sm_active.GetValue(null)).Clear();
+				((IList)sm_waiting.GetValue(null)).Clear();
+				ExceptionDispatchInfo.Throw(unsettled);
+			}
 		}
 
 		/// <summary>PingService keeps the first ping address for the process; each test's server is elsewhere.</summary>
@@ -65,6 +74,31 @@ namespace EverClicker.Tests
 		}
 
 		/// <summary>
+		/// Takes down the core managers: making any of them instantiates CoreManagers.prefab, which
+		/// brings them all on one object, and its LoginManager, once started, hears the account
+		/// answers of every request and has opened the login client, which goes too.
+		/// </summary>
+		public static void EndCoreManagers()
+		{
+			Component[] managers =
+			{
+				MonoSingleton<CoreGameData>.HasInstance ? MonoSingleton<CoreGameData>.Instance : null,
+				MonoSingleton<LoginManager>.HasInstance ? MonoSingleton<LoginManager>.Instance : null,
+				MonoSingleton<EverUserManager>.HasInstance ? MonoSingleton<EverUserManager>.Instance : null,
+				MonoSingleton<MarketingManager>.HasInstance ? MarketingManager.Instance : null,
+				MonoSingleton<FriendManager>.HasInstance ? FriendManager.Instance : null,
+				MonoSingleton<Platform.Login.AuthV1.LoginClient>.HasInstance ? MonoSingleton<Platform.Login.AuthV1.LoginClient>.Instance : null,
+			};
+			foreach (Component manager in managers)
+			{
+				if (manager != null)
+				{
+					UnityEngine.Object.DestroyImmediate(manager.gameObject);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Takes down what a login (GameClient.LoginAuto) started: the persistence, the set-up
 		/// GameClient.OnLoggedInCR has still to run, the server time, analytics, marketing, mailbox and
 		/// user managers, the login's own managers, the signed-in player and the ping address; then
@@ -90,7 +124,9 @@ namespace EverClicker.Tests
 				MailboxManager.Instance.PauseMailCheck();
 			}
 			// The answers still to come reach the managers that asked, not new ones made for them.
-			Settle();
+			// When some never come, that is reported once the rest has gone all the same, so the
+			// later tests do not fail after this one.
+			Exception unsettled = Record.Exception(Settle);
 			EndAnalytics();
 			Component[] managers =
 			{
@@ -115,6 +151,10 @@ namespace EverClicker.Tests
 			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"), a_config);
 			ClientConfig.Instance().Load();
 			Assert.True(ClientConfig.Instance().IsInitialized);
+			if (unsettled != null)
+			{
+				ExceptionDispatchInfo.Throw(unsettled);
+			}
 		}
 	}
 }

@@ -59,10 +59,6 @@ namespace EverClicker.Tests
 			Store.Catalog.Stop();
 			Store.Purchasing.Stop();
 			Leftovers.ReopenExchange();
-			if (Platform.Utility.MonoSingleton<MarketingManager>.HasInstance)
-			{
-				UnityEngine.Object.DestroyImmediate(Platform.Utility.MonoSingleton<MarketingManager>.Instance.gameObject);
-			}
 			SocialServer.SignOut();
 			Server.Dispose();
 			Leftovers.ForgetPingAddress();
