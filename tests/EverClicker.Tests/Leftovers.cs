@@ -41,15 +41,6 @@ namespace EverClicker.Tests
 			typeof(PingService).GetField("sm_serviceURL", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
-		/// <summary>
-		/// Exchange.Stop shuts the exchange as the game's quit does (Singleton.OnApplicationQuit);
-		/// this lets a later test start a new one.
-		/// </summary>
-		public static void ReopenExchange()
-		{
-			typeof(Singleton<Accounting.Exchange>).GetProperty("ShuttingDown").GetSetMethod(true).Invoke(null, new object[] { false });
-		}
-
 		/// <summary>Drops the analytics singleton and its queue, so the next Init starts afresh.</summary>
 		public static void EndAnalytics()
 		{

@@ -83,7 +83,6 @@ namespace EverClicker.Tests
 			Singleton<EverStoreManager>.Instance().Stop();
 			Store.Catalog.Stop();
 			Store.Purchasing.Stop();
-			Leftovers.ReopenExchange();
 			if (Platform.Utility.MonoSingleton<MarketingManager>.HasInstance)
 			{
 				UnityEngine.Object.DestroyImmediate(Platform.Utility.MonoSingleton<MarketingManager>.Instance.gameObject);
