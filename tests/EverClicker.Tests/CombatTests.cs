@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using UnityEngine;
 using Xunit;
+using static EverClicker.Tests.GameRig;
 
 namespace EverClicker.Tests
 {
@@ -23,34 +25,55 @@ namespace EverClicker.Tests
         }
 
         [Fact]
-        public void ClicksAndDamageOverTimeKillTheLevelsEnemyWhichDropsItsGoldAndTheFightAdvances()
+        public void TheShippedWorldsEnemyIsFoughtDiesDropsItsGoldAndTheFightAdvances()
         {
-            using (new GameWorld())
+            using (GameWorld world = new GameWorld())
             {
                 Player();
+                // GameClient.Initialize: the pool manager and the global progression's planet; Game: its combat
+                SetField(world.Client, "m_poolManager", new PoolManager());
+                PlanetController planet = UnityEngine.Object.Instantiate(AssetFactory.Instance().LoadAsset<GameObject>(world.Client.ClientConstants.m_globalProgression)).GetComponent<PlanetController>();
+                planet.transform.SetParent(world.Client.transform);
+                world.Client.PlanetController = planet;
+                world.Game.Combat = new CombatManager();
+                world.Game.Combat.Init();
+                // PlanetController.LoadLevel; World.LoadWorld stops at the wedges (not shipped) before
+                // it loads the encounter, so that is loaded as World.LoadEncounterData does
+                CombatPosition position = new CombatPosition(1, 9);
+                planet.LoadLevel(position);
+                World world1 = planet.GetWorldForLevel(1);
+                world1.LoadWorldVariantData();
+                world1.WorldVariant.LoadEncounter();
+                world1.WorldVariant.Encounter.Initialize(world1.WorldBossData);
+                RunUntil(() => world1.WorldVariant.Encounter.EncounterReady && world.Client.PoolManager.HasPreloaded(world.Client.ClientConstants.m_GoldPrefab));
+
+                // CombatManager.GetNextFight and BindToSim: the level's enemy from the pool
+                bool gold = false, silver = false;
+                FightData fight = world.Game.Combat.Fights.SetFight(position, FightData.TypeEnum.UNDEFINED, ref gold, ref silver);
+                Assert.Equal("Grunt", fight.EnemyObject.name);
                 List<string> log = new List<string>();
                 Simulation sim = Sim(log);
-                // CombatManager.BindToSim: the enemy of the fight's level
-                CombatPosition position = new CombatPosition(3, 9);
-                Simulation.Enemy enemy = sim.GetEnemyForLevel(position.Level, FightData.TypeEnum.UNDEFINED, FightData.SubTypeEnum.DEFAULT);
-                sim.SetEnemy(enemy);
-                Assert.Equal(1L, GlobalStats.CurrentLevel.Value);
-                Assert.Equal("30", enemy.maxHealth.ToString());
-                Assert.Equal("9", enemy.gold.ToString());
+                fight.Sim = sim.GetEnemyForLevel(position.Level, fight.Type, fight.SubType);
+                sim.SetEnemy(fight.Sim);
+                Assert.Equal("10", fight.Sim.maxHealth.ToString());
 
-                // one second of the fight loop: DPS 2, two clicks of 5 and a crit of 15
-                sim.Run(10, 2, 1, BigInteger.CreateWithValueZero, BigInteger.CreateWithValueZero);
-                Assert.Equal("3", enemy.curHealth.ToString());
-                Assert.Equal(0.1, enemy.HealthPercent);
-                sim.Run(5, 1, 0, BigInteger.CreateWithValueZero, BigInteger.CreateWithValueZero);
+                // one second of the fight loop: DPS 2, a click of 5 and a crit of 15 kill it
+                sim.Run(10, 1, 1, BigInteger.CreateWithValueZero, BigInteger.CreateWithValueZero);
                 Assert.Null(sim.CurrentEnemy);
-                Assert.True(enemy.curHealth.IsZero());
-                Assert.Equal(new[] { "hit 25", "hit 2", "hit 5", "hit 1", "dead" }, log);
+                Assert.Equal("dead", log[log.Count - 1]);
 
-                // CombatManager.AdvancePosition: the last fight of level 3 leads to level 4
+                // the won fight: FightManager.KillEnemy drops the gold, which is collected
+                BigInteger before = GlobalStats.CurrentGold.Value;
+                bool wasBoss = false;
+                Assert.True(world.Game.Combat.Fights.KillEnemy(position, ref wasBoss));
+                RunUntil(() => GlobalStats.CurrentGold.Value > before);
+
+                // CombatManager.AdvancePosition: the last fight of level 1 leads to level 2's first enemy
                 CombatPosition next = position.CloneAndAdvance(1);
-                Assert.Equal(4L, next.Level);
-                Assert.Equal(0L, next.Fight);
+                Assert.Equal(2L, next.Level);
+                Assert.Equal("Grunt", world.Game.Combat.Fights.SetFight(next, FightData.TypeEnum.UNDEFINED, ref gold, ref silver).EnemyObject.name);
+                world.Game.Combat.Cleanup();
+                world1.UnloadWorld();
             }
         }
 

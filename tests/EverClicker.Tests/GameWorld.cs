@@ -32,8 +32,13 @@ namespace EverClicker.Tests
 
             Singleton<EverCurrencyManager>.Instance().SetStatContainer(GlobalStats.Container);
             SetField(Client, "m_gold", Singleton<EverCurrencyManager>.Instance().GetCurrency("Gold"));
+            SetField(Client, "m_GoldObtainedInTheLastMinute", new IntervalCounter(60));
 
-            Game = new GameObject("Game").AddComponent<Game>();
+            // Inactive, as the boot has already run: an active Game's Start would boot the game
+            // again on the next frame (GameClient.Initialize replacing the pool manager).
+            GameObject gameObject = new GameObject("Game");
+            gameObject.SetActive(false);
+            Game = gameObject.AddComponent<Game>();
             Game.instance = Game;
         }
 
