@@ -9,7 +9,7 @@ namespace EverClicker.Tests
     /// <summary>
     /// The parts of a started game that heroes and combat lean on, set up as the boot does them:
     /// the global stats as a clone of the shipped stats asset (Game.LoadPersistenceCR), the game client's
-    /// event manager, its shipped client constants and gold currency bound to the global stats
+    /// event manager, its shipped client constants and currencies (gold bound to the global stats)
     /// (GameClient.Initialize, EverCurrencyManager.SetStatContainer), the asset manifest
     /// (AssetFactory.Initialize) and the Game object. Dispose takes it all down again.
     /// </summary>
@@ -31,9 +31,15 @@ namespace EverClicker.Tests
             typeof(GameClient).GetProperty("ClientConstants").SetValue(Client, AssetFactory.Instance().LoadAsset<ClientConstants>(GameClient.CLIENT_CONSTANTS_TID));
 
             Singleton<EverCurrencyManager>.Instance().SetStatContainer(GlobalStats.Container);
-            SetField(Client, "m_gold", Singleton<EverCurrencyManager>.Instance().GetCurrency("Gold"));
+            foreach (string currency in new[] { "Gold", "Gems", "Essence", "SkillPoints" })
+            {
+                SetField(Client, "m_" + char.ToLower(currency[0]) + currency.Substring(1), Singleton<EverCurrencyManager>.Instance().GetCurrency(currency));
+            }
 
-            Game = new GameObject("Game").AddComponent<Game>();
+            // inactive, as GameRig's, so its boot coroutine does not run when a test runs frames
+            GameObject game = new GameObject("Game");
+            game.SetActive(false);
+            Game = game.AddComponent<Game>();
             Game.instance = Game;
         }
 
@@ -69,6 +75,11 @@ namespace EverClicker.Tests
             // The persistence that the inventory and the spirits read and write, with its data.
             if (m_ownsPersistence && Singleton<PersistenceManager>.HasInstance)
             {
+                if (PersistClient.HasInstance)
+                {
+                    PersistClient.Instance().DeleteAllLocalObjects();
+                    UnityEngine.Object.DestroyImmediate(PersistClient.Instance().gameObject);
+                }
                 Singleton<PersistenceManager>.DestroyInstance(Singleton<PersistenceManager>.Instance());
             }
             GlobalStats.SetStatsContainer(null);

@@ -43,8 +43,6 @@ namespace EverClicker.Tests
                 {
                     Singleton<PassiveSimulator>.DestroyInstance(Singleton<PassiveSimulator>.Instance());
                     Object.DestroyImmediate(PelletixServerTime.Instance.gameObject);
-                    PersistClient.Instance().DeleteAllLocalObjects();
-                    Object.DestroyImmediate(PersistClient.Instance().gameObject);
                 }
             }
         }

@@ -12,7 +12,7 @@ namespace EverClicker.Tests
 	/// </summary>
 	public class PersistenceTests
 	{
-		private static PersistenceManager StartPersistence()
+		internal static PersistenceManager StartPersistence()
 		{
 			PersistenceManager persistence = Singleton<PersistenceManager>.Instance();
 			bool ready = false;
