@@ -11,7 +11,7 @@ namespace EverClicker.Tests
     /// the global stats as a clone of the shipped stats asset (Game.LoadPersistenceCR), the game client's
     /// event manager, its shipped client constants and gold currency bound to the global stats
     /// (GameClient.Initialize, EverCurrencyManager.SetStatContainer), the asset manifest
-    /// (AssetFactory.Initialize) and the Game object. Dispose takes it all down again.
+    /// (AssetFactory.Initialize) and the Game object, whose boot has run. Dispose takes it all down again.
     /// </summary>
     internal sealed class GameWorld : IDisposable
     {
@@ -33,7 +33,11 @@ namespace EverClicker.Tests
             Singleton<EverCurrencyManager>.Instance().SetStatContainer(GlobalStats.Container);
             SetField(Client, "m_gold", Singleton<EverCurrencyManager>.Instance().GetCurrency("Gold"));
 
-            Game = new GameObject("Game").AddComponent<Game>();
+            // Inactive, as in GameRig: an active Game's Start would run the boot (Game.Initialize), whose
+            // Launcher.LoadClient and GameClient.Initialize outlive this world.
+            GameObject game = new GameObject("Game");
+            game.SetActive(false);
+            Game = game.AddComponent<Game>();
             Game.instance = Game;
         }
 
