@@ -22,7 +22,12 @@ namespace EverClicker.Tests
             SetField(world.Client, "m_poolManager", new PoolManager());
             // CombatManager's preload keeps a loot bag warm in the pool.
             world.Client.PoolObject(world.Client.ClientConstants.m_NormalLootPrefab);
-            Runnable.Run(InventoryManager.InitializeCR(), "InventoryManager::InitializeCR");
+            // The inventory's item lists are statics, loaded once a process (GameClient.Initialize
+            // runs once): a second InitializeCR would wait for twice the lists for ever.
+            if (!InventoryManager.IsInitialized)
+            {
+                Runnable.Run(InventoryManager.InitializeCR(), "InventoryManager::InitializeCR");
+            }
             // The exchange whose ledger takes the items (EverStoreManager.Start), with the key
             // source that Launcher sets first.
             Platform.Security.Encryption.PersistDataPath = OS.GetStableFilesDirectory(false);
@@ -31,9 +36,13 @@ namespace EverClicker.Tests
             return world;
         }
 
-        /// <summary>The store that the item factory started and the exchange go.</summary>
+        /// <summary>
+        /// The store that the item factory started and the exchange go, and the inventory's save
+        /// that a new item put off by a second (InventoryManager.WriteToPersistenceDelayed).
+        /// </summary>
         public void Dispose()
         {
+            Runnable.Cancel("InvMan:WriteToPersistence");
             if (Singleton<Store.Manager>.HasInstance)
             {
                 Object.DestroyImmediate(Singleton<Store.Manager>.Instance().gameObject);
