@@ -41,6 +41,8 @@ namespace EverClicker.Tests
                 {
                     Accounting.Exchange.Stop();
                     Leftovers.ReopenExchange();
+                    // The ledger's file with the test's entries, as the store's tests leave it.
+                    System.IO.File.Delete(StoreFixture.LedgerFile);
                 }
             }
         }
