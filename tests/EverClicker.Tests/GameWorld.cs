@@ -20,6 +20,7 @@ namespace EverClicker.Tests
         private readonly bool m_ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
         private readonly List<HeroInstance> m_heroes = new List<HeroInstance>();
         private readonly bool m_ownsPersistence = !Singleton<PersistenceManager>.HasInstance;
+        private bool m_ledgerOpen;
 
         public GameWorld()
         {
@@ -57,8 +58,28 @@ namespace EverClicker.Tests
             return hero;
         }
 
+        /// <summary>
+        /// The ledger that keeps the ledger currencies (gems, essence, skill points), as
+        /// EverStoreManager.Start opens it: the exchange, with the currencies hooked up to it.
+        /// </summary>
+        public void OpenLedger()
+        {
+            Platform.Security.Encryption.PersistDataPath = OS.GetStableFilesDirectory(false);
+            Accounting.Exchange.Start();
+            RunUntil(() => Accounting.Exchange.IsInitialized);
+            Singleton<EverCurrencyManager>.Instance().HookupCoreCurrencies();
+            m_ledgerOpen = true;
+        }
+
         public void Dispose()
         {
+            if (m_ledgerOpen)
+            {
+                Accounting.Exchange.Stop();
+                Leftovers.ReopenExchange();
+                // The ledger's file with the test's entries, as the store's tests leave it.
+                System.IO.File.Delete(StoreFixture.LedgerFile);
+            }
             Leftovers.Settle();
             foreach (HeroInstance hero in m_heroes)
             {

@@ -11,39 +11,25 @@ namespace EverClicker.Tests
         {
             using (GameWorld world = new GameWorld())
             {
-                try
-                {
-                    // The shipped essence is kept by the ledger, which the exchange opens (EverStoreManager.Start).
-                    Platform.Security.Encryption.PersistDataPath = OS.GetStableFilesDirectory(false);
-                    Accounting.Exchange.Start();
-                    RunUntil(() => Accounting.Exchange.IsInitialized);
-                    Singleton<EverCurrencyManager>.Instance().HookupCoreCurrencies();
-                    EverCurrencyType essence = Singleton<EverCurrencyManager>.Instance().GetCurrency("Essence");
-                    SetField(world.Client, "m_essence", essence);
-                    BigInteger before = essence.Get();
-                    Assert.True(essence.Add(25, new Accounting.PurchaseInfo(Accounting.Ledger.Reason.Reward)));
-                    // Game.SpriritProgressionLoaded keeps the asset that InitProgressionObjects loads.
-                    SpiritProgressionAsset spirits = AssetFactory.Instance().LoadAsset<SpiritProgressionAsset>(GameClient.SPIRIT_PROGRESSION_ASSET_TID);
-                    SetField(world.Game, "m_spiritProgressionData", spirits);
-                    spirits.LoadFromPersistence();
+                // The shipped essence is kept by the ledger, which the exchange opens (EverStoreManager.Start).
+                world.OpenLedger();
+                EverCurrencyType essence = Singleton<EverCurrencyManager>.Instance().GetCurrency("Essence");
+                BigInteger before = essence.Get();
+                Assert.True(essence.Add(25, new Accounting.PurchaseInfo(Accounting.Ledger.Reason.Reward)));
+                // Game.SpriritProgressionLoaded keeps the asset that InitProgressionObjects loads.
+                SpiritProgressionAsset spirits = AssetFactory.Instance().LoadAsset<SpiritProgressionAsset>(GameClient.SPIRIT_PROGRESSION_ASSET_TID);
+                SetField(world.Game, "m_spiritProgressionData", spirits);
+                spirits.LoadFromPersistence();
 
-                    SpiritTemplateAsset spirit = Assert.Single(spirits.SpiritList);
-                    Assert.True(spirits.ShouldForceFirstSpiritSummon());
-                    Assert.True(spirits.SummonSpirit(spirit));
+                SpiritTemplateAsset spirit = Assert.Single(spirits.SpiritList);
+                Assert.True(spirits.ShouldForceFirstSpiritSummon());
+                Assert.True(spirits.SummonSpirit(spirit));
 
-                    Assert.Equal(before + 15, world.Client.CurrentEssence);
-                    Assert.Equal(10, GlobalStats.TotalEssenceSpent.Value.LongValue());
-                    Assert.Equal(1, spirit.Level);
-                    Assert.Equal(5, GlobalStats.CriticalDamageBuffSpirit.Value);
-                    Assert.False(spirits.SummonSpirit(spirit));
-                }
-                finally
-                {
-                    Accounting.Exchange.Stop();
-                    Leftovers.ReopenExchange();
-                    // The ledger's file with the test's entries, as the store's tests leave it.
-                    System.IO.File.Delete(StoreFixture.LedgerFile);
-                }
+                Assert.Equal(before + 15, world.Client.CurrentEssence);
+                Assert.Equal(10, GlobalStats.TotalEssenceSpent.Value.LongValue());
+                Assert.Equal(1, spirit.Level);
+                Assert.Equal(5, GlobalStats.CriticalDamageBuffSpirit.Value);
+                Assert.False(spirits.SummonSpirit(spirit));
             }
         }
     }
