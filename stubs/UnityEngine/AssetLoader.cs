@@ -134,12 +134,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		private static bool IsSerialized(FieldInfo f)
-		{
-			if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
-			return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
-		}
-
 		private static bool IsSerializableClass(Type t)
 		{
 			return t.IsClass && !t.IsAbstract && !t.IsGenericType && t.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && !typeof(Delegate).IsAssignableFrom(t)
@@ -154,7 +148,7 @@ namespace UnityEngine
 			for (Type t = target.GetType(); t != null && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(InstanceFields))
 				{
-					if (!IsSerialized(f)) continue;
+					if (f.IsInitOnly || !Cloner.IsSerialized(f)) continue;
 					Type ft = f.FieldType;
 					object v = f.GetValue(target);
 					if (v == null)
