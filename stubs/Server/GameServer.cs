@@ -121,6 +121,21 @@ namespace StandInServer
 			Route("/ads/", new AdsService(accounts).Answer);
 			Route("/news/", (a_call, a_method) => JsonValue.Create(File.ReadAllText(Shipped("News.html"))));
 			Route("/analytics/", new AnalyticsService(Path.Combine(a_dataFolder, "analytics.jsonl")).Answer);
+			// The privacy policy's opt-out (StreamingAssets/PrivacyPolicySettings.txt): each report, one JSON line.
+			Route("/privacy/", (a_call, a_method) =>
+			{
+				if (a_method != "optout")
+				{
+					return null;
+				}
+				JsonObject line = new JsonObject();
+				foreach (KeyValuePair<string, string> field in a_call.Form)
+				{
+					line[field.Key] = field.Value;
+				}
+				File.AppendAllText(Path.Combine(a_dataFolder, "privacy.jsonl"), line.ToJsonString() + Environment.NewLine);
+				return Ok();
+			});
 			Route("/version/", (a_call, a_method) => a_method == "ClientVersion.txt" ? JsonValue.Create(a_publishedVersion) : null);
 			// The service client's calls: [internal/]NAME/VERSION/API/Call, the result as JSON text.
 			Dictionary<string, Func<Call, string, JsonNode>> apis = new Dictionary<string, Func<Call, string, JsonNode>>
@@ -203,7 +218,8 @@ namespace StandInServer
 		private void Answer(HttpListenerContext a_context)
 		{
 			Call call = new Call { Path = a_context.Request.Url.AbsolutePath };
-			string body = new StreamReader(a_context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+			// The fields are the query's (the privacy opt-out, the analytics region) and the form's.
+			string body = a_context.Request.Url.Query.TrimStart('?') + "&" + new StreamReader(a_context.Request.InputStream, Encoding.UTF8).ReadToEnd();
 			foreach (string pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))
 			{
 				string[] kv = pair.Split('=', 2);
@@ -230,7 +246,7 @@ namespace StandInServer
 			// A bare string is sent as plain text (ClientVersion.txt), anything else as JSON.
 			string text = answer == null ? null : answer is JsonValue value && value.TryGetValue(out string plain) ? plain : answer.ToJsonString();
 			a_context.Response.StatusCode = text == null ? 404 : 200;
-			Log("Server: " + call.Path + " [" + string.Join(",", call.Form.Keys) + "] -> " + (text == null ? "404" : Shorten(text)));
+			Log("Server: " + a_context.Request.Url.PathAndQuery + " [" + string.Join(",", call.Form.Keys) + "] -> " + (text == null ? "404" : Shorten(text)));
 			byte[] bytes = Encoding.UTF8.GetBytes(text ?? "not found");
 			a_context.Response.ContentType = answer is JsonValue ? "text/plain" : "application/json";
 			a_context.Response.OutputStream.Write(bytes, 0, bytes.Length);

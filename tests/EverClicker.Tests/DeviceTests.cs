@@ -35,6 +35,35 @@ namespace EverClicker.Tests
 			}
 		}
 
+		/// <summary>An opt-out reaches the settings' opt-out address with the device's store and country.</summary>
+		[Fact]
+		public void OptingOutReportsTheDevicesStoreAndCountry()
+		{
+			string settings = Path.Combine(Application.streamingAssetsPath, "PrivacyPolicySettings.txt");
+			string shipped = File.ReadAllText(settings);
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			using (SocialServer social = new SocialServer())
+			{
+				try
+				{
+					CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+					File.WriteAllText(settings, shipped.Replace("127.0.0.1:8765/", "127.0.0.1:" + social.Server.Port + "/"));
+					PrivacyPolicy.Instance().LoadLocal();
+					PrivacyPolicy.OptOut();
+
+					GameRig.RunUntil(() => social.Requests("privacy/optout").Count == 1);
+					Assert.Equal("Google", social.Requests("privacy/optout")[0]["storeName"]);
+					Assert.Equal("DE", social.Requests("privacy/optout")[0]["region"]);
+				}
+				finally
+				{
+					CultureInfo.CurrentCulture = culture;
+					File.WriteAllText(settings, shipped);
+					PrivacyPolicy.Instance().LoadLocal();
+				}
+			}
+		}
+
 		[Fact]
 		public void RegisteringForPushNotificationsSendsTheDevicesTokenToTheAccount()
 		{
