@@ -18,7 +18,6 @@ namespace EverClicker.Tests
 		private readonly SocialServer m_server;
 		private readonly Account m_me;
 		private TimeGateManager m_manager;
-		private readonly TimeGateProgression m_progression;
 		private readonly TimeGateTemplate m_template;
 
 		public TimeGatesTests(SocialServer a_server)
@@ -26,29 +25,15 @@ namespace EverClicker.Tests
 			m_server = a_server;
 			m_server.Clear();
 			m_me = m_server.SignIn("Ada");
-
-			// The time gate data the asset bundles hold: a progression with one template.
-			m_template = ScriptableObject.CreateInstance<TimeGateTemplate>();
-			m_template.Generate();
-			GameRig.SetField(m_template, "m_totalKillsNeeded", 100);
-			GameRig.SetField(m_template, "m_totalTimeLimitHours", 1f);
-			GameRig.SetField(m_template, "m_sessionTimeLimitSeconds", 30f);
-			GameRig.SetField(m_template, "m_participantLimit", 5);
-			GameRig.SetField(m_template, "m_lootTableMostTotalKills", LootTable());
-			GameRig.SetField(m_template, "m_lootTableKillStreak", LootTable());
-			GameRig.SetField(m_template, "m_lootTableFinalHit", LootTable());
-			m_progression = ScriptableObject.CreateInstance<TimeGateProgression>();
-			m_progression.Generate();
-			GameRig.SetField(m_progression, "m_timeGateTemplates", new List<TimeGateTemplate> { m_template });
-			AssetLoaded(m_progression);
 			NewManager();
+			// The shipped progression's one template (TimeGates/Portal).
+			m_template = m_manager.TimeGateProgression.GetTimeGateTemplate(5002);
 		}
 
 		public void Dispose()
 		{
 			Leftovers.Settle();
 			UnityEngine.Object.DestroyImmediate(m_manager.gameObject);
-			MonoSingleton<AssetCacher>.Instance.ClearItemFromCache(m_progression.TID);
 			// The invite mail and the key's friend recommendations made the mailbox and friend managers.
 			if (MailboxManager.HasInstance)
 			{
@@ -59,7 +44,7 @@ namespace EverClicker.Tests
 			SocialServer.SignOut();
 		}
 
-		/// <summary>The time gate manager as a start makes it, with the progression of the loaded data.</summary>
+		/// <summary>The time gate manager as a start makes it, from its shipped prefab.</summary>
 		private void NewManager()
 		{
 			if (m_manager != null)
@@ -67,7 +52,6 @@ namespace EverClicker.Tests
 				UnityEngine.Object.DestroyImmediate(m_manager.gameObject);
 			}
 			m_manager = MonoSingleton<TimeGateManager>.Instance;
-			GameRig.SetField(m_manager, "m_progressionTID", m_progression.TID);
 		}
 
 		/// <summary>The signed-in player drops a time gate key in a world and opens its gate with it.</summary>
@@ -88,31 +72,6 @@ namespace EverClicker.Tests
 			{
 				UnityEngine.Object.DestroyImmediate(worldObject);
 			}
-		}
-
-		/// <summary>A loot table of one entry with no store item.</summary>
-		private static Platform.LootTables.LootTable LootTable()
-		{
-			Platform.LootTables.LootTable table = ScriptableObject.CreateInstance<Platform.LootTables.LootTable>();
-			Platform.LootTables.LootEntrySKU entry = new Platform.LootTables.LootEntrySKU();
-			GameRig.SetField(entry, "m_weight", 1f);
-			Platform.LootTables.WeightedList list = new Platform.LootTables.WeightedList(typeof(Platform.LootTables.LootEntry));
-			list.Add(entry);
-			GameRig.SetField(table, "m_table", list);
-			return table;
-		}
-
-		/// <summary>Puts a template into the asset cache as a load from the bundles would.</summary>
-		private static void AssetLoaded(TemplateObject a_asset)
-		{
-			AssetCacher cacher = MonoSingleton<AssetCacher>.Instance;
-			FieldInfo cacheField = typeof(AssetCacher).GetField("m_AssetCache", BindingFlags.Instance | BindingFlags.NonPublic);
-			Type infoType = typeof(AssetCacher).GetNestedType("AssetCacherInfo", BindingFlags.NonPublic);
-			object info = Activator.CreateInstance(infoType, true);
-			infoType.GetField("m_TID").SetValue(info, a_asset.TID);
-			infoType.GetField("m_ttl").SetValue(info, 1);
-			infoType.GetField("m_object").SetValue(info, a_asset);
-			((System.Collections.IDictionary)cacheField.GetValue(cacher))[a_asset.TID] = info;
 		}
 
 		private JObject Sent(string a_api)
@@ -283,6 +242,9 @@ namespace EverClicker.Tests
 			Assert.True(request.Value<bool>("m_miniBoss"));
 			Assert.Equal(m_template.TID, request.Value<int>("m_timeGateTID"));
 			Assert.Equal(5, request.Value<int>("m_participantLimit"));
+			// The rewards rolled from the template's loot table: five gems.
+			Assert.Equal("KI-EVER-PREMIUM-1", request["m_rewardData"]["m_rewardLastKill"].Value<string>("m_rewardID"));
+			Assert.Equal(5, request["m_rewardData"]["m_rewardLastKill"].Value<int>("m_quantity"));
 			Assert.Equal(m_me.HandleId, request.Value<string>("m_ownerHandleID"));
 			Assert.Null(m_manager.GetNextTimeGateKey());
 			Assert.True(m_manager.HasMyTimeGate);
