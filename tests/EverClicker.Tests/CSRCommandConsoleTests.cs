@@ -46,12 +46,9 @@ namespace EverClicker.Tests
         [Fact]
         public void CommandTypedIntoTheConsoleRunsAndAnswers()
         {
-            using (GameRig rig = new GameRig("CurrentGold"))
+            using (GameWorld world = new GameWorld())
             {
-                EverCurrencyType gold = rig.Keep(ScriptableObject.CreateInstance<EverCurrencyType>());
-                gold.m_statName = "CurrentGold";
-                gold.SetStatContainer(GlobalStats.Container);
-                GameRig.SetField(GameClient.Instance, "m_gold", gold);
+                EverCurrencyType gold = world.Client.Gold;
                 CSRManager manager = CSRManager.Instance;
                 try
                 {
