@@ -39,15 +39,12 @@ namespace EverClicker.Tests
 		[Fact]
 		public void OptingOutReportsTheDevicesStoreAndCountry()
 		{
-			string settings = Path.Combine(Application.streamingAssetsPath, "PrivacyPolicySettings.txt");
-			string shipped = File.ReadAllText(settings);
 			CultureInfo culture = CultureInfo.CurrentCulture;
-			using (SocialServer social = new SocialServer())
+			try
 			{
-				try
+				using (SocialServer social = new SocialServer())
 				{
 					CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-					File.WriteAllText(settings, shipped.Replace("127.0.0.1:8765/", "127.0.0.1:" + social.Server.Port + "/"));
 					PrivacyPolicy.Instance().LoadLocal();
 					PrivacyPolicy.OptOut();
 
@@ -55,12 +52,12 @@ namespace EverClicker.Tests
 					Assert.Equal("Google", social.Requests("privacy/optout")[0]["storeName"]);
 					Assert.Equal("DE", social.Requests("privacy/optout")[0]["region"]);
 				}
-				finally
-				{
-					CultureInfo.CurrentCulture = culture;
-					File.WriteAllText(settings, shipped);
-					PrivacyPolicy.Instance().LoadLocal();
-				}
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				// The shipped settings are back once the server is gone.
+				PrivacyPolicy.Instance().LoadLocal();
 			}
 		}
 

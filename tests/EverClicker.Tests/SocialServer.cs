@@ -14,23 +14,26 @@ using Xunit;
 namespace EverClicker.Tests
 {
 	/// <summary>
-	/// The game's server stand-in (stubs/Server) on a free port, with the shipped ClientConfig.xml
-	/// pointed at it as the game reads it; what reached it is kept for the tests to look at. The
-	/// shipped config comes back on Dispose.
+	/// The game's server stand-in (stubs/Server) on a free port, with the shipped settings that name
+	/// it (ClientConfig.xml, PrivacyPolicySettings.txt) pointed at it as the game reads them; what
+	/// reached it is kept for the tests to look at. The shipped settings come back on Dispose.
 	/// </summary>
 	public sealed class SocialServer : IDisposable
 	{
 		public readonly GameServer Server;
 		private readonly List<Call> m_heard = new List<Call>();
 		private readonly string m_folder = Path.Combine(Path.GetTempPath(), "stand-in-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_shipped;
-		private static string ConfigFile { get { return Path.Combine(Application.streamingAssetsPath, "ClientConfig.xml"); } }
+		private readonly Dictionary<string, string> m_shipped = new Dictionary<string, string>();
 
 		public SocialServer()
 		{
 			int port = GameRig.FreePort();
-			m_shipped = File.ReadAllText(ConfigFile);
-			File.WriteAllText(ConfigFile, m_shipped.Replace("127.0.0.1:8765/", "127.0.0.1:" + port + "/"));
+			foreach (string name in new[] { "ClientConfig.xml", "PrivacyPolicySettings.txt" })
+			{
+				string file = Path.Combine(Application.streamingAssetsPath, name);
+				m_shipped[file] = File.ReadAllText(file);
+				File.WriteAllText(file, m_shipped[file].Replace("127.0.0.1:8765/", "127.0.0.1:" + port + "/"));
+			}
 			ClientConfig.Instance().Load();
 			Leftovers.ForgetPingAddress();
 			Server = new GameServer(port, m_folder, "1.0.0/r1");
@@ -157,7 +160,10 @@ namespace EverClicker.Tests
 		{
 			Leftovers.Settle();
 			Server.Dispose();
-			File.WriteAllText(ConfigFile, m_shipped);
+			foreach (KeyValuePair<string, string> shipped in m_shipped)
+			{
+				File.WriteAllText(shipped.Key, shipped.Value);
+			}
 			ClientConfig.Instance().Load();
 			Directory.Delete(m_folder, true);
 		}
