@@ -1,13 +1,17 @@
+using UnityEngine;
 using Platform.Logging;
 using Platform.Utility;
 
 /// <summary>
-/// Opens a ticket with the customer support desk for the player, carrying the ids support looks
-/// the player up by. This player has no support desk, so no ticket can be opened:
-/// CreateSupportTicket answers false and the callers tell the player support cannot be reached.
+/// Opens a ticket with the device's customer support desk (Java class
+/// com.SelnoDex.player.CustomerSupport) for the player, carrying the ids support looks the player
+/// up by. When the desk opens no ticket, CreateSupportTicket answers false and the callers tell the
+/// player support cannot be reached.
 /// </summary>
 public class KICustomerSupport : MonoSingleton<KICustomerSupport>, ICustomerSupportManager
 {
+	private static AndroidJavaClass m_supportDesk = new AndroidJavaClass("com.SelnoDex.player.CustomerSupport");
+
 	protected override bool DestroyGameObjectOnQuit { get { return true; } }
 
 	/// <summary>
@@ -17,7 +21,8 @@ public class KICustomerSupport : MonoSingleton<KICustomerSupport>, ICustomerSupp
 	{
 		string cid, pid, supportID;
 		LoginIDs.GetAll(out cid, out pid, out supportID);
-		Logger.LogStatus("KICustomerSupport", string.Format("CreateSupportTicket - CID[{0}] PID[{1}] SupportID[{2}]: no support desk on this player", cid, pid, supportID));
-		return false;
+		bool opened = m_supportDesk.CallStatic<bool>("OpenTicket", cid, pid, supportID);
+		Logger.LogStatus("KICustomerSupport", string.Format("CreateSupportTicket - CID[{0}] PID[{1}] SupportID[{2}]: {3}", cid, pid, supportID, opened ? "ticket opened" : "the support desk opened no ticket"));
+		return opened;
 	}
 }
