@@ -1,12 +1,13 @@
 using System.Globalization;
 using System.IO;
+using System.Text.Json;
 using Platform.Utility;
 using UnityEngine;
 using Xunit;
 
 namespace EverClicker.Tests
 {
-	/// <summary>The game on its Android device: the device's country, push token and local notifications.</summary>
+	/// <summary>The game on its Android device: the device's country, push token, local notifications and support desk.</summary>
 	public class DeviceTests
 	{
 		/// <summary>The shipped privacy policy settings ask consent (version 1) in DE; the machine's culture is German.</summary>
@@ -79,6 +80,31 @@ namespace EverClicker.Tests
 				{
 					Object.DestroyImmediate(MonoSingleton<EverClickerNotificationManager>.Instance.gameObject);
 					Object.DestroyImmediate(KIClientPN.Instance().gameObject);
+				}
+			});
+		}
+
+		/// <summary>Help hands the player's ids to the device's support desk, which keeps the ticket in the device's folder.</summary>
+		[Fact]
+		public void HelpOpensASupportTicketWithThePlayersIds()
+		{
+			StartTests.LoggedIn(a_folder =>
+			{
+				string tickets = Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "Device", "support-tickets.json");
+				File.Delete(tickets);
+				try
+				{
+					Assert.True(MonoSingleton<KICustomerSupport>.Instance.CreateSupportTicket());
+
+					JsonElement ticket = Assert.Single(JsonDocument.Parse(File.ReadAllText(tickets)).RootElement.EnumerateArray());
+					Assert.Equal(LoginIDs.CID, ticket.GetProperty("Cid").GetString());
+					Assert.Equal(LoginIDs.PID, ticket.GetProperty("Pid").GetString());
+					Assert.Equal(LoginIDs.SupportID, ticket.GetProperty("SupportId").GetString());
+				}
+				finally
+				{
+					File.Delete(tickets);
+					Object.DestroyImmediate(MonoSingleton<KICustomerSupport>.Instance.gameObject);
 				}
 			});
 		}
