@@ -2,6 +2,7 @@ using System.Globalization;
 using System.IO;
 using Platform.Utility;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -13,10 +14,10 @@ namespace EverClicker.Tests
 		[Fact]
 		public void OptingInToThePrivacyPolicyIsKeptForTheDevicesCountry()
 		{
-			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo culture = CultureInfo.CurrentUICulture;
 			try
 			{
-				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
 				PrivacyPolicy.Instance().LoadLocal();
 				PlayerPrefs.DeleteKey(PrivacyPolicy.OPT_IN_KEY);
 				bool updateRequired;
@@ -30,7 +31,7 @@ namespace EverClicker.Tests
 			}
 			finally
 			{
-				CultureInfo.CurrentCulture = culture;
+				CultureInfo.CurrentUICulture = culture;
 				PlayerPrefs.DeleteKey(PrivacyPolicy.OPT_IN_KEY);
 			}
 		}
@@ -39,12 +40,12 @@ namespace EverClicker.Tests
 		[Fact]
 		public void OptingOutReportsTheDevicesStoreAndCountry()
 		{
-			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo culture = CultureInfo.CurrentUICulture;
 			try
 			{
 				using (SocialServer social = new SocialServer())
 				{
-					CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+					CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
 					PrivacyPolicy.Instance().LoadLocal();
 					PrivacyPolicy.OptOut();
 
@@ -55,10 +56,49 @@ namespace EverClicker.Tests
 			}
 			finally
 			{
-				CultureInfo.CurrentCulture = culture;
+				CultureInfo.CurrentUICulture = culture;
 				// The shipped settings are back once the server is gone.
 				PrivacyPolicy.Instance().LoadLocal();
 			}
+		}
+
+		/// <summary>
+		/// A German device (LANG=de_DE) keeps its country DE once the game sets its own locale (English): the
+		/// settings' privacy policy button opens the shipped opt-out popup, whose opt-out reports DE.
+		/// </summary>
+		[Fact]
+		public void PrivacyPolicyOfAnOptInCountryOpensTheOptOutPopupWhoseOptOutReportsTheCountry()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture, uiCulture = CultureInfo.CurrentUICulture;
+			try
+			{
+				using (SocialServer social = new SocialServer())
+				using (GameRig rig = new GameRig())
+				{
+					CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
+					Singleton<KILocale>.Instance().SetLocale(LocIsoCode.English);
+					PrivacyPolicy.Instance().LoadLocal();
+					GameObject settings = rig.Keep(new GameObject("Settings"));
+					settings.SetActive(false);
+					settings.AddComponent<Settings>().ClickPrivacyPolicy();
+
+					Assert.NotNull(PrivacyPolicyPopupControl.Instance());
+					ExecuteEvents.Execute(GameObject.Find("OptOutButton"), new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+					GameRig.RunUntil(() => social.Requests("privacy/optout").Count == 1);
+					Assert.Equal("DE", social.Requests("privacy/optout")[0]["region"]);
+				}
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				CultureInfo.CurrentUICulture = uiCulture;
+				PrivacyPolicy.Instance().LoadLocal();
+			}
+		}
+
+		private class Settings : SettingsPopupControl
+		{
+			public new void ClickPrivacyPolicy() { base.ClickPrivacyPolicy(); }
 		}
 
 		[Fact]

@@ -22,10 +22,11 @@ namespace com.SelnoDex.player
 
 		public static bool InstalledFromAmazon() { return false; }
 
-		/// <summary>The country of the machine's current culture ("IV" where the culture names none).</summary>
+		/// <summary>The country of the machine's culture ("IV" where the culture names none). It is read from the UI culture,
+		/// which the game's own locale (KILocale, setting the thread's CurrentCulture) leaves as the machine set it.</summary>
 		public static string GetCountryCode()
 		{
-			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo culture = CultureInfo.CurrentUICulture;
 			return (culture.IsNeutralCulture || culture.Name.Length == 0 ? RegionInfo.CurrentRegion : new RegionInfo(culture.Name)).TwoLetterISORegionName;
 		}
 
