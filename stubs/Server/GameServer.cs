@@ -81,7 +81,7 @@ namespace StandInServer
 	/// starts with (the prefixes are the addresses of ClientConfig.xml). A path no service knows
 	/// gets 404. What the services keep (accounts, guilds, mail, saved games...) lives in the data
 	/// folder; what no client sends (the store catalog, the daily reward schedule, offers, promo
-	/// codes, the news) is read from the Data folder beside this assembly.
+	/// codes, the news, the avatar images) is read from the Data folder beside this assembly.
 	/// </summary>
 	public sealed class GameServer : IDisposable
 	{
