@@ -1,5 +1,8 @@
 using DarkTonic.MasterAudio;
+using Platform.Utility;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -32,6 +35,69 @@ namespace EverClicker.Tests
 				Object.DestroyImmediate(mixer);
 				Object.DestroyImmediate(AudioManager.Instance.gameObject);
 			}
+		}
+
+		/// <summary>
+		/// The title menu as Launcher shows it (the shipped prefab on the canvas); its SettingsButton
+		/// opens the shipped settings popup, whose own controls then act.
+		/// </summary>
+		[Fact]
+		public void SettingsOpenedFromTheTitleMenuWorkThroughTheirOwnControls()
+		{
+			bool ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
+			bool lowMem = SystemProfile.GetLowMemSettings();
+			GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+			GameObject mixer = new GameObject("MasterAudio", typeof(MasterAudio));
+			TitleMenu menu = AssetFactory.Instance().InstantiateComponent<TitleMenu>(216384425);
+			try
+			{
+				menu.Initialize(null);
+				Press(menu.transform.Find("SettingsButton"));
+				GameRig.RunFrames(1);
+				Transform popup = canvas.GetComponentInChildren<SettingsPopupControl>().transform;
+				Assert.False(popup.Find("LeaderBoardsButton").GetComponent<Button>().interactable);
+
+				Press(popup.Find("SoundToggle"));
+				Assert.True(AudioManager.Instance.MuteSound);
+
+				Press(popup.Find("LowMemToggle"));
+				Assert.Equal(!lowMem, SystemProfile.GetLowMemSettings());
+				GenericPopupControl notice = canvas.GetComponentInChildren<GenericPopupControl>();
+				Assert.Equal("The low memory setting has been changed.", notice.transform.Find("Body").GetComponent<Text>().text);
+				Press(notice.transform.Find("Button1"));
+
+				Press(popup.Find("ExitButton"));
+				GameRig.RunFrames(1);
+				Assert.Null(canvas.GetComponentInChildren<GenericPopupControl>());
+				Assert.Null(canvas.GetComponentInChildren<SettingsPopupControl>());
+
+				// Opened again, the popup shows the sound off.
+				Press(menu.transform.Find("SettingsButton"));
+				Assert.False(canvas.GetComponentInChildren<SettingsPopupControl>().transform.Find("SoundToggle").GetComponent<Toggle>().isOn);
+				SettingsPopupControl.Destroy();
+			}
+			finally
+			{
+				PersistentAudioSettings.MixerMuted = null;
+				SystemProfile.SetLowMemSetting(lowMem);
+				Object.DestroyImmediate(menu.gameObject);
+				Object.DestroyImmediate(canvas);
+				Object.DestroyImmediate(mixer);
+				Object.DestroyImmediate(AudioManager.Instance.gameObject);
+				Object.DestroyImmediate(GameClient.Instance.gameObject);
+				if (ownsAssetFactory)
+				{
+					AssetFactory factory = AssetFactory.Instance();
+					Singleton<AssetFactory>.DestroyInstance(factory);
+					Object.DestroyImmediate(factory.gameObject);
+				}
+				GameRig.RunFrames(1);
+			}
+		}
+
+		private static void Press(Transform a_control)
+		{
+			Assert.True(ExecuteEvents.Execute(a_control.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler));
 		}
 	}
 }
