@@ -66,6 +66,10 @@ namespace StandInServer
 		/// <summary>The caller's player handle, after a rename or a new avatar when a_set.</summary>
 		private JsonNode MyHandle(Call a_call, bool a_set)
 		{
+			if (string.IsNullOrEmpty(a_call.Cid))
+			{
+				return new JsonObject { ["status"] = 100, ["statusMessage"] = "Missing required field cid" };
+			}
 			Account account = m_accounts.Find(a_call.Cid);
 			if (account == null)
 			{

@@ -79,9 +79,10 @@ namespace EverClicker.Tests
 					CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
 					Singleton<KILocale>.Instance().SetLocale(LocIsoCode.English);
 					PrivacyPolicy.Instance().LoadLocal();
-					GameObject settings = rig.Keep(new GameObject("Settings"));
-					settings.SetActive(false);
-					settings.AddComponent<Settings>().ClickPrivacyPolicy();
+					SettingsPopupControl.Create(rig.Canvas.transform);
+					GameRig.RunFrames(1);
+					ExecuteEvents.Execute(GameObject.Find("PrivacyPolicyButton"), new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+					SettingsPopupControl.Destroy(true);
 
 					Assert.NotNull(PrivacyPolicyPopupControl.Instance());
 					ExecuteEvents.Execute(GameObject.Find("OptOutButton"), new PointerEventData(null), ExecuteEvents.pointerClickHandler);
@@ -95,11 +96,6 @@ namespace EverClicker.Tests
 				CultureInfo.CurrentUICulture = uiCulture;
 				PrivacyPolicy.Instance().LoadLocal();
 			}
-		}
-
-		private class Settings : SettingsPopupControl
-		{
-			public new void ClickPrivacyPolicy() { base.ClickPrivacyPolicy(); }
 		}
 
 		[Fact]
