@@ -289,6 +289,9 @@ public class AbilityButton : MonoBehaviour {
                 };
                 refreshSuperChargePopup.Show(resetArgs, superchargeArgs, OnModalCancelled);
             }
+            else {
+                OnModalCancelled();
+            }
             return;
         }
 
@@ -301,6 +304,9 @@ public class AbilityButton : MonoBehaviour {
                 m_name = HeroAbility.AbilityName
             };
             refreshPopup.Show(args, OnModalCancelled);
+        }
+        else {
+            OnModalCancelled();
         }
     }
 
