@@ -758,6 +758,7 @@ namespace Accounting
             private SQLiteConnection m_dbConnection;
             private Dictionary<int, Entry> m_aggregate = new Dictionary<int, Entry>();
             private List<Entry> m_storage = new List<Entry>();
+            private readonly object m_lock = new object();
 
             private int m_flushCount;
 
@@ -793,6 +794,7 @@ namespace Accounting
 
             public void Update(List<Entry> a_data)
             {
+                lock (m_lock)
                 foreach (Entry e in a_data)
                 {
                     bool add = false;
@@ -846,17 +848,20 @@ namespace Accounting
 
             public Entry[] MarkSent()
             {
-                // Merge targets are dropped before a batch is taken, so no entry that is already
-                // on its way to the server gets new amounts added while it is in flight.
-                m_aggregate.Clear();
+                lock (m_lock)
+                {
+                    // Merge targets are dropped before a batch is taken, so no entry that is already
+                    // on its way to the server gets new amounts added while it is in flight.
+                    m_aggregate.Clear();
 
-                // At most 1000 entries go per batch; with 2500 stored, the first 1000 are sent and
-                // 1500 remain for later pulses.
-                m_flushCount = Math.Min(m_storage.Count, m_entryUploadMax);
-                Entry[] markedSending = new Entry[m_flushCount];
-                m_storage.CopyTo(0, markedSending, 0, m_flushCount);
+                    // At most 1000 entries go per batch; with 2500 stored, the first 1000 are sent and
+                    // 1500 remain for later pulses.
+                    m_flushCount = Math.Min(m_storage.Count, m_entryUploadMax);
+                    Entry[] markedSending = new Entry[m_flushCount];
+                    m_storage.CopyTo(0, markedSending, 0, m_flushCount);
 
-                return markedSending;
+                    return markedSending;
+                }
             }
 
             public void ResetFlush()
