@@ -46,6 +46,9 @@ public class Achievements : MonoBehaviour{
 
     // the cached achievement panel prefab.
     GameObject m_acheivementPanelCache;
+
+    // the running panel fill coroutine, if any.
+    Coroutine m_panelFillRoutine;
     
     #endregion
 
@@ -69,7 +72,7 @@ public class Achievements : MonoBehaviour{
         }
         // Panels fill across frames; stats are set now so the header is correct before the list
         // finishes.
-        StartCoroutine(AsyncPanelFill());
+        m_panelFillRoutine = StartCoroutine(AsyncPanelFill());
         UpdateStatsDisplay();
     }
 
@@ -152,10 +155,13 @@ public class Achievements : MonoBehaviour{
     /// </summary>
     public void OnDataChange(){
         // re-fill the panel.
+        if (m_panelFillRoutine != null){
+            StopCoroutine(m_panelFillRoutine);
+        }
         if (m_achievementsRoot != null){
             m_achievementsRoot.Clear();
         }
-        StartCoroutine(AsyncPanelFill());
+        m_panelFillRoutine = StartCoroutine(AsyncPanelFill());
     }
     
     /*
