@@ -12,6 +12,7 @@ public class ApplyAbilityUsedResult : ApplyConditionalResult
   {
     ApplyAbilityUsedResult clone = new ApplyAbilityUsedResult();
     clone.m_effectToApply = m_effectToApply.Clone();
+    clone.m_effectsBonusStacks = m_effectsBonusStacks;
     return clone; 
   }
 
