@@ -56,9 +56,9 @@ public class AppsFlyerMarketing : IMarketingObject, IAppsFlyerManager
 	{
 		Dictionary<string, string> eventValue = new Dictionary<string, string>();
 		eventValue.Add("af_currency", a_currency);
-		// The amounts are formatted with the current culture's ToString, so the decimal separator
-		// depends on the device locale.
-		eventValue.Add("af_revenue", a_cost.ToString());
+		// The revenue is formatted with the invariant culture, so the decimal separator
+		// does not depend on the device locale.
+		eventValue.Add("af_revenue", a_cost.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		eventValue.Add("af_quantity", a_quantity.ToString());
 		eventValue.Add("af_content_id", a_sku);
 		eventValue.Add("af_content_type", a_type);
