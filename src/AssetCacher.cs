@@ -110,7 +110,7 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 		{
 			if (a_delegate != null)
 			{
-				a_delegate(m_AssetCache[a_tid]);
+				a_delegate(m_AssetCache[a_tid].m_object);
 			}
 			yield break;
 		}
@@ -118,10 +118,16 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 		yield return Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<GameObject>(ap, AddToCache), "AsyncLoadAsset");
 		if (a_delegate != null)
 		{
-			// AddToCache always stores ttl 1, so the requested ttl is applied only after the load
-			// finishes.
-			m_AssetCache[a_tid].m_ttl = a_ttl;
-			a_delegate(m_AssetCache[a_tid]);
+			Object loaded = null;
+			AssetCacherInfo info;
+			if (m_AssetCache.TryGetValue(a_tid, out info))
+			{
+				// AddToCache always stores ttl 1, so the requested ttl is applied only after the load
+				// finishes.
+				info.m_ttl = a_ttl;
+				loaded = info.m_object;
+			}
+			a_delegate(loaded);
 		}
 	}
 
