@@ -319,7 +319,7 @@ public class AssetFactory : MonoBehaviour, ILoadAsset
 			a_assetPath = GetLocalizedAssetPath(a_assetPath);
 
 		string resPath = a_assetPath.PathWithoutExtension;
-		T obj = ConvertToType<T>(UnityEngine.Resources.Load(resPath, typeof(object)));
+		T obj = ConvertToType<T>(UnityEngine.Resources.Load(resPath, typeof(UnityEngine.Object)));
 		if (obj == null)
 		{
 			LogStatus("{0} found no asset named {1}", a_callerName, a_assetPath);
@@ -529,6 +529,9 @@ public class AssetFactory : MonoBehaviour, ILoadAsset
 			PlayerPrefs.Save();
 			return true;
 		}
+
+		if (Locale == null)
+			CreateLocaleManifest(newLocale);
 
 		return false;
 	}
