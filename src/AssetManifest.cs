@@ -152,14 +152,11 @@ public class AssetManifest {
 		if ( m_assetByID.ContainsKey( a_id ) ) {
 			AssetPath existing = m_assetByID[ a_id ];
 			if ( existing != a_assetPath ) {
-				int hash = GetAssetHashCode( a_assetPath );
-				// A differing path under the same id is tolerated only when the id equals the hash
-				// of both paths, i.e. a genuine hash collision rather than a mismatched id.
-				if ( a_id != hash || GetAssetHashCode( existing ) != hash ) {
-					AssetFactory.LogStatus( "Asset " + a_assetPath + " with ID of " + a_id + " conflicts with asset " + existing );
-					if ( sm_OnAssetHashConflict != null && !sm_OnAssetHashConflict( a_assetPath, existing ) ) {
-						return;
-					}
+				// A differing path under the same id is always reported, whether it is a genuine hash
+				// collision (the id equals the hash of both paths) or a mismatched id.
+				AssetFactory.LogStatus( "Asset " + a_assetPath + " with ID of " + a_id + " conflicts with asset " + existing );
+				if ( sm_OnAssetHashConflict != null && !sm_OnAssetHashConflict( a_assetPath, existing ) ) {
+					return;
 				}
 			}
 		}
