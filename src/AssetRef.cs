@@ -103,12 +103,12 @@ public class AssetRef : IDisposable {
 			Console.WriteLine( "AssetRef failed to retrieved object for " + this );
 		}
 
-		return pObject ?? a_default;
+		return ( pObject != null ) ? pObject : a_default;
 	}
 
 	public UnityEngine.Object GetObject() {
 		// Return cached object, loading it first if needed
-		return m_cachedObject ?? ( m_cachedObject = AssetFactory.Instance().LoadAssetByRef< UnityEngine.Object >( m_refID ) );
+		return ( m_cachedObject != null ) ? m_cachedObject : ( m_cachedObject = AssetFactory.Instance().LoadAssetByRef< UnityEngine.Object >( m_refID ) );
 	}
 
 	public void GetObjectAsync( AssetFactory.LoadDelegate OnObjLoaded ) {
