@@ -472,8 +472,8 @@ public class AudioManager : MonoSingleton<AudioManager> {
 
 			DynamicSoundGroupCreator isg = null;
 
-			// One DynamicSoundGroupCreator is cached per bank ID. Buses are created only when the
-			// bank is first loaded here, not when it was already loaded by WaitForSoundBanks.
+			// One DynamicSoundGroupCreator is cached per bank ID. Buses are created when the
+			// bank is first loaded, either here or by WaitForSoundBanks.
 			if (!m_soundBanks.TryGetValue(a_bankTemplateID, out isg)) {
 				GameObject bankTemplateObj = AssetFactory.Instance().LoadAsset<GameObject>(a_bankTemplateID);
 				if (bankTemplateObj == null) {
@@ -903,7 +903,9 @@ public class AudioManager : MonoSingleton<AudioManager> {
 
 	//! Verify settings of MasterAudio.
 	private void VerifyMasterAudio() {
-		MasterAudio.Instance.disableLogging = true;
+		if (MasterAudio.Instance != null) {
+			MasterAudio.Instance.disableLogging = true;
+		}
 	}
 
 	//! Play sound and wait by coroutine.
@@ -974,9 +976,17 @@ public class AudioManager : MonoSingleton<AudioManager> {
 					continue;
 				}
 
-				// Only group data is prepared here. Buses and groups are created later, in
+				// Group data and buses are prepared here. Groups are created later, in
 				// Preload, when a sound from the bank is first requested.
 				isg.PopulateGroupData();
+				isg.CreateBuses();
+
+				// Remove added buses later
+				m_busesToRemove.AddRange(
+					from bus in isg.groupBuses
+					where !bus.isExisting
+					select bus.busName
+				);
 
 				m_soundBanks[bankID] = isg;
 			}
@@ -1024,7 +1034,7 @@ public class AudioManager : MonoSingleton<AudioManager> {
 			// The global bank is instantiated on the first setup. After that it is rebuilt on
 			// every scene load only when MasterAudio does not persist between scenes. A persistent
 			// MasterAudio keeps the bank that was already loaded.
-			if (!m_initialSetup || !MasterAudio.Instance.persistBetweenScenes) {
+			if (!m_initialSetup || MasterAudio.Instance == null || !MasterAudio.Instance.persistBetweenScenes) {
 				GameObject globalBank = AssetFactory.Instance().LoadAsset<GameObject>(m_settings.m_pathGlobalSoundBank);
 				if (globalBank == null) {
 					Logger.LogError(SUBSYSTEM, "SoundBank_Global Prefab is missing");
@@ -1040,7 +1050,7 @@ public class AudioManager : MonoSingleton<AudioManager> {
 					} else {
 						m_globalBank.hideFlags = HideFlags.HideInHierarchy;
 
-						if (MasterAudio.Instance.persistBetweenScenes) {
+						if (MasterAudio.Instance != null && MasterAudio.Instance.persistBetweenScenes) {
 							m_globalBank.DontDestroyOnLoad();
 						}
 
@@ -1062,10 +1072,11 @@ public class AudioManager : MonoSingleton<AudioManager> {
 		m_initialSetup = true;
 
 		// Process pending sounds
-		foreach (SoundRequest l_req in m_pendingSounds) {
+		List<SoundRequest> l_pending = new List<SoundRequest>(m_pendingSounds);
+		m_pendingSounds.Clear();
+		foreach (SoundRequest l_req in l_pending) {
 			PlayInternal(l_req.m_object, l_req.m_group, l_req.m_bankTemplateID, l_req.m_volume, l_req.m_pitch, l_req.OnClipFinished);
 		}
-		m_pendingSounds.Clear();
 	}
 
 	#endregion
