@@ -44,7 +44,7 @@ public class AutoClickManager : Platform.Utility.MonoSingleton<AutoClickManager>
 
 	public void CancelClicker(uint a_clickerID)
 	{
-		// Ids come from separate counters in each tracker and can repeat, so the normal tracker is
+		// Ids come from one counter shared by both trackers and do not repeat, so the normal tracker is
 		// tried first and the crit one only if nothing was removed there.
 		if (!m_autoClickTracker.CancelClicker(a_clickerID))
 		{
@@ -97,7 +97,7 @@ public class AutoClickManager : Platform.Utility.MonoSingleton<AutoClickManager>
 			}
 		}
 
-		private uint m_clickerID = 0;
+		private static uint m_clickerID = 0;
 
 		private Coroutine m_autoClickCoroutine = null;
 		private List<AutoClicker> m_autoClickers = new List<AutoClicker>();
@@ -123,6 +123,7 @@ public class AutoClickManager : Platform.Utility.MonoSingleton<AutoClickManager>
 			}
 
 			m_autoClickers.Add(clicker);
+			m_autoClickers.Sort((a, b) => a.ClickInterval.CompareTo(b.ClickInterval));
 			return clicker.ID;
 		}
 
