@@ -226,7 +226,7 @@ public class BakedTexture : MonoBehaviour
 		IList<GradientSet> gradientSets = a_fromTemplate.GradientSets;
 		// With sets on the template, gradientSet must be a valid index into them; otherwise it is
 		// kept as a global index into the baker's gradient sets.
-		if (gradientSets != null && gradientSets.Count > 0)
+		if (gradientSets != null && gradientSets.Count > 0 && gradientSet >= 0)
 		{
 			m_copiedProperties.Add (new MaterialProperty (GRADIENT_TEXTURE, gradientSets[gradientSet], false));
 		}
