@@ -35,8 +35,9 @@ public class BoostInstance
 			// The effect is cloned once per instance so timers are not shared with the asset's
 			// template; later activations reuse it.
 			m_activeEffect = Boost.Effect.Clone();
-			m_activeEffect.OnExpiredEvent += EffectExpiredHandler;
 		}
+		m_activeEffect.OnExpiredEvent -= EffectExpiredHandler;
+		m_activeEffect.OnExpiredEvent += EffectExpiredHandler;
 		m_activeEffect.Reset();
 		// Duration is set after Reset, so each activation restarts with the boost's current total
 		// time.
