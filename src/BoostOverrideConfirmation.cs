@@ -108,8 +108,8 @@ public class BoostOverrideConfirmation : MonoBehaviour
 
 	public static void Create(BoostAsset a_boost, System.Action a_okCallbackEvent, System.Action a_cancelCallbackEvent)
 	{
-		// Reuses an open dialog instead of stacking another, but callbacks are added with += so a
-		// reused dialog runs every callback given to it.
+		// Reuses an open dialog instead of stacking another; callbacks given to a reused dialog
+		// replace the ones it held before.
 		if(m_instance == null)
 		{
 			m_instance = AssetFactory.Instance().InstantiateComponent<BoostOverrideConfirmation>(BOOST_OVERRIDE_TID);
@@ -121,12 +121,12 @@ public class BoostOverrideConfirmation : MonoBehaviour
 
 		if ( a_okCallbackEvent != null )
 		{
-			m_instance.m_confirmClickEvent += a_okCallbackEvent;
+			m_instance.m_confirmClickEvent = a_okCallbackEvent;
 		}
 
 		if ( a_cancelCallbackEvent != null )
 		{
-			m_instance.m_cancelClickEvent += a_cancelCallbackEvent;
+			m_instance.m_cancelClickEvent = a_cancelCallbackEvent;
 		}
 	}
 }
