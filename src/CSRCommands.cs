@@ -2853,6 +2853,7 @@ public class CSRCommands : MonoBehaviour
 					// The stars do not fill the zodiac, so they are all added and the loop ends
 					// once a_addCount reaches zero.
 					GlobalStats.CurrentZodiacStars.Set(starValue + a_addCount);
+					a_addCount = 0;
 				}
 			}
 			else
