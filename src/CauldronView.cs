@@ -114,6 +114,17 @@ public class CauldronView : MonoBehaviour
     }
 
     /// <summary>
+    /// Deactivation stops the coroutines, so their handles are cleared and later feeds start them
+    /// again.
+    /// </summary>
+    private void OnDisable()
+    {
+        m_addItemsCR = null;
+        m_animateFillCR = null;
+        m_showDPSFXCR = null;
+    }
+
+    /// <summary>
     /// Makes sure to free the received data delegate during OnDestroy.
     /// </summary>
     void OnDestroy()
