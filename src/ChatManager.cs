@@ -73,7 +73,7 @@ public class ChatManager : MonoSingleton<ChatManager>
             m_refreshTimer += UnityEngine.Time.deltaTime;
             // The poll only starts when none is active; m_polling stays set until
             // StopPollingChannel or SetChatDisabled.
-            if (m_refreshTimer >= m_refreshTime && !m_polling)
+            if (m_refreshTimer >= m_refreshTime && !m_polling && !string.IsNullOrEmpty(m_activeChatChannel))
             {
                 PollChannel();
                 m_refreshTimer = 0f;
