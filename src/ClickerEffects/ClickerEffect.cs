@@ -105,6 +105,7 @@ namespace ClickerEffects
 
         protected EffectStatus m_effectStatus;
         protected bool m_bExpired = true;
+        protected bool m_bResultsRun;
 
 		protected float m_fApplicationTime;
 		protected EventParticipant m_participant;
@@ -157,7 +158,8 @@ namespace ClickerEffects
 				return false;
 			}
 			m_participant = a_pParticipant;
-			if( TestRequirement(m_participant) )
+			m_bResultsRun = TestRequirement(m_participant);
+			if( m_bResultsRun )
 			{
 				RunResults(m_participant);
 			}
@@ -216,7 +218,7 @@ namespace ClickerEffects
 			m_fActiveDuration = 0.0f;
 
 			// Undo only from ACTIVE keeps a second removal from undoing the results twice.
-			if (m_effectStatus == EffectStatus.EFFECT_ACTIVE)
+			if (m_effectStatus == EffectStatus.EFFECT_ACTIVE && m_bResultsRun)
 			{
 				UndoResults();
 			}
