@@ -118,6 +118,7 @@ public class CombatManager
         MAIN_BOSS_DEATH_DELAY_PAUSE,
         MAIN_BOSS_ADVANCE_POSITION,
         MAIN_BOSS_NEXT_WORLD,
+        MAIN_BOSS_NEXT_WORLD_FROM_PAUSE,
         NEXT_WORLD_CHECK,
         NEXT_WORLD_PAUSE,
         NEXT_WORLD_STOP,
@@ -785,7 +786,8 @@ public class CombatManager
                 LevelScrubInternal)
             {
                 { Events.LEVEL_SCRUB_WORLD_LOADING, Keys.LEVEL_SCRUB_WORLD_LOADING_PAUSED },
-                { Events.LEVEL_SCRUB_WORLD_LOADED, Keys.PRE_FIGHT_PAUSE }
+                { Events.LEVEL_SCRUB_WORLD_LOADED, Keys.PRE_FIGHT_PAUSE },
+                { Events.LEVEL_COMPLETE_AUTO_ADVANCED, Keys.MAIN_BOSS_NEXT_WORLD_FROM_PAUSE }
             });
 
         // have to delay logic until pause checkpoint because LEVEL_SCRUB can try to
@@ -1178,6 +1180,15 @@ public class CombatManager
                 { Events.SUCCESS, Keys.NEXT_WORLD_CHECK },
                 { Events.PAUSE, Keys.NEXT_WORLD_PAUSE },
                 levelScrubFromRun
+            });
+
+        m_sm.Add(
+            new SM.Delegates(
+                Keys.MAIN_BOSS_NEXT_WORLD_FROM_PAUSE,
+                MainBossNextWorld)
+            {
+                { Events.SUCCESS, Keys.NEXT_WORLD_PAUSE },
+                levelScrubFromPause
             });
 
         m_sm.Add(
