@@ -105,6 +105,11 @@ public class DailyRewardDisplay : MonoBehaviour
     /// </summary>
     private void OnBackButton(EventParticipant a_participant, ClickerEvents a_event)
     {
+        if (!gameObject.activeSelf)
+        {
+            return;
+        }
+
         if (a_participant.GetDataByType<BackButtonEventData>() != null)
         {
             a_participant.GetDataByType<BackButtonEventData>().Complete = true;
