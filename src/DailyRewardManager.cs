@@ -268,7 +268,7 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
     {
         HideLoadingAnimation();
 
-        // If the prefab is not cached, no event is posted and the machine stays in SHOW_UI.
+        // If the prefab is not cached, SUCCESS is posted so the machine moves on to DONE.
         GameObject popupPrefab = MonoSingleton<AssetCacher>.Instance.CacheAsset<GameObject>(GameScreen.Instance.DailyRewardPopupTID, 1, AssetCacher.FlushMethod.Remove);
 
         if (popupPrefab != null)
@@ -291,6 +291,11 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
                 Logger.LogError(SUBSYSTEM, "m_dailyRewardPopup is not defined in the GameScreen");
                 m_sm.Post(Events.SUCCESS, null, true);
             }
+        }
+        else
+        {
+            Logger.LogError(SUBSYSTEM, "Daily reward popup prefab could not be loaded");
+            m_sm.Post(Events.SUCCESS, null, true);
         }
     }
 
