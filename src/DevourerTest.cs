@@ -366,6 +366,11 @@ public class DevourerTest : MonoBehaviour
 			m_DevourerFullscreenCamera.enabled = false;
 		}
 
+		if (m_DevourerCamera)
+		{
+			m_DevourerCamera.enabled = false;
+		}
+
 		if (m_DevourerScenePrefab)
 		{
 			m_DevourerScenePrefab.SetActive(false);
@@ -445,8 +450,16 @@ public class DevourerTest : MonoBehaviour
 
 		if (m_ScreenGrabRT)
 		{
-			// Only the reference is dropped here. The next Setup call builds a new texture through
-			// CreateRenderTexture.
+			// The texture is released and destroyed here. The next Setup call builds a new texture
+			// through CreateRenderTexture.
+			if (m_WorldCaptureCamera && m_WorldCaptureCamera.targetTexture == m_ScreenGrabRT)
+			{
+				m_WorldCaptureCamera.targetTexture = null;
+				m_WorldCaptureCamera.enabled = false;
+			}
+
+			m_ScreenGrabRT.Release();
+			Destroy(m_ScreenGrabRT);
 			m_ScreenGrabRT = null;
 		}
 
