@@ -40,12 +40,12 @@ public class DirtyObserver
 	}
 
 	/// <summary>
-	/// Ignores itself and anything already reachable through its observers, so duplicates and
-	/// direct self-loops are never added.
+	/// Ignores itself, anything already reachable through its observers, and anything that already
+	/// reaches this node, so duplicates and loops are never added.
 	/// </summary>
 	public void AddObserver(DirtyObserver a_observer)
 	{
-		if (Contains(a_observer))
+		if (Contains(a_observer) || a_observer.Contains(this))
 		{
 			return;
 		}
