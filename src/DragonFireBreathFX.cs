@@ -62,9 +62,12 @@ public class DragonFireBreathFX : MonoBehaviour
 
     protected void OnDisable()
     {
-        // Assumes a current pet with an ability exists at disable time, otherwise this throws.
-        Game.instance.CurrentPet.HeroAbility.OnAbilityReadyEvent -= OnAbilityReady;
-        Game.instance.CurrentPet.HeroAbility.OnAbilityTriggeredEvent -= OnAbilityTriggered;
+        // A current pet may not exist at disable time, so only unsubscribe when there is one.
+        if (Game.instance.CurrentPet != null)
+        {
+            Game.instance.CurrentPet.HeroAbility.OnAbilityReadyEvent -= OnAbilityReady;
+            Game.instance.CurrentPet.HeroAbility.OnAbilityTriggeredEvent -= OnAbilityTriggered;
+        }
 
         if (MonoSingleton<GameClient>.HasInstance && MonoSingleton<GameClient>.Instance.ClientEventManager != null)
         {
