@@ -403,10 +403,10 @@ public class EncounterAsset : TemplateObject
             return;
         }
 
-        //We setup the preloading. With the
-        //InitalPreloactCount the loaded index
-        //doesn't match up. So we apply it here.
-        MobWeighted nextMob = m_pullRandomMobs[m_availableMobs.Count-1];
+        //We setup the preloading. The first
+        //mob is loaded up front, so the next
+        //one to load sits at the loaded count.
+        MobWeighted nextMob = m_pullRandomMobs[m_availableMobs.Count];
         List<uint> tids = new List<uint>() { 
             (uint)nextMob.m_mob.prefabID 
         };
