@@ -663,6 +663,9 @@ public class EnemyVisual : MonoBehaviour, IEventSystemHandler
 
 	private void OnFreeze()
 	{
+		if (!m_isFrozen)
+			return;
+
 		anim.speed = 0.0f;
 	}
 
