@@ -199,7 +199,7 @@ public static class Enum<T> where T : struct, IConvertible
     {
         // Enums of 4 bytes or fewer are masked as uint, wider ones as ulong, so 64-bit flags are
         // not truncated.
-        return typeof(T).IsEnum ? (Marshal.SizeOf(Enum.GetUnderlyingType(typeof(T))) <= 4) ? GetFlags(Convert.ToUInt32(a_flags)) : GetFlags(Convert.ToUInt64(a_flags)) : Enumerable.Empty<T>();
+        return typeof(T).IsEnum ? (Marshal.SizeOf(Enum.GetUnderlyingType(typeof(T))) <= 4) ? GetFlags(unchecked((uint)Convert.ToInt64(a_flags))) : GetFlags(Convert.ToUInt64(a_flags)) : Enumerable.Empty<T>();
     } // GetFlags()
 
 
@@ -210,7 +210,7 @@ public static class Enum<T> where T : struct, IConvertible
     {
         return Values.Where(val =>
         {
-            uint value = Convert.ToUInt32(val);
+            uint value = unchecked((uint)Convert.ToInt64(val));
             // Zero members are skipped, and a multi-bit member counts only when all its bits are
             // set; with A=1, B=2, AB=3 and flags 3, all three are returned.
             return value != 0 && ((value & a_flags) == value);
