@@ -52,8 +52,8 @@ public class EventActionBehavior : MonoBehaviour
 
 		SetupEvents();
 
-		// OnStart subscribers are invoked once and then cleared; on the deferred path neither
-		// OnStart nor HasStarted is reached.
+		// OnStart subscribers are invoked once and then cleared; the deferred path does the same
+		// once the cache is ready.
 		if (OnStart != null)
 		{
 			OnStart();
@@ -74,6 +74,13 @@ public class EventActionBehavior : MonoBehaviour
 		}
 		
 		SetupEvents();
+
+		if (OnStart != null)
+		{
+			OnStart();
+			OnStart = null;
+		}
+		HasStarted = true;
 	}
 	
 	protected void SetupEvents()
