@@ -48,7 +48,7 @@ public class EverClickerButtonPress : Instruction.PopupCondition
         // stuck; the error is still logged.
         if ( m_buttons.Count == 0 )
         {
-            Logger.LogError( "Tutorial", "Tutorial " + m_TutorialID + " has a Button Press close condition, but no buttons are defined" );
+            Platform.Logging.Logger.LogError( "Tutorial", "Tutorial " + m_TutorialID + " has a Button Press close condition, but no buttons are defined" );
             m_buttonHit = true;
         }
     }
