@@ -282,7 +282,7 @@ public class EverClickerMissionInstance : MissionInstance
 
 	protected void Update()
 	{
-		if (!IsActive())
+		if (!IsActive() || null == m_activeMissionProgress)
 		{ return; }
 
 		EventParticipant pp = new EventParticipant();
