@@ -528,6 +528,7 @@ public class EverClickerTutorialManager : TutorialManager
 
 		// Create popup controller
 		EverClickerUIPopupController controller = new EverClickerUIPopupController(container.m_sequenceParams, container.m_pausesGameplay);
+		controller.TriggerEvent = a_tutorialState.m_triggerEvent;
 		// The controller is queued even if the boss check below prevents it from starting now.
 		m_startableTutorialPopups.Add(controller);
 
