@@ -287,7 +287,7 @@ public abstract class EverFriendsGroup : MonoBehaviour
 			{
 				// Panels with friend data sort before those without, then by FriendData
 				// descending, then by user name ascending.
-				int cmp = (rhs.FriendData == null).CompareTo(lhs.FriendData == null);
+				int cmp = (lhs.FriendData == null).CompareTo(rhs.FriendData == null);
 				if (cmp != 0)
 				{
 					return cmp;
