@@ -164,10 +164,10 @@ public class EverGuildInviteGroup : EverGuildGroup
 
 	private void RefreshRequests(Core.Common.GuildErrorCode a_errorCode, List<GuildPendingJoinInfo> a_requests)
 	{
-		// NoRequests returns early, so the existing list and count stay as they were.
+		// NoRequests is handled as an empty list, so the existing list and count are cleared.
 		if (a_errorCode == GuildErrorCode.NoRequests)
 		{
-			return;
+			a_requests = new List<GuildPendingJoinInfo>();
 		}
 
 		m_entries.Clear();
