@@ -327,8 +327,15 @@ public class EverGuildManager : GuildManager
   private void GetGuildRequestsCallback(KIServiceClient.ServiceResponse a_response, System.Action<Core.Common.GuildErrorCode, List<GuildPendingJoinInfo>> a_onCompleteHandler) {
     int totalRequests = 0;
     Core.Common.GuildErrorCode errorCode = GetErrorCode(a_response, Core.Common.GuildErrorCode.NoRequests);
-    if (errorCode != Core.Common.GuildErrorCode.None && a_onCompleteHandler != null) {
-      a_onCompleteHandler(errorCode, null);
+    if (errorCode != Core.Common.GuildErrorCode.None) {
+      if (a_onCompleteHandler != null) {
+        a_onCompleteHandler(errorCode, null);
+      }
+      // No requests still tells the listeners that none remain.
+      if (errorCode == Core.Common.GuildErrorCode.NoRequests && OnPendingRequestsRemaining != null) {
+        OnPendingRequestsRemaining(totalRequests);
+      }
+      return;
     }
 
     Core.Common.GetGuildRequestsResponse responseData = ClientAPI.ValidateResponse<Core.Common.GetGuildRequestsResponse>(a_response);
@@ -457,6 +464,9 @@ public class EverGuildManager : GuildManager
   private void GetPlayerGuildCallback(KIServiceClient.ServiceResponse a_response, System.Action<Core.Common.GuildErrorCode, GuildInfo> a_onCompleteHandler) {
     Core.Common.GuildErrorCode errorCode = GetErrorCode(a_response, Core.Common.GuildErrorCode.CallerNotInAnyGuild);
     if (errorCode != Core.Common.GuildErrorCode.None) {
+      if (errorCode == Core.Common.GuildErrorCode.CallerNotInAnyGuild) {
+        SetLocalGuildInfo(null);
+      }
       if (a_onCompleteHandler != null) {
         a_onCompleteHandler(errorCode, null);
       }
