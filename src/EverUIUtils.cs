@@ -63,19 +63,24 @@ public class EverUIUtils
         }
 
         // Once this transform is taken out, every later sibling moves down one, hence the
-        // decrement when moving forward. a_before is not read.
+        // decrement when moving forward. With a_before false, the target is the slot after the sibling.
         int sourceIndex = a_trans.GetSiblingIndex();
         int targetIndex = a_sibling.GetSiblingIndex();
+
+        if (!a_before)
+        {
+            targetIndex++;
+        }
 
         if (sourceIndex < targetIndex)
         {
             targetIndex--;
         }
 
-        // Index 0 is never chosen; the lowest result is 1.
-        if (targetIndex < 1)
+        // The lowest result is 0.
+        if (targetIndex < 0)
         {
-            targetIndex = 1;
+            targetIndex = 0;
         }
 
         a_trans.SetSiblingIndex(targetIndex);
