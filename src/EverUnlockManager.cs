@@ -77,8 +77,9 @@ public class EverUnlockManager : UnlockManager
 		// Only the latest callback is kept; an earlier one passed to a previous Unlock is
 		// replaced.
 		m_onPatchingFinished = a_onPatchingFinished;
-		// Adds another subscription on every call, so repeated unlocks run PatchingFinished once
-		// for each subscription.
+		// Any earlier subscription is removed first, so repeated unlocks run PatchingFinished
+		// only once.
+		OnPatchingFinished -= PatchingFinished;
 		OnPatchingFinished += PatchingFinished;
 		AssetFactoryPatcher.Instance().AddUnlockCodes(a_unlockCodes);
 		// Saving happens before CheckForPatchingUpdate starts the download, because state is
