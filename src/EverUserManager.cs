@@ -290,10 +290,13 @@ public class EverUserManager : MonoSingleton<EverUserManager>, IUserManager
 			yield return null;
 		}
 
-		// On failure the manager's own GameObject is destroyed and the callback is never invoked.
+		// On failure the callback receives null.
 		if (request.Status != OBMELIO.Status.Success)
 		{
-			Destroy(gameObject);
+			if (a_callback != null)
+			{
+				a_callback(null);
+			}
 			yield break;
 		}
 
