@@ -267,6 +267,12 @@ public class ExpandingPopup : MonoBehaviour
 	/// <param name="a_icon">Sprite icon for the popup.</param>
 	public void Show(string a_title, string a_description, Sprite a_icon)
 	{
+		if (m_disableRunnableID != null)
+		{
+			Runnable.Cancel(m_disableRunnableID);
+			m_disableRunnableID = null;
+		}
+
 		m_headerText.text = a_title;
 		m_descriptionText.text = a_description;
 		m_itemIcon.sprite = a_icon;
