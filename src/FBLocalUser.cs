@@ -177,6 +177,12 @@ public class FBLocalUser : FBUser, ILocalUser
             {
                 a_callback(m_friendsLoaded);
             }
+            if (m_loadFriendsCallback != null && !m_loadingFriends)
+            {
+                Action<bool> queued = m_loadFriendsCallback;
+                m_loadFriendsCallback = null;
+                queued(m_friendsLoaded);
+            }
             return;
         }
 
