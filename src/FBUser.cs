@@ -224,12 +224,13 @@ public class FBUser : IUserProfile, IUserProfileExt
 
 		if (m_loadingImageCallback != null)
 		{
-			m_loadingImageCallback(success);
+			System.Action<bool> callback = m_loadingImageCallback;
 			m_loadingImageCallback = null; // Clear callback
+			callback(success);
 		}
 
-		// More image requests to fill? Parse first one for photo
-		if (m_imageRequests.Count > 0)
+		// More image requests to fill? Parse them until one starts loading a photo
+		while (!m_loadingImage && m_imageRequests.Count > 0)
 		{
 			LoadImageRequest request = m_imageRequests.Dequeue();
 			LoadImage(request.m_imageWidth, request.m_imageHeight, request.m_callback);
