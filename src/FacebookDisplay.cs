@@ -98,8 +98,11 @@ public class FacebookDisplay : PlayerAvatarItem
 	{
 
 		KIWrapLocalUser localUser = Social.localUser as KIWrapLocalUser;
-		// The name is read before the null check below, so a null local user fails here.
-		UpdateNameText(localUser.userName);
+		// The name is updated only when the local user is available.
+		if (localUser != null)
+		{
+			UpdateNameText(localUser.userName);
+		}
 		
 		if (m_handleNameText != null) 
 		{
