@@ -185,6 +185,8 @@ public class Factory : ScriptableObject, ISerializationCallbackReceiver
 	{
 		JsonSerializerSettings val = new JsonSerializerSettings();
 		val.Converters.Add(new ICreator.JsonConverter());
+		m_creatorList.Clear();
+		m_creatorMap.Clear();
 		for (int i = 0; i < m_creatorStore.Count; i++)
 		{
 			string text = m_creatorStore[i];
