@@ -549,6 +549,10 @@ public class FeastHall : MonoBehaviour
         if (visual == null)
         {
             Logger.LogStatus (SUBSYSTEM, "TriggerHeroQuestAction - no hero visual for hero " + a_hero);
+            if (a_callBack != null)
+            {
+                a_callBack(null);
+            }
             return;
         }
 
