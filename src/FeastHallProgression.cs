@@ -85,7 +85,7 @@ public class FeastHallProgression : MonoBehaviour
     {
         // The list type is set before LoadList so that the saved entries deserialize with the
         // expected element type.
-        m_upgradeActions.SetListType(typeof(EventActionHolder));
+        m_upgradeActions.SetListType(typeof(FHUpgrade));
         m_upgradeActions.LoadList();
         foreach (FHUpgrade v in m_upgradeActions)
         {
