@@ -49,8 +49,7 @@ public class FeastHallUpgradeBanner : MonoBehaviour
 
         if (m_upgradeText != null)
         {
-            // UPGRADE_CAULDRON and any other unlisted type fall through with an empty part name;
-            // m_cauldronText is never read.
+            // Any unlisted type falls through with an empty part name.
             string partName = string.Empty;
             switch (a_upgradeType)
             {
@@ -59,6 +58,9 @@ public class FeastHallUpgradeBanner : MonoBehaviour
                     break;
                 case FHUpgradeActionType.UPGRADE_CHAIRS:
                     partName = m_chairText.Text;
+                    break;
+                case FHUpgradeActionType.UPGRADE_CAULDRON:
+                    partName = m_cauldronText.Text;
                     break;
                 case FHUpgradeActionType.UPGRADE_HALL:
                     partName = m_hallText.Text;
