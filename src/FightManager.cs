@@ -215,8 +215,9 @@ public class FightManager
         FightData fight = GetFightForCombatPosition(a_position);
         if (fight != null)
         {
+            Planet.RemoveEnemy(a_position);
             fight.Cleanup();
-            // Unlike KillEnemy and VanishEnemy, this does not call Planet.RemoveEnemy.
+            // Like KillEnemy and VanishEnemy, this also calls Planet.RemoveEnemy.
             m_fights.Remove(a_position);
             return true;
         }
