@@ -467,6 +467,7 @@ public class FriendManager : MonoSingleton<FriendManager>, IFriendManager
                 ZenvaTor.FriendDataClient friendDataClient = response.m_friendDataList[i];
                 if(friendDataClient == null)
                 {
+                    friendsComplete++;
                     continue;
                 }
                 
@@ -474,6 +475,7 @@ public class FriendManager : MonoSingleton<FriendManager>, IFriendManager
                 if(friendData == null)
                 {
                     Logger.LogError(SUBSYSTEM, "Updating Friend - Unable to find friend with HandleID - " + friendDataClient.m_handleID);
+                    friendsComplete++;
                     continue;
                 }
                                 
