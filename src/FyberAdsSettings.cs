@@ -143,9 +143,13 @@ public class FyberAdsSettings : IAppSettings
     private OSData[] m_osData = new OSData[] { new OSData(OSData.OSType.iOS), new OSData(OSData.OSType.Android) };
 
     /// <summary>
-    /// Credential lookups always use this fixed value, whatever platform is actually running.
+    /// Credential lookups use the platform the build targets.
     /// </summary>
+#if UNITY_IOS
+    private static OSData.OSType? OS_TYPE = OSData.OSType.iOS;
+#else
     private static OSData.OSType? OS_TYPE = OSData.OSType.Android;
+#endif
 
     private bool m_useInterstitials;
     private bool m_useOfferWall;
