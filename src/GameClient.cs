@@ -300,6 +300,11 @@ public class GameClient : MonoSingleton<GameClient>
 		// Load ClientConstants to Client.  
 		StartCoroutine(AssetFactory.Instance().AsyncLoadAsset<GameObject>(CLIENT_CONSTANTS_TID, ClientConstantsCallback));
 		while (!m_clientConstantsInitialized) yield return null;
+		if (ClientConstants == null)
+		{
+			m_clientConstantsInitialized = false;
+			yield break;
+		}
         // Inventory starts loading here, and its readiness is awaited further down, so the pool,
         // currencies and counters are set up while it loads.
         Runnable.Run(InventoryManager.InitializeCR(), "InventoryManager::InitializeCR");
@@ -459,7 +464,7 @@ public class GameClient : MonoSingleton<GameClient>
 		}
 
 		// The flag is set even on failure so Initialize stops waiting. In that case
-		// ClientConstants stays null, and Initialize later reads from it.
+		// ClientConstants stays null, and Initialize stops there.
 		m_clientConstantsInitialized = true;
 	}
 
