@@ -1400,6 +1400,8 @@ public class GameScreen : UIScreen
 
 	IEnumerator OnLevelChangeCR(EventParticipant a_participant)
 	{
+		// Wait a frame so the caller has stored the handle before any path clears it.
+		yield return null;
 		LevelEventData data = a_participant.GetDataByType<LevelEventData>();
 		if (data == null)
 		{
