@@ -34,11 +34,11 @@ public abstract class GuildMenuChatEntry : PlayerAvatarItem
         m_data = a_data;
 
 
-        // A null message clears the avatar, but the text line below still reads m_data.
+        // A null message clears the avatar and the text line below.
         InitializeAvatarItem(m_data == null ? null : m_data.Author);
 
         if (m_chatText != null)
-            m_chatText.text = m_data.Text;
+            m_chatText.text = m_data == null ? string.Empty : m_data.Text;
 
         UpdateTimeStamp();
 
