@@ -454,6 +454,7 @@ public class GuildMenuChatView : GuildMenuView
             {
                 m_entries.Remove(m_removeList[j]);
             }
+            m_removeList.Clear();
         }
         m_entryList.SortNodes(m_comparer);
         ChatManager.Instance.SeenMessages();
