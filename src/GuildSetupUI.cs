@@ -125,6 +125,7 @@ public class GuildSetupUI : MonoBehaviour
     bool m_refreshing = true;
 
     private float m_refreshTimer = 0.0f;
+    private int m_requestId = 0;
     #endregion
     private void Awake()
     {
@@ -207,16 +208,17 @@ public class GuildSetupUI : MonoBehaviour
         m_refreshTimer = 0.0f;
         m_refreshing = true;
         UIUtils.SetActive(m_loadingObject, true);
+        int requestId = ++m_requestId;
 
         if (string.IsNullOrEmpty(m_guildFilterText))
         {
             // MaxShownGuilds limits the number of results, and 25 matches the member total shown
             // on each row.
-            EverGuildManager.Instance().BrowseGuilds<EverGuildInfo>(MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, 25, UpdateGuildList);
+            EverGuildManager.Instance().BrowseGuilds<EverGuildInfo>(MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, 25, (e, g) => { if (requestId == m_requestId) UpdateGuildList(e, g); });
         }
         else
         {
-            EverGuildManager.Instance().SearchGuilds<EverGuildInfo>(m_guildFilterText, MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, UpdateGuildList);
+            EverGuildManager.Instance().SearchGuilds<EverGuildInfo>(m_guildFilterText, MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, (e, g) => { if (requestId == m_requestId) UpdateGuildList(e, g); });
         }
     }
 
