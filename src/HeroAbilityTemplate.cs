@@ -629,6 +629,9 @@ public class HeroAbilityTemplate : MonoBehaviour
     Game.instance.OnHeroAbilityPreStart(this);
     OnAbilityStarted();
     Game.instance.OnHeroAbilityStarted(this);
+    Game.instance.OnTickWorldEvent -= TickWorldHandler;
+    MonoSingleton<GameClient>.Instance.PlanetController.OnTransitionStarted -= OnTransitionStarted;
+    MonoSingleton<GameClient>.Instance.PlanetController.OnTransitionComplete -= OnTransitionComplete;
     Game.instance.OnTickWorldEvent += TickWorldHandler;
     MonoSingleton<GameClient>.Instance.PlanetController.OnTransitionStarted += OnTransitionStarted;
     MonoSingleton<GameClient>.Instance.PlanetController.OnTransitionComplete += OnTransitionComplete;
