@@ -161,9 +161,8 @@ public class HeroInspectionView : MonoBehaviour
 
         foreach (HeroTalentInstance talent in Hero.HeroTalents)
         {
-            // Reads by a running counter, so a null entry in the list is skipped without advancing
-            // the counter.
-            HeroTalentInstance cachedTalent = Hero.HeroTalents[inspectorTalentViewCount];
+            // A null entry in the list is skipped without advancing the counter.
+            HeroTalentInstance cachedTalent = talent;
             if (cachedTalent == null)
             {
                 continue;
@@ -190,6 +189,11 @@ public class HeroInspectionView : MonoBehaviour
             talentDetailsView.DisplayTalent(talent);
 
             inspectorTalentViewCount++;
+        }
+
+        for (int i = inspectorTalentViewCount; i < m_talentInspections.Count; i++)
+        {
+            m_talentInspections[i].gameObject.SetActive(false);
         }
     }
 
