@@ -850,10 +850,10 @@ public class HeroInstance
 			return -1; 
 		}
 		
-		// Remaining seconds are the start time plus the duration plus the stored reduced time,
-		// minus now. A start of 1000, a duration of 3600, a reduced time of 0 and a now of 4000
+		// Remaining seconds are the start time plus the duration, minus the stored reduced time
+		// and minus now. A start of 1000, a duration of 3600, a reduced time of 0 and a now of 4000
 		// give 600. Zero or less means the quest can be collected.
-		return (long)m_heroStats.HeroQuestReducedTime + HeroQuestDuration + (long)m_heroStats.HeroQuestStartTime - SecondsSinceEpoch();
+		return HeroQuestDuration + (long)m_heroStats.HeroQuestStartTime - (long)m_heroStats.HeroQuestReducedTime - SecondsSinceEpoch();
 	}
 	
 	public bool CanCollectQuest()
