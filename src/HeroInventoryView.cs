@@ -137,7 +137,9 @@ public class HeroInventoryView : MonoBehaviour
     {
       // If no entry matches the current hero, Find yields a default pair. In that case the code
       // after this does not move the scroll.
-      heroPanel = this.m_heroDisplays.Find(new Predicate<KeyValuePair<int, HeroInventoryView.HeroDisplayData>>(displayPair => (object) displayPair.Value.Hero == (object) Game.instance.CurrentHero)).Value.HeroInfoView;
+      HeroInventoryView.HeroDisplayData currentDisplayData = this.m_heroDisplays.Find(new Predicate<KeyValuePair<int, HeroInventoryView.HeroDisplayData>>(displayPair => (object) displayPair.Value.Hero == (object) Game.instance.CurrentHero)).Value;
+      if (currentDisplayData != null)
+        heroPanel = currentDisplayData.HeroInfoView;
     }
     if (!((UnityEngine.Object) heroPanel != (UnityEngine.Object) null))
       return;
