@@ -67,8 +67,8 @@ public class HeroPanel : MonoBehaviour {
 		Platform.Utility.MonoSingleton<GameClient>.Instance.ClientEventManager.RegisterForEvent (ClickerEvents.EVENT_ON_BEGIN_PASSIVE_PLAY, OnBeginPassivePlay);
 		m_hero = a_hero;
 
-		// The global listeners above are registered even with no hero, and the locale handler then
-		// uses m_hero without a check.
+		// The global listeners above are registered even with no hero, so the locale and gold
+		// handlers check m_hero first.
 		if (m_hero == null) {
 			return;
 		}
@@ -177,6 +177,10 @@ public class HeroPanel : MonoBehaviour {
 
 	private void OnLocaleChanged(System.Globalization.CultureInfo a_cultureInfo, string a_isoCode)
 	{
+		if(m_hero == null)
+		{
+			return;
+		}
 		m_nameText.text = m_hero.HeroTemplate.DisplayName;
 		RefreshTalentButton();
 		UpdateText(true);
@@ -252,6 +256,10 @@ public class HeroPanel : MonoBehaviour {
 	//called when current gold is changed
 	private void GoldValueChangedHandler(BigInteger a_previousValue, BigInteger a_newValue)
 	{
+		if(m_hero == null)
+		{
+			return;
+		}
 		StartGoldUpdatedCR();
 	}
 
