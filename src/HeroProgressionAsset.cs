@@ -21,6 +21,7 @@ public class HeroProgressionAsset : TemplateObject
     
     private List<HeroTemplateAsset> m_loadedTemplates = new List<HeroTemplateAsset>();
     private List<HeroInstance> m_heroInstances = new List<HeroInstance>();
+    private int m_loadCallbackCount = 0;
 
     public List<HeroInstance> HeroInstances { get { return m_heroInstances; } }
 
@@ -55,6 +56,7 @@ public class HeroProgressionAsset : TemplateObject
             // wait; the wait never ends if any template never arrives.
             ThreadPriority currPriority = Application.backgroundLoadingPriority;
             Application.backgroundLoadingPriority = ThreadPriority.High;
+            m_loadCallbackCount = 0;
             
             for (int currItem = 0; currItem < m_heroTemplateTIDs.Count; ++currItem)
             {
@@ -63,9 +65,9 @@ public class HeroProgressionAsset : TemplateObject
                 Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<HeroTemplateAsset>(m_heroTemplateTIDs[currItem], HeroAssetLoaded), "HeroAssetLoaded");
             }
     
-            // Null and already-listed templates are never added, so the count stays short and this
-            // loop keeps waiting if one fails or an ID repeats.
-            while (m_loadedTemplates.Count != m_heroTemplateTIDs.Count)
+            // Null and already-listed templates are never added, so the wait counts callbacks
+            // rather than loaded templates.
+            while (m_loadCallbackCount < m_heroTemplateTIDs.Count)
                 yield return null;
                 
                 
@@ -98,6 +100,7 @@ public class HeroProgressionAsset : TemplateObject
     /// </summary>
     private void HeroAssetLoaded(object a_pObject)
     {
+        ++m_loadCallbackCount;
         HeroTemplateAsset newLoadedHeroTemp = (HeroTemplateAsset)a_pObject;
         if (newLoadedHeroTemp != null && !m_loadedTemplates.Contains(newLoadedHeroTemp))
         {
