@@ -317,7 +317,10 @@ public class HomeworldMapUI : MonoBehaviour
         MonoSingleton<GameClient>.Instance.ClientEventManager.UnregisterEvent(ClickerEvents.EVENT_ON_BACK_BUTTON_CLOSE_POPUP, OnBackButton);
 
         MonoSingleton<AudioManager>.Instance.FireEvent("StopWorldMap");
-        Game.instance.Combat.Planet.ReloadSound();
+        if(Game.instance != null)
+        {
+            Game.instance.Combat.Planet.ReloadSound();
+        }
 
         GameObject.Destroy(gameObject);
         sm_instance = null;
