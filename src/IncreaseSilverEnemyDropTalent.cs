@@ -9,9 +9,9 @@ public class IncreaseSilverEnemyDropTalent : SpiritTalentTemplate {
     //Overriden Functions
     //========================
     protected override void UpdateLevel() {
-        // Uses Add rather than Set, so each level change adds the full computed bonus onto the
-        // stat's existing value.
-        GlobalStats.SilverEnemyItemDropBuff.Add(this.CalculateBonus(0));
+        // Sets the stat to the bonus for the current level, so a level change replaces the
+        // earlier bonus.
+        GlobalStats.SilverEnemyItemDropBuff.Set(this.CalculateBonus(0));
     }
 
     protected long CalculateBonus(int a_lvl = 0){
