@@ -100,7 +100,7 @@ namespace Instruction
                 UnityEngine.Object.Destroy(popup);
             }
 
-            if (!m_params.m_flipPanel)
+            if (m_params.m_flipPanel)
             {
                 // GameObject.Find returns the first active object named "Panel" anywhere in the
                 // scene, not necessarily the one inside this dialog.
