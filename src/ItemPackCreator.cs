@@ -30,6 +30,11 @@ public class ItemPackCreator : EverStoreCreator
         // After a purchase, the rolled drops are shown one entry per item; otherwise the pack's
         // own display data.
         List<ItemAsset> dropList = a_created as List<ItemAsset>;
+        List<int> createdTIDs = a_created as List<int>;
+        if (dropList == null && createdTIDs != null)
+        {
+            dropList = ConvertTIDListToItemAssetList(createdTIDs);
+        }
         if (dropList != null)
         {
             foreach (ItemAsset item in dropList)
