@@ -29,9 +29,9 @@ public static class JavaArray_Extension
         if (a_stringFromJava != null && a_stringFromJava.Length > 2)
         {
             indexes = new List<KeyValuePair<long, long>>();
-            // Spaces also split, so "100 - 200" becomes three entries, "100", "-" and "200", not
-            // one range.
-            string[] data = a_stringFromJava.Substring(1, a_stringFromJava.Length - 2).Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            // Only commas split, so "100 - 200" stays one entry; spaces around its parts are
+            // skipped when the numbers are parsed.
+            string[] data = a_stringFromJava.Substring(1, a_stringFromJava.Length - 2).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (string s in data)
             {
