@@ -105,13 +105,13 @@ public class KIClientMarketing : MonoSingleton<KIClientMarketing>
         {
             object lResult = lMethod.Invoke( a_marketingObject, a_params );
 
-            // A method that returns null or void gives a null result, which is never "is TRet", so
-            // it throws here even when TRet is a reference type.
+            // A method that returns null or void gives a null result, which is never "is TRet"; it
+            // is returned as default(TRet) when that default is null, and throws otherwise.
             if ( lResult is TRet )
             {
                 lRetVal = (TRet)lResult;
             }
-            else
+            else if ( lResult != null || lRetVal != null )
             {
                 //throw error which return type not supported
                 throw new System.Exception("Wrong return type");
