@@ -247,7 +247,7 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser
 		// A count mismatch is only logged; the load still completes as a success.
 		if (a_users.CountOrZero() != m_friends.CountOrZero())
 		{
-			Platform.Logging.Logger.LogError("KIWrapLocalUser", string.Format("Received {0} users; expected {1}", a_users.Length, m_friends.Count));
+			Platform.Logging.Logger.LogError("KIWrapLocalUser", string.Format("Received {0} users; expected {1}", a_users.CountOrZero(), m_friends.Count));
 		}
 		CompleteLoadFriends(true);
 	}
