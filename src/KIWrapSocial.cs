@@ -72,7 +72,7 @@ public class KIWrapSocial : ISocialPlatform, ISocialPlatformExt
 		// wrapper whose inner user matches it; any other user goes straight to the platform with
 		// the caller's callback, skipping the account server login.
 		KIWrapLocalUser l_wrapLocalUser = localUser as KIWrapLocalUser;
-		if (l_wrapLocalUser != null && l_wrapLocalUser.Internal != user)
+		if (l_wrapLocalUser != null && l_wrapLocalUser.Internal != user && l_wrapLocalUser != user)
 		{
 			l_wrapLocalUser = null;
 		}
