@@ -182,7 +182,7 @@ namespace L10N
                 {
                     // Trims the literal '.' rather than the locale's decimal separator: "2.50"
                     // becomes "2.5" and "3.00" becomes "3".
-                    s = s.TrimEnd('0', '.');
+                    s = (s.IndexOf('.') != -1) ? s.TrimEnd('0').TrimEnd('.') : s;
                 }
 
                 // <hammertime>U CAN'T TOUCH THIS</hammertime>
@@ -197,7 +197,12 @@ namespace L10N
                     // width 8 and precision 2 the value 12.5 goes from "   12.50" to "00012.50".
                     // Left-justified output is skipped because its padding sits on the right,
                     // where zeros would read as extra digits.
+                    int pad = s.Length - s.TrimStart(' ').Length;
                     s = s.Replace(' ', '0');
+                    if ((pad > 0) && (pad < s.Length) && (s[pad] == '-'))
+                    {
+                        s = "-" + s.Remove(pad, 1);
+                    }
                 }
 
                 return s;
@@ -222,7 +227,12 @@ namespace L10N
                 // and the zerofill flag
                 if ((flags[Flags.ZeroFill] == true) && (flags[Flags.LeftJust] == false))
                 {
+                    int pad = s.Length - s.TrimStart(' ').Length;
                     s = s.Replace(' ', '0');
+                    if ((pad > 0) && (pad < s.Length) && (s[pad] == '-'))
+                    {
+                        s = "-" + s.Remove(pad, 1);
+                    }
                 }
 
                 return s;
