@@ -179,7 +179,7 @@ internal class Launcher : UnityEngine.MonoBehaviour
             return;
         }
 
-        UnityEngine.Object.DestroyObject(Menu);
+        UnityEngine.Object.DestroyObject(Menu.gameObject);
         Menu = null;
     }
 
