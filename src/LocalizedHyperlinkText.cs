@@ -275,11 +275,11 @@ public class LocalizedHyperlinkText : LocalizedText
                             // vertices.
                             if (cursor[1] * 4 + 3 > generator.vertexCount - 1)
                             {
-                                m_areaForClass[pair.Key][index].Add(CreateBoundingRect(a_verts, generator.lines[i].startCharIdx, generator.vertexCount - 5));
+                                m_areaForClass[pair.Key][index].Add(CreateBoundingRect(a_verts, generator.lines[i + 1].startCharIdx, a_verts.Count / 4 - 1));
                             }
                             else
                             {
-                                m_areaForClass[pair.Key][index].Add(CreateBoundingRect(a_verts, generator.lines[i].startCharIdx, cursor[1]));
+                                m_areaForClass[pair.Key][index].Add(CreateBoundingRect(a_verts, generator.lines[i + 1].startCharIdx, cursor[1]));
                             }
                         }
                     }
@@ -288,7 +288,7 @@ public class LocalizedHyperlinkText : LocalizedText
                 {
                     if (cursor[1] * 4 + 3 > generator.vertexCount - 1)
                     {
-                        m_areaForClass[pair.Key][index].Add(CreateBoundingRect(a_verts, cursor[0], generator.vertexCount - 5));
+                        m_areaForClass[pair.Key][index].Add(CreateBoundingRect(a_verts, cursor[0], a_verts.Count / 4 - 1));
                     }
                     else
                     {
