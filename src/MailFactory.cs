@@ -347,9 +347,9 @@ public class MailFactory
         {
             if (a_msg != null)
             {
-                // The expiration is parsed from the source's value, as the Message constructor
-                // below does as well.
-                m_expirationTime = a_msg.ExpirationTime.TryParseUTC();
+                // The expiration is copied from the source's value; the Message constructor
+                // below parses it instead.
+                m_expirationTime = a_msg.ExpirationTime;
                 m_body = a_msg.Body;
             }
         }
