@@ -112,7 +112,7 @@ public class MailboxDisplay : MonoBehaviour
         }
         else
         {
-            Instance.Show();
+            Instance.gameObject.SetActive(true);
         }
 
         // In the feast hall no modal popup event is posted. The same check in OnDestroy decides
