@@ -61,11 +61,11 @@ public class MailboxGiftData
 			return;
 		}
 
-		// An id without the prefix is logged with a warning and then stored.
+		// An id without the prefix is logged with a warning, given the prefix and then stored.
 		if (!a_id.StartsWith("TID:"))
 		{
 			Logger.LogWarning("MailboxGift", string.Format("mail gift {0} does not have a TID: prefix for {1}. Adding prefix now", m_giftType, a_id));
-			a_id.Insert(0, "TID:");
+			a_id = a_id.Insert(0, "TID:");
 		}
 
 		m_id = a_id;
