@@ -187,9 +187,9 @@ public partial class MemoryDisplay : MonoBehaviour
 		int index = (int)Math.Log(l_abs, a_basis);
 		if (index >= units.Length) index = units.Length - 1;
 
-		// Scales by one unit above the chosen one and multiplies by 1000, so 1048576 with basis
-		// 1024 gives index 2 and 1048576 / 1024^3 * 1000 = 0.98, shown as "1 MB".
-		return (a_bytes / Math.Pow(a_basis, index + 1) * 1000).ToString("#.#") + " " + units[index];
+		// Scales by the chosen unit, so 1048576 with basis 1024 gives index 2 and
+		// 1048576 / 1024^2 = 1, shown as "1 MB".
+		return (a_bytes / Math.Pow(a_basis, index)).ToString("#.#") + " " + units[index];
 	}
 
 	#endregion
