@@ -161,6 +161,10 @@ namespace MetadataGen
 			if (!TemplateCanBeLoaded(template))
 				return null;
 
+			TypeTemplate loaded = FindType(fullName);
+			if (loaded != null)
+				return loaded;
+
 			// Added before any loading so that recursive AddType calls for self-referencing types
 			// hit the FindType check above instead of looping.
 			Graph.Add(template);
@@ -320,7 +324,7 @@ namespace MetadataGen
 						MemberTemplate field = null;
 						foreach (var memberTemplate in typeTemplate.Members)
 						{
-							if(memberTemplate.TypeName == fieldType.TypeName && !attributeTemplate.MemberValues.ContainsKey(memberTemplate.Name))
+							if(memberTemplate.TypeName == fieldType.FullName && !attributeTemplate.MemberValues.ContainsKey(memberTemplate.Name))
 							{
 								field = memberTemplate;
 								break;
@@ -513,13 +517,20 @@ namespace MetadataGen
 
 		private void LoadEnum(TypeTemplate template)
 		{
-			// Only public static fields of an enum are its values; values over int range throw on
-			// the cast.
+			// Only public static fields of an enum are its values; values over int range are
+			// logged and skipped.
 			var enumerableMembers = template.OriginalType.GetMembers(BindingFlags.Static | BindingFlags.Public);
 			foreach (var enumerableMember in enumerableMembers)
 			{
 				var enumField = enumerableMember as FieldInfo;
-				template.EnumValues.Add(enumField.Name, (int)Convert.ChangeType(enumField.GetRawConstantValue(), typeof(int)));
+				try
+				{
+					template.EnumValues.Add(enumField.Name, (int)Convert.ChangeType(enumField.GetRawConstantValue(), typeof(int)));
+				}
+				catch (OverflowException)
+				{
+					LogError(null, "Enum value out of int range for " + template.FullName + "." + enumField.Name);
+				}
 			}
 		}
 
