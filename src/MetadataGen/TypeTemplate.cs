@@ -138,7 +138,10 @@ namespace MetadataGen
 				if (t.IsGenericType || t.IsGenericTypeDefinition)
 				{
 					// trim backtick and number
-					typeName = typeName.Substring(0, typeName.IndexOf('`'));
+					if (typeName.IndexOf('`') >= 0)
+					{
+						typeName = typeName.Substring(0, typeName.IndexOf('`'));
+					}
 
 					if (t.IsGenericTypeDefinition)
 					{
