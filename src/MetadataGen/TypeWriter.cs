@@ -142,6 +142,7 @@ namespace MetadataGen
 
                 //make sure our base exists and is also setup as much as we can
                 TypeTemplate baseTemplate = s.FindType(template.BaseTypeName);
+                TypeTemplate argSource = (baseTemplate != null && baseTemplate.IsGenericImplPartial) ? baseTemplate : template;
                 // Partial generic implementations are intermediate entries, so the chain is walked
                 // to the first base that is not one.
                 while (baseTemplate != null  && baseTemplate.IsGenericImplPartial)
@@ -154,16 +155,35 @@ namespace MetadataGen
 					if (baseTemplate.IsGenericType)
 					{
 						List<Type> args = new List<Type>();
-						foreach (GenericArgTemplate arg in template.GenericArguments)
+						foreach (GenericArgTemplate arg in argSource.GenericArguments)
 						{
-							args.Add(arg.DynamicType);
+							GenericArgTemplate ownArg = template.GenericArguments.Find(x => x.ArgName == arg.AliasName);
+							if (arg.DynamicType == null && ownArg != null)
+							{
+								args.Add(ownArg.DynamicType);
+							}
+							else if (arg.DynamicType == null && !string.IsNullOrEmpty(arg.TypeName) && s.FindType(arg.TypeName) != null)
+							{
+								args.Add(s.FindType(arg.TypeName).DynamicType);
+							}
+							else
+							{
+								args.Add(arg.DynamicType);
+							}
 						}
 
-						// Parent is only set when every argument resolved; a null argument is
-						// still added, so this only guards count mismatches.
-						if (template.GenericArguments.Count == args.Count)
+						// Parent is only set when the argument count matches the base definition;
+						// a failure to build the parent is logged.
+						try
 						{
-							builder.SetParent(baseTemplate.DynamicType.MakeGenericType(args.ToArray()));
+							if (baseTemplate.DynamicType.GetGenericArguments().Length == args.Count)
+							{
+								builder.SetParent(baseTemplate.DynamicType.MakeGenericType(args.ToArray()));
+							}
+						}
+						catch (Exception e)
+						{
+							LogError(e, "Failed to set type " + template.FullName + " parent to " + baseTemplate.FullName);
 						}
 					}
 					else
@@ -304,9 +324,9 @@ namespace MetadataGen
                 }
 				else
 				{
-					// The NestedPrivate bits are cleared and NestedPublic set, so every nested
+					// The visibility bits are cleared and NestedPublic set, so every nested
 					// type becomes public.
-					TypeBuilder nestedBuilder = typeBuilder.DefineNestedType(GetRelativeName(s, nestedTemplate), (nestedTemplate.Attributes & ~TypeAttributes.NestedPrivate)|TypeAttributes.NestedPublic);
+					TypeBuilder nestedBuilder = typeBuilder.DefineNestedType(GetRelativeName(s, nestedTemplate), (nestedTemplate.Attributes & ~TypeAttributes.VisibilityMask)|TypeAttributes.NestedPublic);
 					AddType(s, nestedBuilder, nestedTemplate);
 				}
 			}
@@ -384,6 +404,9 @@ namespace MetadataGen
             {
                 TypeTemplate attribTemplate = s.FindType(attrib.TypeName);
                 if (attribTemplate == null || attribTemplate.DynamicType == null) continue; //this is purposeful. Some files reference Unity attributes which never get backed up.
+                // Fields of an attribute type built here are bound first so named arguments
+                // resolve regardless of type order.
+                if (attribTemplate.DynamicType is TypeBuilder) BindMembers(s, attribTemplate);
 
                 List<FieldInfo> fieldInfos = new List<FieldInfo>();
                 List<object> fieldConstructorArgs = new List<object>();
@@ -474,6 +497,7 @@ namespace MetadataGen
 
             foreach (MemberTemplate member in template.Members)
             {
+                if (member.DynamicInfo != null) continue;
                 //add to fields
                 GenericArgTemplate memberArg = template.GenericArguments.Find(x => x.ArgName == member.TypeName);
                 FieldBuilder fieldBuilder = null;
