@@ -5,6 +5,7 @@ using UnityEngine.UI;
 
 using Platform.Logging;
 using Platform.Utility;
+using Logger = Platform.Logging.Logger;
 
 public class NewGameEssenceAcquiredControl : MonoBehaviour
 {
