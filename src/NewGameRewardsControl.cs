@@ -50,6 +50,8 @@ public class NewGameRewardsControl : MonoBehaviour
 
 	System.Action m_closeHandler;
 
+	bool m_displayed = false;
+
 #endregion
 #region reward def
 
@@ -161,6 +163,7 @@ public class NewGameRewardsControl : MonoBehaviour
 		HeroTemplateAsset a_heroUnlocked, bool a_firstCompletion, List<int> a_itemTIDRewards, System.Action a_closeHandler)
 	{
 		m_closeHandler = a_closeHandler;
+		m_displayed = true;
 
 		if (a_starEarned)
 		{
@@ -499,6 +502,11 @@ public class NewGameRewardsControl : MonoBehaviour
 	private void OnBackButton(EventParticipant a_participant, ClickerEvents a_event)
 	{
 		// Marks the back press as handled before closing.
+		if (!m_displayed)
+		{
+			return;
+		}
+
 		var data = a_participant.GetDataByType<BackButtonEventData>();
 
 		if (data != null)
