@@ -32,6 +32,8 @@ public class NewGameZodiacInfoControl : MonoBehaviour
 
     //our close event handler
     private Action m_closeHandler;
+    //set once the close has started, so it only runs once
+    private bool m_isClosing;
 
 	[Header("Timings")]
 	[SerializeField]
@@ -121,6 +123,9 @@ public class NewGameZodiacInfoControl : MonoBehaviour
     /// </summary>
     protected void PlayClose()
     {
+        if (m_isClosing)
+            return;
+        m_isClosing = true;
         //play our close sound
         m_windowCloseSound.Play();
         // The animator is optional; without it the window still vanishes after the wait.
