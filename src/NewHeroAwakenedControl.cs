@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using Platform.Logging;
+using Logger = Platform.Logging.Logger;
 using Platform.Utility;
 
 /// <summary>
