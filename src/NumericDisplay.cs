@@ -25,7 +25,7 @@ public class NumericDisplay : MonoBehaviour {
 		c.a = 1;
 		mesh.color = c;
 		Vector3 v = Game.instance.GetCurrentCameraPosition() - this.transform.position;
-		this.transform.LookAt(Game.instance.GetCurrentCameraPosition() - v);
+		this.transform.LookAt(this.transform.position - v);
 	}
 	
 	void Update()
