@@ -467,6 +467,11 @@ public class ObjectPool
                 // Only idle objects can be destroyed, so the count is capped by what is available.
                 objectsToRemove = m_available.Count;
             }
+            if (objectsToRemove > m_internalTokens)
+            {
+                // Only internal copies may be trimmed, so reserved objects are never destroyed.
+                objectsToRemove = m_internalTokens;
+            }
 
             for (int obj = 0; obj < objectsToRemove; obj++)
             {
