@@ -75,9 +75,8 @@ public class PassEventsToScrollRect : MonoBehaviour, IBeginDragHandler, IDragHan
 
 	public void OnScroll(PointerEventData a_data)
 	{
-		// A scroll is passed on only while a drag by the same pointer is active, so a mouse wheel
-		// on its own is ignored.
-		if (!m_activePointer || m_activePointerID != a_data.pointerId)
+		// A scroll is passed on unless a drag by a different pointer is active.
+		if (m_activePointer && m_activePointerID != a_data.pointerId)
 		{
 			return;
 		}
