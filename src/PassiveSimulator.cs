@@ -158,6 +158,7 @@ public class PassiveSimulator : Singleton<PassiveSimulator>
 		// sentinel. Each pass waits for the callback to clear updatingServerTime.
 		for ( int tryCount = 0; this.m_serverTime == (Platform.Login.ServerTimeArgs.FAILED).UTC && tryCount <= 5; ++tryCount )
 		{
+			this.updatingServerTime = true;
 			Platform.Login.AuthV1.LoginClient.Instance().RequestServerTime( OnServerTime );
 			while ( this.updatingServerTime )
 			{
