@@ -234,17 +234,18 @@ public class PersistClient : MonoSingleton<PersistClient>
 			yield return new WaitForSecondsRealtime(m_remoteSaveTimer);
 			FlushWeb();
 		}
+		m_flushTimerRunning = false;
 	}
 
 	/// <summary>
-	/// m_flushTimerRunning stops a second timer starting. It is reset only in Initialize, which
-	/// also stops the Runnable group first.
+	/// m_flushTimerRunning stops a second timer starting. It is reset when the timer ends and in
+	/// Initialize, which also stops the Runnable group first.
 	/// </summary>
 	private void StartFlushTimer()
 	{
 		// A timer of zero or below means no periodic flush. In that case SaveObject uploads
 		// straight away instead.
-		if (m_enableRemoteStorage && m_remoteSaveTimer != 0 && !m_flushTimerRunning)
+		if (m_enableRemoteStorage && m_remoteSaveTimer > 0 && !m_flushTimerRunning)
 		{
 			m_flushTimerRunning = true;
 			Runnable.Run(FlushTimer(), SUBSYSTEM);
@@ -624,6 +625,7 @@ public class PersistClient : MonoSingleton<PersistClient>
 		{
 			Logger.LogError(SUBSYSTEM, "PersistClient error: Initialize function was not ran before trying to load an object");
 			SetDefaultState();
+			a_callback(false, false, "PersistClient is not initialized", new List<PersistObjectWrap>());
 			yield break;
 		}
 
@@ -806,13 +808,14 @@ public class PersistClient : MonoSingleton<PersistClient>
 					//In order to do this, this code ensures that data is push to the server even if the client does not have a
 					//snapshot of that 'Object'
 					string pid = LoginIDs.PID;
-					// Objects under the current PID that the server lacks are marked dirty, so the
-					// next flush pushes them. Keys from other PIDs are skipped.
+					string scopePrefix = a_contextID != null ? GetServerContextID(a_contextID) + "-" : pid;
+					// Objects in the loaded scope under the current PID that the server lacks are
+					// marked dirty, so the next flush pushes them. Keys from other PIDs are skipped.
 					foreach (KeyValuePair<string, PersistObjectWrap> pair in m_objectMap)
 					{
 						if (!serverMap.ContainsKey(pair.Key))
 						{
-							if (pair.Key.StartsWith(pid)) //Only do this for objects that are still available to save
+							if (a_objectID == null && pair.Key.StartsWith(scopePrefix)) //Only do this for objects that are still available to save
 							{
 								PersistObjectWrap objectWrap = pair.Value;
 								
