@@ -402,6 +402,12 @@ public class PersistenceManager : Singleton<PersistenceManager>, IPersistManager
         // A frame delay is required to confirm DBL is in sync and valid with server state
         yield return null;
 
+        if (!a_success)
+        {
+            Logger.LogError(SUBSYSTEM, "Root Persistence Data failed to load: " + a_error);
+            yield break;
+        }
+
         Logger.LogStatus(SUBSYSTEM, "Root Persistence Data Loaded");
 
         // The key set is rebuilt from what was loaded, so ids from an earlier session are dropped.
