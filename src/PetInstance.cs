@@ -153,6 +153,9 @@ public class PetInstance
             {
                 behav.Stop();
             }
+
+            InitPetHeroAbility();
+            m_petVisual.Init(this);
         }
 
         CreateVisualInstance();
