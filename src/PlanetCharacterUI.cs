@@ -67,9 +67,9 @@ public class PlanetCharacterUI : MonoBehaviour
 
         if( m_characterImage != null )
         {
-            if(isSaved)
+            if(!isSaved)
             {
-                // Set the silhouette for our saved hero 
+                // Set the silhouette for our unsaved hero 
                 SpriteDisplayData planetData = MonoSingleton<AssetCacher>.Instance.CacheAsset<SpriteDisplayData>(constants.LockedHeroSpriteTID, 1, AssetCacher.FlushMethod.Remove);
                 if(planetData != null)
                 {
@@ -78,7 +78,7 @@ public class PlanetCharacterUI : MonoBehaviour
             }
             else
             {
-                // Set the portrait for our unsaved hero
+                // Set the portrait for our saved hero
                 m_characterImage.sprite = heroTemplate.PortraitIcon;
             }
         }
