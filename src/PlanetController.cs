@@ -204,9 +204,9 @@ public class PlanetController : MonoBehaviour
 		{
 			if( s.Position == a_position )
 			{
-				// Only a slot whose data is already null counts as removed; a slot that still
-				// holds data stops the search and returns false.
-				if( s.Data == null )
+				// A slot that holds data is cleared and counts as removed; an already empty slot
+				// stops the search and returns false.
+				if( s.Data != null )
 				{
 					s.Data = null;
 					return true;
@@ -234,9 +234,9 @@ public class PlanetController : MonoBehaviour
 		}
 
 		EnemySlot slot = null;
-		// Slots are appended until the position equals the target, so the loop leaves the last
-		// created slot one short of the target. If the chain already reaches the target position
-		// the loop never runs and null is returned.
+		// Slots are appended until the position is one fight past the target, so the last created
+		// slot is the one at the target. If the next position is already one past the target the
+		// loop never runs and null is returned.
 		while( !position.Equals( a_targetPosition, 1 ) )
 		{
 			slot = new EnemySlot();
@@ -574,18 +574,25 @@ public class PlanetController : MonoBehaviour
 		// Batch load the bundles
         for( int i = 0; i < m_worldBundleRefs.Count; i++ )
 		{
-            // Bundles already loaded keep their index; only the missing tail is loaded, and a
-            // failed load is skipped and retried on the next call.
-            if( m_worldBundles.Count > i )
+            // Bundles already loaded keep their index; only missing entries are loaded, and a
+            // failed load keeps an empty entry and is retried on the next call.
+            if( m_worldBundles.Count > i && m_worldBundles[i] != null )
             {
                 continue;
             }
 
             WorldBundle bundle = AssetFactory.Instance().LoadAssetByRef<WorldBundle>(m_worldBundleRefs[i].WorldBundleRef.ID);
 			if (!bundle)
+			{
+				if( m_worldBundles.Count == i )
+					m_worldBundles.Add( null );
 				continue;
+			}
 
-            m_worldBundles.Insert( i, bundle ); // the first world created here is the starting world when the game starts
+            if( m_worldBundles.Count > i )
+                m_worldBundles[i] = bundle;
+            else
+                m_worldBundles.Insert( i, bundle ); // the first world created here is the starting world when the game starts
         }
 
         int totalWorldCount = 0;
