@@ -98,7 +98,16 @@ namespace Platform.Analytics
 				case (1):
 				{
 					// <event json>
-					JObject jo = JObject.Parse(a_str);
+					JObject jo;
+					try
+					{
+						jo = JObject.Parse(a_str);
+					}
+					catch (System.Exception exc)
+					{
+						Logger.LogError("Analytics", exc.ToString());
+						break;
+					}
 
 					// extract the format type
 					JToken formatToken = jo["event_type"];
@@ -121,7 +130,16 @@ namespace Platform.Analytics
 					string[] parts = a_str.Split(new string[] { FIELD_SEPARATOR }, 3, StringSplitOptions.RemoveEmptyEntries);
 					if (parts.Length == 3)
 					{
-						JObject jo = JObject.Parse(parts[2]);
+						JObject jo;
+						try
+						{
+							jo = JObject.Parse(parts[2]);
+						}
+						catch (System.Exception exc)
+						{
+							Logger.LogError("Analytics", exc.ToString());
+							break;
+						}
 						// In version 2 the payload is nested under a key equal to the event type,
 						// and no sequence id is stored, so it stays 0.
 						return new Event() { m_formatType = parts[1], m_jsonData = jo[parts[1]] as JObject, m_timeStamp = parts[0], m_source = a_source };
