@@ -229,7 +229,7 @@ namespace Platform.Analytics
 
             foreach ( XmlNode eventNode in l_configurations.ChildNodes )
             {
-                XmlAttribute l_typeAttribute = eventNode.Attributes[ "event_type" ];
+                XmlAttribute l_typeAttribute = eventNode.Attributes != null ? eventNode.Attributes[ "event_type" ] : null;
                 if ( l_typeAttribute == null )
                 {
                     continue;
@@ -251,6 +251,11 @@ namespace Platform.Analytics
 
                 foreach ( XmlNode childNode in eventNode.ChildNodes )
                 {
+                    if ( childNode.Attributes == null )
+                    {
+                        continue;
+                    }
+
                     XmlAttribute l_nameAttribute = childNode.Attributes[ "name" ];
                     XmlAttribute l_dataTypeAttribute = childNode.Attributes[ "data_type" ];
 
@@ -318,6 +323,14 @@ namespace Platform.Analytics
                     a_params[ i ] = Convert.ChangeType( a_params[ i ], l_fieldDefList[ i ].m_type );
                 }
                 catch( System.InvalidCastException )
+                {
+                    return false;
+                }
+                catch( System.FormatException )
+                {
+                    return false;
+                }
+                catch( System.OverflowException )
                 {
                     return false;
                 }
