@@ -114,7 +114,15 @@ namespace Platform.AuthProviders
         {
           FBUser fbUser = (FBUser) null;
           // The body is parsed before the error check so that the error code can be read from it.
-          JObject jobject1 = JObject.Parse(a_result.Text);
+          JObject jobject1 = (JObject) null;
+          try
+          {
+            jobject1 = JObject.Parse(a_result.Text);
+          }
+          catch (Exception)
+          {
+            jobject1 = (JObject) null;
+          }
           if (!string.IsNullOrEmpty(a_result.Error))
           {
             int num = 0;
