@@ -307,7 +307,7 @@ namespace Platform.CSR
                     endChar = '"';
                 }
 
-                int endIndex = a_string.IndexOf( endChar, c + 1 );
+                int endIndex = a_string.IndexOf( endChar, c );
                 // Without a closing delimiter, the token runs to the end of the input.
                 string arg = endIndex == -1 ? a_string.Substring( c ) : a_string.Substring( c, endIndex - c );
                 args.Add( arg );
