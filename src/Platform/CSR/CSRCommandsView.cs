@@ -375,7 +375,7 @@ namespace Platform.CSR {
                 GameObject  go              = entry.gameObject;
 
 				int     i	                = 0;
-				bool    initState           = go.activeInHierarchy;
+				bool    initState           = go.activeSelf;
 
 				if (a_input != null) {
 					foreach (char c in a_input) {
