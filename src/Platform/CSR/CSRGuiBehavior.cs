@@ -31,10 +31,10 @@ namespace Platform.CSR {
 
             if (m_pButtonLayout != null && m_pButtonPrefab != null) {
 
-                // Destroy is deferred, so childCount does not shrink inside this loop and it does
-                // not terminate while any child is present.
-                while (m_pButtonLayout.transform.childCount > 0) {
-                    GameObject.Destroy(m_pButtonLayout.transform.GetChild(0).gameObject);
+                // Destroy is deferred, so childCount does not shrink inside this loop; each child
+                // is visited once by index.
+                for (int i = m_pButtonLayout.transform.childCount - 1; i >= 0; --i) {
+                    GameObject.Destroy(m_pButtonLayout.transform.GetChild(i).gameObject);
                 }
 
                 foreach (KeyValuePair<string, CSRCommandProcessor.Command> pCommandPair in CSRCommandProcessor.CommandMap.OrderBy(a_pair => a_pair.Value.CommandName)) {
