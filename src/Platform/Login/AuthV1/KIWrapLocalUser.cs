@@ -164,8 +164,7 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 	}
 	
 	public void LoadFriends( System.Action<bool> callback ) {
-		// After the first completion, even a failed one, later calls answer at once and never
-		// reload.
+		// After a successful load, later calls answer at once and never reload.
 		if( m_friendsLoaded ) {
 			if( callback != null ) {
 				callback( m_friendsLoaded );
@@ -245,7 +244,7 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 	}
 	
 	private void CompleteLoadFriends( bool a_success ) {
-		m_friendsLoaded		= true;
+		m_friendsLoaded		= a_success;
 		
 		if( m_loadFriendsCallback != null ) {
 			m_loadFriendsCallback( a_success );
