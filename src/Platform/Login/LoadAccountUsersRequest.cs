@@ -122,8 +122,8 @@ namespace Platform.Login
 					});
 
 			// request any players that are not available.
-			m_pendingRequests = m_args.m_requestedUserIDs.Length;
-			foreach(string id in m_args.m_requestedUserIDs)
+			m_pendingRequests = (m_args.m_requestedUserIDs != null) ? m_args.m_requestedUserIDs.Length : 0;
+			foreach(string id in m_args.m_requestedUserIDs ?? new string[0])
 			{
 				if (m_args.m_users.ContainsKey(id) == false)
 				{
