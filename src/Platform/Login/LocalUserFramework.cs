@@ -123,14 +123,15 @@ namespace Platform.Login
 				LoadingFriends = true;
 				Interface.LoadFriendsFromAccount((a_success) =>
 				                                 {
-					if (OnFriendsLoaded != null)
-					{
-						OnFriendsLoaded(a_success);
-						// Reset after firing so each callback runs once per load.
-						OnFriendsLoaded = null;
-					}
+					Action<bool> callbacks = OnFriendsLoaded;
+					// Reset before firing so each callback runs once per load.
+					OnFriendsLoaded = null;
 					FriendsLoaded = true;
 					LoadingFriends = false;
+					if (callbacks != null)
+					{
+						callbacks(a_success);
+					}
 				});
 			}
 		}
