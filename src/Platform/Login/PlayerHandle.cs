@@ -367,6 +367,10 @@ namespace Platform.Login
 			// handle ever destroys it.
 			if (a_source.m_avatar != null)
 			{
+				if (m_avatar != a_source.m_avatar)
+				{
+					ClearImage();
+				}
 				m_cachedAvatarParams = a_source.m_cachedAvatarParams;
 				m_avatar = a_source.m_avatar;
 				a_source.m_avatar = null;
