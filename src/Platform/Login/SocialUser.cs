@@ -161,11 +161,12 @@ namespace Platform.Login
 			// LoadingImage is set. A null texture reports false.
 			LoadingImage = false;
 			CachedImage = a_image;
-			if (OnLoadComplete != null)
+			Action<bool> onLoadComplete = OnLoadComplete;
+			OnLoadComplete = null;
+			if (onLoadComplete != null)
 			{
-				OnLoadComplete(IsImageLoaded(CachedImageParams));
 				// Callbacks fire once per load and are then dropped.
-				OnLoadComplete = null;
+				onLoadComplete(IsImageLoaded(CachedImageParams));
 			}
 
 			// Only one queued request is started here. The rest wait for that load to finish.
