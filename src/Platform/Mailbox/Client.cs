@@ -60,6 +60,9 @@ namespace Platform.Mailbox
 			m_serverBaseURL = ClientConfig.Instance().Get<string>("MailboxURL", null);
 			m_automaticCallback = null;
 			
+			List<AttachmentHandler> existing;
+			if (m_automaticHandlers.TryGetValue("currencyAdjustment", out existing)) existing.Remove(HandleCurrencyAdjustment);
+			if (m_automaticHandlers.TryGetValue("logLevel", out existing)) existing.Remove(HandleLogLevel);
 			AddAutomaticActionHandler("currencyAdjustment", HandleCurrencyAdjustment);
 			AddAutomaticActionHandler("logLevel", HandleLogLevel);
 		}
@@ -312,7 +315,7 @@ namespace Platform.Mailbox
 						var mailboxNode = responseJson.Value<JObject>("result");
 						if (mailboxNode != null)
 						{
-							mailArray = mailboxNode.Value<JArray>("messages");
+							mailArray = mailboxNode.Value<JArray>("messages") ?? outerNode;
 						}
 						else
 						{
