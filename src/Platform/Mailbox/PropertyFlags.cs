@@ -659,15 +659,13 @@ namespace Platform.MissionSystem
 						// comes before a higher one is numbered from the running value, so [unset,
 						// 2] gives the first goal 1.
 						nNextGoalID = System.Math.Max(goal.goalID +1, nNextGoalID);
-						// A duplicate of this ID found later in the array is reset to -1, so the
-						// first holder keeps the ID and the later one is renumbered when the loop
-						// reaches it. A duplicate earlier in the array has already been passed, so
-						// it keeps its ID.
+						// Any other goal holding this ID, earlier or later in the array, is given
+						// the next ID straight away, so the goal being checked keeps its ID.
 						foreach(Goal otherGoal in m_Goals)
 						{
 							if(otherGoal != goal && otherGoal.goalID == goal.goalID)
 							{
-								otherGoal.goalID = -1;
+								otherGoal.goalID = nNextGoalID++;
 							}
 						}
 					}
@@ -838,14 +836,13 @@ namespace Platform.MissionSystem
 					if(mission.missionID > 0)
 					{
 						nNextMissionID = System.Math.Max((mission.missionID + 1), nNextMissionID);
-						// A later duplicate is set to -1 and gets a fresh ID when the outer loop
-						// reaches it. An earlier duplicate has already been passed and is not
-						// revisited in this pass.
+						// Any other mission holding this ID, earlier or later in the array, is
+						// given the next ID straight away, so the mission being checked keeps it.
 						foreach(Mission otherMission in m_Missions)
 						{
 							if(otherMission != mission && otherMission.missionID == mission.missionID)
 							{
-								otherMission.missionID = -1;
+								otherMission.missionID = nNextMissionID++;
 							}
 						}
 					}
