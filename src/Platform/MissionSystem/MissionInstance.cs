@@ -148,6 +148,7 @@ namespace Platform.MissionSystem
 				}
 
 				m_bCompleted = false;
+				m_bFailed = false;
 				m_bDaily = m_pMissionArc.repeatType == RepeatType.DAILY;
 				m_dStartTime = TimeUtils.EpochSeconds();
 
@@ -210,7 +211,7 @@ namespace Platform.MissionSystem
 			}
 
 			// FinishMission can call back into FinishArc once all missions are collected; the
-			// m_bActive check above stops arc results running twice.
+			// m_bActive check after the loop stops arc results running twice.
 			foreach(MissionProgress pMission in m_MissionProgress)
 			{
 				if(pMission.completed == true && pMission.collected == false)
@@ -220,6 +221,11 @@ namespace Platform.MissionSystem
 						return false;
 					}
 				}
+			}
+
+			if(m_bActive == false)
+			{
+				return true;
 			}
 
 			if(m_pMissionArc != null)
@@ -630,7 +636,7 @@ namespace Platform.MissionSystem
 
 		/// <summary>
 		/// Sets m_bFailed and raises the arc-state event before StopArc, so listeners first see it
-		/// failed but still active, then inactive. m_bFailed is never cleared by StartArc.
+		/// failed but still active, then inactive. m_bFailed is cleared when StartArc starts the arc again.
 		/// </summary>
 		private void FailMissionArc()
 		{
