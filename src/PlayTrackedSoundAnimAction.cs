@@ -38,6 +38,8 @@ public class PlayTrackedSoundAnimAction : PlaySoundAnimAction
 	/// </summary>
 	static private void OnSoundStopped( GameObject obj, string group )
 	{		
-		TrackSound( group, SoundStatus.Stopped );
+		System.Action<string, SoundStatus> handler = TrackSound;
+		if( handler != null )
+			handler( group, SoundStatus.Stopped );
 	}
 }
