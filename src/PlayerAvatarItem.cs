@@ -82,6 +82,7 @@ public class PlayerAvatarItem : MonoBehaviour
         m_kiWrapUser = null;
         m_playerHandle = null;
         m_playerFriendData = null;
+        m_loadingData = false;
 
         if (MonoSingleton<GameClient>.HasInstance)
         {
@@ -182,7 +183,14 @@ public class PlayerAvatarItem : MonoBehaviour
         if(m_avatarIcon != null && !m_loadingData)
         {
             m_loadingData = true;
-            MonoSingleton<EverUserManager>.Instance.LoadImage(m_playerHandle, OnTextureLoaded);
+            PlayerHandle requestedHandle = m_playerHandle;
+            MonoSingleton<EverUserManager>.Instance.LoadImage(m_playerHandle, a_texture =>
+            {
+                if (requestedHandle == m_playerHandle)
+                {
+                    OnTextureLoaded(a_texture);
+                }
+            });
         }
     }
 
