@@ -94,6 +94,12 @@ public class PrivacyPolicy
                 yield return null;
             }
 
+            if (!string.IsNullOrEmpty(webRequest.error))
+            {
+                Logger.LogError(SUBSYSTEM, "Failed to load " + filePath + ": Error - " + webRequest.error);
+                yield break;
+            }
+
             try
             {
                 var dataBytes = webRequest.bytes;
