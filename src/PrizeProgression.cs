@@ -154,11 +154,11 @@ public class PrizeProgression : MonoBehaviour
 			case PrizeTypeAsset.PrizeType.Loot			:
 			{
 				// if its jackpot, read the item property otherwise use default_setting to get item from
-				m_lootTableToUse = m_prizeDroppedItemLootTable;
-				if (!m_lootTableToUse)
-					m_lootTableToUse = Game.instance.ItemProgression;
+				LootTableAsset item_table = m_prizeDroppedItemLootTable;
+				if (!item_table)
+					item_table = Game.instance.ItemProgression;
 
-				InventoryManager.SpawnLoot(m_lootTableToUse, false,
+				InventoryManager.SpawnLoot(item_table, false,
 					target_vfx_pos,
 					new Accounting.PurchaseInfo(Accounting.Ledger.Reason.Reward)
 					{
@@ -225,8 +225,7 @@ public class PrizeProgression : MonoBehaviour
 		Platform.Logging.Logger.LogStatus("PrizeProgression", string.Format("DecideNextPrizeTime - NextTime[{0}] MinTime[{1}] MaxTime[{2}]",
 			next_prize_time, GlobalStats.PrizeSpawnMinTime.Value, GlobalStats.PrizeSpawnMaxTime.Value));
 
-		// The critter table is restored here because a jackpot or an item drop may have swapped
-		// m_lootTableToUse.
+		// The critter table is restored here because a jackpot may have swapped m_lootTableToUse.
 		m_lootTableToUse = m_prizeCritterDropLootTable;
 		m_spawnPrizeCR = StartCoroutine(SpawnPrize(next_prize_time));
 		m_spawnPrizeInvoked = true;
@@ -260,7 +259,7 @@ public class PrizeProgression : MonoBehaviour
 		{
 			// The last argument is an absolute expiry time on the timeSinceLevelLoad clock, which
 			// LoseWonPrize compares against.
-			prize_behavior.Initialize(this, (float)m_random.NextDouble(), m_random.Next(1) == 1, Time.timeSinceLevelLoad + (float)random);
+			prize_behavior.Initialize(this, (float)m_random.NextDouble(), m_random.Next(2) == 1, Time.timeSinceLevelLoad + (float)random);
 		}
 
 		// Start the countdown, it will lost the prize of set time remaining expired
@@ -382,7 +381,7 @@ public class PrizeProgression : MonoBehaviour
 		{
 			// The last argument is 0, so this main critter's lifetime is enforced by LosePrize
 			// rather than by a LosePrizeTime check.
-			m_prizeBehavior.Initialize(this, (float)m_random.NextDouble(), m_random.Next(1) == 1, 0.0f);
+			m_prizeBehavior.Initialize(this, (float)m_random.NextDouble(), m_random.Next(2) == 1, 0.0f);
 		}
 		
 		// Starting the losePrize coroutine, when finished, the despawn prize will be invoked
