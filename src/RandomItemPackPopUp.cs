@@ -133,12 +133,12 @@ public class RandomItemPackPopUp : MonoBehaviour
    }
 
    /// <summary>
-   /// Same queueing rule as the item overload, but tracked by m_displayData. Each kind has its own
+   /// Queues while m_displayData is set or a batch coroutine is running. Each kind has its own
    /// queue.
    /// </summary>
    public void Init(List<CommonDisplayData> a_created)
    {
-      if (m_displayData != null)
+      if (m_displayData != null || m_coroutine != null)
       {
          m_displayDataQueue.AddRange( a_created );
       }
