@@ -48,6 +48,11 @@ public class RequirementList : Requirement
 	{
 		foreach( Requirement req in m_requirements )
 		{
+			if( req == null )
+			{
+				continue;
+			}
+
 			if( req.ValidateRequirement( a_participant ) == false )
 			{
 				return( false );
@@ -75,6 +80,11 @@ public class RequirementList : Requirement
 
 		foreach(Requirement requirement in m_requirements)
 		{
+			if( requirement == null )
+			{
+				continue;
+			}
+
 			switch(op)
 			{
 				case Operator.ROP_AND:
@@ -113,13 +123,19 @@ public class RequirementList : Requirement
 	protected bool AuditRequirements()
 	{
 		bool bChanged = false;
+		int nullCount = 0;
 		foreach( Requirement requirement in m_requirements )
 		{
 			if( requirement == null )
 			{
-				m_requirements.Remove( requirement );
+				nullCount++;
 				bChanged = true;
 			}
+		}
+
+		for( int i = 0; i < nullCount; ++i )
+		{
+			m_requirements.Remove( (Requirement)null );
 		}
 
 		return( !bChanged );
