@@ -8,11 +8,12 @@ public class ResTutorialEnableTear : ClickerEffects.ClickerResult
   private bool m_enable;
 
   /// <summary>
-  /// m_enable is not copied, so a clone always passes false.
+  /// Copies m_enable into the clone.
   /// </summary>
   public override Result Clone()     
   {
     ResTutorialEnableTear clone = new ResTutorialEnableTear();
+    clone.m_enable = m_enable;
     
     return clone;
   }
