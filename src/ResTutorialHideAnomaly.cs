@@ -20,6 +20,9 @@ public class ResTutorialHideAnomaly : ClickerResult
 	public override Result Clone()
 	{
 		ResTutorialHideAnomaly result = new ResTutorialHideAnomaly();
+		result.m_hideSavedPlanetTrailFX = m_hideSavedPlanetTrailFX;
+		result.m_hideLastSavedPlanetTrailFX = m_hideLastSavedPlanetTrailFX;
+		result.m_hideAnomaly = m_hideAnomaly;
 		return result;
 	}
 	
