@@ -9,6 +9,7 @@ public class ResTutorialHideMysteryIcons : ClickerResult {
 	public override Result Clone()
 	{
 		ResTutorialHideMysteryIcons result = new ResTutorialHideMysteryIcons();
+		result.m_hideIcons = m_hideIcons;
 		return result;
 	}
 	
