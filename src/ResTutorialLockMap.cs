@@ -11,6 +11,7 @@ public class ResTutorialLockMap : ClickerResult
 	public override Result Clone()
 	{
 		ResTutorialLockMap result = new ResTutorialLockMap();
+		result.m_lockMap = m_lockMap;
 		return result;
 	}
 	
