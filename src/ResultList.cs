@@ -38,11 +38,11 @@ public class ResultList
 	public bool AuditResults()
 	{
 		bool bChanged = false;
-		foreach( Result result in m_results )
+		for( int i = m_results.Count - 1; i >= 0; i-- )
 		{
-			if( result == null )
+			if( m_results[ i ] == null )
 			{
-				m_results.Remove( result );
+				m_results.RemoveAt( i );
 				bChanged = true;
 			}
 		}
