@@ -99,6 +99,7 @@ public class RobotCustomAbility : AbilityCustomizer
     {
         this.m_isActive = false;
         this.m_activeModifier = 0f;
+        Game.instance.OnQueryCooldownModifiersEvent -= this.QueryCooldownModifiersHandler;
         if (this.m_robotLightningObject == null)
         {
             return;
