@@ -155,6 +155,11 @@ public class RotatingMenu : MonoBehaviour
 
 	void OnDisable()
 	{
+		if (m_fastForwardCR != null)
+		{
+			m_fastForwardCR = null;
+			IsAdvanceDecreaseActive = false;
+		}
 		Logger.LogStatus("RotatingMenu", "Disabling menu");
 	}
 
