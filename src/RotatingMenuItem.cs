@@ -94,7 +94,7 @@ public class RotatingMenuItem : MonoBehaviour
 		{
 			// The start scale is read from the transform now, so a move starts from wherever an
 			// earlier Refresh or animation left the scale.
-			m_movementAnimationCR = Runnable.Run(AnimateMovementCR(a_startPosition, a_endPosition, m_rectTransform.localScale, a_endScale, a_duration), ANIMATION_RUNNABLE_NAME);
+			m_movementAnimationCR = Runnable.Run(AnimateMovementCR(a_startPosition, a_endPosition, m_rectTransform.localScale, a_endScale, a_duration), ANIMATION_RUNNABLE_NAME + GetInstanceID());
 		}
 	}
 
@@ -120,9 +120,8 @@ public class RotatingMenuItem : MonoBehaviour
 	
 	private void OnDestroy()
 	{
-		// Cancels by the shared runnable name, which covers any run started under that name, not
-		// just this item's.
-		Runnable.Cancel(ANIMATION_RUNNABLE_NAME);
+		// Cancels by this item's own runnable name, so only this item's run is stopped.
+		Runnable.Cancel(ANIMATION_RUNNABLE_NAME + GetInstanceID());
 	}
 	
     private System.Collections.IEnumerator AnimateMovementCR(Vector3 a_startPosition, Vector3 a_endPosition, Vector3 a_startScale, Vector3 a_endScale, float a_duration)
