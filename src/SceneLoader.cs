@@ -96,6 +96,12 @@ public class SceneLoader : MonoSingleton<SceneLoader>
 
 		Logger.LogStatus(SUB_SYSTEM, string.Format( "Calling load level for scene: \"{0}\"", m_loadingScene));
 		m_loadLevelOperation = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(m_loadingScene);
+		if (m_loadLevelOperation == null)
+		{
+			Logger.LogError(SUB_SYSTEM, string.Format( "Scene could not be loaded: \"{0}\"", m_loadingScene));
+			m_loadingScene = null;
+			return;
+		}
 		// With false the scene loads but waits for AllowSceneActivation, and sceneLoaded, which
 		// clears m_loadingScene, does not fire until then.
 		m_loadLevelOperation.allowSceneActivation = m_allowActivation;
