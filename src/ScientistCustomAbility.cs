@@ -106,6 +106,7 @@ public class ScientistCustomAbility : AbilityCustomizer
             // is.
             if (templateId == null)
             {
+                this.ResetHeroVisuals();
                 return;
             }
 
@@ -174,6 +175,11 @@ public class ScientistCustomAbility : AbilityCustomizer
         public override void StartAbilityMimic()
         {
             base.StartAbilityMimic();
+            if (this.m_abilityCopy == null)
+            {
+                return;
+            }
+
             this.m_autoClicker = this.m_abilityCopy.GetComponent<AutoClickerAbility>();
             if (this.m_autoClicker != null)
             {
