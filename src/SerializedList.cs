@@ -257,8 +257,8 @@ public class SerializedList : System.Collections.IEnumerable, System.Collections
 		set 
 		{ 
 			LoadList();
-			// This does not save. The change reaches the stored data only on the next SaveList.
 			m_Objects[index] = value; 
+			SaveList();
 		}
 	}
 
