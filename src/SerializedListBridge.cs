@@ -98,7 +98,7 @@ public class SerializedListBridge : IEnumerable, IList, ICollection
             {
                 if (string.IsNullOrEmpty(m_sListType) == false)
                 {
-                    m_pListType = Type.GetType(m_sListType);
+                    m_pListType = Type.GetType(m_sListType) ?? FindListType(m_sListType);
                 }
             }
 
@@ -135,6 +135,19 @@ public class SerializedListBridge : IEnumerable, IList, ICollection
         }
     }
 
+    private static Type FindListType(string a_sTypeName)
+    {
+        foreach (var pAssembly in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            Type pType = pAssembly.GetType(a_sTypeName);
+            if (pType != null)
+            {
+                return pType;
+            }
+        }
+        return typeof(object);
+    }
+
     [OnSerializing]
     private void OnSerializingMethod(StreamingContext a_context)
     {
@@ -148,7 +161,7 @@ public class SerializedListBridge : IEnumerable, IList, ICollection
 
     public object Add(System.Type a_pType)
     {
-        if (!a_pType.IsSubclassOf(m_pListType))
+        if (!m_pListType.IsAssignableFrom(a_pType))
         {
             return null;
         }
@@ -192,6 +205,7 @@ public class SerializedListBridge : IEnumerable, IList, ICollection
 
     public void Clear()
     {
+        LoadList();
         if (m_Objects != null)
         {
             m_Objects.Clear();
@@ -253,6 +267,7 @@ public class SerializedListBridge : IEnumerable, IList, ICollection
         {
             LoadList();
             m_Objects[index] = value;
+            SaveList();
         }
     }
 
