@@ -783,8 +783,8 @@ public class Serializer
         }
         else if (a_Type == typeof(Bounds))
         {
-            // Six numbers are read: a centre, then a size. CastPropertyToString writes the centre
-            // and the extents.
+            // Six numbers are read: a centre, then the extents, which are doubled into a size.
+            // CastPropertyToString writes the centre and the extents.
             string[] tokens = a_Value.Split(new [] { ' ', ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
 
             if (tokens.Length != 6) throw new Exception("Bounds string missing parts.");
@@ -794,14 +794,14 @@ public class Serializer
                     float.Parse(tokens[0]),
                     float.Parse(tokens[1]),
                     float.Parse(tokens[2])),
-                new Vector3(
+                2f * new Vector3(
                     float.Parse(tokens[3]),
                     float.Parse(tokens[4]),
                     float.Parse(tokens[5])));
         }
         else if (a_Type == typeof(Matrix4x4))
         {
-            // The 16 values fill the matrix through its linear indexer, in the order they appear.
+            // The 16 values fill the matrix row by row, in the order they appear.
             string[] tokens = a_Value.Split(new [] { "\t", "\n", ",", " " }, StringSplitOptions.RemoveEmptyEntries);
 
             if (tokens.Length != 16) throw new Exception("Matrix4x4 string missing parts.");
@@ -809,7 +809,7 @@ public class Serializer
             Matrix4x4 mat = new Matrix4x4();
             for(int i = 0; i < 16; i++)
             {
-                mat[i] = float.Parse(tokens[i]);
+                mat[i / 4, i % 4] = float.Parse(tokens[i]);
             }
 
             return mat;
@@ -924,10 +924,15 @@ public class Serializer
 
     static public void CopyInto(PropertyFlags a_nFlags, object a_pSrc, object a_pDst)
     {
-        FieldInfo[] fields = a_pSrc.GetType().GetFields(
-            (BindingFlags.Instance |
-            BindingFlags.Public |
-            BindingFlags.NonPublic));
+        List<FieldInfo> fields = new List<FieldInfo>();
+        for (Type pType = a_pSrc.GetType(); pType != null; pType = pType.BaseType)
+        {
+            fields.AddRange(pType.GetFields(
+                (BindingFlags.Instance |
+                BindingFlags.Public |
+                BindingFlags.NonPublic |
+                BindingFlags.DeclaredOnly)));
+        }
 
         // Copy elements with a matching flag to the target object.
         foreach (FieldInfo pField in fields)
