@@ -306,6 +306,7 @@ public class SerializerArray : Serializer
 				foreach (object item in array)
 				{
 					if (item != null) SaveProperty(item, cacheList, item.GetType());
+					else cacheList.Add("1");
 				}
 			}
 			else if (data is IList)
@@ -316,6 +317,7 @@ public class SerializerArray : Serializer
 				foreach (object item in list)
 				{
 					if (item != null) SaveProperty(item, cacheList, item.GetType());
+					else cacheList.Add("1");
 				}
 			}
 			else if (type == typeof(Transform))
