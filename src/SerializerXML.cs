@@ -69,7 +69,7 @@ public class SerializerXML : Serializer
              m_XML.RemoveAll();
         }
 
-        XmlNode rootNode = m_XML.CreateElement("element", "Objects", string.Empty);
+        XmlNode rootNode = m_XML.CreateNode("element", "Objects", string.Empty);
         m_XML.AppendChild(rootNode);
         SaveObject(rootNode, obj);
     }
