@@ -116,7 +116,7 @@ namespace ServerShared
 			{
 				if( data.GetType () == typeof( T ) )
 				{
-					return( data.Clone () as T );
+					return( ( data.Clone () ?? data ) as T );
 				}
 			}
 
