@@ -198,9 +198,9 @@ public class SettingsPopupControl : MonoBehaviour
 	
 	private static void UpdateWorldSounds()
 	{
-		// Music is on here, so the current bed is stopped; music off restarts the feast hall or
+		// Music is off here, so the current bed is stopped; music on restarts the feast hall or
 		// planet sound instead.
-		if (!MonoSingleton<AudioManager>.Instance.MuteMusic)
+		if (MonoSingleton<AudioManager>.Instance.MuteMusic)
 		{
 			MonoSingleton<AudioManager>.Instance.FireEvent("StopBeds"); // Using AudioEvents.PlayNothingEvent would've been ideal but the planet script doesn't take nothing into account.
 		}
