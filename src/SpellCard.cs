@@ -140,8 +140,10 @@ public class SpellCard : MonoBehaviour {
                 component.gameObject.transform.SetParent(null);
                 Platform.Utility.MonoSingleton<GameClient>.Instance.PoolManager.ReturnObject(component.gameObject);
             }
+            m_components.Clear();
 
             foreach (ItemQuantityAsset itemQuantity in m_spell.RecipeItems) {
+                if (itemQuantity.Item == null) continue;
                 bool prefabLoaded = Platform.Utility.MonoSingleton<GameClient>.Instance.PoolManager.HasPreloaded(m_componentPrefabID);
 
                 // request the component prefab from the pool
@@ -175,6 +177,7 @@ public class SpellCard : MonoBehaviour {
         int index = 0;
 
         foreach (var itemQuantity in m_spell.RecipeItems) {
+            if (itemQuantity.Item == null) continue;
             int quantityPossessed = InventoryManager.GetQuantity(itemQuantity.Item.TID);
             if (index < m_components.Count) {
                 m_components[index++].SetAvailable(quantityPossessed >= itemQuantity.Quantity, quantityPossessed, itemQuantity.Quantity);
