@@ -421,9 +421,9 @@ public class SpiritProgressionAsset : TemplateObject
             return cost;
         }
 
-        // Reads RerollCount without a null check, so the inventory must already exist when the
-        // stats table is present.
-        m_stats.Table.GetStat<long>("NumRerolls").Set(m_spiritInventoryPersistData.RerollCount);
+        // With no inventory yet, no rerolls have been made, so the count is taken as 0.
+        long rerollCount = m_spiritInventoryPersistData != null ? m_spiritInventoryPersistData.RerollCount : 0;
+        m_stats.Table.GetStat<long>("NumRerolls").Set(rerollCount);
         cost = m_stats.Table.GetStat<BigInteger>("SpiritRerollCost").Value;
         m_stats.Table.GetStat<long>("NumRerolls").Set(0);
         return cost;
