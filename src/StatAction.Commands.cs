@@ -43,10 +43,11 @@ public class ApplyStatListIntModifierAction : KeyFrameAction
     }
     public override void Stop(GameActionContext a_pContext)
     {
-        if (m_statModifier != null)
+        StatModifierData data = a_pContext.GetDataByType<StatModifierData>() as StatModifierData;
+        if (data != null && data.Modifier != null)
         {
-            // Removal goes through the template, not the copy stored in context data.
-            m_statModifier.RemoveModifier();
+            // Removal goes through the copy stored in context data, not the template.
+            data.Modifier.RemoveModifier();
         }
     }
 }
