@@ -119,9 +119,9 @@ public class StatList<T> : Stat<T> {
             // No members at all gives a plain stat holding zero.
             isolatedStat = new Stat<T>(Name, value);
         } else if (searchableStats.Count == 1) {
-            // With a single piece, its current value is copied, so the result is a plain stat and
-            // no longer follows that piece.
-            isolatedStat = new Stat<T>(Name, searchableStats[0].Value);
+            // With a single piece, the result is a list of that one piece, so it keeps following
+            // that piece.
+            isolatedStat = new StatList<T>(Name, searchableStats[0]);
         } else {
             isolatedStat = new StatList<T>(Name, searchableStats.ToArray());
         }
