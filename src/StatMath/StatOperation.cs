@@ -246,7 +246,7 @@ namespace StatMath {
                 case BigInteger.RoundingModeType.RoundNearest:
                     doubleVal = (double)val;
                     // Halves are rounded away from zero: 2.5 gives 3 and -2.5 gives -3.
-                    return (long)Math.Floor(doubleVal + (doubleVal < 0 ? -0.5 : .5));
+                    return (long)Math.Round(doubleVal, MidpointRounding.AwayFromZero);
                 case BigInteger.RoundingModeType.RoundUp:
                     return (long)Math.Ceiling((double)val);
                 case BigInteger.RoundingModeType.RoundNearestValue:
@@ -254,12 +254,12 @@ namespace StatMath {
                     // A step of zero would divide by zero, so it falls back to ordinary nearest
                     // rounding.
                     if (roundToValue == 0) {
-                        return (long)Math.Floor(doubleVal + (doubleVal < 0 ? -0.5 : .5));
+                        return (long)Math.Round(doubleVal, MidpointRounding.AwayFromZero);
                     }
                     doubleVal /= roundToValue;
                     // Rounds to the nearest multiple of the step: 1234 with a step of 100 gives
                     // 1200, and 1250 gives 1300.
-                    return (long)(Math.Floor(doubleVal + (doubleVal < 0 ? -0.5 : .5)) * roundToValue);
+                    return (long)(Math.Round(doubleVal, MidpointRounding.AwayFromZero) * roundToValue);
                 }
             } else if (val is long || val is Platform.Security.SecureLong) {//other didn't return
                 return (long)val;
