@@ -63,9 +63,9 @@ public class StatString : Stat<string> {
 
         bool shouldBake = false;
         foreach (Stat s in parameters) {
-            // Only the parameters' own dependencies are checked, not their names, unlike DependsOn
+            // Both the parameters' names and their own dependencies are checked, as in DependsOn
             // below.
-            if (s.DependsOn(a_variables)) { shouldBake = true; break; }
+            if (a_variables.Contains(s.Name) || s.DependsOn(a_variables)) { shouldBake = true; break; }
         }
 
         if (shouldBake) {
