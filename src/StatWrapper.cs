@@ -113,6 +113,7 @@ public class StatWrapper<TStat> : StatWrapper
     { 
         // Listeners are attached to the stat object, not the wrapper; they are copied here and
         // moved onto the replacement stat.
+        Stat<TStat> previousStat = m_stat;
         Action<TStat, TStat> changeEvent = null;
         if (m_stat.OnStatValueChangedEvent != null)
         {
@@ -154,9 +155,12 @@ public class StatWrapper<TStat> : StatWrapper
             m_stat	= new Stat<TStat>(m_statName, new TStat());
         }
 
-        // Reattaches the copied listeners; this replaces whatever delegate the table's stat
+        // Reattaches the copied listeners alongside whatever delegate the table's stat
         // already had.
-        m_stat.OnStatValueChangedEvent = changeEvent;
+        if (!object.ReferenceEquals(m_stat, previousStat))
+        {
+            m_stat.OnStatValueChangedEvent += changeEvent;
+        }
     }
    	
     public static implicit operator TStat(StatWrapper<TStat> a_stat)
