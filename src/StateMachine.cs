@@ -305,12 +305,11 @@ public class StateMachine
     }
 
     /// <summary>
-    /// Exit callbacks run only when m_current is null, where ExitState returns at once, so a live
-    /// state gets no OnExit here.
+    /// A live state is resumed if paused and then exited, so it gets its OnResume/OnExit here.
     /// </summary>
     public void SetDone()
     {
-        if (m_current == null)
+        if (m_current != null)
         {
             if (m_status == SMStatus.PAUSED)
             {
