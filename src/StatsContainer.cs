@@ -60,7 +60,7 @@ public class StatsContainer : TemplateObject
 
     public void LoadFromPersistence(bool a_bMergeWithCurrent = false, bool a_newGame = false)
     {
-        if (!a_bMergeWithCurrent)
+        if (!a_bMergeWithCurrent || m_table == null)
         {
             // Unbinds and flushes the old store before the table is rebuilt, so pending values are
             // written under the old binding.
