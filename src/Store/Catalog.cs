@@ -260,7 +260,15 @@ namespace Store
 			    jsonSerializerSettings.Converters.Add (new WebToTenderType ());
 			    jsonSerializerSettings.Converters.Add (new WebToPurchaseType ());
 
-                Response response = string.IsNullOrEmpty(request.text) ? null : JsonConvert.DeserializeObject<Response>(request.text, jsonSerializerSettings);
+                Response response = null;
+                try
+                {
+                    response = string.IsNullOrEmpty(request.text) ? null : JsonConvert.DeserializeObject<Response>(request.text, jsonSerializerSettings);
+                }
+                catch (JsonException e)
+                {
+                    Logger.LogWarning(LogMessageSystem.Catalog, string.Format("getCatalog response could not be parsed: {0}", e.Message));
+                }
                 if (response != null)
                 {
                     LogStatus("Catalog::GetCatalogFromServer response-"+response.status+" "+response.statusMessage);
@@ -373,6 +381,13 @@ namespace Store
                     LogStatus("Starting catalog save.");
                     yield return Runnable.Run(SaveCurrentCatalog(), "Catalog");
                     LogStatus("Finishing catalog save.");
+                }
+                else
+                {
+                    if (a_statusCallback != null)
+                    {
+                        a_statusCallback(false);
+                    }
                 }
             }
             else
