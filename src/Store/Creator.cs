@@ -88,9 +88,8 @@ public abstract class Creator : ICreator
 	{
 		string transRefNum = string.Empty;
 		// Slot 0 of the custom fields holds the transaction reference number; a missing, null-free
-		// non-string or absent entry leaves it empty, but a null element in slot 0 throws on
-		// GetType.
-		if(a_extraParameters != null && a_extraParameters.Length > 0 && a_extraParameters[0].GetType() == BasicReflectionTypes.StringType)
+		// non-string or absent entry leaves it empty, as does a null element in slot 0.
+		if(a_extraParameters != null && a_extraParameters.Length > 0 && a_extraParameters[0] != null && a_extraParameters[0].GetType() == BasicReflectionTypes.StringType)
 		{
 			transRefNum = (string)a_extraParameters[0];	
 		}
@@ -103,7 +102,7 @@ public abstract class Creator : ICreator
 		Reason reason = Reason.Unknown;
 		// Slot 1 holds the Reason; the exact type must match, so a boxed int is not accepted and
 		// the result stays Unknown.
-		if(a_extraParameters != null && a_extraParameters.Length > 1 && a_extraParameters[1].GetType() == typeof(Reason))
+		if(a_extraParameters != null && a_extraParameters.Length > 1 && a_extraParameters[1] != null && a_extraParameters[1].GetType() == typeof(Reason))
 		{
 			reason = (Reason)a_extraParameters[1];	
 		}
@@ -115,7 +114,7 @@ public abstract class Creator : ICreator
 	{
 		string gameDetail = string.Empty;
 		// Slot 2 holds the game detail string, read by the same rules as slot 0.
-		if(a_extraParameters != null && a_extraParameters.Length > 2 && a_extraParameters[2].GetType() == BasicReflectionTypes.StringType)
+		if(a_extraParameters != null && a_extraParameters.Length > 2 && a_extraParameters[2] != null && a_extraParameters[2].GetType() == BasicReflectionTypes.StringType)
 		{
 			gameDetail = (string)a_extraParameters[2];	
 		}
