@@ -142,21 +142,26 @@ namespace Store
 				    UpdateImage(image);
 				    // After one successful pass, later loads try the disk cache before the web.
 				    preferLocalIcon = true;
-				    if (sm_callbacks.TryGetValue(this, out callbackList))
+				    List<Action<Texture2D>> waiting;
+				    if (!sm_callbacks.TryGetValue(this, out waiting))
 				    {
-				        foreach (var cb in callbackList)
-				        {
-				            if (cb != null)
-				            {
-				                cb(image);
-				            }
-				        }
+				        waiting = null;
 				    }
 				    sm_callbacks.Remove(this);
 				    if (sm_callbacks.Count == 0)
 				    {
 				        // The shared table is dropped when empty and rebuilt on the next request.
 				        sm_callbacks = null;
+				    }
+				    if (waiting != null)
+				    {
+				        foreach (var cb in waiting)
+				        {
+				            if (cb != null)
+				            {
+				                cb(image);
+				            }
+				        }
 				    }
 				});
 			}
