@@ -673,9 +673,13 @@ public class StoreScreen : MonoBehaviour
         }
 
         // FindTabCategory returns null when there is no tab for this name, for example a removed
-        // Featured tab or hero upgrades while no stars are earned. In that case the next line
-        // throws.
+        // Featured tab or hero upgrades while no stars are earned. In that case nothing is
+        // selected.
         StoreScreenCategory newCategory = FindTabCategory(a_storeCategory.name);
+        if (newCategory == null)
+        {
+            return;
+        }
 
         newCategory.SetActiveCategory();
     }
