@@ -489,7 +489,8 @@ public class SummonSpiritPopupControl : MonoBehaviour
 		{
 			a_participant.GetDataByType<BackButtonEventData>().Complete = true;
 		}
-		// Destroyed rather than hidden, so the next Create builds a fresh instance.
+		// Hidden to close the modal state, then destroyed, so the next Create builds a fresh instance.
+		Hide();
 		Destroy(gameObject);
 	}
 
