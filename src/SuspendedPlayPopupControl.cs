@@ -353,7 +353,7 @@ public class SuspendedPlayPopupControl : MonoBehaviour
     {
         if (m_activeChest != null)
         {
-            if (!m_activeChest.gameObject.activeInHierarchy)
+            if (m_activeChest.gameObject.activeInHierarchy)
             {
                 m_activeChest.gameObject.SetActive(false);
             }
@@ -433,9 +433,9 @@ public class SuspendedPlayPopupControl : MonoBehaviour
     {
         if (m_updateGold)
         {
-            // The count-up lasts as long as the active chest's animation. m_activeChest must be
-            // non-null while m_updateGold is set.
-            if (m_duration >= m_activeChest.AnimationDuration)
+            // The count-up lasts as long as the active chest's animation. Without an active chest
+            // the final amount is shown at once.
+            if (m_activeChest == null || m_duration >= m_activeChest.AnimationDuration)
             {
                 m_goldText.text = m_pendingGold.ToDisplayString();
 
