@@ -124,9 +124,9 @@ public class TalentPurchaseView : MonoBehaviour
     {
 		HeroTalentInstance _talent = null;
 
-		// Only Hero is checked here, and m_heroPanel is assumed to be set. The deferred refresh
-		// may run after Hide has cleared it.
-		if (m_heroPanel.Hero != null)
+		// Both the panel and Hero are checked here. The deferred refresh
+		// may run after Hide has cleared the panel.
+		if (m_heroPanel != null && m_heroPanel.Hero != null)
 		{
             _talent = m_heroPanel.Hero.CurrentTalent();
 		}
