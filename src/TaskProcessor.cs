@@ -134,11 +134,12 @@ public class TaskProcessor
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Any exception from a task stops the worker for good; remaining pending tasks are
-                // never processed, and IsActive is not cleared.
-                bHandle = false;
+                // A task that throws is logged and dropped; the worker keeps running and is woken
+                // again to drain the tasks still pending.
+                Debug.LogException(e);
+                m_addedTaskEvent.Set();
             }
         }
         UnityEngine.AndroidJNI.DetachCurrentThread();
