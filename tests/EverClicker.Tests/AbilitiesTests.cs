@@ -152,6 +152,24 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void AnEffectWhoseRequirementFailsTakesNothingAwayWhenItEnds()
+        {
+            using (World world = new World())
+            {
+                // A talent effect of 5 more crit damage for a second, whose requirement does not hold
+                ClickerEffect effect = new ClickerEffect { m_eDurationType = ClickerEffect.DurationType.DT_TIMED, m_fDuration = 1f };
+                effect.m_effectRequirements.AddRequirement(new Requirement { m_applyNOT = true });
+                effect.m_effectResults.AddResult(new ApplyCriticalDamageValueBuffResult { m_value = "5" });
+                Singleton<EffectManager>.Instance().ApplyEffect(new EventParticipant(), effect, false);
+                Assert.Equal(0L, GlobalStats.CriticalDamageBuffTalents.Value);
+
+                world.Tick(0.5f, 4);
+                Assert.True(effect.Expired);
+                Assert.Equal(0L, GlobalStats.CriticalDamageBuffTalents.Value);
+            }
+        }
+
+        [Fact]
         public void ABoostRunsItsEffectForItsTimePlusTheFeastHallBonusAndSwitchesBoostTalents()
         {
             using (World world = new World())
