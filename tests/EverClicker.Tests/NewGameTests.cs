@@ -43,5 +43,28 @@ namespace EverClicker.Tests
                 }
             });
         }
+
+        /// <summary>
+        /// Stars given by support (a star gift mail, EverMailFactory, or the CSR AddStars command)
+        /// on a zodiac of two stars: one star is added to it and does not complete it.
+        /// </summary>
+        [Fact]
+        public void AStarGiftThatDoesNotFillTheZodiacAddsOnlyItsStars()
+        {
+            using (GameWorld world = new GameWorld())
+            {
+                ZodiacProgressionAsset progression = UnityEngine.ScriptableObject.CreateInstance<ZodiacProgressionAsset>();
+                Zodiac zodiac = new Zodiac();
+                SetField(zodiac, "m_starAmount", 2);
+                SetField(progression, "m_zodiacs", new System.Collections.Generic.List<Zodiac> { zodiac });
+                SetField(world.Game, "m_zodiacProgressionData", progression);
+
+                CSRCommands.AddStarsToProgression(1);
+
+                Assert.Equal(0L, GlobalStats.CurrentZodiac.Value);
+                Assert.Equal(1L, GlobalStats.CurrentZodiacStars.Value);
+                UnityEngine.Object.DestroyImmediate(progression);
+            }
+        }
     }
 }
