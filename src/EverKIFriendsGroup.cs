@@ -110,7 +110,7 @@ public class EverKIFriendsGroup : EverFriendsGroup
 				// fall through to the name order.
 				if (!rhs.IsPendingFriend || !lhs.IsPendingFriend)
 				{
-					cmp = (rhs.FriendData == null).CompareTo(lhs.FriendData == null);
+					cmp = (lhs.FriendData == null).CompareTo(rhs.FriendData == null);
 					if (cmp != 0)
 					{
 						return cmp;
