@@ -83,6 +83,39 @@ namespace EverClicker.Tests
 		}
 
 		[Fact]
+		public void APlayerRemovedByTheLeaderIsNoLongerAMemberOnceTheGuildIsFetchedAgain()
+		{
+			Account me = m_server.SignIn("Ida");
+			Account boss = m_server.SignIn("Rex");
+			string guild = Create("Larks").GuildID;
+			bool added = false;
+			Assert.True(EverGuildManager.Instance().AddGuildMember(guild, me.HandleId, a_response => added = true, false, GuildMemberRole.MEMBER));
+			GameRig.RunUntil(() => added);
+			SocialServer.DropManagers();
+			LoginIDs.SetAll(me.Cid, me.Pid, me.SupportId);
+			SocialServer.SignIn(me.HandleId, me.Handle);
+			GuildErrorCode? code = null;
+			EverGuildManager.Instance().GetPlayerGuild((a_code, a_guild) => code = a_code);
+			GameRig.RunUntil(() => code != null);
+			Assert.True(EverGuildManager.Instance().LocalPlayerIsGuildMember);
+
+			// The leader removes her from his own device.
+			LoginIDs.SetAll(boss.Cid, boss.Pid, boss.SupportId);
+			bool removed = false;
+			RemoveGuildMemberRequest removal = new RemoveGuildMemberRequest { GuildID = guild, ToRemovePlayerID = me.HandleId, PlayerIDRemoving = boss.HandleId };
+			Assert.True(KIServiceClient.Request("EverGuildAPI/RemoveMember", new Dictionary<string, object> { { "a_data", removal } }, a_response => removed = true));
+			GameRig.RunUntil(() => removed);
+			LoginIDs.SetAll(me.Cid, me.Pid, me.SupportId);
+			code = null;
+
+			EverGuildManager.Instance().GetPlayerGuild((a_code, a_guild) => code = a_code);
+			GameRig.RunUntil(() => code != null);
+
+			Assert.Equal(GuildErrorCode.CallerNotInAnyGuild, code);
+			Assert.False(EverGuildManager.Instance().LocalPlayerIsGuildMember);
+		}
+
+		[Fact]
 		public void SearchGivesTheGuildsWhoseNameStartsWithTheText()
 		{
 			m_server.SignIn("Ann");
