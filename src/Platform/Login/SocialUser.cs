@@ -169,8 +169,9 @@ namespace Platform.Login
 				onLoadComplete(IsImageLoaded(CachedImageParams));
 			}
 
-			// Only one queued request is started here. The rest wait for that load to finish.
-			if (m_imageRequests.Count > 0)
+			// Queued requests are started until one starts a load; one answered from the cache starts
+			// none. The rest wait for that load to finish.
+			while (!LoadingImage && m_imageRequests.Count > 0)
 			{
 				LoadImageRequest request = m_imageRequests.Dequeue();
 				LoadImage(request.m_params, request.OnRequestFinished);
