@@ -36,9 +36,13 @@ public class TapjoyAdsSettings : IAppSettings
 	};
 
 	/// <summary>
-	/// Key lookups always resolve against the Android entries, whatever platform is running.
+	/// Key lookups resolve against the entries of the platform the build targets.
 	/// </summary>
+#if UNITY_IOS
+	private static OSData.OSType? OS_TYPE = new OSData.OSType?(OSData.OSType.iOS);
+#else
 	private static OSData.OSType? OS_TYPE = new OSData.OSType?(OSData.OSType.Android);
+#endif
 
 	private static readonly char[] KEY_DELIMS = new char[] {'_'};
 
