@@ -50,6 +50,24 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void ADuplicateOfAnActiveAbilityRunsItsClocksOnlyOnce()
+        {
+            using (World world = new World())
+            {
+                HeroAbilityTemplate ability = world.Hire("Fighter");
+                Assert.True(ability.ExecuteAbility(false, false));
+                world.Tick(0.5f);
+
+                // A duplicate replays the active phase and keeps the running cooldown.
+                Assert.True(ability.ExecuteAbility(true, false));
+                Assert.Equal(10f, ability.ActiveTimeRemaining);
+                world.Tick(0.5f);
+                Assert.Equal(9.5f, ability.ActiveTimeRemaining, 3);
+                Assert.Equal(29f, ability.CooldownRemainingSeconds, 3);
+            }
+        }
+
+        [Fact]
         public void TheAbilityActionOnTheHeroVisualRunsEveryKeyFrameDueAtOnce()
         {
             using (World world = new World())
