@@ -90,5 +90,19 @@ namespace EverClicker.Tests
                 Assert.Equal("250", talent.Cost().ToString());
             }
         }
+
+        [Fact]
+        public void ARushedQuestIsReadyToCollect()
+        {
+            using (GameWorld world = World())
+            {
+                HeroInstance hero = world.Hero("Fighter", 0);
+                Assert.True(hero.StartQuest());
+                Assert.False(hero.CanCollectQuest());
+
+                hero.OnRushQuest();
+                Assert.True(hero.CanCollectQuest());
+            }
+        }
     }
 }
