@@ -99,6 +99,21 @@ namespace MetadataGen
         {            
             string name = s.Namespace + tempalte.FullName;
 
+            // Nested types are defined through their declaring builder, so the declaring name and
+            // the separator after it are stripped: "Lib.Outer+Inner" with declaring "Outer" gives
+            // "Inner". This comes first, so a type nested in a generic one, "Outer~<T>.Inner~<T>",
+            // is cut to "Inner~<T>" before the generic form below.
+            if (tempalte.IsNested && !String.IsNullOrEmpty(tempalte.DeclaringTypeName))
+            {
+                string declaringTypeName = s.Namespace + tempalte.DeclaringTypeName;
+                if (name.StartsWith(declaringTypeName))
+                {
+                    // The +1 removes the one separator character between the declaring and nested
+                    // names.
+                    name = name.Remove(0, declaringTypeName.Length + 1);
+                }
+            }
+
             if (tempalte.IsGenericImpl || tempalte.IsGenericImplPartial || tempalte.IsGenericType)
             {
                 // Generic names become CLR arity form: a leading namespace "Lib." plus "Foo<T,U>"
@@ -111,19 +126,6 @@ namespace MetadataGen
                     name = name.Remove(index);
                     name += "`";
                     name += tempalte.GenericArguments.Count;
-                }
-            }
-            // Nested types are defined through their declaring builder, so the declaring name and
-            // the separator after it are stripped: "Lib.Outer+Inner" with declaring "Outer" gives
-            // "Inner".
-            if (tempalte.IsNested && !String.IsNullOrEmpty(tempalte.DeclaringTypeName))
-            {
-                string declaringTypeName = s.Namespace + tempalte.DeclaringTypeName;
-                if (name.StartsWith(declaringTypeName))
-                {
-                    // The +1 removes the one separator character between the declaring and nested
-                    // names.
-                    name = name.Remove(0, declaringTypeName.Length + 1);
                 }
             }
 
