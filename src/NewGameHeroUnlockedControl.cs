@@ -37,6 +37,8 @@ public class NewGameHeroUnlockedControl : MonoBehaviour
 
     //our close event handler
     private Action m_closeHandler;
+    //set once the close has started, so it only runs once
+    private bool m_isClosing;
 
     [SerializeField]
     protected float m_removeAfterCloseTime = 0.5f;
@@ -156,8 +158,7 @@ public class NewGameHeroUnlockedControl : MonoBehaviour
     /// </summary>
     public void HandleContinueClick()
     {
-        // Continue and back both go through the same close path; neither prevents a second press
-        // from starting another removal.
+        // Continue and back both go through the same close path, which runs only once.
         PlayClose();
     }
 
@@ -167,6 +168,9 @@ public class NewGameHeroUnlockedControl : MonoBehaviour
     /// </summary>
     protected void PlayClose()
     {
+        if (m_isClosing)
+            return;
+        m_isClosing = true;
         //play our close sound
         m_bannerCloseSound.Play();
         // Each animator is optional; the same trigger name drives all three close animations.
