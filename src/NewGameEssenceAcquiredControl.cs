@@ -47,6 +47,9 @@ public class NewGameEssenceAcquiredControl : MonoBehaviour
 
 	private Action m_closeHandler;
 
+	// Set once the close has started, so it only runs once.
+	private bool m_isClosing;
+
 	private GameObject m_essenceFXInstance;
 	
     public static NewGameEssenceAcquiredControl sm_instance;
@@ -152,6 +155,12 @@ public class NewGameEssenceAcquiredControl : MonoBehaviour
 	
 	protected void PlayClose()
 	{
+		if (m_isClosing)
+		{
+			return;
+		}
+		m_isClosing = true;
+
 		m_bannerCloseSound.Play();
 
 		if (m_animatorBanner != null)
