@@ -40,6 +40,9 @@ public class NewHeroAwakenedControl : MonoBehaviour
 
 	System.Action m_closeHandler;
 
+	// Set once the close has started, so it only runs once.
+	bool m_isClosing = false;
+
 #endregion
 
 	/// <summary>
@@ -111,6 +114,12 @@ public class NewHeroAwakenedControl : MonoBehaviour
 
 	protected void PlayClose()
 	{
+		if (m_isClosing)
+		{
+			return;
+		}
+		m_isClosing = true;
+
 		// Closes the hero viewer opened in Init at the same moment the close animations start.
 		HeroViewerManager.Instance.Close();
 
