@@ -52,6 +52,9 @@ public class NewGameRewardsControl : MonoBehaviour
 
 	bool m_displayed = false;
 
+	// Set once the close has started, so it only runs once.
+	bool m_isClosing = false;
+
 #endregion
 #region reward def
 
@@ -275,6 +278,12 @@ public class NewGameRewardsControl : MonoBehaviour
 	
 	private void PlayClose()
 	{
+		if (m_isClosing)
+		{
+			return;
+		}
+		m_isClosing = true;
+
 		m_bannerCloseSound.Play();
 
 		if (m_animatorBanner != null)
