@@ -126,7 +126,7 @@ namespace Platform.Login
 					Action<bool> callbacks = OnFriendsLoaded;
 					// Reset before firing so each callback runs once per load.
 					OnFriendsLoaded = null;
-					FriendsLoaded = true;
+					FriendsLoaded = a_success;
 					LoadingFriends = false;
 					if (callbacks != null)
 					{
