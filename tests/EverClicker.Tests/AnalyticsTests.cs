@@ -189,6 +189,27 @@ namespace EverClicker.Tests
 			Assert.Null(Event.FromString("{\"hero_tid\":42}", Event.Source.BackupFile));
 		}
 
+		/// <summary>
+		/// A backup line cut short (the game stopped while writing it) is skipped; the events on
+		/// the other lines are still read back.
+		/// </summary>
+		[Fact]
+		public void ABackupLineCutShortIsSkippedAndTheOtherLinesAreRead()
+		{
+			Event kept = new Event("QUESTSTART", new JObject { ["hero_tid"] = 42 }, 1, Event.Source.InitialCreation);
+			string backup = Path.Combine(Application.persistentDataPath, "BackupAnalytics");
+			File.WriteAllLines(backup, new[] { kept.ToString(), "1000;QUESTSTART;{\"QUESTSTART\":{\"hero_t" });
+			try
+			{
+				Event read = Assert.Single(new BackupFile().Load());
+				Assert.Equal("{\"hero_tid\":42}", read.GetJsonDataString());
+			}
+			finally
+			{
+				BackupFile.Delete();
+			}
+		}
+
 		/// <summary>Points the shipped ClientConfig.xml's AnalyticsURL at a_port; returns the shipped text.</summary>
 		private static string PointAnalyticsAt(int a_port)
 		{
