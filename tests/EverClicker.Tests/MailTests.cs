@@ -3,6 +3,9 @@ using System.IO;
 using System.Linq;
 using Platform.Login;
 using Platform.Login.AuthV1;
+using Platform.Mailbox;
+using Platform.Utility;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace EverClicker.Tests
@@ -71,6 +74,38 @@ namespace EverClicker.Tests
 			Assert.Equal(50, mail.Amount);
 			Assert.Equal(new[] { "KI-EVER-PREMIUM-1:50", "KI-EVER-GOLD:100" }, mail.Gifts.m_gifts.Select(a_gift => a_gift.sku + ":" + a_gift.quantity));
 			Assert.True(mailbox.HasUnreadMail);
+		}
+
+		/// <summary>
+		/// Each login starts the mailbox again (GameClient.OnLoggedIn); an automatic currency
+		/// adjustment that support sends is still applied once.
+		/// </summary>
+		[Fact]
+		public void ACurrencyAdjustmentIsAppliedOnceAfterASecondLogin()
+		{
+			Platform.Security.Encryption.PersistDataPath = OS.GetStableFilesDirectory(false);
+			Accounting.Exchange.Start();
+			try
+			{
+				GameRig.RunUntil(() => Accounting.Exchange.IsInitialized);
+				Accounting.Currency gems = Accounting.Exchange.GetCurrency(StoreFixture.GEMS);
+				decimal before = gems.Balance;
+				Client.Instance().Initialize();
+				Client.Instance().Initialize();
+				Message adjustment = Message.CreateMessageFromJson(JObject.Parse("{\"category\":\"automatic\",\"unread\":\"true\",\"deleteMode\":0,"
+					+ "\"expirationTime\":0,\"daysUntilExpiration\":30,\"messageKey\":\"adjust\","
+					+ "\"action\":{\"consumed\":{\"currencyAdjustment\":false},\"currencyAdjustment\":{\"" + StoreFixture.GEMS + "\":5}}}"));
+
+				Assert.Equal(Client.AutomaticResult.Handled, Client.Instance().HandleAutomaticMessage(adjustment));
+				Assert.Equal(before + 5m, gems.Balance);
+			}
+			finally
+			{
+				Leftovers.Settle();
+				Accounting.Exchange.Stop();
+				Leftovers.ReopenExchange();
+				File.Delete(StoreFixture.LedgerFile);
+			}
 		}
 
 		[Fact]
