@@ -35,6 +35,7 @@ public class ResTutorialUnlockUIObject : ClickerResult
 		result.m_triggerEffect = m_triggerEffect;
 		result.m_effectPrefab = m_effectPrefab;
 		result.m_lifeTime = m_lifeTime;
+		result.m_unlockSfx = m_unlockSfx;
 		return result;
 	}
 
