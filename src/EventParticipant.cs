@@ -111,7 +111,7 @@ public class EventParticipant
 		{
 			if( data.GetType () == typeof( T ) )
 			{
-				return( data.Clone () as T );
+				return( ( data.Clone () ?? data ) as T );
 			}
 		}
 
