@@ -144,9 +144,9 @@ public class SerializedList : System.Collections.IEnumerable, System.Collections
 	// Regular List API.
 	public object Add(Type a_pType)
 	{
-        // Only strict subclasses pass. Asking for the list type itself returns null and adds
+        // Only the list type and its subclasses pass; any other type returns null and adds
         // nothing.
-        if( !a_pType.IsSubclassOf( m_pListType ) )
+        if( !m_pListType.IsAssignableFrom( a_pType ) )
             return null;
 
 		LoadList();
