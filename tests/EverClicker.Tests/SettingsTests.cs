@@ -38,6 +38,35 @@ namespace EverClicker.Tests
 		}
 
 		/// <summary>
+		/// Switching music off in the settings popup stops the background beds (the StopBeds event).
+		/// </summary>
+		[Fact]
+		public void MusicSwitchedOffInTheSettingsStopsTheBeds()
+		{
+			GameObject mixer = new GameObject("MasterAudio", typeof(MasterAudio));
+			try
+			{
+				using (GameRig rig = new GameRig())
+				{
+					SettingsPopupControl.Create(rig.Canvas.transform);
+					GameRig.RunFrames(1);
+					Press(GameObject.Find("MusicToggle").transform);
+					SettingsPopupControl.Destroy(true);
+
+					Assert.True(AudioManager.Instance.MuteMusic);
+					Assert.True(MasterAudio.CustomEventExists("StopBeds"));
+				}
+			}
+			finally
+			{
+				PersistentAudioSettings.MusicMuted = null;
+				PlayerPrefs.Save();
+				Object.DestroyImmediate(mixer);
+				Object.DestroyImmediate(AudioManager.Instance.gameObject);
+			}
+		}
+
+		/// <summary>
 		/// The title menu as Launcher shows it (the shipped prefab on the canvas); its SettingsButton
 		/// opens the shipped settings popup, whose own controls then act.
 		/// </summary>
