@@ -207,6 +207,7 @@ public class FeastHallUpgradeView : MonoBehaviour
 
         foreach (ItemQuantityAsset itemQA in a_spell.RecipeItems)
         {
+            if (itemQA.Item == null) continue;
             var componentObject = MonoSingleton<GameClient>.Instance.PoolManager.RequestObject(m_componentPrefabID);
             SpellComponentControl componentControl = componentObject.GetComponent<SpellComponentControl>();
 
