@@ -62,20 +62,25 @@ namespace Store
 				    UpdateImage(image);
 				    // Later loads go to the disk copy first once an image has arrived.
 				    preferLocalIcon = true;
-				    if (sm_callbacks.TryGetValue(this, out callbackList))
+				    List<Action<Texture2D>> waiting;
+				    if (!sm_callbacks.TryGetValue(this, out waiting))
 				    {
-				        foreach (var cb in callbackList)
+				        waiting = null;
+				    }
+				    sm_callbacks.Remove(this);
+				    if (sm_callbacks.Count == 0)
+				    {
+				        sm_callbacks = null;
+				    }
+				    if (waiting != null)
+				    {
+				        foreach (var cb in waiting)
 				        {
 				            if (cb != null)
 				            {
 				                cb(image);
 				            }
 				        }
-				    }
-				    sm_callbacks.Remove(this);
-				    if (sm_callbacks.Count == 0)
-				    {
-				        sm_callbacks = null;
 				    }
 				});
 			}
