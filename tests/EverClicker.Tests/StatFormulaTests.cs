@@ -75,6 +75,18 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void NearestRoundingTakesANegativeValueToTheNearestWholeNumber()
+        {
+            StatsContainer stats = Container("Stats",
+                Stat("Kills", Type.StatInt, "8"),
+                Stat("Loss", Type.StatFloat, "-0.3"),
+                Formula("Change", Type.StatIntFormula, "Kills * Loss", Round.RoundNearest, "Kills", "Loss"));
+
+            // 8 * -0.3 = -2.4 goes to -2
+            Assert.Equal(-2L, stats.Table.GetStat<long>("Change").Value);
+        }
+
+        [Fact]
         public void AFormulaThatCannotBeBuiltIsLeftOutOfTheTable()
         {
             StatsContainer stats = Container("Stats",
