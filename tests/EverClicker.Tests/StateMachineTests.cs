@@ -39,5 +39,17 @@ namespace EverClicker.Tests
             sm.SetDone();
             Assert.Equal(SMStatus.DONE, sm.GetStatus());
         }
+
+        [Fact]
+        public void SetDoneExitsTheLiveState()
+        {
+            List<string> log = new List<string>();
+            StateMachine<Ev, St> sm = new StateMachine<Ev, St>();
+            sm.Add(new StateMachine<Ev, St>.Delegates(St.IDLE, () => log.Add("enter idle"), null, () => log.Add("exit idle")));
+
+            sm.SetState(St.IDLE);
+            sm.SetDone();
+            Assert.Equal(new[] { "enter idle", "exit idle" }, log);
+        }
     }
 }
