@@ -487,17 +487,7 @@ public class AudioManager : MonoSingleton<AudioManager> {
 					return;
 				}
 
-				isg.PopulateGroupData();
-				isg.CreateBuses();
-
-				// Remove added buses later
-				m_busesToRemove.AddRange(
-					from bus in isg.groupBuses
-					where !bus.isExisting
-					select bus.busName
-				);
-
-				m_soundBanks[a_bankTemplateID] = isg;
+				AddSoundBank(a_bankTemplateID, isg);
 			} else if (isg == null) {
 				// ERROR: Bank is in dictionary but is NULL!
 				Logger.LogError(SUBSYSTEM, string.Format("SoundBank with ID {0} is missing from m_soundBanks!", a_bankTemplateID));
@@ -901,6 +891,21 @@ public class AudioManager : MonoSingleton<AudioManager> {
 		});
 	}
 
+	//! Prepare a loaded bank's group data and buses, and cache it under its ID.
+	private void AddSoundBank(int a_bankTemplateID, DynamicSoundGroupCreator a_isg) {
+		a_isg.PopulateGroupData();
+		a_isg.CreateBuses();
+
+		// Remove added buses later
+		m_busesToRemove.AddRange(
+			from bus in a_isg.groupBuses
+			where !bus.isExisting
+			select bus.busName
+		);
+
+		m_soundBanks[a_bankTemplateID] = a_isg;
+	}
+
 	//! Verify settings of MasterAudio.
 	private void VerifyMasterAudio() {
 		if (MasterAudio.Instance != null) {
@@ -978,17 +983,7 @@ public class AudioManager : MonoSingleton<AudioManager> {
 
 				// Group data and buses are prepared here. Groups are created later, in
 				// Preload, when a sound from the bank is first requested.
-				isg.PopulateGroupData();
-				isg.CreateBuses();
-
-				// Remove added buses later
-				m_busesToRemove.AddRange(
-					from bus in isg.groupBuses
-					where !bus.isExisting
-					select bus.busName
-				);
-
-				m_soundBanks[bankID] = isg;
+				AddSoundBank(bankID, isg);
 			}
 		}
 

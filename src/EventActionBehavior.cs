@@ -50,16 +50,7 @@ public class EventActionBehavior : MonoBehaviour
 			return;
 		}
 
-		SetupEvents();
-
-		// OnStart subscribers are invoked once and then cleared; the deferred path does the same
-		// once the cache is ready.
-		if (OnStart != null)
-		{
-			OnStart();
-			OnStart = null;
-		}
-		HasStarted = true;
+		CompleteStart();
 	}
 	
 	protected IEnumerator WaitForDataCache()
@@ -73,6 +64,15 @@ public class EventActionBehavior : MonoBehaviour
 			}
 		}
 		
+		CompleteStart();
+	}
+
+	/// <summary>
+	/// Sets up the events, then invokes the OnStart subscribers once and clears them; both the
+	/// direct and the deferred start end here.
+	/// </summary>
+	private void CompleteStart()
+	{
 		SetupEvents();
 
 		if (OnStart != null)

@@ -209,16 +209,19 @@ public class GuildSetupUI : MonoBehaviour
         m_refreshing = true;
         UIUtils.SetActive(m_loadingObject, true);
         int requestId = ++m_requestId;
+        // Only the latest request's answer is shown; an earlier browse or search that answers
+        // later is dropped.
+        Action<GuildErrorCode, List<EverGuildInfo>> onGuildList = (e, g) => { if (requestId == m_requestId) UpdateGuildList(e, g); };
 
         if (string.IsNullOrEmpty(m_guildFilterText))
         {
             // MaxShownGuilds limits the number of results, and 25 matches the member total shown
             // on each row.
-            EverGuildManager.Instance().BrowseGuilds<EverGuildInfo>(MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, 25, (e, g) => { if (requestId == m_requestId) UpdateGuildList(e, g); });
+            EverGuildManager.Instance().BrowseGuilds<EverGuildInfo>(MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, 25, onGuildList);
         }
         else
         {
-            EverGuildManager.Instance().SearchGuilds<EverGuildInfo>(m_guildFilterText, MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, (e, g) => { if (requestId == m_requestId) UpdateGuildList(e, g); });
+            EverGuildManager.Instance().SearchGuilds<EverGuildInfo>(m_guildFilterText, MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, onGuildList);
         }
     }
 

@@ -123,19 +123,13 @@ public class RequirementList : Requirement
 	protected bool AuditRequirements()
 	{
 		bool bChanged = false;
-		int nullCount = 0;
-		foreach( Requirement requirement in m_requirements )
+		for( int i = m_requirements.Count - 1; i >= 0; i-- )
 		{
-			if( requirement == null )
+			if( m_requirements[ i ] == null )
 			{
-				nullCount++;
+				m_requirements.RemoveAt( i );
 				bChanged = true;
 			}
-		}
-
-		for( int i = 0; i < nullCount; ++i )
-		{
-			m_requirements.Remove( (Requirement)null );
 		}
 
 		return( !bChanged );

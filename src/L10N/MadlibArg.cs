@@ -197,14 +197,24 @@ namespace L10N
                     // width 8 and precision 2 the value 12.5 goes from "   12.50" to "00012.50".
                     // Left-justified output is skipped because its padding sits on the right,
                     // where zeros would read as extra digits.
-                    int pad = s.Length - s.TrimStart(' ').Length;
-                    s = s.Replace(' ', '0');
-                    if ((pad > 0) && (pad < s.Length) && (s[pad] == '-'))
-                    {
-                        s = "-" + s.Remove(pad, 1);
-                    }
+                    s = ZeroFill(s);
                 }
 
+                return s;
+            }
+
+            /// <summary>
+            /// Every space becomes '0'; a minus sign after the padding moves ahead of the zeros, so
+            /// "  -12" becomes "-0012".
+            /// </summary>
+            private static string ZeroFill(string a_text)
+            {
+                int pad = a_text.Length - a_text.TrimStart(' ').Length;
+                string s = a_text.Replace(' ', '0');
+                if ((pad > 0) && (pad < s.Length) && (s[pad] == '-'))
+                {
+                    s = "-" + s.Remove(pad, 1);
+                }
                 return s;
             }
 
@@ -227,12 +237,7 @@ namespace L10N
                 // and the zerofill flag
                 if ((flags[Flags.ZeroFill] == true) && (flags[Flags.LeftJust] == false))
                 {
-                    int pad = s.Length - s.TrimStart(' ').Length;
-                    s = s.Replace(' ', '0');
-                    if ((pad > 0) && (pad < s.Length) && (s[pad] == '-'))
-                    {
-                        s = "-" + s.Remove(pad, 1);
-                    }
+                    s = ZeroFill(s);
                 }
 
                 return s;

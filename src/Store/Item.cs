@@ -143,10 +143,7 @@ namespace Store
 				    // After one successful pass, later loads try the disk cache before the web.
 				    preferLocalIcon = true;
 				    List<Action<Texture2D>> waiting;
-				    if (!sm_callbacks.TryGetValue(this, out waiting))
-				    {
-				        waiting = null;
-				    }
+				    sm_callbacks.TryGetValue(this, out waiting);
 				    sm_callbacks.Remove(this);
 				    if (sm_callbacks.Count == 0)
 				    {

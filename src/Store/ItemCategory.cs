@@ -63,10 +63,7 @@ namespace Store
 				    // Later loads go to the disk copy first once an image has arrived.
 				    preferLocalIcon = true;
 				    List<Action<Texture2D>> waiting;
-				    if (!sm_callbacks.TryGetValue(this, out waiting))
-				    {
-				        waiting = null;
-				    }
+				    sm_callbacks.TryGetValue(this, out waiting);
 				    sm_callbacks.Remove(this);
 				    if (sm_callbacks.Count == 0)
 				    {

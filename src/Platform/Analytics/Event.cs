@@ -98,14 +98,9 @@ namespace Platform.Analytics
 				case (1):
 				{
 					// <event json>
-					JObject jo;
-					try
+					JObject jo = ParseLogged(a_str);
+					if (jo == null)
 					{
-						jo = JObject.Parse(a_str);
-					}
-					catch (System.Exception exc)
-					{
-						Logger.LogError("Analytics", exc.ToString());
 						break;
 					}
 
@@ -130,14 +125,9 @@ namespace Platform.Analytics
 					string[] parts = a_str.Split(new string[] { FIELD_SEPARATOR }, 3, StringSplitOptions.RemoveEmptyEntries);
 					if (parts.Length == 3)
 					{
-						JObject jo;
-						try
+						JObject jo = ParseLogged(parts[2]);
+						if (jo == null)
 						{
-							jo = JObject.Parse(parts[2]);
-						}
-						catch (System.Exception exc)
-						{
-							Logger.LogError("Analytics", exc.ToString());
 							break;
 						}
 						// In version 2 the payload is nested under a key equal to the event type,
@@ -191,6 +181,22 @@ namespace Platform.Analytics
 			}
 
 			return null;
+		}
+
+		/// <summary>
+		/// Parses a backed-up line's JSON; a line that cannot be parsed is logged and gives null.
+		/// </summary>
+		private static JObject ParseLogged(string a_json)
+		{
+			try
+			{
+				return JObject.Parse(a_json);
+			}
+			catch (System.Exception exc)
+			{
+				Logger.LogError("Analytics", exc.ToString());
+				return null;
+			}
 		}
 
 		/// <summary>
