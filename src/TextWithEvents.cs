@@ -38,16 +38,14 @@ public class TextWithEvents : Text
 		get { return base.text; }
 		set
 		{
-			// Clearing the text also drops the link ranges so that no clickable areas are rebuilt
-			// from old text.
+			// Clearing the text also drops the link ranges and hides their clickable areas, so that
+			// none is rebuilt from old text.
 			if (string.IsNullOrEmpty (value))
 			{
 				if (string.IsNullOrEmpty (base.text))
 					return;
 				
-				base.text = string.Empty;
-				charsIdForClass.Clear();
-				areaForClass.Clear();
+				base.text = OnBeforeValueChange (value);
 				SetVerticesDirty();
 			}
 			else if (base.text != value)
@@ -67,6 +65,13 @@ public class TextWithEvents : Text
 
 	private string OnBeforeValueChange(string strToParse)
 	{
+		foreach (string oldKey in charsIdForClass.Keys) {
+			Transform oldChild = transform.FindChild (oldKey);
+			if (oldChild != null)
+				oldChild.gameObject.SetActive (false);
+		}
+		charsIdForClass.Clear ();
+		areaForClass.Clear ();
 		if (string.IsNullOrEmpty(strToParse))
 		{
 			return string.Empty;
@@ -76,7 +81,6 @@ public class TextWithEvents : Text
 		// The builder is shared between calls, so it is reset before the visible text is rebuilt.
 		sb.Length = 0;
 		sb.EnsureCapacity (strToParse.Length);
-		charsIdForClass.Clear ();
 		foreach (string Word in words) {
 			// A URL is recognised by "</a>" two entries later; its link text is the next entry and
 			// is appended to the visible text on the following pass.
@@ -178,7 +182,12 @@ public class TextWithEvents : Text
 				areaForClass.Add (key.Key, new List<HashSet<Rect>> ());
 			
 			List<UIVertex> vertices = new List<UIVertex> ();
-			a_vh.GetUIVertexStream (vertices);
+			for (int v = 0; v < a_vh.currentVertCount; v++)
+			{
+				UIVertex vertex = new UIVertex ();
+				a_vh.PopulateUIVertex (ref vertex, v);
+				vertices.Add (vertex);
+			}
 			
 			int j = 0;
 			foreach (var charId in key.Value)
@@ -189,7 +198,7 @@ public class TextWithEvents : Text
 					float topRight = vertices [charId [0] * 4 + 2].position.y;
 					// If the end character lies past the generated vertices, the last quad's
 					// vertex is used.
-					float bottomRight = vertices[charId[1] * 4 + 3 <= textGenerator.vertexCount - 1 ? charId[1] * 4 : textGenerator.vertexCount - 4].position.y;
+					float bottomRight = vertices[charId[1] * 4 + 3 <= vertices.Count - 1 ? charId[1] * 4 : vertices.Count - 4].position.y;
 					// A start higher than the end means the link wraps, so one rect is added for
 					// each line it covers.
 					if (topRight > bottomRight)
@@ -214,9 +223,9 @@ public class TextWithEvents : Text
 								                          vertices[textGenerator.lines[i + 1].startCharIdx * 4 - 3].position.x - vertices[textGenerator.lines[i].startCharIdx * 4].position.x, 
 								                          textGenerator.lines[i].height));
 							if (i == textGenerator.lineCount - 2) {
-								if (charId[1] * 4 + 3 > textGenerator.vertexCount - 1) {
-									areaForClass[key.Key][j].Add(new Rect (vertices [textGenerator.lines [i + 1].startCharIdx * 4].position.x, vertices[textGenerator.vertexCount - 5].position.y, 
-									                          vertices[textGenerator.vertexCount - 3].position.x - vertices[textGenerator.lines[i + 1].startCharIdx * 4].position.x, 
+								if (charId[1] * 4 + 3 > vertices.Count - 1) {
+									areaForClass[key.Key][j].Add(new Rect (vertices [textGenerator.lines [i + 1].startCharIdx * 4].position.x, vertices[vertices.Count - 1].position.y, 
+									                          vertices[vertices.Count - 3].position.x - vertices[textGenerator.lines[i + 1].startCharIdx * 4].position.x, 
 									                          textGenerator.lines[i + 1].height));
 								} else {
 									areaForClass[key.Key][j].Add(new Rect (vertices [textGenerator.lines [i + 1].startCharIdx * 4].position.x, vertices [charId [1] * 4 + 3].position.y, 
@@ -230,9 +239,9 @@ public class TextWithEvents : Text
 					}
 				}
 				// An end beyond the generated vertices limits the width to the last quad.
-				if (charId [1] * 4 + 3 > textGenerator.vertexCount - 1)
+				if (charId [1] * 4 + 3 > vertices.Count - 1)
 					areaForClass[key.Key][j].Add (new Rect (vertices[charId[0] * 4].position.x, vertices[charId[0] * 4 + 3].position.y, 
-															vertices[textGenerator.vertexCount - 3].position.x - vertices[charId[0] * 4].position.x, 
+															vertices[vertices.Count - 3].position.x - vertices[charId[0] * 4].position.x, 
 															vertices[charId[0] * 4].position.y - vertices[charId[0] * 4 + 3].position.y));
 				else
 					areaForClass [key.Key] [j].Add (new Rect (vertices [charId [0] * 4].position.x, vertices [charId [0] * 4 + 3].position.y, 
