@@ -78,6 +78,7 @@ public class TextureRequest
 		{
 			UnityEngine.Object.Destroy(TargetTexture);
 		}	
+		ReleaseSourceMaterial();
 	}
 	
 	public void OnTextureComplete()
@@ -86,6 +87,16 @@ public class TextureRequest
 		if (TextureCompleteEvent != null)
 		{
 			TextureCompleteEvent(this);
+		}
+		ReleaseSourceMaterial();
+	}
+	
+	private void ReleaseSourceMaterial()
+	{
+		if (SourceMaterial != null)
+		{
+			UnityEngine.Object.Destroy(SourceMaterial);
+			SourceMaterial = null;
 		}
 	}
  	
