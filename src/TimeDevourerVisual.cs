@@ -85,8 +85,8 @@ public class TimeDevourerVisual : MonoBehaviour
     }
 
     /// <summary>
-    /// The renderer array is cleared here, but the material arrays keep their size from Start. This
-    /// lets a later GetScreenImage skip the renderer loop while the closure path still works.
+    /// The renderer array is cleared here, but the material arrays keep their size from Start. A
+    /// later GetScreenImage fetches the renderers again, while the closure path still works.
     /// </summary>
     private void Reset()
     {
@@ -176,6 +176,11 @@ public class TimeDevourerVisual : MonoBehaviour
         if (m_PoolRoot == null)
         {
             m_PoolRoot = Game.instance.poolRoot;
+        }
+
+        if (m_screenTransitionRenderers == null)
+        {
+            m_screenTransitionRenderers = m_ScreenTransitionObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
         }
 
         if (m_screenTransitionRenderers != null &&
