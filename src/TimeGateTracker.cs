@@ -92,7 +92,7 @@ public class TimeGateTracker : MonoBehaviour
 
     /// <summary>
     /// Order matters: entries must exist before positions are computed, because
-    /// UpdateTrackerPositions uses the local player's entry without a null check.
+    /// UpdateTrackerPositions places the local player's entry only once it has been created.
     /// </summary>
     public void Init(TimeGateInstance a_timeGate)
     {
@@ -417,10 +417,13 @@ public class TimeGateTracker : MonoBehaviour
 
         float moveLocalYPos = m_playerTrackerParent.rect.height * moveLocalYPerc;
 
-        // Assumes the local entry was created by UpdateTrackerEntries; it is null if the local
+        // The local entry is created by UpdateTrackerEntries; it is null if the local
         // participant was not found or the player prefab was missing.
-        m_currentProgressTracker.ChangePosition(moveLocalYPos, a_animate);
-        m_currentProgressTracker.UpdateScore(GetCurrentProgressScore());
+        if (m_currentProgressTracker != null)
+        {
+            m_currentProgressTracker.ChangePosition(moveLocalYPos, a_animate);
+            m_currentProgressTracker.UpdateScore(GetCurrentProgressScore());
+        }
 
         if (shouldPlayNewTopFX)
         {
@@ -475,7 +478,7 @@ public class TimeGateTracker : MonoBehaviour
         int localProgressScore = GetCurrentProgressScore();
 
         // The local player takes the top slot only with a strictly higher score.
-        if (localProgressScore > highTotal)
+        if (m_currentProgressTracker != null && localProgressScore > highTotal)
         {
             topEntry = m_currentProgressTracker;
             highTotal = localProgressScore;
@@ -662,9 +665,9 @@ public class TimeGateTracker : MonoBehaviour
         // mode the local total is added, e.g. battle 4 with 20 kills gives 3 + 20 = 23.
         int score = (int)GlobalStats.TimeGateCurrentBattle - 1;
 
-        if (m_trackerType == TrackerType.TotalScore)
+        if (m_trackerType == TrackerType.TotalScore && m_currentProgressTracker != null)
         {
-            // Requires m_currentProgressTracker to be set.
+            // Only added once m_currentProgressTracker is set.
             score += m_currentProgressTracker.TotalScore;
         }
 
