@@ -79,10 +79,18 @@ public class TimeGateTrackerEntry : PlayerAvatarItem
         // and its animate flag stays in force until it finishes.
         m_endYPosition = a_newYPosition;
 
-        if (m_changePositionRoutine == null)
+        // A routine with nothing to move ends inside StartCoroutine and would leave its handle set.
+        if (m_changePositionRoutine == null && !Mathf.Approximately(RectTrans.anchoredPosition.y, m_endYPosition))
         {
             m_changePositionRoutine = StartCoroutine(ChangePositionRoutine(a_animate));
         }
+    }
+
+    protected override void OnDisable()
+    {
+        // Unity stops coroutines when the object is deactivated, so the handle is cleared here.
+        m_changePositionRoutine = null;
+        base.OnDisable();
     }
 
     IEnumerator ChangePositionRoutine(bool a_animate)
