@@ -205,7 +205,8 @@ public class TitleMenu : MonoBehaviour
 
     protected void SetLogoTexture()
     {
-        LocIsoCode isoCode = Singleton<KILocale>.Instance().LocIsoCode;
+        KILocale locale = Singleton<KILocale>.Instance();
+        LocIsoCode isoCode = locale != null ? locale.LocIsoCode : null;
 
         LogoTextureData logoData = null;
 
@@ -223,7 +224,7 @@ public class TitleMenu : MonoBehaviour
             
         if (logoData == null)
         {
-            Logger.LogError(SUBSYSTEM, "Unable to get localized logo for Locale[" + Singleton<KILocale>.Instance().Name + "] ;");
+            Logger.LogError(SUBSYSTEM, "Unable to get localized logo for Locale[" + (locale != null ? locale.Name : null) + "] ;");
             return;
         }
             
