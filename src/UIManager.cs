@@ -87,6 +87,10 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public T PushScreen<T>(string id, bool keepCurrent = true, bool hideCurrent = true) where T : UIScreen
     {
+        UIScreen next = CreateScreen<UIScreen>(id);
+        if (next == null)
+            return null;
+
         if (currentScreen != null)
         {
             if (hideCurrent)
@@ -100,7 +104,7 @@ public class UIManager : MonoBehaviour
 
         // Creation is looked up as UIScreen and cast to T afterwards, so a wrong T yields null
         // while the screen stays current.
-        return (currentScreen = CreateScreen<UIScreen>(id).CreateScreen(this)) as T;
+        return (currentScreen = next.CreateScreen(this)) as T;
     }
 
     public T CreateScreen<T>(string id) where T : Component
