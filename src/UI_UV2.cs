@@ -29,8 +29,7 @@ public class UI_UV2 : MonoBehaviour, IMeshModifier
     public  void ModifyMesh(VertexHelper a_vh)
     {
         List<UIVertex> verts = new List<UIVertex>();
-        // The stream is read into a new list but never written back to the helper, so the UVs set
-        // here do not reach the helper's mesh.
+        // The stream is read into a new list and written back to the helper once the UVs are set.
         a_vh.GetUIVertexStream( verts);
 
         if (!isActiveAndEnabled || verts.Count == 0)
@@ -80,6 +79,8 @@ public class UI_UV2 : MonoBehaviour, IMeshModifier
                 UpdateUVs(verts, xMin, yMin, 1f, 1f);
                 break;
         }
+        a_vh.Clear();
+        a_vh.AddUIVertexTriangleStream(verts);
     }
 
     protected static void UpdateUVs( List<UIVertex> a_verts, float a_XMin, float a_YMin, float a_fXMod, float a_fYMod)

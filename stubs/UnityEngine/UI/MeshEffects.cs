@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the UI mesh types (UIVertex, VertexHelper, IMeshModifier) and the
-// effects the game sets (Shadow, Mask). No mesh is built, so a helper holds no vertices.
+// effects the game sets (Shadow, Mask). No mesh is built; a helper holds only the vertices it is given.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -35,6 +35,16 @@ namespace UnityEngine.UI
 			stream.Clear();
 			foreach (int i in m_indices)
 				stream.Add(m_vertices[i]);
+		}
+
+		/// <summary>Adds the vertices of the triangles, three a triangle.</summary>
+		public void AddUIVertexTriangleStream(List<UIVertex> stream)
+		{
+			foreach (UIVertex vertex in stream)
+			{
+				m_indices.Add(m_vertices.Count);
+				m_vertices.Add(vertex);
+			}
 		}
 	}
 
