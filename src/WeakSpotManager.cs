@@ -75,8 +75,13 @@ public class WeakSpotManager : MonoSingleton<WeakSpotManager>
 
     public void StartSingleWeakSpot(WeakSpotInstance a_weakSpotInstance)
     {
-        StartWeakSpot(a_weakSpotInstance);
         m_weakSpotInstances.Add(a_weakSpotInstance);
+        StartCoroutine(StartSingleWeakSpotCR(a_weakSpotInstance));
+    }
+
+    private IEnumerator StartSingleWeakSpotCR(WeakSpotInstance a_weakSpotInstance)
+    {
+        yield return StartCoroutine(WaitForGameScreenInitCR(a_weakSpotInstance));
         StartWeakpoint(a_weakSpotInstance);
     }
 
