@@ -181,10 +181,14 @@ public partial class World : MonoBehaviour
 
 		LoadEncounterData();
 
-		// Only logs an error; RandomMobsCount is still used later to size the texture cache.
+		// Logs an error; loading stops only when the encounter itself is missing.
 		if (WorldVariant.Encounter == null || WorldVariant.Encounter.RandomMobsCount == 0)
 		{
 			Logger.LogError(SUBSYSTEM, "World contains no encounter information");
+			if (WorldVariant.Encounter == null)
+			{
+				return;
+			}
 		}
 
 		m_clipper.UpdatePlanes();
@@ -372,8 +376,8 @@ public partial class World : MonoBehaviour
 				node = m_miniBossWedge;
 			}
 		}
-		// A rotation outside every range walks off the end of the list and fails on a null node.
-		while (!node.Location.Contains(a_absoluteRotation))
+		// A rotation outside every range stops at the last wedge of the list.
+		while (!node.Location.Contains(a_absoluteRotation) && node.Next != null)
 		{
 			node = node.Next;
 		}
