@@ -134,6 +134,8 @@ public class TextureRenderRequester : Singleton<TextureRenderRequester>
 		mat_copy.name = mat_copy.name + " for (TRR:" + a_tempObj.name + ")";
 		TextureRequest req =  TextureBaker.instance.RequestTexture(mat_copy, new List<MaterialProperty>(),
 																	  a_textureSize, false, this.OnTextureRenderComplete, false, true);
+		// The request keeps its own copy, name included.
+		UnityEngine.Object.Destroy(mat_copy);
 		RenderRequest newReq = new RenderRequest(req, a_material);
 		m_activeTextureRenderRequests.Add(newReq);	
 	}
