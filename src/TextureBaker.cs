@@ -210,6 +210,7 @@ public class TextureBaker : MonoBehaviour
 		// Invalidated requests are dropped but count as work, so the queue keeps draining.
 		if (!r.IsValid)
 		{
+			r.Clear();
 			return true;	// Don't render this request
 		}
 
