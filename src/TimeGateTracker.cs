@@ -90,6 +90,12 @@ public class TimeGateTracker : MonoBehaviour
         UnregisterEvents();
     }
 
+    private void OnDisable()
+    {
+        // Unity stops coroutines when the object is deactivated, so the handle is cleared here.
+        m_fillMeterRoutine = null;
+    }
+
     /// <summary>
     /// Order matters: entries must exist before positions are computed, because
     /// UpdateTrackerPositions places the local player's entry only once it has been created.
@@ -152,8 +158,9 @@ public class TimeGateTracker : MonoBehaviour
         m_fillMeterFXPos = m_fillMeter.rectTransform.rect.height * m_fillMeterTotalValue;
 
         // Only one fill routine runs at a time, and the animate flag of the running routine stays
-        // in force until it finishes.
-        if (m_fillMeterRoutine == null)
+        // in force until it finishes. A routine with nothing to fill ends inside StartCoroutine and
+        // would leave its handle set.
+        if (m_fillMeterRoutine == null && m_fillMeter != null && !Mathf.Approximately(m_fillMeter.fillAmount, m_fillMeterTotalValue))
         {
             m_fillMeterRoutine = StartCoroutine(FillScoreMeter(a_animate));
         }
