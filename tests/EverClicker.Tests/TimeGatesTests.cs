@@ -252,5 +252,28 @@ namespace EverClicker.Tests
 			Assert.True(created.IsOwner);
 			Assert.False(m_manager.CanDropTimeGateKey);
 		}
+
+		[Fact]
+		public void ATrackerMarkerMovesAfterAMoveWithNothingToDoAndAfterBeingHiddenMidMove()
+		{
+			GameObject marker = new GameObject("Marker", typeof(RectTransform));
+			TimeGateTrackerEntry entry = marker.AddComponent<TimeGateTrackerEntry>();
+			try
+			{
+				entry.ChangePosition(0f, false);
+				entry.ChangePosition(100f, false);
+				Assert.Equal(100f, entry.RectTrans.anchoredPosition.y);
+
+				// Hidden before the move's routine saw its target reached, then shown again.
+				marker.SetActive(false);
+				marker.SetActive(true);
+				entry.ChangePosition(50f, false);
+				Assert.Equal(50f, entry.RectTrans.anchoredPosition.y);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(marker);
+			}
+		}
 	}
 }
