@@ -171,6 +171,15 @@ public class TextWithEvents : Text
 		if (charsIdForClass.Count == 0)
 			return;
 
+		// The helper's vertices, four a character, are read once for all the ranges.
+		List<UIVertex> vertices = new List<UIVertex> (a_vh.currentVertCount);
+		UIVertex vertex = new UIVertex ();
+		for (int v = 0; v < a_vh.currentVertCount; v++)
+		{
+			a_vh.PopulateUIVertex (ref vertex, v);
+			vertices.Add (vertex);
+		}
+
 		// One area list is filled per range, in the same order as the ranges, so index j pairs
 		// them.
 		TextGenerator textGenerator = cachedTextGenerator ?? cachedTextGeneratorForLayout;
@@ -180,14 +189,6 @@ public class TextWithEvents : Text
 				areaForClass [key.Key].Clear ();
 			else
 				areaForClass.Add (key.Key, new List<HashSet<Rect>> ());
-			
-			List<UIVertex> vertices = new List<UIVertex> ();
-			for (int v = 0; v < a_vh.currentVertCount; v++)
-			{
-				UIVertex vertex = new UIVertex ();
-				a_vh.PopulateUIVertex (ref vertex, v);
-				vertices.Add (vertex);
-			}
 			
 			int j = 0;
 			foreach (var charId in key.Value)
