@@ -160,7 +160,7 @@ public class TimeGateTracker : MonoBehaviour
         // Only one fill routine runs at a time, and the animate flag of the running routine stays
         // in force until it finishes. A routine with nothing to fill ends inside StartCoroutine and
         // would leave its handle set.
-        if (m_fillMeterRoutine == null && m_fillMeter != null && !Mathf.Approximately(m_fillMeter.fillAmount, m_fillMeterTotalValue))
+        if (m_fillMeterRoutine == null && !Mathf.Approximately(m_fillMeter.fillAmount, m_fillMeterTotalValue))
         {
             m_fillMeterRoutine = StartCoroutine(FillScoreMeter(a_animate));
         }
