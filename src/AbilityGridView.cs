@@ -99,7 +99,7 @@ public class AbilityGridView : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 		// Create layout spacers.
 		for(int i = 0; i < Game.instance.HeroProgressionData.HeroInstances.Count + 2; ++i)
 		{
-			GameObject placeholderObject = GameObject.Instantiate(m_dragSpacer) as GameObject;
+			GameObject placeholderObject = GameObject.Instantiate(m_dragSpacer);
 			m_placeholders.Add(placeholderObject);
 			Image placeholderImage = placeholderObject.GetComponent<Image> ();
 			if (placeholderImage != null) {

@@ -434,7 +434,7 @@ public class AchievementsManger
             else
             {
                 // Converts through long, so values beyond the long range lose meaning here.
-                float percent = (float)currProgress.LongValue() / (float)finalProgress.LongValue();
+                float percent = currProgress.LongValue() / (float)finalProgress.LongValue();
                 totalProgress += percent;
             }
             

@@ -102,18 +102,18 @@ class ApplyGiveResourceResult : ClickerEffects.ClickerResult
         {
             case InventoryManager.ResourceType.GEMS:
                 GameClient.Instance.AddGems(a_amount, GameClient.CreatePurchaseInfo(
-                    Ledger.Reason.Reward, string.Empty, GameClient.GameItemType.NONE, (uint)0));
+                    Ledger.Reason.Reward, string.Empty, GameClient.GameItemType.NONE, 0));
                 break;
             case InventoryManager.ResourceType.GOLD:
                 GameClient.Instance.AddGold(a_amount);
                 break;
             case InventoryManager.ResourceType.ESSENCE:
                 GameClient.Instance.AddEssence(a_amount, GameClient.CreatePurchaseInfo(
-                    Ledger.Reason.Reward, string.Empty, GameClient.GameItemType.NONE, (uint)0));
+                    Ledger.Reason.Reward, string.Empty, GameClient.GameItemType.NONE, 0));
                 break;
             case InventoryManager.ResourceType.SKILLPOINTS:
                 GameClient.Instance.AddSkillPoints(a_amount, GameClient.CreatePurchaseInfo(
-                    Ledger.Reason.Reward, "AddResource", GameClient.GameItemType.HERO_SKILL_TEMPLATE, (uint)0));
+                    Ledger.Reason.Reward, "AddResource", GameClient.GameItemType.HERO_SKILL_TEMPLATE, 0));
                 break;
         }
     }

@@ -81,7 +81,7 @@ public class ApplyStatAbility : AbilityCustomizer
 		if (additionalValueDoubleStat != null)
 		{
 			// Example: value 50 with a stat of 20 gives 50 * 0.2 + 50 = 60.
-			a_statValue = ((double.Parse(a_statValue) * (additionalValueDoubleStat.Value / (float)100)) + double.Parse(a_statValue)).ToString();
+			a_statValue = ((double.Parse(a_statValue) * (additionalValueDoubleStat.Value / 100)) + double.Parse(a_statValue)).ToString();
 			return;
 		}
 	}

@@ -390,7 +390,7 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 
 		// Only the copy is returned. The cached original stays in the cache with its ttl
 		// unchanged.
-		return GameObject.Instantiate(gameObj) as GameObject;
+		return GameObject.Instantiate(gameObj);
     }
 
 	public T InstantiateComponent<T>(int a_id) where T : Component
@@ -401,7 +401,7 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 		{
 			return null;
 		}
-		GameObject instGameObj = Instantiate(asset) as GameObject;
+		GameObject instGameObj = Instantiate(asset);
 
 		if (instGameObj == null)
 		{

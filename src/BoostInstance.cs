@@ -46,7 +46,7 @@ public class BoostInstance
 		EventParticipant ep = new EventParticipant();
 		Singleton<EffectManager>.Instance().ApplyEffect(ep, m_activeEffect, false);
 
-		MonoSingleton<GameClient>.Instance.ClientEventManager.NotifyEvent(ClickerEvents.EVENT_ON_BOOST_USED, (EventParticipant)null);
+		MonoSingleton<GameClient>.Instance.ClientEventManager.NotifyEvent(ClickerEvents.EVENT_ON_BOOST_USED, null);
 	}
 
 	public void Cancel()

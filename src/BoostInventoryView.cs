@@ -189,7 +189,7 @@ public class BoostInventoryView : MonoBehaviour
 
 	void AddBoostItemView(BoostAsset a_boost)
 	{
-		GameObject obj = Instantiate(m_boostItemPrefabCache) as GameObject;
+		GameObject obj = Instantiate(m_boostItemPrefabCache);
 		
 		BoostDisplay boostDisplay = obj.GetComponent<BoostDisplay>();
 		boostDisplay.Init(a_boost);

@@ -188,7 +188,7 @@ public class CSRCommands : MonoBehaviour
 			use.m_nCount++;
 			// Each object's size is narrowed to int before it is added, so the per-type total is
 			// an int sum.
-			use.m_nMemoryUsed += (int)Profiler.GetRuntimeMemorySize(obj);
+			use.m_nMemoryUsed += Profiler.GetRuntimeMemorySize(obj);
 		}
 
 		{
@@ -1606,7 +1606,7 @@ public class CSRCommands : MonoBehaviour
 					continue;
 				}
 
-				kvpHero.Value.HeroStats.HeroQuestsCompleted.Set((long)a_completions);
+				kvpHero.Value.HeroStats.HeroQuestsCompleted.Set(a_completions);
 				// The quest bonus is applied again and listeners are told, so other parts of the
 				// game see the new count.
 				kvpHero.Value.ApplyQuestStatUpgrade();
@@ -1622,7 +1622,7 @@ public class CSRCommands : MonoBehaviour
 				return;
 			}
 
-			hero.HeroStats.HeroQuestsCompleted.Set((long)a_completions);
+			hero.HeroStats.HeroQuestsCompleted.Set(a_completions);
 			hero.ApplyQuestStatUpgrade();
 			if(hero.OnQuestCompleted != null) { hero.OnQuestCompleted(); }
 		}
@@ -1649,7 +1649,7 @@ public class CSRCommands : MonoBehaviour
 					continue;
 				}
 
-				kvpHero.Value.HeroStats.HeroRelicLevel.Set((long)a_numEnchants);
+				kvpHero.Value.HeroStats.HeroRelicLevel.Set(a_numEnchants);
 				// The relic bonus is applied again and listeners are told, as for quests.
 				kvpHero.Value.ApplyRelicStatUpgrade();
 				if(kvpHero.Value.OnRelicApplied != null) { kvpHero.Value.OnRelicApplied(); }
@@ -1664,7 +1664,7 @@ public class CSRCommands : MonoBehaviour
 				return;
 			}
 
-			hero.HeroStats.HeroRelicLevel.Set((long)a_numEnchants);
+			hero.HeroStats.HeroRelicLevel.Set(a_numEnchants);
 			hero.ApplyRelicStatUpgrade();
 			if(hero.OnRelicApplied != null) { hero.OnRelicApplied(); }
 		}
@@ -2126,7 +2126,7 @@ public class CSRCommands : MonoBehaviour
 			return;
 		}
 
-		GlobalStats.TimeDevourerLevelCount.Set((long)a_killCount);
+		GlobalStats.TimeDevourerLevelCount.Set(a_killCount);
 		
 		long newKillCount = GlobalStats.TimeDevourerLevelCount.Value;
 		long newSpawnLvl = GlobalStats.TimeDevourerSpawnLevel.Value;

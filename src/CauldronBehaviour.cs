@@ -69,7 +69,7 @@ public class CauldronBehaviour : MonoBehaviour
 		
 		//Trigger animation
 		int addFoodAnimInt = Random.Range(1, m_randomAnimCount + 1);
-		m_animator.SetFloat(ADD_FOOD_ANIM, (float)addFoodAnimInt);
+		m_animator.SetFloat(ADD_FOOD_ANIM, addFoodAnimInt);
 		IsAnimating = true;
 		
 		//Wait until animation is over, then reset values

@@ -354,7 +354,7 @@ public class CauldronView : MonoBehaviour
         else
         {
             // Determine the percentage of the level without animation
-            float currentPercentage = (float)CurrentEXP.Value.IntValue() / (float)ExperienceNeeded.Value.IntValue();
+            float currentPercentage = CurrentEXP.Value.IntValue() / (float)ExperienceNeeded.Value.IntValue();
             m_fillBar.fillAmount = currentPercentage;
         }
     }
@@ -709,7 +709,7 @@ public class CauldronView : MonoBehaviour
                     startFillPercentage = m_fillBar.fillAmount;
 
                     // Refresh the target if we find out that we have leveled up
-                    targetFillPercentage = (float)CurrentEXP.Value.IntValue() / (float)ExperienceNeeded.Value.IntValue();
+                    targetFillPercentage = CurrentEXP.Value.IntValue() / (float)ExperienceNeeded.Value.IntValue();
 
                     // Ensure the bar is totally empty before we start for smooth anim
                     if (startFillPercentage >= 1.0f)

@@ -302,8 +302,8 @@ public class CombatManager
         Fights = new FightManager();
         TimeGates = new TimeGateCombatManager();
 
-        (Sim as Simulation).OnEnemyAttack += EnemyAttackCallback;
-        (Sim as Simulation).OnEnemyDeath += EnemyDeathCallback;
+        Sim.OnEnemyAttack += EnemyAttackCallback;
+        Sim.OnEnemyDeath += EnemyDeathCallback;
 
         AutoAdvanceLevel = true;
 

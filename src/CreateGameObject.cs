@@ -19,7 +19,7 @@ public class CreateGameObject : KeyFrameAction
         var owner = a_context.SourceGameObject;
         if (!owner) { return true; }
 
-        var createData = a_context.GetDataByType<CreateGameObjectData>() as CreateGameObjectData;
+        var createData = a_context.GetDataByType<CreateGameObjectData>();
         if (createData == null || !MonoSingleton<GameClient>.HasInstance || MonoSingleton<GameClient>.Instance.PoolManager == null) { return true; }
         GameObject newObject = null;
         // A non-null TID takes priority over a GameObject reference in the create data.

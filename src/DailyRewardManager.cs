@@ -273,7 +273,7 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
 
         if (popupPrefab != null)
         {
-            GameObject screenObject = GameObject.Instantiate(popupPrefab) as GameObject;
+            GameObject screenObject = GameObject.Instantiate(popupPrefab);
             if (screenObject != null)
             {
                 EverUIUtils.SetParent(screenObject.GetComponent<RectTransform>(), GameScreen.Instance.transform);

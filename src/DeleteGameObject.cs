@@ -15,7 +15,7 @@ public class DeleteGameObject : KeyFrameAction
     public override bool RunCommand(GameActionContext a_context)
     {
         if (a_context == null) { return true; }
-        var deleteData = a_context.GetDataByType<DeleteGameObjectData>() as DeleteGameObjectData;
+        var deleteData = a_context.GetDataByType<DeleteGameObjectData>();
         // Missing data or a missing pool manager skips the delete without reporting failure.
         if (deleteData == null || deleteData.GameObject == null || !MonoSingleton<GameClient>.HasInstance || MonoSingleton<GameClient>.Instance.PoolManager == null) { return true; }
         // The object goes back to the pool and is not destroyed, so anything that still holds it

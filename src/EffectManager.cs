@@ -27,7 +27,7 @@ public class EffectManager : Singleton<EffectManager>
 		ClickerEffects.ClickerEffect effect;
 
 		if( a_bCloneEffect )	{
-			effect = (ClickerEffects.ClickerEffect)a_effect.Clone();
+			effect = a_effect.Clone();
 		}
 		else
 		{

@@ -20,7 +20,7 @@ public class Endian {
 
 	public static UInt16 Swap(bool a_requestLittleEndian, UInt16 a_data) {
 		if (a_requestLittleEndian != BitConverter.IsLittleEndian) {
-			UInt16 temp = (UInt16)a_data;
+			UInt16 temp = a_data;
 			
 			return (UInt16)((((temp & 0xFF) << 8) | ((temp >> 8) & 0xFF)));
 		} else {
@@ -44,7 +44,7 @@ public class Endian {
 
 	public static UInt32 Swap(bool a_requestLittleEndian, UInt32 a_data) {
 		if (a_requestLittleEndian != BitConverter.IsLittleEndian) {
-			UInt32 temp = (UInt32)a_data;
+			UInt32 temp = a_data;
 			
 			return ((temp & 0x000000FF) << 24) |
 				((temp & 0x0000FF00) << 8) |
@@ -76,7 +76,7 @@ public class Endian {
 
 	public static System.UInt64 Swap(bool a_requestLittleEndian, System.UInt64 a_data) {
 		if (a_requestLittleEndian != BitConverter.IsLittleEndian) {
-			System.UInt64 temp = (System.UInt64)a_data;
+			System.UInt64 temp = a_data;
 			
 			return (temp & 0x00000000000000FF) << 56 |
 					(temp & 0x000000000000FF00) << 40 |

@@ -72,7 +72,7 @@ public class EnemyVisual : MonoBehaviour, IEventSystemHandler
 	public Simulation.Enemy Enemy
 	{
 		// Null whenever Data is unset; callers must handle a null Enemy before Init.
-		get { return Data == null ? null : (Simulation.Enemy)Data.Sim; }
+		get { return Data == null ? null : Data.Sim; }
 	}
 
 	public EncounterAsset.Mob MobData
@@ -298,7 +298,7 @@ public class EnemyVisual : MonoBehaviour, IEventSystemHandler
 
 	private void UpdateMaterial(int a_materialTID)
 	{
-		MaterialReferenceTemplate mat = Platform.Utility.MonoSingleton<AssetCacher>.Instance.CacheAsset<MaterialReferenceTemplate>((int)a_materialTID);
+		MaterialReferenceTemplate mat = Platform.Utility.MonoSingleton<AssetCacher>.Instance.CacheAsset<MaterialReferenceTemplate>(a_materialTID);
 
 		if (mat == null)
 		{
@@ -306,7 +306,7 @@ public class EnemyVisual : MonoBehaviour, IEventSystemHandler
 		}
 
 		m_meshRender.material = mat.MaterialRef;
-		m_currentMaterialTID = (int)a_materialTID;
+		m_currentMaterialTID = a_materialTID;
 	}
 
 	private void SetMaterial()
@@ -405,7 +405,7 @@ public class EnemyVisual : MonoBehaviour, IEventSystemHandler
 		}
 		// Runs for every skin once loaded, releasing the cached template for the material last
 		// applied.
-		Platform.Utility.MonoSingleton<AssetCacher>.Instance.ClearItemFromCache((int)m_currentMaterialTID);
+		Platform.Utility.MonoSingleton<AssetCacher>.Instance.ClearItemFromCache(m_currentMaterialTID);
 	}
 
 	private void SetNames()

@@ -141,7 +141,7 @@ public static class EverChat
 			};
 			if (MonoSingleton<EverUserManager>.Instance != null)
 			{
-				m_pollingChannels[a_channel].m_knownPlayerHandles.Add(MonoSingleton<EverUserManager>.Instance.LocalPlayerHandle.id, (Platform.Login.PlayerHandle)MonoSingleton<EverUserManager>.Instance.LocalPlayerHandle);
+				m_pollingChannels[a_channel].m_knownPlayerHandles.Add(MonoSingleton<EverUserManager>.Instance.LocalPlayerHandle.id, MonoSingleton<EverUserManager>.Instance.LocalPlayerHandle);
 			}
 		}
 

@@ -576,7 +576,7 @@ public class EverClickerTutorialManager : TutorialManager
 		if (IsDisabled(a_container.m_sequenceParams.ID))
 			return;
 
-		GameObject tutorial = MonoBehaviour.Instantiate(a_container.gameObject) as GameObject;
+		GameObject tutorial = MonoBehaviour.Instantiate(a_container.gameObject);
 		if (tutorial == null)
 			return;
 

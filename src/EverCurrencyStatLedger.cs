@@ -160,11 +160,11 @@ public class EverCurrencyStatLedger : EverCurrencyStat
 			if (a_isNegativeDelta)
 			{
 				// CheckBounds keeps the stat within 0..long.MaxValue, so the delta fits LongValue.
-				m_coreCurrency.Subtract((decimal)a_absoluteDelta.LongValue(), a_purchaseInfo);
+				m_coreCurrency.Subtract(a_absoluteDelta.LongValue(), a_purchaseInfo);
 			}
 			else
 			{
-				m_coreCurrency.Add((decimal)a_absoluteDelta.LongValue(), a_purchaseInfo);
+				m_coreCurrency.Add(a_absoluteDelta.LongValue(), a_purchaseInfo);
 			}
 		}
 		catch (Exception e)

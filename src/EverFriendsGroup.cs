@@ -220,7 +220,7 @@ public abstract class EverFriendsGroup : MonoBehaviour
 			// The local user gets the player prefab; both prefabs must be assigned.
 			GameObject prefab = !localUser ? m_entryPrefab.gameObject : m_playerEntryPrefab.gameObject;
 			
-			GameObject spawn = GameObject.Instantiate(prefab) as GameObject;
+			GameObject spawn = GameObject.Instantiate(prefab);
 			if (spawn == null) { continue; }
 			
 			friend = spawn.GetComponent<FriendPanel>();

@@ -63,13 +63,13 @@ public class EverLeaderboardScore
 	public static long StarsFromScore( long a_score )
 	{
 		// Integer division drops the level part: 6442450956 / 2^31 = 3.
-		return (long)a_score / MAX_SCORE;
+		return a_score / MAX_SCORE;
 	}
 
 	public static long LevelFromScore( long a_score )
 	{
 		// The remainder recovers the level: 6442450956 % 2^31 = 12.
-		return (long)a_score % MAX_SCORE;
+		return a_score % MAX_SCORE;
 	}
 
 	public static long StarsFromScore( UnityEngine.SocialPlatforms.IScore a_score )

@@ -451,7 +451,7 @@ public class EverMailFactory : MailFactory
 
                 if (displayData.Count > 0)
                 {
-                    RandomItemPackPopUp popup = (RandomItemPackPopUp)RandomItemPackPopUp.Create(RandomItemPackPopUp.PopupType.MAILBOX);
+                    RandomItemPackPopUp popup = RandomItemPackPopUp.Create(RandomItemPackPopUp.PopupType.MAILBOX);
 
                     if (popup != null)
                     {
@@ -461,7 +461,7 @@ public class EverMailFactory : MailFactory
 
                 if (itemAssets.Count > 0)
                 {
-                    RandomItemPackPopUp popup = (RandomItemPackPopUp)RandomItemPackPopUp.Create(RandomItemPackPopUp.PopupType.MAILBOX);
+                    RandomItemPackPopUp popup = RandomItemPackPopUp.Create(RandomItemPackPopUp.PopupType.MAILBOX);
 
                     if (popup != null)
                     {

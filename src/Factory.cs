@@ -164,11 +164,11 @@ public class Factory : ScriptableObject, ISerializationCallbackReceiver
 			factory = AssetLoader.LoadAsset<Factory>(val);
 		}
 		// The Unity object cast makes a destroyed asset count as null too.
-		if ((UnityEngine.Object)factory == (UnityEngine.Object)null)
+		if (factory == null)
 		{
 			factory = Resources.Load(val.FileNameWithoutExtension) as Factory;
 		}
-		if ((UnityEngine.Object)factory == (UnityEngine.Object)null)
+		if (factory == null)
 		{
 			// Never returns null; the last fallback is a new empty factory.
 			factory = ScriptableObject.CreateInstance<Factory>();

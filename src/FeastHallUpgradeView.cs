@@ -189,7 +189,7 @@ public class FeastHallUpgradeView : MonoBehaviour
         }
 
         // fill the xp bar according to current level
-        float fillAmount = (float)FeastHall.m_instance.GetFeastHallCurrentLevel() / (float)feastHallDB.FeastHallUpgradeLevels.Count;
+        float fillAmount = FeastHall.m_instance.GetFeastHallCurrentLevel() / (float)feastHallDB.FeastHallUpgradeLevels.Count;
 
         m_xpFillImage.fillAmount = fillAmount;
         UpdateLevelText(currUpgradeLevel, feastHallDB.FeastHallUpgradeLevels.Count);

@@ -125,7 +125,7 @@ public class FiksuMarketing : IMarketingObject
             {
                 // Slot 0 becomes EVENT2 and slot 1 becomes EVENT3, because the enum values are
                 // offset by the slot index.
-                Fiksu.UploadRegistration((Fiksu.FiksuRegistrationEvent)(i+Fiksu.FiksuRegistrationEvent.EVENT2));
+                Fiksu.UploadRegistration(i+Fiksu.FiksuRegistrationEvent.EVENT2);
                 eventFound = true;
                 break;
             }
@@ -136,7 +136,7 @@ public class FiksuMarketing : IMarketingObject
             {
                 if (_event == m_recurringEvents[i])
                 {
-                    Fiksu.UploadPurchase((Fiksu.FiksuPurchaseEvent)(i + Fiksu.FiksuPurchaseEvent.EVENT1), _price, _currencyCode);
+                    Fiksu.UploadPurchase(i + Fiksu.FiksuPurchaseEvent.EVENT1, _price, _currencyCode);
                     eventFound = true;
                     break;
                 }

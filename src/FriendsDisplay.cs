@@ -122,10 +122,10 @@ public class FriendsDisplay : MonoBehaviour
 	{
 		for( int i = 0; i < m_friendGroupPrefabs.Count; ++i )
 		{
-			EverFriendsGroup prefab = m_friendGroupPrefabs[i] as EverFriendsGroup;
+			EverFriendsGroup prefab = m_friendGroupPrefabs[i];
 			if( prefab != null )
 			{
-				EverFriendsGroup friendGroup = GameObject.Instantiate( prefab ) as EverFriendsGroup;
+				EverFriendsGroup friendGroup = GameObject.Instantiate( prefab );
 				if( friendGroup != null )
 				{
 					m_friendGroupEntries.Add( friendGroup );
@@ -191,7 +191,7 @@ public class FriendsDisplay : MonoBehaviour
 	{
 		for( int i = 0; i < m_friendGroupEntries.Count; ++i )
 		{
-			EverFriendsGroup friendGroup = m_friendGroupEntries[i] as EverFriendsGroup;
+			EverFriendsGroup friendGroup = m_friendGroupEntries[i];
 
 			if( friendGroup != null )
 			{

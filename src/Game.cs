@@ -2938,7 +2938,7 @@ public class Game : MonoBehaviour {
   }
 
   private double PerClickBonusChance() {
-    return (double)GlobalStats.CriticalChanceBoostPerClick.Value * (double)m_ClicksSinceLastCritical / 100.0;
+    return (double)GlobalStats.CriticalChanceBoostPerClick.Value * m_ClicksSinceLastCritical / 100.0;
   }
 
   /// <summary>

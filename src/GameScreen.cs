@@ -1092,7 +1092,7 @@ public class GameScreen : UIScreen
 		GuildMenuUI uiObject = MonoSingleton<AssetCacher>.Instance.CacheAsset<GuildMenuUI>(m_guildUITID, 1, AssetCacher.FlushMethod.Remove);
 		if (uiObject != null)
 		{
-			GuildMenuUI newUI = (GameObject.Instantiate(uiObject)) as GuildMenuUI;
+			GuildMenuUI newUI = GameObject.Instantiate(uiObject);
 			if (newUI != null)
 			{
 				newUI.Initialize();
@@ -1106,7 +1106,7 @@ public class GameScreen : UIScreen
 		GuildSetupUI uiObject = MonoSingleton<AssetCacher>.Instance.CacheAsset<GuildSetupUI>(m_guildSetupUITID, 1, AssetCacher.FlushMethod.Remove);
 		if (uiObject != null)
 		{
-			GuildSetupUI newUI = (GameObject.Instantiate(uiObject)) as GuildSetupUI;
+			GuildSetupUI newUI = GameObject.Instantiate(uiObject);
 			if (newUI != null)
 			{
 				newUI.Init();
@@ -1630,7 +1630,7 @@ public class GameScreen : UIScreen
 				return false;
 			}
 
-			GameObject popup = GameObject.Instantiate(popupPrefab) as GameObject;
+			GameObject popup = GameObject.Instantiate(popupPrefab);
 			if (popup == null)
 			{
 				Platform.Logging.Logger.LogError("GameScreen", " unable to instance SuspendedPlayPopupPrefab");

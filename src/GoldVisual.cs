@@ -68,19 +68,19 @@ public class GoldVisual : CollectibleVisual
 			CollectAmount += BigInteger.Multiply(CollectAmount, GlobalStats.GoldAutoBonusBuff.Value, BigInteger.RoundingModeType.RoundUp);
 			Game.PlaySoundByName("Gold_Earn");
 		}
-		if ((bool)(UnityEngine.Object)m_goldNumericDisplay)
+		if ((bool)m_goldNumericDisplay)
 		{
 			PoolManager poolManager = Platform.Utility.MonoSingleton<GameClient>.Instance.PoolManager;
 			GameObject original = m_goldNumericDisplay;
 			Transform parent = null;
 			Vector3? position = base.gameObject.transform.position;
 			GameObject gameObject = poolManager.RequestObject(original, parent, position);
-			if ((bool)(UnityEngine.Object)gameObject)
+			if ((bool)gameObject)
 			{
 				NumericDisplay component = gameObject.GetComponent<NumericDisplay>();
 				// Fallback lifetime when the pooled object has no NumericDisplay.
 				float a_lifeTime = 1f;
-				if ((bool)(UnityEngine.Object)component)
+				if ((bool)component)
 				{
 					component.Init(CollectAmount, m_goldTextAnimation);
 					a_lifeTime = component.duration;

@@ -88,7 +88,7 @@ public class GradientSet
 			{
 				for (int x = 0; x < w; ++x)
 				{
-					float pct = (float)x / (float)w;
+					float pct = x / (float)w;
 					texels[(y+0)*w + x] = gradients[a].Evaluate (pct);
 					texels[(y+1)*w + x] = gradients[a].Evaluate (pct); 
 					texels[(y+2)*w + x] = gradients[a].Evaluate (pct); 

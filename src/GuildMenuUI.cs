@@ -44,7 +44,7 @@ public class GuildMenuUI : MonoBehaviour
                     GuildMenuView prefab = MonoSingleton<AssetCacher>.Instance.CacheAsset<GuildMenuView>(m_menuViewTID, 1, AssetCacher.FlushMethod.Remove);
                     if (prefab != null)
                     {
-                        m_menuView = GameObject.Instantiate(prefab) as GuildMenuView;
+                        m_menuView = GameObject.Instantiate(prefab);
                         if (m_menuView != null)
                         {
                             // Passing false keeps the prefab's local layout instead of preserving

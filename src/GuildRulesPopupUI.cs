@@ -36,7 +36,7 @@ public class GuildRulesPopupUI : MonoBehaviour
             GuildRulesPopupUI prefab = MonoSingleton<AssetCacher>.Instance.CacheAsset<GuildRulesPopupUI>(781974804, 1, AssetCacher.FlushMethod.Remove);
             if (prefab != null)
             {
-                GuildRulesPopupUI window = GameObject.Instantiate(prefab) as GuildRulesPopupUI;
+                GuildRulesPopupUI window = GameObject.Instantiate(prefab);
                 // Content is filled in before reparenting; the false argument keeps the prefab's
                 // local layout.
                 window.Init(a_data);
@@ -62,7 +62,7 @@ public class GuildRulesPopupUI : MonoBehaviour
 
             if (header != null)
             {
-                GameObject headerObject = GameObject.Instantiate(header) as GameObject;
+                GameObject headerObject = GameObject.Instantiate(header);
                 if (headerObject != null)
                 {
                     Text text = headerObject.GetComponentInChildren<Text>();
@@ -76,7 +76,7 @@ public class GuildRulesPopupUI : MonoBehaviour
 
             if (body != null)
             {
-                GameObject bodyObject = GameObject.Instantiate(body) as GameObject;
+                GameObject bodyObject = GameObject.Instantiate(body);
                 if (bodyObject != null)
                 {
                     Text text = bodyObject.GetComponentInChildren<Text>();

@@ -324,7 +324,7 @@ public class GuildSetupUI : MonoBehaviour
         GuildMenuMembersUI prefab = MonoSingleton<AssetCacher>.Instance.CacheAsset<GuildMenuMembersUI>(m_guildMembersUI, 1, AssetCacher.FlushMethod.Remove);
         if (prefab != null)
         {
-            GuildMenuMembersUI window = GameObject.Instantiate(prefab) as GuildMenuMembersUI;
+            GuildMenuMembersUI window = GameObject.Instantiate(prefab);
             if (window != null)
             {
                 window.Init(a_entry.GuildInfo);
@@ -359,7 +359,7 @@ public class GuildSetupUI : MonoBehaviour
         GuildMenuUI prefab = MonoSingleton<AssetCacher>.Instance.CacheAsset<GuildMenuUI>(m_guildMenuUITID, 1, AssetCacher.FlushMethod.Remove);
         if (prefab != null)
         {
-            GuildMenuUI window = GameObject.Instantiate(prefab) as GuildMenuUI;
+            GuildMenuUI window = GameObject.Instantiate(prefab);
 
             if (window != null)
             {

@@ -719,7 +719,7 @@ public class HeroAbilityTemplate : MonoBehaviour
   {
     // Flat reduction is subtracted before the percentage modifiers. Example: base 10, reduction 2,
     // modifiers 0.1 and 15 percent give 8 minus 8 times 0.25, which is 6.
-    float cooldown = ((float)m_iCoolDown - m_fCoolDownReduction);
+    float cooldown = (m_iCoolDown - m_fCoolDownReduction);
     // Dividing by the integer 100 may truncate before the cast, depending on the stat type.
     cooldown = cooldown - (cooldown * ((float)GlobalStats.HeroTalentCoolDownModifier.Value + (float)(GlobalStats.TalentCooldownPercentDecrease.Value/100)));
     return cooldown;

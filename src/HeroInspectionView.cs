@@ -174,7 +174,7 @@ public class HeroInspectionView : MonoBehaviour
             // than any earlier hero did.
             if(inspectorTalentViewCount >= m_talentInspections.Count)
             {
-                GameObject heroInspectTalentInstance = GameObject.Instantiate(HeroInspectTalentPrefab) as GameObject;
+                GameObject heroInspectTalentInstance = GameObject.Instantiate(HeroInspectTalentPrefab);
                 talentDetailsView = heroInspectTalentInstance.GetComponent<HeroInspectionTalentView>();
                 m_talentInspections.Add(talentDetailsView);
                 
@@ -217,7 +217,7 @@ public class HeroInspectionView : MonoBehaviour
                 continue;
             }
             
-            GameObject heroCard = GameObject.Instantiate(HeroDisplayCardPrefab) as GameObject;
+            GameObject heroCard = GameObject.Instantiate(HeroDisplayCardPrefab);
             HeroDisplayCard cardDetails = heroCard.GetComponent<HeroDisplayCard>();
             // A prefab without the card component is skipped, but the instantiated object is left
             // in the scene.

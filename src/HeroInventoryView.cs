@@ -67,7 +67,7 @@ public class HeroInventoryView : MonoBehaviour
 
   private void OnDestroy()
   {
-    if ((UnityEngine.Object) MonoSingleton<GameClient>.Instance != (UnityEngine.Object) null)
+    if (MonoSingleton<GameClient>.Instance != null)
       MonoSingleton<GameClient>.Instance.ClientEventManager.UnregisterEvent(ClickerEvents.EVENT_ON_GAME_UNLOAD, new EventManager.EventHandler(this.OnGameUnload));
     GlobalStats.CurrentGold.Stat.OnStatValueChangedEvent -= new Action<BigInteger, BigInteger>(this.GoldValueChangedHandler);
   }
@@ -102,7 +102,7 @@ public class HeroInventoryView : MonoBehaviour
 
   public void ScrollToTop()
   {
-    if ((UnityEngine.Object) this.m_scrollRect == (UnityEngine.Object) null)
+    if (this.m_scrollRect == null)
       return;
     this.m_scrollRect.verticalNormalizedPosition = 1f;
   }
@@ -124,7 +124,7 @@ public class HeroInventoryView : MonoBehaviour
       {
         KeyValuePair<int, HeroInventoryView.HeroDisplayData> current = enumerator.Current;
         // Heroes that are not yet revealed have no panel and are skipped.
-        if (!((UnityEngine.Object) current.Value.HeroInfoView == (UnityEngine.Object) null))
+        if (!(current.Value.HeroInfoView == null))
           current.Value.HeroInfoView.UpdateLevelUpButton(this.LevelUpValue);
       }
     }
@@ -132,16 +132,16 @@ public class HeroInventoryView : MonoBehaviour
 
   public void ResetScrollRectPosition()
   {
-    HeroPanel heroPanel = (HeroPanel) null;
+    HeroPanel heroPanel = null;
     if (Game.instance.CurrentHero != null)
     {
       // If no entry matches the current hero, Find yields a default pair. In that case the code
       // after this does not move the scroll.
-      HeroInventoryView.HeroDisplayData currentDisplayData = this.m_heroDisplays.Find(new Predicate<KeyValuePair<int, HeroInventoryView.HeroDisplayData>>(displayPair => (object) displayPair.Value.Hero == (object) Game.instance.CurrentHero)).Value;
+      HeroInventoryView.HeroDisplayData currentDisplayData = this.m_heroDisplays.Find(new Predicate<KeyValuePair<int, HeroInventoryView.HeroDisplayData>>(displayPair => displayPair.Value.Hero == Game.instance.CurrentHero)).Value;
       if (currentDisplayData != null)
         heroPanel = currentDisplayData.HeroInfoView;
     }
-    if (!((UnityEngine.Object) heroPanel != (UnityEngine.Object) null))
+    if (!(heroPanel != null))
       return;
     // Stops inertia first so it cannot override the position that is set next.
     this.m_scrollRect.StopMovement();
@@ -189,7 +189,7 @@ public class HeroInventoryView : MonoBehaviour
         HeroInventoryView.HeroDisplayData heroDisplayData = enumerator.Current.Value;
         // A panel is only ever created, never removed, here. A hero that already has one is
         // skipped, so no duplicate panels appear.
-        if ((UnityEngine.Object) heroDisplayData.HeroInfoView == (UnityEngine.Object) null && heroDisplayData.Hero.IsUnlocked && heroDisplayData.RevealGold <= this.m_newGoldValue)
+        if (heroDisplayData.HeroInfoView == null && heroDisplayData.Hero.IsUnlocked && heroDisplayData.RevealGold <= this.m_newGoldValue)
           this.CreateHeroInfoView(heroDisplayData);
       }
     }
@@ -204,9 +204,9 @@ public class HeroInventoryView : MonoBehaviour
       // The references are dropped while the entries stay, so the container's Clear below destroys
       // the panel objects. GoldUpdateCR can then recreate panels whose views are null.
       while (enumerator.MoveNext())
-        enumerator.Current.Value.HeroInfoView = (HeroPanel) null;
+        enumerator.Current.Value.HeroInfoView = null;
     }
-    if ((UnityEngine.Object) this.m_heroContainer != (UnityEngine.Object) null)
+    if (this.m_heroContainer != null)
       this.m_heroContainer.Clear();
   }
 
@@ -220,9 +220,9 @@ public class HeroInventoryView : MonoBehaviour
   {
     GameObject cullableObject = UnityEngine.Object.Instantiate<GameObject>(this.m_heroPanelPrefabCache);
     HeroPanel component = cullableObject.GetComponent<HeroPanel>();
-    if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+    if (component == null)
     {
-      Platform.Logging.Logger.LogError("HEROINVENTORY", "HeroInventoryView::Display() - Failed to instantiate Hero Panel Prefab (" + (object) this.m_heroPanelPrefabID + ")");
+      Platform.Logging.Logger.LogError("HEROINVENTORY", "HeroInventoryView::Display() - Failed to instantiate Hero Panel Prefab (" + this.m_heroPanelPrefabID + ")");
     }
     else
     {

@@ -299,7 +299,7 @@ public class HeroViewerManager : MonoSingleton<HeroViewerManager>
 		{
 			RenderTextureFormat rTFormat = EverUIUtils.GetRTFormat();
 			// Portrait 3:4 texture sized to the screen height, e.g. 1080 high gives 810 wide.
-			int width = Mathf.FloorToInt((float)Screen.height * 0.75f);
+			int width = Mathf.FloorToInt(Screen.height * 0.75f);
 			int height = Screen.height;
 			// 16 is the depth-buffer bit count.
 			m_screenGrabRT = RenderTexture.GetTemporary(width, height, 16, rTFormat);

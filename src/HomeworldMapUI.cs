@@ -120,7 +120,7 @@ public class HomeworldMapUI : MonoBehaviour
         // example, start 100 and spacing 400 put planet 2 at y 900.
         for(int i = 0; i < mapData.PlanetsData.Count; i++)
         {
-            PlanetUI planetUI = GameObject.Instantiate(leftSide ? leftPlanetPrefab : rightPlanetPrefab) as PlanetUI;
+            PlanetUI planetUI = GameObject.Instantiate(leftSide ? leftPlanetPrefab : rightPlanetPrefab);
             // A failed instantiate still flips leftSide, so the sides keep following the data
             // index and m_planets may then hold fewer entries than PlanetsData.
             if(planetUI != null)

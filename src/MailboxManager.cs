@@ -382,7 +382,7 @@ public abstract class MailboxManager : MonoSingleton<MailboxManager>, IMailboxMa
 		{
 			// The interval is stored in seconds and the request expects milliseconds: 10 s becomes
 			// 10000.
-			m_recurringMailCheck = new RecurringWebRequest(((float)(m_mailCheckInterval) * 1000), CheckMail(), "RecurringMailCheck");
+			m_recurringMailCheck = new RecurringWebRequest((m_mailCheckInterval * 1000), CheckMail(), "RecurringMailCheck");
 		}
 
 		// Guarded so resuming or re-initialising never starts a second concurrent check.

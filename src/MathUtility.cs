@@ -80,10 +80,10 @@ public class MathUtility
         // Sine of the cone angle, from sin^2 + cos^2 = 1. For cos 0.5 this is about 0.866, so the
         // result sits 60 degrees off basis.
         float num3 = (float) Math.Sqrt((double) (1f - (cosineOfConeAngle * cosineOfConeAngle)));
-        Vector3 vector4 = (Vector3) (basis * cosineOfConeAngle);
+        Vector3 vector4 = basis * cosineOfConeAngle;
         // If source is parallel to basis, the perpendicular part is zero and normalized returns
         // zero, so only the basis component survives.
-        Vector3 vector5 = (Vector3) (vector3.normalized * num3);
+        Vector3 vector5 = vector3.normalized * num3;
         return ((vector4 + vector5) * num);
     }
 
@@ -108,12 +108,12 @@ public class MathUtility
     public static Vector3 ParallelComponent(Vector3 source, Vector3 unitBasis)
     {
         float num = Vector3.Dot(source, unitBasis);
-        return (Vector3) (unitBasis * num);
+        return unitBasis * num;
     }
 
     public static Vector3 PerpendicularComponent(Vector3 source, Vector3 unitBasis)
     {
-        return (Vector3) (source - ParallelComponent(source, unitBasis));
+        return source - ParallelComponent(source, unitBasis);
     }
 
     public static Vector3 BlendIntoAccumulator(float smoothRate, Vector3 newValue, Vector3 smoothedAccumulator)
@@ -159,10 +159,10 @@ public class MathUtility
         a_fT /= a_fDuration / 2f;
         if (a_fT < 1f)
         {
-            return (Vector3) ((((a_fDelta / 2f) * a_fT) * a_fT) * a_fT + a_fStart);
+            return (((a_fDelta / 2f) * a_fT) * a_fT) * a_fT + a_fStart;
         }
         a_fT -= 2f;
-        return (Vector3) ((a_fDelta / 2f) * ((((a_fT * a_fT) * a_fT) + 2f)) + a_fStart);
+        return (a_fDelta / 2f) * ((((a_fT * a_fT) * a_fT) + 2f)) + a_fStart;
     }
 
     public static float PointToSegmentDistance(Vector3 point, Vector3 ep0, Vector3 ep1, ref float segmentProjection)

@@ -454,7 +454,7 @@ public class NewGameRewardsControl : MonoBehaviour
 		}
 		else
 		{
-			AddReward(a_text, (Sprite)null);
+			AddReward(a_text, null);
 		}
 	}
 

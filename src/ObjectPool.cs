@@ -678,7 +678,7 @@ public class ObjectPool
             }
 
             // create and verify a new instance
-            GameObject result = (GameObject)GameObject.Instantiate(baseAsset);
+            GameObject result = GameObject.Instantiate(baseAsset);
             if (result == null)
             {
                 Logger.LogError(SUBSYSTEM, "Failed to create an instance of the object TID:" + TemplateID);

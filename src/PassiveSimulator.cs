@@ -311,13 +311,13 @@ public class PassiveSimulator : Singleton<PassiveSimulator>
 		// Apply the gold collection tier multiplier
 		if ( tierBonus <= 0.0f )
 		{
-			PendingPassiveGold += ( BigInteger ) passiveGoldEarned;
+			PendingPassiveGold += passiveGoldEarned;
 		}
 		else
 		{
 			// The bonus is added on top of the base. With 1000 gold and a 0.25 bonus the result is
 			// 1000 + 250 = 1250, and any fractional part rounds up.
-			PendingPassiveGold += ( BigInteger ) passiveGoldEarned + ( ( new BigFloat(passiveGoldEarned) ) * (BigFloat) tierBonus).ToBigInteger(BigInteger.RoundingModeType.RoundUp);
+			PendingPassiveGold += passiveGoldEarned + ( ( new BigFloat(passiveGoldEarned) ) * (BigFloat) tierBonus).ToBigInteger(BigInteger.RoundingModeType.RoundUp);
 		}
 		// END IdleBonuses
 

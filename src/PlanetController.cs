@@ -1106,7 +1106,7 @@ public class PlanetController : MonoBehaviour
             } ) );
         }
 
-        m_timeGateOpenFX = Instantiate( m_timeGateOpenFXPrefab ) as GameObject;
+        m_timeGateOpenFX = Instantiate( m_timeGateOpenFXPrefab );
 
         m_timeGateOpenSound.Play();
 
@@ -1124,7 +1124,7 @@ public class PlanetController : MonoBehaviour
         // The time gate camera appears two seconds after the open effect and sound start.
         yield return new WaitForSeconds( 2.0f );
         
-        GameObject timeGateCameraObj = Instantiate( m_timeGateCameraPrefab ) as GameObject;
+        GameObject timeGateCameraObj = Instantiate( m_timeGateCameraPrefab );
 
         if( timeGateCameraObj != null )
         {
@@ -1178,7 +1178,7 @@ public class PlanetController : MonoBehaviour
             m_timeGateOpenFX = null;
         }
 
-        m_timeGateCloseFX = Instantiate( m_timeGateCloseFXPrefab ) as GameObject;
+        m_timeGateCloseFX = Instantiate( m_timeGateCloseFXPrefab );
 
         m_timeGateCloseSound.Play();
 

@@ -451,7 +451,7 @@ public class PopupSequenceController
                 return;
             }
 
-            m_clickBlocker = UnityEngine.Object.Instantiate(m_sequenceParams.ClickBlockerPrefab) as GameObject;
+            m_clickBlocker = UnityEngine.Object.Instantiate(m_sequenceParams.ClickBlockerPrefab);
 
             EverUIUtils.SetParent(m_clickBlocker.GetComponent<RectTransform>(), PopupParentTransform.parent, PopupParentTransform.GetSiblingIndex(), true);
         }

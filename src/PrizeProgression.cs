@@ -251,7 +251,7 @@ public class PrizeProgression : MonoBehaviour
 		double lose_prize_time_range = (m_maxTimeToRemain - m_minTimeToRemain);
 		// The stay time lies between m_minTimeToRemain and m_maxTimeToRemain. For example, min 5
 		// and max 15 give a value in [5, 15).
-		double random = m_random.NextDouble() * lose_prize_time_range + (double)m_minTimeToRemain;
+		double random = m_random.NextDouble() * lose_prize_time_range + m_minTimeToRemain;
 
 		GameObject spawned_prize = GameClient.Instance.PoolManager.RequestObject(m_prizePrefab, gameObject.transform);
 		PrizeBehavior prize_behavior = spawned_prize.GetComponent<PrizeBehavior>();
@@ -373,7 +373,7 @@ public class PrizeProgression : MonoBehaviour
 		
 		// spawns the prize
 		double lose_prize_time_range = (m_maxTimeToRemain - m_minTimeToRemain);
-		double random = m_random.NextDouble() * lose_prize_time_range + (double)m_minTimeToRemain;
+		double random = m_random.NextDouble() * lose_prize_time_range + m_minTimeToRemain;
 
 		m_prizeObject = GameClient.Instance.PoolManager.RequestObject(m_prizePrefab, gameObject.transform);
 		m_prizeBehavior = m_prizeObject.GetComponent<PrizeBehavior>();

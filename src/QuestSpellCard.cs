@@ -272,7 +272,7 @@ public class QuestSpellCard : SpellCard {
         if(!QuestSpell.HeroDataInstance.HasActiveQuest || QuestSpell.HeroDataInstance.CanCollectQuest()) {
             return;
         }
-        Canvas canvas = GetComponentInParent<Canvas>() as Canvas;
+        Canvas canvas = GetComponentInParent<Canvas>();
         RefreshPopupControl control = RefreshPopupControl.Create(canvas);
         if(control != null) {
             control.Show(new RefreshPopupControl.RefreshArgs() {

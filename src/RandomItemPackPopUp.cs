@@ -237,7 +237,7 @@ public class RandomItemPackPopUp : MonoBehaviour
       {
          foreach( var item in m_displayData )
          {
-            GameObject popup = Instantiate(prefab) as GameObject;
+            GameObject popup = Instantiate(prefab);
             if (popup == null)
             {
                yield break;
@@ -268,7 +268,7 @@ public class RandomItemPackPopUp : MonoBehaviour
       {
          foreach ( var item in m_items )
          {
-            GameObject popup = Instantiate(prefab) as GameObject;
+            GameObject popup = Instantiate(prefab);
             if ( popup == null )
             {
                yield break;

@@ -207,7 +207,7 @@ public class RefreshPopupControl : MonoBehaviour
          return null;
       }
 
-      RefreshPopupControl popup = AssetFactory.Instance().InstantiateComponent<T>(a_popupID) as RefreshPopupControl;
+      RefreshPopupControl popup = AssetFactory.Instance().InstantiateComponent<T>(a_popupID);
       if ( popup == null )
       {
          return null;

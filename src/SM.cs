@@ -71,7 +71,7 @@ public class SMChain<TEvent, TKey> : SMChain
         // transition for the event. Anything else is left for the parent machine.
         if (m_sm.GetStatus() != default(SMStatus) && m_sm.GetCurrentState().Get(a_event) != null)
         {
-            return ((StateMachine)m_sm).Post(a_event, a_eventData, a_update);
+            return m_sm.Post(a_event, a_eventData, a_update);
         }
 
         return false;

@@ -64,7 +64,7 @@ public class SetAnimationRandomAction : SetAnimationValueBase
         // The upper bound is raised by one, so the range is inclusive of both ends: min 0 and max
         // 1 yields 0 or 1, despite the field name.
         int num = Random.Range(m_minValueInc, m_maxValueExc + 1);
-        a_animator.SetFloat(m_variableName, (float)num);
+        a_animator.SetFloat(m_variableName, num);
     }
 
     protected override void RestoreAnimationValue(GameActionContext a_context, Animator a_animator)

@@ -43,7 +43,7 @@ public class ApplyStatListIntModifierAction : KeyFrameAction
     }
     public override void Stop(GameActionContext a_pContext)
     {
-        StatModifierData data = a_pContext.GetDataByType<StatModifierData>() as StatModifierData;
+        StatModifierData data = a_pContext.GetDataByType<StatModifierData>();
         if (data != null && data.Modifier != null)
         {
             // Removal goes through the copy stored in context data, not the template.
@@ -78,7 +78,7 @@ public class RemoveStatModifierAction : KeyFrameAction
             else
             {
                 //Try to get the modifier from context data
-                StatModifierData modifierData = a_context.GetDataByType<StatModifierData>() as StatModifierData;
+                StatModifierData modifierData = a_context.GetDataByType<StatModifierData>();
                 if (modifierData != null && modifierData.Modifier != null)
                 {
                     modifierData.Modifier.RemoveModifier();

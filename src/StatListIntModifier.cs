@@ -30,7 +30,7 @@ public class StatListIntModifier : StatModifier {
         if (a_table != null) {
 
             TempStat = new Stat<long>(m_sTempStatName);
-            TempStat.Set((long)m_iIntModifier);
+            TempStat.Set(m_iIntModifier);
             // The as cast gives null when the named stat exists but is not a StatList<long>, and
             // then the error below is logged.
             TempStatList = a_table.GetStat<long>(m_sStatListName) as StatList<long>;

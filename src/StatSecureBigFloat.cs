@@ -16,12 +16,12 @@ public class StatSecureBigFloat : Stat<BigFloat> {
         get {
             if (m_secureBigFloat == null) { m_secureBigFloat = new SecureBigFloat(); }
             // A missing value is read as a new BigFloat.
-            if ((BigFloat)m_secureBigFloat.Data == null) { m_secureBigFloat.SetData(new BigFloat()); }
+            if (m_secureBigFloat.Data == null) { m_secureBigFloat.SetData(new BigFloat()); }
             return m_secureBigFloat.Data;
         }
         protected set {
             // This setter does not raise OnStatValueChangedEvent.
-            m_secureBigFloat = new SecureBigFloat((BigFloat)value);
+            m_secureBigFloat = new SecureBigFloat(value);
         }
     }
 

@@ -13,13 +13,13 @@ public class StatSecureBigInteger : Stat<BigInteger> {
         get {
             if (m_secureBigInteger == null) { m_secureBigInteger = new SecureBigInteger(); }
             // A missing value is read as zero, so a Value read never gives null.
-            if ((BigInteger)m_secureBigInteger.Data == null) { m_secureBigInteger.SetData(BigInteger.CreateWithValueZero); }
+            if (m_secureBigInteger.Data == null) { m_secureBigInteger.SetData(BigInteger.CreateWithValueZero); }
             return m_secureBigInteger.Data;
         }
         protected set {
             // Reads the field directly, so this throws if no secure holder exists yet; the getter
             // would have created one.
-            BigInteger previous = (BigInteger)m_secureBigInteger.Data;
+            BigInteger previous = m_secureBigInteger.Data;
             m_secureBigInteger = new SecureBigInteger(value);
             // Reports the new value to listeners; it is read back through the getter.
             OnStatValueChanged(previous);

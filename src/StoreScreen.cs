@@ -501,15 +501,15 @@ public class StoreScreen : MonoBehaviour
                         // The background index wraps by the configured count. For example,
                         // position 5 with 3 entries uses entry 2. An empty m_backgroundInfo would
                         // divide by zero.
-                        Platform.Logging.Logger.LogStatus(SUBSYSTEM, $"Initializing Tab(1).  IDX: {(int)category.position % m_backgroundInfo.Count} of {m_backgroundInfo.Count}");
-                        categoryTab.Initialize(category, m_backgroundInfo[(int)category.position % m_backgroundInfo.Count].m_material);
+                        Platform.Logging.Logger.LogStatus(SUBSYSTEM, $"Initializing Tab(1).  IDX: {category.position % m_backgroundInfo.Count} of {m_backgroundInfo.Count}");
+                        categoryTab.Initialize(category, m_backgroundInfo[category.position % m_backgroundInfo.Count].m_material);
                     }
                 }
                 else
                 {
 
-                    Platform.Logging.Logger.LogStatus(SUBSYSTEM, $"Initializing Tab(2).  IDX: {(int)category.position % m_backgroundInfo.Count} of {m_backgroundInfo.Count}");
-                    categoryTab.Initialize(category, m_backgroundInfo[(int)category.position % m_backgroundInfo.Count].m_material);
+                    Platform.Logging.Logger.LogStatus(SUBSYSTEM, $"Initializing Tab(2).  IDX: {category.position % m_backgroundInfo.Count} of {m_backgroundInfo.Count}");
+                    categoryTab.Initialize(category, m_backgroundInfo[category.position % m_backgroundInfo.Count].m_material);
                 }
 
                 categoryIndex++;   
@@ -710,7 +710,7 @@ public class StoreScreen : MonoBehaviour
         m_selectedCategory = a_tabCategory;
         m_CategoryNameText.text = m_selectedCategory.DisplayName;
 
-        Color backgroundColor = m_backgroundInfo[((int)m_selectedCategory.CategoryInfo.position) % m_backgroundInfo.Count].m_backgroundColor;
+        Color backgroundColor = m_backgroundInfo[m_selectedCategory.CategoryInfo.position % m_backgroundInfo.Count].m_backgroundColor;
 
         int itemIndex = 0;
         foreach (Store.Item item in itemsInCategory)

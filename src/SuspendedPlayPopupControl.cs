@@ -319,7 +319,7 @@ public class SuspendedPlayPopupControl : MonoBehaviour
         {
             // Ratio of simulated time to the tier's cap. For example, 3 hours simulated against a
             // 12-hour cap gives 0.25.
-            m_chestFillTarget = (float)(Singleton<PassiveSimulator>.Instance().SimulateTime / vaultTierData.MaxSimulationSeconds);
+            m_chestFillTarget = Singleton<PassiveSimulator>.Instance().SimulateTime / vaultTierData.MaxSimulationSeconds;
 
             // m_chestAnimations is indexed by vault level, so it needs one entry for every level
             // that has a tier.

@@ -26,5 +26,5 @@ public class TemplateID : MonoBehaviour, ITemplate
     { return TemplateID.IsNull( a_templateID ) ? 0 : a_templateID.TID; }
 
     public static explicit operator uint( TemplateID a_templateID )
-    { return (uint)(TemplateID.IsNull( a_templateID ) ? 0 : a_templateID.UTID); }
+    { return TemplateID.IsNull( a_templateID ) ? 0 : a_templateID.UTID; }
 }

@@ -26,6 +26,6 @@ public class TemplateObject : ScriptableObject, ITemplate
     { return TemplateObject.IsNull( a_templateID ) ? 0 : a_templateID.TID; }
 
     public static explicit operator uint( TemplateObject a_templateID )
-    { return (uint)(TemplateObject.IsNull( a_templateID ) ? 0 : a_templateID.UTID); }
+    { return TemplateObject.IsNull( a_templateID ) ? 0 : a_templateID.UTID; }
     
 } // class TemplateObject

@@ -106,11 +106,11 @@ public class TextureBaker : MonoBehaviour
 				return "Cache disabled.";
 
 			string r = "\nTextureBaker Stats:\n"
-				+ "size: " + size.ToString() + ", used: "+ textureCache.Count + ", " + (int)(100.0f * ((float)textureCache.Count/(float)size)) + "%";
+				+ "size: " + size.ToString() + ", used: "+ textureCache.Count + ", " + (int)(100.0f * (textureCache.Count/(float)size)) + "%";
 
 			if (reqs > 0)
 			{
-				r += "\nreqs: " + reqs + ", hits: " + hits +",  " + (int)(((float)hits / (float)reqs) * 100.0f) + "%";
+				r += "\nreqs: " + reqs + ", hits: " + hits +",  " + (int)((hits / (float)reqs) * 100.0f) + "%";
 			}
 
 			return r;

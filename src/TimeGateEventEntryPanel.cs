@@ -195,7 +195,7 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 
 	private void OpenTimeGateWindow()
 	{
-		TimeGateMenu timeGateMenu = TimeGateMenu.Create(((Component)Game.instance.uiManager.Canvas).transform);
+		TimeGateMenu timeGateMenu = TimeGateMenu.Create(Game.instance.uiManager.Canvas.transform);
 		if (timeGateMenu != null)
 		{
 			timeGateMenu.Init(this.m_timeGate);

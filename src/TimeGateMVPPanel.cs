@@ -41,7 +41,7 @@ public class TimeGateMVPPanel : PlayerAvatarItem
 	public static TimeGateMVPPanel Create(Transform parent, GameObject a_prefab)
 	{
 		// Instantiated directly rather than pooled, so the caller owns the object's lifetime.
-		GameObject go = GameObject.Instantiate(a_prefab) as GameObject;
+		GameObject go = GameObject.Instantiate(a_prefab);
 		TimeGateMVPPanel panel = go.GetComponent<TimeGateMVPPanel>();
 		EverUIUtils.SetParent(panel.GetComponent<RectTransform>(), parent, -1, true);
 		return panel;

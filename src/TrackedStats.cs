@@ -163,8 +163,8 @@ public class TrackedStats
     private string FormatSeconds( BigInteger a_secs )
     {
         int seconds = a_secs.IntValue() % 60;
-        int minutes = (int)( a_secs.IntValue() / 60 ) % 60;
-        int hours = (int)( a_secs.IntValue() / 3600 );
+        int minutes = a_secs.IntValue() / 60 % 60;
+        int hours = a_secs.IntValue() / 3600;
 
         if( hours > 0 )
         {

@@ -116,7 +116,7 @@ public class UIManager : MonoBehaviour
 
         if (newScreen != null)
         {
-            GameObject inst = (GameObject)Instantiate(newScreen);
+            GameObject inst = Instantiate(newScreen);
 
             inst.GetComponent<RectTransform>().SetParent(Canvas.transform, false);
             inst.name = id;

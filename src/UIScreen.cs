@@ -41,7 +41,7 @@ public class UIScreen : MonoBehaviour
     /// </summary>
     public T AddChild<T>(Transform parent, GameObject prefab, float x, float y, bool preserveWorldPos = true, string text = null) where T : UnityEngine.Component
     {
-        GameObject c = (GameObject)Instantiate(prefab);
+        GameObject c = Instantiate(prefab);
         c.transform.SetParent(parent, preserveWorldPos);
 
         if (!string.IsNullOrEmpty(text))

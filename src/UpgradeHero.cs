@@ -347,17 +347,17 @@ public class UpgradeHero : MonoBehaviour
   {
     // Each part is touched only when its state differs, which avoids redundant SetActive calls.
     // Missing references are skipped.
-    if ((UnityEngine.Object) this.m_inactiveCurrency != (UnityEngine.Object) null && this.m_inactiveCurrency.gameObject.activeSelf != a_inactive)
+    if (this.m_inactiveCurrency != null && this.m_inactiveCurrency.gameObject.activeSelf != a_inactive)
       this.m_inactiveCurrency.gameObject.SetActive(a_inactive);
-    if ((UnityEngine.Object) this.m_inactiveText != (UnityEngine.Object) null && this.m_inactiveText.gameObject.activeSelf != a_inactive)
+    if (this.m_inactiveText != null && this.m_inactiveText.gameObject.activeSelf != a_inactive)
       this.m_inactiveText.gameObject.SetActive(a_inactive);
-    if ((UnityEngine.Object) this.m_inactiveButtonImage != (UnityEngine.Object) null && this.m_inactiveButtonImage.gameObject.activeSelf != a_inactive)
+    if (this.m_inactiveButtonImage != null && this.m_inactiveButtonImage.gameObject.activeSelf != a_inactive)
       this.m_inactiveButtonImage.SetActive(a_inactive);
-    if ((UnityEngine.Object) this.cost != (UnityEngine.Object) null && this.cost.gameObject.activeSelf != a_active)
+    if (this.cost != null && this.cost.gameObject.activeSelf != a_active)
       this.cost.gameObject.SetActive(a_active);
-    if ((UnityEngine.Object) this.m_activeCurrency != (UnityEngine.Object) null && this.m_activeCurrency.gameObject.activeSelf != a_active)
+    if (this.m_activeCurrency != null && this.m_activeCurrency.gameObject.activeSelf != a_active)
       this.m_activeCurrency.gameObject.SetActive(a_active);
-    if ((UnityEngine.Object) this.m_activeButtonImage == (UnityEngine.Object) null || this.m_activeButtonImage.gameObject.activeSelf == a_active)
+    if (this.m_activeButtonImage == null || this.m_activeButtonImage.gameObject.activeSelf == a_active)
       return;
     this.m_activeButtonImage.SetActive(a_active);
   }
@@ -365,7 +365,7 @@ public class UpgradeHero : MonoBehaviour
   private void SetLevelUpAmount(long a_amount)
   {
     // Caches the last value shown, so the localized string is rebuilt only on change.
-    if (this.m_levelUpDisplay == a_amount || !((UnityEngine.Object) this.amount != (UnityEngine.Object) null))
+    if (this.m_levelUpDisplay == a_amount || !(this.amount != null))
       return;
     this.m_levelUpDisplay = a_amount;
     L10N.MadlibBlock madlibBlock = new L10N.MadlibBlock();
@@ -375,7 +375,7 @@ public class UpgradeHero : MonoBehaviour
 
   private void SetCostAmount(BigInteger a_cost)
   {
-    if (!(this.m_costDisplay != a_cost) || !((UnityEngine.Object) this.cost != (UnityEngine.Object) null))
+    if (!(this.m_costDisplay != a_cost) || !(this.cost != null))
       return;
     this.m_costDisplay = a_cost;
     this.cost.text = Game.instance.m_numericAbbreviator.GetNumericAbbreviatedValue(this.m_costDisplay);

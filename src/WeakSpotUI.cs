@@ -109,7 +109,7 @@ public class WeakSpotUI : MonoBehaviour, IEventSystemHandler, IPointerDownHandle
     this.m_weakSpotInstance = a_weakSpotInstance;
     MonoSingleton<GameClient>.Instance.ClientEventManager.RegisterForEvent(ClickerEvents.EVENT_ON_OPEN_MODAL_POPUP, new EventManager.EventHandler(this.DisableSpawnFX));
     MonoSingleton<GameClient>.Instance.ClientEventManager.RegisterForEvent(ClickerEvents.EVENT_ON_EXIT_MODAL_POPUP, new EventManager.EventHandler(this.EnableSpawnFX));
-    this.transform.SetParent((Transform) a_attachNode, false);
+    this.transform.SetParent(a_attachNode, false);
     this.transform.localPosition = Vector3.zero;
     this.m_lifeSpan = UnityEngine.Random.Range(clientConstants.MinWeakSpotLifespan, clientConstants.MaxWeakSpotLifespan);
     this.m_startTime = Time.time;
@@ -118,11 +118,11 @@ public class WeakSpotUI : MonoBehaviour, IEventSystemHandler, IPointerDownHandle
     // events after that.
     bool a_enable = !Game.instance.ModalPopupOpen;
     this.EnableFX(a_enable);
-    if ((UnityEngine.Object) this.m_clickBlockerImage != (UnityEngine.Object) null)
+    if (this.m_clickBlockerImage != null)
       this.m_clickBlockerImage.enabled = true;
     if (this.m_weakSpotInstance.WeakSpotData.WeakSpotAppearSound != null)
-      this.m_weakSpotInstance.WeakSpotData.WeakSpotAppearSound.Play((AudioManager.ClipFinishedCallback) null);
-    if ((UnityEngine.Object) this.WeakSpotAnimator != (UnityEngine.Object) null && this.WeakSpotAnimator.isInitialized)
+      this.m_weakSpotInstance.WeakSpotData.WeakSpotAppearSound.Play(null);
+    if (this.WeakSpotAnimator != null && this.WeakSpotAnimator.isInitialized)
       this.WeakSpotAnimator.SetTrigger(this.EnabledTrigger);
     if (this.m_deathCR != null)
       this.StopCoroutine(this.m_deathCR);
@@ -141,14 +141,14 @@ public class WeakSpotUI : MonoBehaviour, IEventSystemHandler, IPointerDownHandle
     yield return new WaitForSeconds(this.m_lifeSpan - MonoSingleton<GameClient>.Instance.ClientConstants.WeakSpotFadeTime);
     if (this.m_weakSpotInstance.IsActive)
     {
-      if ((UnityEngine.Object) this.m_clickBlockerImage != (UnityEngine.Object) null)
+      if (this.m_clickBlockerImage != null)
         this.m_clickBlockerImage.enabled = false;
       if (this.m_weakSpotInstance.WeakSpotData.WeakSpotFadeSound != null)
-        this.m_weakSpotInstance.WeakSpotData.WeakSpotFadeSound.Play((AudioManager.ClipFinishedCallback) null);
+        this.m_weakSpotInstance.WeakSpotData.WeakSpotFadeSound.Play(null);
       yield return new WaitForSeconds(MonoSingleton<GameClient>.Instance.ClientConstants.WeakSpotFadeTime);
       if (this.OnWeakspotTimeoutEvent != null)
         this.OnWeakspotTimeoutEvent(this.m_weakSpotInstance);
-      if ((UnityEngine.Object) this.WeakSpotAnimator != (UnityEngine.Object) null && this.WeakSpotAnimator.isInitialized)
+      if (this.WeakSpotAnimator != null && this.WeakSpotAnimator.isInitialized)
         this.WeakSpotAnimator.SetTrigger(this.TimedOutTrigger);
       // Event handlers are unregistered only on timeout here. A clicked spot leaves them
       // registered.
@@ -169,7 +169,7 @@ public class WeakSpotUI : MonoBehaviour, IEventSystemHandler, IPointerDownHandle
 
   private void EnableFX(bool a_enable)
   {
-    if (!((UnityEngine.Object) this.m_spawnFxObject != (UnityEngine.Object) null))
+    if (!(this.m_spawnFxObject != null))
       return;
     GameUtils.ShowParticleFX(a_enable, this.m_spawnFxObject.transform);
   }
@@ -190,16 +190,16 @@ public class WeakSpotUI : MonoBehaviour, IEventSystemHandler, IPointerDownHandle
     this.StopAllCoroutines();
     if (!tid.IsNull(this.m_weakSpotInstance.WeakSpotData.TapFX))
     {
-      GameObject tapFx = MonoSingleton<GameClient>.Instance.PoolManager.RequestObject(this.m_weakSpotInstance.WeakSpotData.TapFX, (Transform) null, new Vector3?(this.transform.position), true);
+      GameObject tapFx = MonoSingleton<GameClient>.Instance.PoolManager.RequestObject(this.m_weakSpotInstance.WeakSpotData.TapFX, null, new Vector3?(this.transform.position), true);
       // Returns the pooled tap FX after its lifespan.
       new TimedReturnObject(tapFx, this.m_weakSpotInstance.WeakSpotData.TapFXLifespan);
     }
     if (this.OnWeakspotClickedEvent != null)
       this.OnWeakspotClickedEvent(this.m_weakSpotInstance);
-    if ((UnityEngine.Object) this.WeakSpotAnimator != (UnityEngine.Object) null && this.WeakSpotAnimator.isInitialized)
+    if (this.WeakSpotAnimator != null && this.WeakSpotAnimator.isInitialized)
       this.WeakSpotAnimator.SetTrigger(this.ClickedTrigger);
     if (this.m_weakSpotInstance.WeakSpotData.WeakSpotClickSound != null)
-      this.m_weakSpotInstance.WeakSpotData.WeakSpotClickSound.Play((AudioManager.ClipFinishedCallback) null);
+      this.m_weakSpotInstance.WeakSpotData.WeakSpotClickSound.Play(null);
     this.m_clicked = true;
     if (this.m_deathCR == null)
       return;

@@ -21,12 +21,12 @@ public class WorldBanner : MonoBehaviour
 
   private void Start()
   {
-    if ((Object) this.m_animator == (Object) null)
+    if (this.m_animator == null)
       this.m_animator = this.GetComponent<Animator>();
     PlanetController planetController1 = MonoSingleton<GameClient>.Instance.PlanetController;
-    planetController1.OnTransitionStarted = (System.Action) System.Delegate.Combine((System.Delegate) planetController1.OnTransitionStarted, (System.Delegate) new System.Action(this.OnTransitionStarted));
+    planetController1.OnTransitionStarted = (System.Action) System.Delegate.Combine(planetController1.OnTransitionStarted, new System.Action(this.OnTransitionStarted));
     PlanetController planetController2 = MonoSingleton<GameClient>.Instance.PlanetController;
-    planetController2.OnTransitionComplete = (System.Action) System.Delegate.Combine((System.Delegate) planetController2.OnTransitionComplete, (System.Delegate) new System.Action(this.OnTransitionComplete));
+    planetController2.OnTransitionComplete = (System.Action) System.Delegate.Combine(planetController2.OnTransitionComplete, new System.Action(this.OnTransitionComplete));
   }
 
   private void OnDestroy()
@@ -34,9 +34,9 @@ public class WorldBanner : MonoBehaviour
     if (MonoSingleton<GameClient>.HasInstance && !MonoSingleton<GameClient>.ShuttingDown)
     {
       PlanetController planetController1 = MonoSingleton<GameClient>.Instance.PlanetController;
-      planetController1.OnTransitionStarted = (System.Action) System.Delegate.Remove((System.Delegate) planetController1.OnTransitionStarted, (System.Delegate) new System.Action(this.OnTransitionStarted));
+      planetController1.OnTransitionStarted = (System.Action) System.Delegate.Remove(planetController1.OnTransitionStarted, new System.Action(this.OnTransitionStarted));
       PlanetController planetController2 = MonoSingleton<GameClient>.Instance.PlanetController;
-      planetController2.OnTransitionComplete = (System.Action) System.Delegate.Remove((System.Delegate) planetController2.OnTransitionComplete, (System.Delegate) new System.Action(this.OnTransitionComplete));
+      planetController2.OnTransitionComplete = (System.Action) System.Delegate.Remove(planetController2.OnTransitionComplete, new System.Action(this.OnTransitionComplete));
     }
     // Stops a pending reshow so it cannot run on a destroyed banner.
     Runnable.Cancel("WorldBannerDisplayWorldBanner");
@@ -60,7 +60,7 @@ public class WorldBanner : MonoBehaviour
       this.gameObject.SetActive(true);
       flag = false;
     }
-    if ((Object) this.m_animator != (Object) null)
+    if (this.m_animator != null)
     {
       if (flag)
         this.m_animator.SetTrigger("Play");

@@ -136,7 +136,7 @@ public class tid {
     }
 
 	public static explicit operator uint(tid a_templateID) {
-        return (uint)(!tid.IsNull(a_templateID) ? a_templateID.UTID : tid.NULL);
+        return !tid.IsNull(a_templateID) ? a_templateID.UTID : tid.NULL;
     }
     #endregion
 }

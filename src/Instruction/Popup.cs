@@ -549,7 +549,7 @@ namespace Instruction
 			if (m_backdrop == null)
 			{
 				// Created once per popup. Later calls only re-parent the existing backdrop.
-				m_backdrop = Instantiate(m_params.m_floatingScreen) as GameObject;
+				m_backdrop = Instantiate(m_params.m_floatingScreen);
 				if (m_backdrop == null)
 				{
 					Logger.LogError(SUBSYSTEM, "Unable to instantiate backdrop");
@@ -584,12 +584,12 @@ namespace Instruction
 			// set decides which popup is built.
 			if (a_params.m_imagePopup)
 			{
-				popupObject = Instantiate(a_spritePopupObject ) as GameObject;
+				popupObject = Instantiate(a_spritePopupObject );
 				popup = popupObject.GetComponent<Popup>();
 			}
 			else if (a_params.m_dialogPopup)
 			{
-				popupObject = Instantiate(a_dialogPopupObject ) as GameObject;
+				popupObject = Instantiate(a_dialogPopupObject );
 				popup = popupObject.GetComponent<Popup>();
 			}
 			else if (a_params.m_resultPopup)

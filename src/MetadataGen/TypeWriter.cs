@@ -435,7 +435,7 @@ namespace MetadataGen
                     }
                     else
                     {
-                        cTor = attribTemplate.DynamicCTor as ConstructorInfo;
+                        cTor = attribTemplate.DynamicCTor;
                     }
 
                     // A persisted assembly's enum builder has no type code, so CustomAttributeBuilder takes no value

@@ -95,7 +95,7 @@ namespace Platform.AuthProviders
     public FBLocalUser()
     {
       this.m_friends = new List<FBUser>();
-      this.m_framework = new LocalUserFramework((ILocalUserExt) this);
+      this.m_framework = new LocalUserFramework(this);
     }
 
     public void Initialize()
@@ -110,7 +110,7 @@ namespace Platform.AuthProviders
       base.Clear();
       // Null means "not loaded yet"; HasPermission answers false for every permission until the
       // next load finishes.
-      this.m_permissionMap = (Dictionary<FacebookSocial.PermissionType, FacebookSocial.PermissionStatus>) null;
+      this.m_permissionMap = null;
       this.m_framework.Clear();
       this.SetAuthenticated(false);
       this.SetAuthToken(string.Empty);
@@ -134,16 +134,16 @@ namespace Platform.AuthProviders
       this.ClearImage();
       // Waits while the SDK is not ready or the player is not logged in; every Graph call below
       // needs both.
-      yield return (object) While.True((Func<bool>) (() => !FB.IsInitialized || !FB.IsLoggedIn));
+      yield return While.True(() => !FB.IsInitialized || !FB.IsLoggedIn);
       this.LoadName();
       // Reset to null so the following wait blocks until this login's permission answer arrives,
       // not a stale map.
-      this.m_permissionMap = (Dictionary<FacebookSocial.PermissionType, FacebookSocial.PermissionStatus>) null;
+      this.m_permissionMap = null;
       this.LoadPermissions();
       // Friends are loaded only after permissions, because LoadFriendsFromAccount checks for
       // user_friends and would fail against a missing map.
-      yield return (object) While.True((Func<bool>) (() => this.m_permissionMap == null));
-      this.LoadFriends((Action<bool>) null);
+      yield return While.True(() => this.m_permissionMap == null);
+      this.LoadFriends(null);
       this.LoadAppRequests();
     }
 
@@ -160,7 +160,7 @@ namespace Platform.AuthProviders
     public void LogFirstLogin()
     {
       string str = string.Format("me/?fields=email,age_range,gender", new object[0]);
-      FB.API(str, HttpMethod.GET, new FacebookDelegate(this.FirstLoginCB), (Dictionary<string, string>) null);
+      FB.API(str, HttpMethod.GET, new FacebookDelegate(this.FirstLoginCB), null);
     }
 
     protected void FirstLoginCB(FBResult a_result)
@@ -186,29 +186,29 @@ namespace Platform.AuthProviders
         }
         str2 = jobject1.Value<string>("gender");
       }
-      Platform.Logging.Logger.LogStatus("FACEBOOK", "LinkedAuthenticator: " + str + " , " + (object) num2 + " , " + (object) num1 + " , " + str2);
+      Platform.Logging.Logger.LogStatus("FACEBOOK", "LinkedAuthenticator: " + str + " , " + num2 + " , " + num1 + " , " + str2);
       Singleton<Platform.Analytics.Analytics>.Instance().LogEvent("LINKEDAUTHENTICATOR", new object[4]
       {
-        (object) str,
-        (object) num2,
-        (object) num1,
-        (object) str2
+        str,
+        num2,
+        num1,
+        str2
       });
     }
 
     public void Authenticate(Action<bool> callback)
     {
-      Social.Active.Authenticate((ILocalUser) this, callback);
+      Social.Active.Authenticate(this, callback);
     }
 
     public void Authenticate(Action<bool, string> callback)
     {
-      this.Authenticate((Action<bool>) (a_success =>
+      this.Authenticate(a_success =>
       {
         if (callback == null)
           return;
         callback(a_success, string.Empty);
-      }));
+      });
     }
 
     public void LoadFriends(Action<bool> a_callback)
@@ -242,7 +242,7 @@ namespace Platform.AuthProviders
           }
           if (OnLoaded != null)
             OnLoaded(flag);
-        })), (Dictionary<string, string>) null);
+        })), null);
     }
 
     public void SetAuthenticated(bool a_value)
@@ -272,12 +272,12 @@ namespace Platform.AuthProviders
 
     private void LoadName()
     {
-      FB.API("me/?fields=first_name", HttpMethod.GET, new FacebookDelegate(this.LoadName_CB), (Dictionary<string, string>) null);
+      FB.API("me/?fields=first_name", HttpMethod.GET, new FacebookDelegate(this.LoadName_CB), null);
     }
 
     private void LoadPermissions()
     {
-      FB.API("me/permissions/", HttpMethod.GET, new FacebookDelegate(this.LoadPermissions_CB), (Dictionary<string, string>) null);
+      FB.API("me/permissions/", HttpMethod.GET, new FacebookDelegate(this.LoadPermissions_CB), null);
     }
 
     private bool HasRequiredPermission(FacebookSocial.PermissionType a_permissionType)
@@ -291,7 +291,7 @@ namespace Platform.AuthProviders
 
     private void LoadAppRequests()
     {
-      FB.API("me/apprequests", HttpMethod.GET, new FacebookDelegate(this.LoadAppRequests_CB), (Dictionary<string, string>) null);
+      FB.API("me/apprequests", HttpMethod.GET, new FacebookDelegate(this.LoadAppRequests_CB), null);
     }
 
     private void LoadName_CB(FBResult a_result)
@@ -342,8 +342,8 @@ namespace Platform.AuthProviders
       foreach (JToken jtoken in (IEnumerable<JToken>) jarray)
       {
         string requestID = jtoken.Value<string>("id");
-        string fromName = (string) null;
-        string fromID = (string) null;
+        string fromName = null;
+        string fromID = null;
         JObject jobject1 = jtoken.Value<JObject>("from");
         if (jobject1 != null)
         {
@@ -359,7 +359,7 @@ namespace Platform.AuthProviders
           {
             if (!string.IsNullOrEmpty(a_deleteResult.Error))
               return;
-          })), (Dictionary<string, string>) null);
+          })), null);
       }
     }
 
@@ -384,7 +384,7 @@ namespace Platform.AuthProviders
               {
                 // Each entry is parsed on its own, so one bad item is logged and skipped without
                 // losing the rest.
-                T obj = (T) new JsonSerializer().Deserialize((JsonReader) new JTokenReader((JToken) jobject1), typeof (T));
+                T obj = (T) new JsonSerializer().Deserialize(new JTokenReader(jobject1), typeof (T));
                 objList.Add(obj);
               }
               catch (Exception ex)

@@ -118,15 +118,15 @@ namespace Platform.AuthProviders
       // Small gives 64, any other size 100, for example "me/picture?...&height=64&width=64".
       int num1 = a_params.Size != SocialUser.ImageLoadParams.ImageSize.Small ? 100 : 64;
       int num2 = a_params.Size != SocialUser.ImageLoadParams.ImageSize.Small ? 100 : 64;
-      string str2 = string.Format("{0}/picture?redirect=true&type=normal&height={1}&width={2}", (object) str1, (object) num1, (object) num2);
+      string str2 = string.Format("{0}/picture?redirect=true&type=normal&height={1}&width={2}", str1, num1, num2);
       FB.API(str2, HttpMethod.GET, new FacebookDelegate((Action<FBResult>) (a_result =>
       {
-        Texture2D texture2D = (Texture2D) null;
+        Texture2D texture2D = null;
         if (string.IsNullOrEmpty(a_result.Error))
           texture2D = a_result.Texture;
         // The callback always runs, with null when the request failed.
         OnLoadedFromAccount(texture2D);
-      })), (Dictionary<string, string>) null);
+      })), null);
     }
   }
 }

@@ -75,7 +75,7 @@ namespace Platform.AuthProviders
         LoadUser = new Action<string, Action<FBUser>>(this.LoadUser),
         m_providerID = AuthenProvider.AP_FACEBOOK,
         m_users = this.m_users,
-        IsProviderReady = (Func<bool>) (() => FB.IsInitialized && FB.IsLoggedIn),
+        IsProviderReady = () => FB.IsInitialized && FB.IsLoggedIn,
         m_requestedUserIDs = userIDs
       }).Enqueue();
     }
@@ -105,23 +105,23 @@ namespace Platform.AuthProviders
       // An id that failed before is never requested again during this session.
       if (this.m_nonexistentUsers.ContainsKey(a_id))
       {
-        OnLoaded((FBUser) null);
+        OnLoaded(null);
       }
       else
       {
-        string str = string.Format("{0}?fields=first_name,last_name,id", (object) a_id);
+        string str = string.Format("{0}?fields=first_name,last_name,id", a_id);
         FB.API(str, HttpMethod.GET, new FacebookDelegate((Action<FBResult>) (a_result =>
         {
-          FBUser fbUser = (FBUser) null;
+          FBUser fbUser = null;
           // The body is parsed before the error check so that the error code can be read from it.
-          JObject jobject1 = (JObject) null;
+          JObject jobject1 = null;
           try
           {
             jobject1 = JObject.Parse(a_result.Text);
           }
           catch (Exception)
           {
-            jobject1 = (JObject) null;
+            jobject1 = null;
           }
           if (!string.IsNullOrEmpty(a_result.Error))
           {
@@ -141,12 +141,12 @@ namespace Platform.AuthProviders
           }
           else if (jobject1 != null)
           {
-            fbUser = (FBUser) new JsonSerializer().Deserialize((JsonReader) new JTokenReader((JToken) jobject1), typeof (FBUser));
+            fbUser = (FBUser) new JsonSerializer().Deserialize(new JTokenReader(jobject1), typeof (FBUser));
             // A user loaded by id is not marked as a friend; only AddFriends sets that flag.
             fbUser.SetIsFriend(false);
           }
           OnLoaded(fbUser);
-        })), (Dictionary<string, string>) null);
+        })), null);
       }
     }
 
@@ -171,9 +171,9 @@ namespace Platform.AuthProviders
           this.m_LocalUser.Initialize();
           // Registers the local user in the shared table so a lookup of its own id returns this
           // same object.
-          this.m_users[this.m_LocalUser.id] = (FBUser) this.m_LocalUser;
+          this.m_users[this.m_LocalUser.id] = this.m_LocalUser;
         }
-        return (ILocalUser) this.m_LocalUser;
+        return this.m_LocalUser;
       }
     }
 
@@ -202,8 +202,8 @@ namespace Platform.AuthProviders
             this.Authenticate(user, callback);
           }
           else
-            this.OnFBLogin((FBResult) null);
-        }, new HideUnityDelegate(this.OnHideUnity), (string) null);
+            this.OnFBLogin(null);
+        }, new HideUnityDelegate(this.OnHideUnity), null);
       }
       else if (!FB.IsLoggedIn)
       {
@@ -213,17 +213,17 @@ namespace Platform.AuthProviders
         FB.Login("user_friends,public_profile,email", new FacebookDelegate(this.OnFBLogin));
       }
       else
-        this.OnFBLogin((FBResult) null);
+        this.OnFBLogin(null);
     }
 
     public void Authenticate(ILocalUser user, Action<bool, string> callback)
     {
-      this.Authenticate(user, (Action<bool>) (a_success =>
+      this.Authenticate(user, a_success =>
       {
         if (callback == null)
           return;
         callback(a_success, string.Empty);
-      }));
+      });
     }
 
     public void OnApplicationPause(bool a_paused)
@@ -237,9 +237,9 @@ namespace Platform.AuthProviders
     private IEnumerator CheckLogin()
     {
       // The short delay gives the SDK's own login callback a chance to fire first.
-      yield return (object) new WaitForSecondsRealtime(1f);
+      yield return new WaitForSecondsRealtime(1f);
       if (this.m_loginInProgress)
-        this.OnFBLogin((FBResult) null);
+        this.OnFBLogin(null);
     }
 
     private void OnFBLogin(FBResult result)
@@ -259,7 +259,7 @@ namespace Platform.AuthProviders
       }
       else
       {
-        string error = (string) null;
+        string error = null;
         if (result == null)
           error = "No Result";
         else if (!string.IsNullOrEmpty(result.Error))
@@ -337,30 +337,30 @@ namespace Platform.AuthProviders
       if (this.m_postFeedCallback == null)
         return;
       this.m_postFeedCallback(string.IsNullOrEmpty(a_result.Error));
-      this.m_postFeedCallback = (Action<bool>) null;
+      this.m_postFeedCallback = null;
     }
 
     public void InviteFriends(string a_message, string a_title = "", InviteFilter a_types = InviteFilter.All, string[] a_toIDs = null, Action<bool> OnInvitationsSent = null)
     {
-      List<object> filters = (List<object>) null;
+      List<object> filters = null;
       // All, and any other value, leaves filters null, so the dialog shows every friend.
       switch (a_types)
       {
         case InviteFilter.Users:
           filters = new List<object>()
           {
-            (object) "app_users"
+            "app_users"
           };
           break;
         case InviteFilter.NonUsers:
           filters = new List<object>()
           {
-            (object) "app_non_users"
+            "app_non_users"
           };
           break;
       }
       string a_title1 = a_title;
-      FacebookDelegate a_callback = (FacebookDelegate) (a_result =>
+      FacebookDelegate a_callback = a_result =>
       {
         // Recipients are always processed first, then the caller learns whether the dialog
         // returned no error.
@@ -368,8 +368,8 @@ namespace Platform.AuthProviders
         if (OnInvitationsSent == null)
           return;
         OnInvitationsSent(string.IsNullOrEmpty(a_result.Error));
-      });
-      FB.AppRequest(a_message, a_toIDs, (List<object>) filters, (string[]) null, new int?(), string.Empty, a_title1, a_callback);
+      };
+      FB.AppRequest(a_message, a_toIDs, filters, null, new int?(), string.Empty, a_title1, a_callback);
     }
 
     private void InviteFriends_CB(FBResult result)
@@ -393,7 +393,7 @@ namespace Platform.AuthProviders
 
     public void AddFriends(List<FBUser> a_friends)
     {
-      AccountUtility.AddFriends<FBUser>(a_friends, this.m_users, (Action<FBUser>) (a_friend => a_friend.SetIsFriend(true)));
+      AccountUtility.AddFriends<FBUser>(a_friends, this.m_users, a_friend => a_friend.SetIsFriend(true));
     }
 
     [JsonObject(MemberSerialization.OptIn)]

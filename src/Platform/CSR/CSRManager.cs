@@ -299,7 +299,7 @@ namespace Platform.CSR
 			}
 
 			// Cache gui instance
-			m_guiBehavior = (CSRGui)this.CsrMenu.GetComponentInChildren<CSRGui>();
+			m_guiBehavior = this.CsrMenu.GetComponentInChildren<CSRGui>();
 			if (m_guiBehavior == null) {
 				Logger.LogError ("CSR", "No CSRGuiBehavior found on csr gui prefab");
 				return;

@@ -448,7 +448,7 @@ namespace Platform.CrossPromo
 			
 			// Instantiate with no parent; parenting is applied afterwards so the local scale and
 			// position can be reset.
-			GameObject promoArt = Instantiate( promoAsset ) as GameObject;
+			GameObject promoArt = Instantiate( promoAsset );
 			if ( promoArt == null )
 			{
 				Logger.LogError( "PromoManager", string.Format( "unable to instance TID = {0} for promo {1}", a_artTid, a_promoId ) );

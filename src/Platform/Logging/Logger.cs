@@ -92,7 +92,7 @@ namespace Platform.Logging
 		{
 			// ignore if lower than the minimum level we care about, or higher than our Log severity
 			// max is 255 and means Log nothing ever
-			if ( (byte)a_level >= (byte)GlobalTriggerLevel && (byte)a_level < (byte)255)
+			if ( (byte)a_level >= (byte)GlobalTriggerLevel && (byte)a_level < 255)
 			{
 				// A null message throws here from ToString().
 				ProcessLog( new LogRecord( a_subsystem, a_level, a_message.ToString() ) );

@@ -1188,7 +1188,7 @@ namespace Platform.Login
 			}
 			
 			// load existing users based on identifier in playerhandle, but don't track until it has a full set of favorable requirements
-			var users = (IActiveSocial)(UnityEngine.Social.Active as IActiveSocial);
+			var users = UnityEngine.Social.Active as IActiveSocial;
 			
 			// use data to populate the tracking sets
 			for (int num = 0; num < AuthenProviderFactory.NUM_AUTHENTICATORS; num++)
@@ -1246,7 +1246,7 @@ namespace Platform.Login
 				friendsChanged = true;
 			
 			// load existing users based on identifier in playerhandle, but don't track until it has a full set of favorable requirements
-			var users = (IActiveSocial)(UnityEngine.Social.Active as IActiveSocial);
+			var users = UnityEngine.Social.Active as IActiveSocial;
 			// The handles are loaded even when nothing changed, keeping cached user data current
 			// on every poll.
 			users.LoadUsersByPlayerHandle(returnedHandles.ToArray(), null);
@@ -1295,7 +1295,7 @@ namespace Platform.Login
 				friendsChanged = true;
 			
 			// load existing users based on identifier in playerhandle, but don't track until it has a full set of favorable requirements
-			var users = (IActiveSocial)(UnityEngine.Social.Active as IActiveSocial);
+			var users = UnityEngine.Social.Active as IActiveSocial;
 			users.LoadUsersByPlayerHandle(returnedFriends.ToArray(), null);
 			
 			// use data to populate the tracking sets
@@ -1347,7 +1347,7 @@ namespace Platform.Login
 				friendsChanged = true;
 			
 			// load existing users based on identifier in playerhandle, but don't track until it has a full set of favorable requirements
-			var users = (IActiveSocial)(UnityEngine.Social.Active as IActiveSocial);
+			var users = UnityEngine.Social.Active as IActiveSocial;
 			users.LoadUsersByPlayerHandle(returnedRequests.ToArray(), null);
 			
 			// use data to populate the tracking sets
@@ -1444,7 +1444,7 @@ namespace Platform.Login
 				friendsChanged = true;
 			
 			// load existing users based on identifier in playerhandle, but don't track until it has a full set of favorable requirements
-			var users = (IActiveSocial)(UnityEngine.Social.Active as IActiveSocial);
+			var users = UnityEngine.Social.Active as IActiveSocial;
 			
 			// remove self from old friends
 			var oldFriends = m_friends.Where((a_friend) => !updatedFriends.Any((a_updated) => a_updated.id == a_friend)).ToArray();
@@ -1562,7 +1562,7 @@ namespace Platform.Login
 				friendsChanged = true;
 			
 			// load existing users based on identifier in playerhandle, but don't track until it has a full set of favorable requirements
-			var users = (IActiveSocial)(UnityEngine.Social.Active as IActiveSocial);
+			var users = UnityEngine.Social.Active as IActiveSocial;
 			users.LoadUsersByPlayerHandle(returnedPending.ToArray(), null);
 			
 			// use data to populate the tracking sets
@@ -2065,7 +2065,7 @@ namespace Platform.Login
 			}
 			
 			// get all user information preflight with the onset of async responses from loads
-			var users = (IActiveSocial)(UnityEngine.Social.Active as IActiveSocial);
+			var users = UnityEngine.Social.Active as IActiveSocial;
 			// Counts outstanding loads. Each callback decrements it, and the wait below ends only
 			// when every issued load has called back.
 			int requests = 0;
@@ -2573,7 +2573,7 @@ namespace Platform.Login
 			}
 			
 			// load existing users based on identifier in playerhandle, but don't track until it has a full set of favorable requirements
-			var users = (IActiveSocial)(UnityEngine.Social.Active as IActiveSocial);
+			var users = UnityEngine.Social.Active as IActiveSocial;
 			// The callback receives the loaded profiles even when the ID set did not change.
 			users.LoadUsersByPlayerHandle(returnedRecommendations.ToArray(), (UnityEngine.SocialPlatforms.IUserProfile[] a_users) =>
 			                              {
@@ -2761,8 +2761,8 @@ namespace Platform.Login
 					}
 				}
 				
-				((IAuthUser)local).UpdatePlayerHandle(LocalPlayerHandle.CreateFromJSON(response, accountIDs));
-				((IUserProfileExt)local).ClearImage();
+				local.UpdatePlayerHandle(LocalPlayerHandle.CreateFromJSON(response, accountIDs));
+				local.ClearImage();
 			}
 			
 			if (OnComplete != null)

@@ -146,7 +146,7 @@ namespace Platform.Login
 
 		private IEnumerator WaitForInitialization(Action OnInitComplete)
 		{
-			IEnumerator iterator = (Interface as ILocalUserExt).InitializeInternal();
+			IEnumerator iterator = Interface.InitializeInternal();
 			// Drives the inner setup to its end before marking this object initialized.
 			yield return While.True(() => iterator.MoveNext());
 			OnInitComplete();

@@ -195,22 +195,22 @@ namespace Platform.Mailbox
 				mesg.HighPriority = a_response.Value<string>("priority") == "high";
 				// Value<int> and Value<ulong> throw when the key is missing, because null cannot
 				// convert to a value type. That sends the whole parse to the catch block.
-				mesg.DeleteMode = (int)a_response.Value<int>("deleteMode");
-				mesg.CreateTime = (string)a_response.Value<string>("createTime");
-				mesg.ExpirationTime = (ulong)a_response.Value<ulong>("expirationTime");
-				mesg.DaysUntilExpiration = (int)a_response.Value<int>("daysUntilExpiration");
-				mesg.Key = (string)a_response.Value<string>("messageKey");
+				mesg.DeleteMode = a_response.Value<int>("deleteMode");
+				mesg.CreateTime = a_response.Value<string>("createTime");
+				mesg.ExpirationTime = a_response.Value<ulong>("expirationTime");
+				mesg.DaysUntilExpiration = a_response.Value<int>("daysUntilExpiration");
+				mesg.Key = a_response.Value<string>("messageKey");
 
 				// The actual message details.
 
-				mesg.Sender = (string)a_response.Value<string>("sender");
-				mesg.Subject = (string)a_response.Value<string>("subject");
-				mesg.Body = (string)a_response.Value<string>("body");
-				mesg.Icon = (string)a_response.Value<string>("icon");
+				mesg.Sender = a_response.Value<string>("sender");
+				mesg.Subject = a_response.Value<string>("subject");
+				mesg.Body = a_response.Value<string>("body");
+				mesg.Icon = a_response.Value<string>("icon");
 				// Attachments are parsed from the whole response object, not from the "action"
 				// property that GetJSONBasic writes them under.
 				mesg.Attachments = Attachment.CreateAttachmentListFromJson(a_response);
-				mesg.Extra = (JObject)a_response.Value<JObject>("extra");
+				mesg.Extra = a_response.Value<JObject>("extra");
 				return mesg;
 			}
 			catch(System.Exception theExpt)
