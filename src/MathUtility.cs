@@ -39,15 +39,13 @@ public class MathUtility
     public static float CosFromDegrees(float angle)
     {
         // 0.01745329 is pi/180, converting degrees to radians.
-        double num = UnityEngine.Mathf.Cos(angle * 0.01745329f);
-        return (float)num;
+        return UnityEngine.Mathf.Cos(angle * 0.01745329f);
     }
 
     public static float DegreesFromCos(float cos)
     {
         // 57.29578 is 180/pi. Acos returns NaN for input outside [-1, 1].
-        double num = UnityEngine.Mathf.Acos(cos) * 57.2957763671875;
-        return (float)num;
+        return (float)(UnityEngine.Mathf.Acos(cos) * 57.2957763671875);
     }
 
     /// <summary>
@@ -57,34 +55,34 @@ public class MathUtility
     /// </summary>
     public static Vector3 VecLimitDeviationAngleUtility(bool insideOrOutside, Vector3 source, float cosineOfConeAngle, Vector3 basis)
     {
-        float num = source.magnitude;
+        float magnitude = source.magnitude;
         // A zero vector has no direction, and normalising it below would divide by zero.
-        if (num == 0f)
+        if (magnitude == 0f)
         {
             return source;
         }
-        Vector3 a = source / num;
-        float num2 = Vector3.Dot(a, basis);
+        Vector3 direction = source / magnitude;
+        float dot = Vector3.Dot(direction, basis);
         if (insideOrOutside)
         {
-            if (num2 >= cosineOfConeAngle)
+            if (dot >= cosineOfConeAngle)
             {
                 return source;
             }
         }
-        else if (num2 <= cosineOfConeAngle)
+        else if (dot <= cosineOfConeAngle)
         {
             return source;
         }
-        Vector3 vector3 = PerpendicularComponent(source, basis);
+        Vector3 perpendicularComponent = PerpendicularComponent(source, basis);
         // Sine of the cone angle, from sin^2 + cos^2 = 1. For cos 0.5 this is about 0.866, so the
         // result sits 60 degrees off basis.
-        float num3 = (float) Math.Sqrt((double) (1f - (cosineOfConeAngle * cosineOfConeAngle)));
-        Vector3 vector4 = basis * cosineOfConeAngle;
+        float sine = (float) Math.Sqrt(1f - (cosineOfConeAngle * cosineOfConeAngle));
+        Vector3 parallel = basis * cosineOfConeAngle;
         // If source is parallel to basis, the perpendicular part is zero and normalized returns
         // zero, so only the basis component survives.
-        Vector3 vector5 = vector3.normalized * num3;
-        return ((vector4 + vector5) * num);
+        Vector3 perpendicular = perpendicularComponent.normalized * sine;
+        return ((parallel + perpendicular) * magnitude);
     }
 
     public static Vector3 LimitMaxDeviationAngle(Vector3 source, float cosineOfConeAngle, Vector3 basis)
@@ -107,8 +105,7 @@ public class MathUtility
     /// </summary>
     public static Vector3 ParallelComponent(Vector3 source, Vector3 unitBasis)
     {
-        float num = Vector3.Dot(source, unitBasis);
-        return unitBasis * num;
+        return unitBasis * Vector3.Dot(source, unitBasis);
     }
 
     public static Vector3 PerpendicularComponent(Vector3 source, Vector3 unitBasis)
@@ -129,14 +126,14 @@ public class MathUtility
 
     public static Vector3 SphericalWrapAround(Vector3 source, Vector3 center, float radius)
     {
-        Vector3 vector = source - center;
-        float magnitude = vector.magnitude;
+        Vector3 offset = source - center;
+        float magnitude = offset.magnitude;
         // A point past the radius is reflected through the centre by subtracting twice the radius
         // along its offset. A point at distance 12 from the centre with radius 10 ends up at
         // distance 8 on the opposite side.
         if (magnitude > radius)
         {
-            source += (vector / magnitude) * radius * -2f;
+            source += (offset / magnitude) * radius * -2f;
         }
         return source;
     }
@@ -179,11 +176,11 @@ public class MathUtility
 
     public static float PointToSegmentDistance(Vector3 point, Vector3 ep0, Vector3 ep1, ref Vector3 chosenPoint, ref float segmentProjection)
     {
-        Vector3 vector = ep1 - ep0;
-        float magnitude = vector.magnitude;
+        Vector3 segmentNormal = ep1 - ep0;
+        float magnitude = segmentNormal.magnitude;
         // If ep0 equals ep1, magnitude is zero and the direction becomes NaN.
-        vector *= 1f / magnitude;
-        return PointToSegmentDistance(point, ep0, ep1, vector, magnitude, ref chosenPoint, ref segmentProjection);
+        segmentNormal *= 1f / magnitude;
+        return PointToSegmentDistance(point, ep0, ep1, segmentNormal, magnitude, ref chosenPoint, ref segmentProjection);
     }
 
     public static float PointToSegmentDistance(Vector3 point, Vector3 ep0, Vector3 ep1, Vector3 segmentNormal, float segmentLength, ref float segmentProjection)
@@ -204,28 +201,27 @@ public class MathUtility
     /// </summary>
     public static float PointToSegmentDistance(Vector3 point, Vector3 ep0, Vector3 ep1, Vector3 segmentNormal, float segmentLength, ref Vector3 chosenPoint, ref float segmentProjection)
     {
-        Vector3 lhs = point - ep0;
-        float num4;
-        segmentProjection = Vector3.Dot(segmentNormal, lhs);
+        float distance;
+        segmentProjection = Vector3.Dot(segmentNormal, point - ep0);
         if (segmentProjection < 0f)
         {
             chosenPoint = ep0;
             segmentProjection = 0f;
-            num4 = (point - ep0).magnitude;
+            distance = (point - ep0).magnitude;
         }
         else if (segmentProjection > segmentLength)
         {
             chosenPoint = ep1;
             segmentProjection = segmentLength;
-            num4 = (point - ep1).magnitude;
+            distance = (point - ep1).magnitude;
         }
         else
         {
             chosenPoint = segmentNormal * segmentProjection;
             chosenPoint += ep0;
-            num4 = Vector3.Distance(point, chosenPoint);
+            distance = Vector3.Distance(point, chosenPoint);
         }
-        return num4;
+        return distance;
     }
 
     /// <summary>
@@ -279,16 +275,16 @@ public class MathUtility
     /// </summary>
     public static T Clamp<T>(T val, T min, T max) where T: IComparable<T>
     {
-        T local = val;
+        T result = val;
         if (val.CompareTo(max) > 0)
         {
-            local = max;
+            result = max;
         }
         if (val.CompareTo(min) < 0)
         {
-            local = min;
+            result = min;
         }
-        return local;
+        return result;
     }
 
     public static T Max<T>(T a, T b) where T: IComparable<T>
