@@ -62,14 +62,14 @@ public abstract class SpellAsset : ItemAsset
             return false;
         }
         // Relic spells keep their recipe items and do not count toward lifetime casts.
-        bool flag = this.m_spellTab == SpellTab.Relic;
-        if (!flag)
+        bool isRelic = this.m_spellTab == SpellTab.Relic;
+        if (!isRelic)
         {
             // Items are removed before Process runs and are not returned if Process fails.
             this.RemoveRecipeItems();
         }
-        bool flag2 = this.Process();
-        if (flag2)
+        bool processed = this.Process();
+        if (processed)
         {
             EverClickerTutorialManager.Instance.PostTrigger(null, ClickerTutorialEvents.TUTORIAL_EVENT_ON_CAST_SPELL);
             switch (this.m_spellTab)
@@ -94,11 +94,11 @@ public abstract class SpellAsset : ItemAsset
             });
         }
         // Counted even when Process fails, as long as this is not a relic spell.
-        if (!flag)
+        if (!isRelic)
         {
             GlobalStats.LifetimeCastSpells.Add(1L);
         }
-        return flag2;
+        return processed;
     }
 
     /// <summary>
