@@ -583,14 +583,12 @@ public class Serializer
         {
             if (a_pType.GetGenericTypeDefinition() == typeof(List<>))
             {
-                Type ContainedType = a_pType.GetGenericArguments()[0];
-                return ContainedType;
+                return a_pType.GetGenericArguments()[0];
             }
         }
         else if (a_pType.IsArray)
         {
-            Type ContainedType = a_pType.GetElementType();
-            return ContainedType;
+            return a_pType.GetElementType();
         }
 
         return typeof(object);
