@@ -27,8 +27,7 @@ public class SerializerXMLServer
 		
 		try
 		{
-			object retVal = DecodeClass(eleObject["Class"]);
-			return retVal;
+			return DecodeClass(eleObject["Class"]);
 		}
 		catch(Exception ex)
 		{
