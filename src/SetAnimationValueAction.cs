@@ -63,8 +63,7 @@ public class SetAnimationRandomAction : SetAnimationValueBase
         m_origValue = a_animator.GetFloat(m_variableName);
         // The upper bound is raised by one, so the range is inclusive of both ends: min 0 and max
         // 1 yields 0 or 1, despite the field name.
-        int num = Random.Range(m_minValueInc, m_maxValueExc + 1);
-        a_animator.SetFloat(m_variableName, num);
+        a_animator.SetFloat(m_variableName, Random.Range(m_minValueInc, m_maxValueExc + 1));
     }
 
     protected override void RestoreAnimationValue(GameActionContext a_context, Animator a_animator)
@@ -105,8 +104,7 @@ public class SetRandomAnimationTriggerAction : SetAnimationValueBase
         if (m_triggerList.Count > 0 && a_animator != null)
         {
             // The integer overload excludes the upper bound, so every index is valid.
-            int num = Random.Range(0, m_triggerList.Count);
-            a_animator.SetTrigger(m_triggerList[num]);
+            a_animator.SetTrigger(m_triggerList[Random.Range(0, m_triggerList.Count)]);
         }
     }
 }
