@@ -30,7 +30,7 @@ public class PelletixServerTime : MonoSingleton<PelletixServerTime>
         // after launch.
         m_lastServerTime = System.DateTime.MinValue;
         this.TimeSinceLastSuccessfulUpdate = 45f;
-        this.TimeSinceLastUpdateAttempt = 45f;
+        this.TimeSinceLastUpdateAttempt = REFRESH_TIME;
         this.TimeUpdatedAtLeastOnce = false;
         this.UpdatingServerTime = false;
         this.TimeAppPaused = System.DateTime.MinValue;
@@ -40,7 +40,7 @@ public class PelletixServerTime : MonoSingleton<PelletixServerTime>
     {
         TimeSinceLastSuccessfulUpdate += UnityEngine.Time.deltaTime;
         TimeSinceLastUpdateAttempt += UnityEngine.Time.deltaTime;
-        if (TimeSinceLastUpdateAttempt >= 45f)
+        if (TimeSinceLastUpdateAttempt >= REFRESH_TIME)
         {
             this.UpdateServerTime();
         }
@@ -137,10 +137,10 @@ public class PelletixServerTime : MonoSingleton<PelletixServerTime>
         // reset after use so the paused time is added only once.
         if (this.TimeAppPaused != System.DateTime.MinValue)
         {
-            TimeSpan timeSpan = (System.DateTime.UtcNow - this.TimeAppPaused);
+            TimeSpan pausedFor = (System.DateTime.UtcNow - this.TimeAppPaused);
             // Abs keeps the added time non-negative.
-            this.TimeSinceLastSuccessfulUpdate += UnityEngine.Mathf.Abs((float) timeSpan.TotalSeconds);
-            this.TimeSinceLastUpdateAttempt += UnityEngine.Mathf.Abs((float) timeSpan.TotalSeconds);
+            this.TimeSinceLastSuccessfulUpdate += UnityEngine.Mathf.Abs((float) pausedFor.TotalSeconds);
+            this.TimeSinceLastUpdateAttempt += UnityEngine.Mathf.Abs((float) pausedFor.TotalSeconds);
             this.TimeAppPaused = System.DateTime.MinValue;
         }
     }
