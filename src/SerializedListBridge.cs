@@ -120,8 +120,7 @@ public class SerializedListBridge : IEnumerable, IList, ICollection
             }
             else if (string.IsNullOrEmpty(m_sJson) == false)
             {
-                var loadedObj = SerializerBridge.FromJson(m_sJson);
-                var loadedList = loadedObj as List<object>;
+                var loadedList = SerializerBridge.FromJson(m_sJson) as List<object>;
                 if(loadedList != null)
                 {
                     m_Objects = loadedList;
@@ -167,10 +166,10 @@ public class SerializedListBridge : IEnumerable, IList, ICollection
         }
 
         LoadList();
-        object obj = Activator.CreateInstance(a_pType);
-        m_Objects.Add(obj);
+        object newObject = Activator.CreateInstance(a_pType);
+        m_Objects.Add(newObject);
         SaveList();
-        return obj;
+        return newObject;
     }
     
     public int Add(object value)
