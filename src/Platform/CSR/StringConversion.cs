@@ -299,18 +299,18 @@ namespace Platform.CSR
       {
         // Errors accumulate in a_error, which is checked before each part is parsed, so a
         // non-empty a_error coming in from the caller makes even valid input fail.
-        object obj = TryGetObjectUsingPrimitive(BasicReflectionTypes.FloatType, args[i], ref a_error);
-        if (!string.IsNullOrEmpty(a_error) || obj == null)
+        object parsedPart = TryGetObjectUsingPrimitive(BasicReflectionTypes.FloatType, args[i], ref a_error);
+        if (!string.IsNullOrEmpty(a_error) || parsedPart == null)
           return Vector3.zero;
 
         // Parts are assigned by position: the first part becomes x, the second y and the third z.
         // For example, "(1, 2.5, -3)" gives (1, 2.5, -3).
         if (i == 0)
-          x = (float)obj;
+          x = (float)parsedPart;
         else if (i == 1)
-          y = (float)obj;
+          y = (float)parsedPart;
         else if (i == 2) 
-          z = (float)obj;
+          z = (float)parsedPart;
       }
 
       // construct the vector. valid!
