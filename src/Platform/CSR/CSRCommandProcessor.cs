@@ -373,7 +373,7 @@ namespace Platform.CSR
             int paramIndex = 0;
             for (; paramIndex < paramInfo.Length; ++paramIndex)
             {
-                object obj = null;
+                object argValue = null;
                 string argStr = null;
                 string error = null;
                 var param = paramInfo[paramIndex];
@@ -381,14 +381,14 @@ namespace Platform.CSR
                 // no input token.
                 if (typeof( CSRCommandAttribute ).IsAssignableFrom( param.ParameterType ))
                 {
-                    obj = command.m_attribute;
-                    if (!StringConversion.IsObjectOfType( obj, param.ParameterType ))
+                    argValue = command.m_attribute;
+                    if (!StringConversion.IsObjectOfType( argValue, param.ParameterType ))
                     {
                         return new CommandResult()
                         {
                             m_returnType = CommandResult.ReturnType.ERROR,
                             m_result = string.Format( "CSRCommandAttribute - Unable to convert attribute[{0}] to type[{1}] - Command[{2}]", 
-                                                        obj, param.ParameterType, command.CommandName ),
+                                                        argValue, param.ParameterType, command.CommandName ),
                         };
                     }
                 }
@@ -416,10 +416,10 @@ namespace Platform.CSR
                     argStr = args[argIndex++];
                     // Conversion fails if the result is null or error text is set, so a value that
                     // parses to null is also rejected.
-                    obj = StringConversion.TryGetObjectFromString( param.ParameterType, argStr, ref error );
+                    argValue = StringConversion.TryGetObjectFromString( param.ParameterType, argStr, ref error );
                 }
 
-                if (obj == null || !String.IsNullOrEmpty( error ))
+                if (argValue == null || !String.IsNullOrEmpty( error ))
                 {
                     return new CommandResult()
                     {
@@ -431,7 +431,7 @@ namespace Platform.CSR
 
 
                 // Store off the object
-                objArgs[paramIndex] = obj;
+                objArgs[paramIndex] = argValue;
             }
 
             // Check for matching count
