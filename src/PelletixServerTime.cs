@@ -101,7 +101,7 @@ public class PelletixServerTime : MonoSingleton<PelletixServerTime>
         }
         if (deltaMinutes > 0)
         {
-            deltaSeconds -= deltaMinutes * MINUTES_PER_HOUR;
+            deltaSeconds -= deltaMinutes * SECONDS_PER_MINUTE;
         }
         if (deltaHours > 0)
         {
