@@ -159,8 +159,7 @@ namespace Platform.AuthProviders
 
     public void LogFirstLogin()
     {
-      string str = string.Format("me/?fields=email,age_range,gender", new object[0]);
-      FB.API(str, HttpMethod.GET, new FacebookDelegate(this.FirstLoginCB), null);
+      FB.API(string.Format("me/?fields=email,age_range,gender", new object[0]), HttpMethod.GET, new FacebookDelegate(this.FirstLoginCB), null);
     }
 
     protected void FirstLoginCB(FBResult a_result)
@@ -168,31 +167,31 @@ namespace Platform.AuthProviders
       // On error nothing is logged, so the analytics event only ever carries real answers.
       if (!string.IsNullOrEmpty(a_result.Error))
         return;
-      string str = string.Empty;
-      int num1 = 0;
-      int num2 = 0;
-      string str2 = string.Empty;
-      JObject jobject1 = JObject.Parse(a_result.Text);
-      if (jobject1 != null)
+      string email = string.Empty;
+      int maxAge = 0;
+      int minAge = 0;
+      string gender = string.Empty;
+      JObject reply = JObject.Parse(a_result.Text);
+      if (reply != null)
       {
-        str = jobject1.Value<string>("email");
-        JObject jobject2 = jobject1.Value<JObject>("age_range");
-        if (jobject2 != null)
+        email = reply.Value<string>("email");
+        JObject ageRange = reply.Value<JObject>("age_range");
+        if (ageRange != null)
         {
           // Fields missing from age_range stay 0; an open range such as "21 and over" is logged
           // with max 0.
-          num2 = jobject2.Value<int>("min");
-          num1 = jobject2.Value<int>("max");
+          minAge = ageRange.Value<int>("min");
+          maxAge = ageRange.Value<int>("max");
         }
-        str2 = jobject1.Value<string>("gender");
+        gender = reply.Value<string>("gender");
       }
-      Platform.Logging.Logger.LogStatus("FACEBOOK", "LinkedAuthenticator: " + str + " , " + num2 + " , " + num1 + " , " + str2);
+      Platform.Logging.Logger.LogStatus("FACEBOOK", "LinkedAuthenticator: " + email + " , " + minAge + " , " + maxAge + " , " + gender);
       Singleton<Platform.Analytics.Analytics>.Instance().LogEvent("LINKEDAUTHENTICATOR", new object[4]
       {
-        str,
-        num2,
-        num1,
-        str2
+        email,
+        minAge,
+        maxAge,
+        gender
       });
     }
 
@@ -227,21 +226,21 @@ namespace Platform.AuthProviders
       else
         FB.API("me/friends/?fields=first_name,last_name,id", HttpMethod.GET, new FacebookDelegate((Action<FBResult>) (a_result =>
         {
-          bool flag = true;
+          bool success = true;
           if (!string.IsNullOrEmpty(a_result.Error))
           {
-            flag = false;
+            success = false;
           }
           else
           {
             // A successful reply replaces the whole list; the old friend objects keep their friend
             // flag.
             this.m_friends = FBLocalUser.ParseResultJson<FBUser>(a_result);
-            IActiveSocial internalPlatform = Social.Active as IActiveSocial;
-            (internalPlatform.GetInternalPlatform(AuthenProvider.AP_FACEBOOK) as FacebookSocial).AddFriends(this.m_friends);
+            IActiveSocial activeSocial = Social.Active as IActiveSocial;
+            (activeSocial.GetInternalPlatform(AuthenProvider.AP_FACEBOOK) as FacebookSocial).AddFriends(this.m_friends);
           }
           if (OnLoaded != null)
-            OnLoaded(flag);
+            OnLoaded(success);
         })), null);
     }
 
@@ -298,10 +297,10 @@ namespace Platform.AuthProviders
     {
       if (!string.IsNullOrEmpty(a_result.Error))
         return;
-      JObject jobject = JObject.Parse(a_result.Text);
-      if (jobject == null)
+      JObject reply = JObject.Parse(a_result.Text);
+      if (reply == null)
         return;
-      this.SetUserName(jobject.Value<string>("first_name"));
+      this.SetUserName(reply.Value<string>("first_name"));
     }
 
     private void LoadPermissions_CB(FBResult a_result)
@@ -318,11 +317,11 @@ namespace Platform.AuthProviders
       {
         while (enumerator.MoveNext())
         {
-          FacebookSocial.Permission current = enumerator.Current;
+          FacebookSocial.Permission permission = enumerator.Current;
           // Entries with an unrecognised permission name or status are dropped; a later duplicate
           // of the same permission overwrites the earlier one.
-          if (current != null && current.Type != FacebookSocial.PermissionType.unknown && current.Status != FacebookSocial.PermissionStatus.unknown)
-            this.m_permissionMap[current.Type] = current.Status;
+          if (permission != null && permission.Type != FacebookSocial.PermissionType.unknown && permission.Status != FacebookSocial.PermissionStatus.unknown)
+            this.m_permissionMap[permission.Type] = permission.Status;
         }
       }
     }
@@ -331,26 +330,26 @@ namespace Platform.AuthProviders
     {
       if (!string.IsNullOrEmpty(a_result.Error))
         return;
-      JObject jobject = JObject.Parse(a_result.Text);
-      if (jobject == null)
+      JObject reply = JObject.Parse(a_result.Text);
+      if (reply == null)
         return;
-      JArray jarray = jobject.Value<JArray>("data");
+      JArray requests = reply.Value<JArray>("data");
       // A reply with no data array or an empty one does nothing.
-      if (jarray.IsNullOrEmpty())
+      if (requests.IsNullOrEmpty())
         return;
-      List<string> stringList = new List<string>();
-      foreach (JToken jtoken in (IEnumerable<JToken>) jarray)
+      List<string> senderIDs = new List<string>();
+      foreach (JToken request in requests)
       {
-        string requestID = jtoken.Value<string>("id");
+        string requestID = request.Value<string>("id");
         string fromName = null;
         string fromID = null;
-        JObject jobject1 = jtoken.Value<JObject>("from");
-        if (jobject1 != null)
+        JObject sender = request.Value<JObject>("from");
+        if (sender != null)
         {
-          fromName = jobject1.Value<string>("name");
-          fromID = jobject1.Value<string>("id");
+          fromName = sender.Value<string>("name");
+          fromID = sender.Value<string>("id");
           if (!string.IsNullOrEmpty(fromID))
-            stringList.Add(fromID);
+            senderIDs.Add(fromID);
         }
         // Every pending request is deleted once it has been read, so it is not found again at the
         // next login; a failed delete is ignored and the request comes back next time.
@@ -369,23 +368,22 @@ namespace Platform.AuthProviders
     /// </summary>
     private static List<T> ParseResultJson<T>(FBResult a_result) where T : class, new()
     {
-      List<T> objList = new List<T>();
+      List<T> results = new List<T>();
       if (a_result != null && string.IsNullOrEmpty(a_result.Error))
       {
-        JObject jobject = JObject.Parse(a_result.Text);
-        if (jobject != null)
+        JObject reply = JObject.Parse(a_result.Text);
+        if (reply != null)
         {
-          JArray jarray = jobject["data"] as JArray;
-          if (jarray != null)
+          JArray data = reply["data"] as JArray;
+          if (data != null)
           {
-            foreach (JObject jobject1 in jarray.Values<JObject>())
+            foreach (JObject item in data.Values<JObject>())
             {
               try
               {
                 // Each entry is parsed on its own, so one bad item is logged and skipped without
                 // losing the rest.
-                T obj = (T) new JsonSerializer().Deserialize(new JTokenReader(jobject1), typeof (T));
-                objList.Add(obj);
+                results.Add((T) new JsonSerializer().Deserialize(new JTokenReader(item), typeof (T)));
               }
               catch (Exception ex)
               {
@@ -395,7 +393,7 @@ namespace Platform.AuthProviders
           }
         }
       }
-      return objList;
+      return results;
     }
   }
 }
