@@ -109,39 +109,38 @@ namespace Platform.AuthProviders
       }
       else
       {
-        string str = string.Format("{0}?fields=first_name,last_name,id", a_id);
-        FB.API(str, HttpMethod.GET, new FacebookDelegate((Action<FBResult>) (a_result =>
+        FB.API(string.Format("{0}?fields=first_name,last_name,id", a_id), HttpMethod.GET, new FacebookDelegate((Action<FBResult>) (a_result =>
         {
           FBUser fbUser = null;
           // The body is parsed before the error check so that the error code can be read from it.
-          JObject jobject1 = null;
+          JObject reply = null;
           try
           {
-            jobject1 = JObject.Parse(a_result.Text);
+            reply = JObject.Parse(a_result.Text);
           }
           catch (Exception)
           {
-            jobject1 = null;
+            reply = null;
           }
           if (!string.IsNullOrEmpty(a_result.Error))
           {
-            int num = 0;
-            string str1 = string.Empty;
-            if (jobject1 != null)
+            int errorCode = 0;
+            string errorMessage = string.Empty;
+            if (reply != null)
             {
-              JObject jobject2 = jobject1.Value<JObject>("error");
-              if (jobject2 != null)
+              JObject error = reply.Value<JObject>("error");
+              if (error != null)
               {
-                num = jobject2.Value<int>("code");
-                str1 = jobject2.Value<string>("message") ?? string.Empty;
+                errorCode = error.Value<int>("code");
+                errorMessage = error.Value<string>("message") ?? string.Empty;
               }
             }
             // Any error is cached, including ones that do not mean the user is missing.
-            this.m_nonexistentUsers[a_id] = num;
+            this.m_nonexistentUsers[a_id] = errorCode;
           }
-          else if (jobject1 != null)
+          else if (reply != null)
           {
-            fbUser = (FBUser) new JsonSerializer().Deserialize(new JTokenReader(jobject1), typeof (FBUser));
+            fbUser = (FBUser) new JsonSerializer().Deserialize(new JTokenReader(reply), typeof (FBUser));
             // A user loaded by id is not marked as a friend; only AddFriends sets that flag.
             fbUser.SetIsFriend(false);
           }
@@ -244,7 +243,7 @@ namespace Platform.AuthProviders
 
     private void OnFBLogin(FBResult result)
     {
-      bool flag = true;
+      bool success = true;
       if (FB.IsLoggedIn)
       {
         // Cached data is only wiped when a different Facebook account has logged in.
@@ -274,15 +273,15 @@ namespace Platform.AuthProviders
         else
           error = "Unknown Error";
         if (!string.IsNullOrEmpty(error))
-          flag = false;
+          success = false;
         else
-          flag = true;
+          success = true;
         this.m_LocalUser.Clear();
       }
       this.m_loginInProgress = false;
       // Whatever happens the callback is called once per pass, and the in-progress flag is cleared
       // before it.
-      this.m_AuthenticateCallback(flag);
+      this.m_AuthenticateCallback(success);
     }
 
     private static bool CheckForCancelResponse(string a_response)
@@ -291,14 +290,12 @@ namespace Platform.AuthProviders
         return false;
       // Only a JSON object is checked for the "cancelled" field; any other text does not count as
       // a cancel.
-      char ch = a_response.First<char>();
-      if (ch != '{')
+      if (a_response.First<char>() != '{')
         return false;
-      JObject jobject = JObject.Parse(a_response);
-      if (jobject == null)
+      JObject response = JObject.Parse(a_response);
+      if (response == null)
         return false;
-      string s = jobject.Value<string>("cancelled");
-      return s.TryParseJavaBool();
+      return response.Value<string>("cancelled").TryParseJavaBool();
     }
 
     private void OnHideUnity(bool a_bGameVisible)
@@ -359,8 +356,7 @@ namespace Platform.AuthProviders
           };
           break;
       }
-      string a_title1 = a_title;
-      FacebookDelegate a_callback = a_result =>
+      FB.AppRequest(a_message, a_toIDs, filters, null, new int?(), string.Empty, a_title, a_result =>
       {
         // Recipients are always processed first, then the caller learns whether the dialog
         // returned no error.
@@ -368,27 +364,23 @@ namespace Platform.AuthProviders
         if (OnInvitationsSent == null)
           return;
         OnInvitationsSent(string.IsNullOrEmpty(a_result.Error));
-      };
-      FB.AppRequest(a_message, a_toIDs, filters, null, new int?(), string.Empty, a_title1, a_callback);
+      });
     }
 
     private void InviteFriends_CB(FBResult result)
     {
       if (!string.IsNullOrEmpty(result.Error))
         return;
-      JObject jobject = JObject.Parse(result.Text);
-      if (jobject == null)
+      JObject reply = JObject.Parse(result.Text);
+      if (reply == null)
         return;
-      JArray jarray = jobject.Value<JArray>("to");
-      if (jarray.IsNullOrEmpty())
+      JArray recipients = reply.Value<JArray>("to");
+      if (recipients.IsNullOrEmpty())
         return;
       IActiveSocial activeSocial = Social.Active as IActiveSocial;
-      AuthenProvider providerId = AuthenProvider.AP_FACEBOOK;
       // Invited recipients are loaded into the shared user cache; no completion callback is
       // requested.
-      string[] accountUserIDs = jarray.ToObject<string[]>();
-      Action<IUserProfile[]> OnCompleted = null;
-      activeSocial.LoadUsersByAccountID(providerId, accountUserIDs, OnCompleted);
+      activeSocial.LoadUsersByAccountID(AuthenProvider.AP_FACEBOOK, recipients.ToObject<string[]>(), null);
     }
 
     public void AddFriends(List<FBUser> a_friends)
