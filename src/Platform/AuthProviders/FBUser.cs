@@ -114,18 +114,17 @@ namespace Platform.AuthProviders
     {
       // The local player is requested as "me", so the current token's own picture is fetched
       // whatever the stored id holds.
-      string str1 = !(this is ILocalUser) ? this.m_id : "me";
+      string pictureOwnerID = !(this is ILocalUser) ? this.m_id : "me";
       // Small gives 64, any other size 100, for example "me/picture?...&height=64&width=64".
-      int num1 = a_params.Size != SocialUser.ImageLoadParams.ImageSize.Small ? 100 : 64;
-      int num2 = a_params.Size != SocialUser.ImageLoadParams.ImageSize.Small ? 100 : 64;
-      string str2 = string.Format("{0}/picture?redirect=true&type=normal&height={1}&width={2}", str1, num1, num2);
-      FB.API(str2, HttpMethod.GET, new FacebookDelegate((Action<FBResult>) (a_result =>
+      int height = a_params.Size != SocialUser.ImageLoadParams.ImageSize.Small ? 100 : 64;
+      int width = a_params.Size != SocialUser.ImageLoadParams.ImageSize.Small ? 100 : 64;
+      FB.API(string.Format("{0}/picture?redirect=true&type=normal&height={1}&width={2}", pictureOwnerID, height, width), HttpMethod.GET, new FacebookDelegate((Action<FBResult>) (a_result =>
       {
-        Texture2D texture2D = null;
+        Texture2D picture = null;
         if (string.IsNullOrEmpty(a_result.Error))
-          texture2D = a_result.Texture;
+          picture = a_result.Texture;
         // The callback always runs, with null when the request failed.
-        OnLoadedFromAccount(texture2D);
+        OnLoadedFromAccount(picture);
       })), null);
     }
   }
