@@ -205,8 +205,7 @@ namespace Accounting
 
                 // Equality needs both name and type to match, while the hash uses only the name,
                 // which is consistent because equal items share a name.
-                bool eq = object.ReferenceEquals(a, b) || (aNull && bNull) || (!aNull && !bNull && a.m_name == b.m_name && a.m_type == b.m_type);
-                return eq;
+                return object.ReferenceEquals(a, b) || (aNull && bNull) || (!aNull && !bNull && a.m_name == b.m_name && a.m_type == b.m_type);
             }
 
             public static bool operator !=(ItemType a, ItemType b)
@@ -334,8 +333,7 @@ namespace Accounting
             {
                 // Amount, balance and times are left out of the hash, so entries that differ only
                 // in those fields land under the same key and can be merged.
-                var hash = cid + transRefNum + currencyType + itemType + itemId + reason;
-                return hash.GetHashCode();
+                return (cid + transRefNum + currencyType + itemType + itemId + reason).GetHashCode();
             }
 
             public bool Combinable(Entry a_otherEntry)
@@ -452,8 +450,7 @@ namespace Accounting
 
                     foreach (Entry e in m_entriesToProcess)
                     {
-                        JObject entryObj = e.ToJSON();
-                        transactionList.Add(entryObj);
+                        transactionList.Add(e.ToJSON());
                     }
 
                     JsonSerializerSettings dateSerializationOverride = new JsonSerializerSettings();
@@ -496,12 +493,12 @@ namespace Accounting
                                 JArray results = responseJson.Value<JArray>("result");
                                 if (results != null)
                                 {
-                                    foreach (JObject jObj in results.Children())
+                                    foreach (JObject entryResult in results.Children())
                                     {
-                                        int entryStatus = jObj.Value<int>("status");
+                                        int entryStatus = entryResult.Value<int>("status");
                                         if (entryStatus != 0)
                                         {
-                                            string entryError = jObj.Value<string>("statusMessage");
+                                            string entryError = entryResult.Value<string>("statusMessage");
                                             Logger.LogError(SUBSYSTEM, $"Entry upload failure: {entryError}");
                                         }
                                     }
