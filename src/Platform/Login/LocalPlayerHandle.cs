@@ -1150,10 +1150,10 @@ namespace Platform.Login
 						providerID.TryParse(provider, out providerID);
 						
 						// ignore recommended friends listed with authentication not supported on this device
-						int num = (int)providerID;
+						int providerIndex = (int)providerID;
 						// A name that does not map to a supported provider yields a negative value
 						// and is skipped, which also keeps the array index in range.
-						if (num < 0)
+						if (providerIndex < 0)
 							continue;
 						
 						// ignore recommended friends listed with Facebook account handles,
@@ -1163,11 +1163,11 @@ namespace Platform.Login
 						
 						// store only this user as a separate collection of player handles, which will
 						// be used to load existing instances of users
-						returnedFriends[num].Add(returnedFriend);
+						returnedFriends[providerIndex].Add(returnedFriend);
 						
 						// notify of change
-						if (!accountChanged[num] && !m_accountFriends[num].Contains(returnedFriend.id))
-							accountChanged[num] = true;
+						if (!accountChanged[providerIndex] && !m_accountFriends[providerIndex].Contains(returnedFriend.id))
+							accountChanged[providerIndex] = true;
 					}
 				}
 			}
@@ -1191,19 +1191,19 @@ namespace Platform.Login
 			var users = UnityEngine.Social.Active as IActiveSocial;
 			
 			// use data to populate the tracking sets
-			for (int num = 0; num < AuthenProviderFactory.NUM_AUTHENTICATORS; num++)
-				users.LoadUsersByPlayerHandle(returnedFriends[num].ToArray(), null);
+			for (int i = 0; i < AuthenProviderFactory.NUM_AUTHENTICATORS; i++)
+				users.LoadUsersByPlayerHandle(returnedFriends[i].ToArray(), null);
 			
 			// Runs after the load requests are issued, so the new ID sets are in place before any
 			// load callback can read them.
-			for (int num = 0; num < AuthenProviderFactory.NUM_AUTHENTICATORS; num++)
+			for (int i = 0; i < AuthenProviderFactory.NUM_AUTHENTICATORS; i++)
 			{
-				if (accountChanged[num])
+				if (accountChanged[i])
 				{
 					// A new set replaces the old one, and references taken earlier keep the
 					// previous contents.
-					m_accountFriends[num] = new System.Collections.Generic.HashSet<string>(returnedFriends[num].Select((a_accountFriend) => a_accountFriend.id));
-					if (LocalPlayerHandle.OnAccountFriendsUpdated != null) LocalPlayerHandle.OnAccountFriendsUpdated((AuthenProvider)num);
+					m_accountFriends[i] = new System.Collections.Generic.HashSet<string>(returnedFriends[i].Select((a_accountFriend) => a_accountFriend.id));
+					if (LocalPlayerHandle.OnAccountFriendsUpdated != null) LocalPlayerHandle.OnAccountFriendsUpdated((AuthenProvider)i);
 				}
 			}
 		}
@@ -1627,9 +1627,9 @@ namespace Platform.Login
 						a_changedGifts = true;
 					else
 					{
-						for (int num = 0; a_changedGifts == false && num < gifts.Count; num++)
+						for (int i = 0; a_changedGifts == false && i < gifts.Count; i++)
 						{
-							if (originalGifts[num] != gifts[num])
+							if (originalGifts[i] != gifts[i])
 								a_changedGifts = true;
 						}
 					}
@@ -1939,8 +1939,7 @@ namespace Platform.Login
 							// A reported count of 0 leaves the previous set untouched.
 							if (count != 0)
 							{
-								int index = i;
-								m_accountFriends[index] = new System.Collections.Generic.HashSet<string>(friendsToSubmit.Select((IAuthUser a_friend) => a_friend.playerHandle.id));
+								m_accountFriends[i] = new System.Collections.Generic.HashSet<string>(friendsToSubmit.Select((IAuthUser a_friend) => a_friend.playerHandle.id));
 								if (LocalPlayerHandle.OnAccountFriendsUpdated != null) LocalPlayerHandle.OnAccountFriendsUpdated(providerID);
 							}
 						}
@@ -2245,9 +2244,9 @@ namespace Platform.Login
 				}
 				
 				// do not allow recommendations to include any account friends
-				for (int num = 0; num < AuthenProviderFactory.NUM_AUTHENTICATORS; num++)
+				for (int i = 0; i < AuthenProviderFactory.NUM_AUTHENTICATORS; i++)
 				{
-					if (playerHandle.HasAccountFriend(a_recommendation, (AuthenProvider)num))
+					if (playerHandle.HasAccountFriend(a_recommendation, (AuthenProvider)i))
 					{
 						LocalPlayerHandle.NotifyRequestComplete(OnComplete, PlayerHandleResult.MissingRequired);
 						yield break;
@@ -2467,8 +2466,8 @@ namespace Platform.Login
 				LocalPlayerHandle.OnBlockListUpdated();
 			if (LocalPlayerHandle.OnAccountFriendsUpdated != null)
 			{
-				for (int num = 0; num < AuthenProviderFactory.NUM_AUTHENTICATORS; num++)
-					LocalPlayerHandle.OnAccountFriendsUpdated((AuthenProvider)num);
+				for (int i = 0; i < AuthenProviderFactory.NUM_AUTHENTICATORS; i++)
+					LocalPlayerHandle.OnAccountFriendsUpdated((AuthenProvider)i);
 			}
 			
 			if (LocalPlayerHandle.OnFriendListUpdated != null)
@@ -2550,8 +2549,8 @@ namespace Platform.Login
 						
 						// Stops at the first provider whose set contains the ID; such users are
 						// never recommended.
-						for (int num = 0; !account && num < AuthenProviderFactory.NUM_AUTHENTICATORS; num++)
-							account = handle.m_accountFriends[num].Contains(returnedRecommendation.id);
+						for (int i = 0; !account && i < AuthenProviderFactory.NUM_AUTHENTICATORS; i++)
+							account = handle.m_accountFriends[i].Contains(returnedRecommendation.id);
 						
 						if (account)
 							continue;
