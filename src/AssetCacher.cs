@@ -55,7 +55,7 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 						   where T : Object
 	{
 		// Zero is never a valid tid. The string overloads also map unparsable input to zero.
-		if (a_tid == 0)
+		if (a_tid == tid.NULL)
 		{
 			return null;
 		}
@@ -94,7 +94,7 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 		}
 		int tidVal = 0;
 		int.TryParse(s_tid, out tidVal);
-		if (tidVal == 0)
+		if (tidVal == tid.NULL)
 		{
 			Logger.LogError(SubSys, "trying to cache an asset not by TID " + s_tid);
 			return null;
@@ -144,7 +144,7 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 		}
 		int tidVal = 0;
 		int.TryParse(a_tid, out tidVal);
-		if (tidVal == 0)
+		if (tidVal == tid.NULL)
 		{
 			Logger.LogError(SubSys, "trying to cache an asset not by TID " + a_tid);
 			yield break;
@@ -174,7 +174,7 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 		}
 		int tidVal = 0;
 		int.TryParse(s_tid, out tidVal);
-		if (tidVal == 0)
+		if (tidVal == tid.NULL)
 		{
 			Logger.LogError(SubSys, "trying to check cached asset not by TID " + s_tid);
 			return false;
@@ -317,7 +317,7 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 		Application.backgroundLoadingPriority = ThreadPriority.Low;
 		foreach (int tidVal in a_assets)
 		{
-			if (tidVal == 0)
+			if (tidVal == tid.NULL)
 			{
 				continue;
 			}
