@@ -9,7 +9,7 @@ public class BoostSpellAsset : SpellAsset
 	public override bool Process()
 	{
 		// A TID of 0 grants nothing, but the casting flag is still cleared and the spell succeeds.
-		if (m_itemTID != 0)
+		if (m_itemTID != tid.NULL)
 		{
 			ItemAsset itemAsset = InventoryManager.FindItemByTID(m_itemTID);
 			if (itemAsset != null)
