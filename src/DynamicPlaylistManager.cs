@@ -56,7 +56,7 @@ public class DynamicPlaylistManager : MonoSingleton<DynamicPlaylistManager>
 	public void Load(int a_playlistID)
 	{
 		// An ID of zero is ignored and takes no reference.
-		if(a_playlistID == 0)
+		if(a_playlistID == tid.NULL)
 		{
 			return;
 		}
