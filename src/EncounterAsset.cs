@@ -115,7 +115,7 @@ public class EncounterAsset : TemplateObject
 
         public bool IsValid()
         {
-            if(prefabID == 0)
+            if(prefabID == tid.NULL)
                 return false;
 
             return true;
