@@ -339,7 +339,7 @@ public class EndOfGameManager : MonoSingleton<EndOfGameManager>
         {
             // Heroes without a token prefab are skipped here and again in PlayHeroTokenFX, so they
             // never get a token.
-            if (hero == null || hero.TokenPrefabID == 0)
+            if (hero == null || hero.TokenPrefabID == tid.NULL)
             {
                 continue;
             }
@@ -786,7 +786,7 @@ public class EndOfGameManager : MonoSingleton<EndOfGameManager>
         for (int i = 0; i < m_data.m_validHeroes.Count; i++)
         {
             HeroTemplateAsset hero = m_data.m_validHeroes[i];
-            if (hero == null || hero.TokenPrefabID == 0)
+            if (hero == null || hero.TokenPrefabID == tid.NULL)
             {
                 continue;
             }
