@@ -210,7 +210,7 @@ public class EnemyVisual : MonoBehaviour, IEventSystemHandler
 			UnityEngine.Object.Destroy(material);
 		}
 
-		m_currentMaterialTID = 0;
+		m_currentMaterialTID = tid.NULL;
 	}
 
 	public void Init(FightData a_fightData, bool a_playSpawn, float? a_additiveScale)
