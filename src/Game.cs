@@ -3327,7 +3327,7 @@ public class Game : MonoBehaviour {
     for (int i = 0; i < context.m_itemsToReward.Count; i++) {
       int itemID = context.m_itemsToReward[i];
       // Item ID 0 in the reward list is skipped.
-      if (itemID != 0) {
+      if (itemID != tid.NULL) {
         ItemAsset newItemToReward = InventoryManager.FindItemByTID(itemID);
         InventoryManager.AddItem(newItemToReward, 1, true, new Accounting.PurchaseInfo(Accounting.Ledger.Reason.Reward) { gameDetails = "New game plus reward" });
       }
