@@ -1053,7 +1053,7 @@ public class GameClient : MonoSingleton<GameClient>
 		int selectedHeroID = PlayerPrefs.GetInt(GameClient.PLAYERPREFS_HERO_KEY, 0);
 		// A stored value of 0 means no hero is saved, because 0 is also the default when the key
 		// is missing.
-		if (selectedHeroID == 0)
+		if (selectedHeroID == tid.NULL)
 		{
 			return null;
 		}
