@@ -46,7 +46,7 @@ public class GameLoader : MonoBehaviour
         foreach (int templateID in m_templateIDsToLoad)
         {
             // Zero marks an unset slot in the serialized list and is skipped.
-            if (templateID == 0)
+            if (templateID == tid.NULL)
             {
                 continue;
             }
