@@ -542,7 +542,7 @@ public class GameScreen : UIScreen
                     m_boostEffect = null;
                     // The removal effect needs both a template id and a positive lifetime, because
                     // it is returned to the pool only after that lifetime.
-                    if (m_premiumBoostRemovalFXTID != 0 && m_premiumBoostRemovalLifetime > 0)
+                    if (m_premiumBoostRemovalFXTID != tid.NULL && m_premiumBoostRemovalLifetime > 0)
                     {
                         var removalFX = MonoSingleton<GameClient>.Instance.PoolManager.RequestObject(m_premiumBoostRemovalFXTID,null);
                         if (removalFX != null)
