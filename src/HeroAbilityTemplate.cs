@@ -65,7 +65,7 @@ public class HeroAbilityTemplate : MonoBehaviour
     {
       // The template ID is looked up once and cached; zero doubles as "not yet looked up", so a
       // component reporting zero is queried again on every read.
-      if(m_abilityTID == 0)
+      if(m_abilityTID == tid.NULL)
       {
         TemplateID templateID = gameObject.GetComponent<TemplateID>();
         if(templateID != null)
