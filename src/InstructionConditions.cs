@@ -471,7 +471,7 @@ public class ItemCountCondition : PopupCondition
     public override bool IsSatisfied()
     {
         // A template ID of 0 means no item is chosen, and the step never passes.
-        if (m_itemTID != 0)
+        if (m_itemTID != tid.NULL)
         {
             int count = InventoryManager.GetQuantity(m_itemTID);
             // Exact match: holding more than m_count fails. The default of 1 means exactly one of
