@@ -735,7 +735,7 @@ public class InventoryManager
         // The sign of the quantity picks Add or Subtract. Zero records nothing, though the
         // PurchaseInfo fields are still written.
         a_purchaseInfo.quantity = a_quantity;
-        if (a_purchaseInfo.templateId == 0)
+        if (a_purchaseInfo.templateId == tid.NULL)
         {
             a_purchaseInfo.templateId = (uint)a_item.TID;
         }
@@ -1070,7 +1070,7 @@ public class InventoryManager
         int totalWeight = 0;
         foreach (var lootEntry in a_lootTable.LootEntries)
         {
-            if (lootEntry.ItemTID == 0 || lootEntry.MinimumLevel > GlobalStats.CurrentLevel)
+            if (lootEntry.ItemTID == tid.NULL || lootEntry.MinimumLevel > GlobalStats.CurrentLevel)
             {
                 continue;
             }
@@ -1154,7 +1154,7 @@ public class InventoryManager
         {
             // Only entries with at least one always-drop condition qualify, and every condition
             // must be satisfied.
-            if (lootEntry.ItemTID == 0 || lootEntry.AlwaysDropConditions == null || lootEntry.AlwaysDropConditions.Count == 0)
+            if (lootEntry.ItemTID == tid.NULL || lootEntry.AlwaysDropConditions == null || lootEntry.AlwaysDropConditions.Count == 0)
             {
                 continue;
             }
