@@ -21,7 +21,7 @@ public class ItemPack : ItemPackBase
                 int itemTID = e.m_table.Roll(filter);
 
                 // No more drop.
-                if (itemTID == 0)
+                if (itemTID == tid.NULL)
                 {
                     // A zero TID means nothing could drop. This ends only this entry's remaining
                     // rolls; the next table still rolls.
