@@ -152,7 +152,7 @@ public class ItemPackCreator : EverStoreCreator
 
         // A TID of 0 leaves the pack null, which makes CreateProduct fail and GetDisplayData
         // return empty.
-        m_itemPack = (m_itemPackTID != 0)
+        m_itemPack = (m_itemPackTID != tid.NULL)
             ? AssetFactory.Instance().InstantiateComponent<ItemPackBase>((int)m_itemPackTID)
             : null; // Means we were loaded via JSON
 
