@@ -185,7 +185,7 @@ public class NewGameEssenceAcquiredControl : MonoBehaviour
 	protected void CreateEssenceFX()
 	{		
 		// An ID of 0 means no FX prefab was assigned.
-		if (m_essenceFXID == 0)
+		if (m_essenceFXID == tid.NULL)
 		{
 			Logger.LogError(SUBSYSTEM, "CreateEssenceFX - EssenceFXID is null");
 			return;
