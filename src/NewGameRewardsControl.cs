@@ -418,7 +418,7 @@ public class NewGameRewardsControl : MonoBehaviour
 	private void AddItem(int a_itemTID)
 	{
 		// A TID of zero means no item; it is skipped quietly, as are TIDs with no matching item.
-		if (a_itemTID == 0)
+		if (a_itemTID == tid.NULL)
 		{
 			return;
 		}
