@@ -206,7 +206,7 @@ public class NewGameStarAcquiredControl : MonoBehaviour
     protected void CreateStarFX()
     {
         //null check
-        if(m_starFXID == 0)
+        if(m_starFXID == tid.NULL)
         {
             // Zero means no effect prefab was assigned, so the window opens without particles.
             Logger.LogError(SUBSYSTEM,"CreateStarFX - starFXID is null");
