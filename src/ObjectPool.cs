@@ -355,7 +355,7 @@ public class ObjectPool
         Node pool = null;
         // If the alias already owns a node, the requested ID shares it so both IDs pool the same
         // instances.
-        if (extraTid != 0 && m_nodes.TryGetValue(extraTid, out pool))
+        if (extraTid != tid.NULL && m_nodes.TryGetValue(extraTid, out pool))
         {
             // if we already have node, adding that node with the base ID
             m_nodes.Add(a_baseID, pool);
@@ -366,7 +366,7 @@ public class ObjectPool
         m_nodes.Add(a_baseID, pool);
 
         // also need to add the node with the discovered ID to prevent lookup failures
-        if (extraTid != 0)
+        if (extraTid != tid.NULL)
         {
             // Registering the alias lets Push find the node from an instance's own TID.
             m_nodes.Add(extraTid, pool);
