@@ -116,7 +116,7 @@ public class PetInstance
     /// </summary>
     public void InitPetHeroAbility()
     {
-        if (PetAsset == null || PetAsset.AbilityPrefabTID == 0)
+        if (PetAsset == null || PetAsset.AbilityPrefabTID == tid.NULL)
         {
             return;
         }
