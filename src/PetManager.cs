@@ -97,7 +97,7 @@ public class PetManager
                     PetData.ActivePetTID = value;
                     // LastOwnedPetTID only records pets that are permanently owned, or 0. A
                     // temporary pet never becomes the fallback target.
-                    if (IsPetOwned(PetData.ActivePetTID) || PetData.ActivePetTID == 0)
+                    if (IsPetOwned(PetData.ActivePetTID) || PetData.ActivePetTID == tid.NULL)
                     {
                         PetData.LastOwnedPetTID = PetData.ActivePetTID;
                     }
@@ -194,11 +194,11 @@ public class PetManager
         {
             if (ActivePetTID == a_petTID)
             {
-                ActivePetTID = 0;
+                ActivePetTID = tid.NULL;
             }
             if (PetData.LastOwnedPetTID == a_petTID)
             {
-				PetData.LastOwnedPetTID = 0;
+				PetData.LastOwnedPetTID = tid.NULL;
             }
             WriteToPersistence ();
             if (OnPetLocked != null)
@@ -214,9 +214,9 @@ public class PetManager
     /// </summary>
     public bool SetActivePet (int a_petTID)
     {
-        if (a_petTID == 0)
+        if (a_petTID == tid.NULL)
         {
-            ActivePetTID = 0;
+            ActivePetTID = tid.NULL;
             return false;
         }
         foreach (int owned in PetData.OwnedPets)
@@ -284,11 +284,11 @@ public class PetManager
 
         // Repairs saved state that points at a pet no longer owned, then falls back to the first
         // owned pet. The load event fires after this repair.
-        if (ActivePetTID != 0 && !IsPetOwned (ActivePetTID) && !IsPetTemporarilyOwned(ActivePetTID))
+        if (ActivePetTID != tid.NULL && !IsPetOwned (ActivePetTID) && !IsPetTemporarilyOwned(ActivePetTID))
         {
-            ActivePetTID = 0;
+            ActivePetTID = tid.NULL;
         }
-        if (ActivePetTID == 0 && OwnedPetIDs.Count != 0)
+        if (ActivePetTID == tid.NULL && OwnedPetIDs.Count != 0)
         {
             SetActivePet (OwnedPetIDs [0]);
         }
