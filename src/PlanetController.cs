@@ -932,7 +932,7 @@ public class PlanetController : MonoBehaviour
 		if (m_timeDevourerWorldPrefab.World == null
 			|| m_timeDevourerWorldPrefab.World.WorldBossData == null
 			|| m_timeDevourerWorldPrefab.World.WorldBossData.MainBoss == null
-            || m_timeDevourerWorldPrefab.World.WorldBossData.MainBoss.prefabID == 0)
+            || m_timeDevourerWorldPrefab.World.WorldBossData.MainBoss.prefabID == tid.NULL)
 		{
 			Logger.LogError(SUBSYSTEM, "GetTimeDevourerEnemyPrefab - Unable to get prefab from time devourer world - " + m_timeDevourerWorldPrefab);
 			return 0;
