@@ -113,7 +113,7 @@ public class PoolAssetRef
     /// </summary>
     public void Clear()
     {
-        TID = 0;
+        TID = tid.NULL;
         Asset = null;
         Loading = false;
         FailedToLoad = false;
