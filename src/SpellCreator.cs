@@ -62,7 +62,7 @@ public class SpellCreator : EverStoreCreator
         base.OnBeforeSerialize();
         if (m_spell == null)
         {
-            m_spellTID = 0;
+            m_spellTID = tid.NULL;
             return;
         }
         m_spellTID = (uint)m_spell.TID;
@@ -72,7 +72,7 @@ public class SpellCreator : EverStoreCreator
     {
         if (m_spell != null) { return; }
         OnAfterDeserialize();
-        if (m_spellTID == 0)
+        if (m_spellTID == tid.NULL)
         {
             m_spell = null;
             return;
