@@ -55,7 +55,7 @@ public class TextureRenderRequester : Singleton<TextureRenderRequester>
 	{
 		// Template ID 0 is ignored. A repeat ID is dropped only while its load is still running;
 		// after that it can be requested again.
-		if (a_tid == 0 || m_asyncLoadsInProgress.Contains(a_tid))
+		if (a_tid == tid.NULL || m_asyncLoadsInProgress.Contains(a_tid))
 		{
 			return;
 		}
@@ -81,7 +81,7 @@ public class TextureRenderRequester : Singleton<TextureRenderRequester>
 	{		
 		uint templateID = PoolUtility.GetTemplateID(prefab);
 		// Templates the pool has already preloaded are skipped.
-		if (templateID == 0 || MonoSingleton<GameClient>.Instance.PoolManager.HasPreloaded(templateID))
+		if (templateID == tid.NULL || MonoSingleton<GameClient>.Instance.PoolManager.HasPreloaded(templateID))
 		{
 			return;
 		}
