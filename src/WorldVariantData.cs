@@ -65,7 +65,7 @@ public class WorldVariantData : TemplateObject
 	/// </summary>
 	public void LoadEncounter()
 	{
-		if( m_encounterMobsInstance == null && m_encounterMobs != 0 )
+		if( m_encounterMobsInstance == null && m_encounterMobs != tid.NULL )
 			m_encounterMobsInstance = MonoSingleton<AssetCacher>.Instance.CacheAsset<EncounterAsset>( m_encounterMobs, 1, AssetCacher.FlushMethod.Remove );
 	}
 
