@@ -1429,15 +1429,15 @@ public class Game : MonoBehaviour {
     // after the wait.
     Application.backgroundLoadingPriority = ThreadPriority.High;
 
-    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<GameObject>(1752847514, PrizeProgressionLoaded), "PrizeProgressionLoaded");
-    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<HeroProgressionAsset>(1609483734, HeroProgressionLoaded), "HeroProgressionLoaded");
-    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<ZodiacProgressionAsset>(1718461599, ZodiacProgressionLoaded), "ZodiacProgressionLoaded");
-    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<LootTableAsset>(2108129249, ItemProgressionLoaded), "ItemProgressionLoaded");
-    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<StatsContainer>(129241149, StatContainerLoaded), "StatContainerLoaded");
-    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<SpiritProgressionAsset>(2118368749, SpriritProgressionLoaded), "SpriritProgressionLoaded");
-    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<LootTableAsset>(2004738616, BossItemProgressionLoaded), "BossItemProgressionLoaded");
-    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<GameObject>(1689790917, AttackEffectLoaded), "AttackEffectLoaded");
-    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<GameObject>(162136314, CritEffectLoaded), "CritEffectLoaded");
+    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<GameObject>(GameClient.PRIZE_PROGRESSION_ASSET_TID, PrizeProgressionLoaded), "PrizeProgressionLoaded");
+    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<HeroProgressionAsset>(GameClient.HERO_PROGRESSION_ASSET_TID, HeroProgressionLoaded), "HeroProgressionLoaded");
+    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<ZodiacProgressionAsset>(GameClient.ZODIAC_PROGRESSION_ASSET_TID, ZodiacProgressionLoaded), "ZodiacProgressionLoaded");
+    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<LootTableAsset>(GameClient.ITEM_PROGRESSION_ASSET_TID, ItemProgressionLoaded), "ItemProgressionLoaded");
+    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<StatsContainer>(GameClient.STATS_ASSET_TID, StatContainerLoaded), "StatContainerLoaded");
+    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<SpiritProgressionAsset>(GameClient.SPIRIT_PROGRESSION_ASSET_TID, SpriritProgressionLoaded), "SpriritProgressionLoaded");
+    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<LootTableAsset>(GameClient.BOSS_ITEM_PROGRESSION_ASSET_TID, BossItemProgressionLoaded), "BossItemProgressionLoaded");
+    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<GameObject>(GameClient.ATTACK_EFFECT_PREFAB_TID, AttackEffectLoaded), "AttackEffectLoaded");
+    Runnable.Run(AssetFactory.Instance().AsyncLoadAsset<GameObject>(GameClient.CRITICAL_EFFECT_PREFAB_TID, CritEffectLoaded), "CritEffectLoaded");
 
     HeroViewerManager.Instance.VerifyCreate();
 
