@@ -259,7 +259,7 @@ public class AbilityButton : MonoBehaviour {
 
         if (HeroAbility.ExecuteAbility(false, false)) {
             Logger.LogStatus("AbilityButton", "Executing ability");
-            Game.PlaySoundByName(m_abilityActivateSound, 1191013482, null);
+            Game.PlaySoundByName(m_abilityActivateSound, Game.GenericSoundBankID, null);
             GlobalStats.LifetimeHeroAbilityCastings.Add(1);
         }
         else {
