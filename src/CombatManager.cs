@@ -1808,7 +1808,7 @@ public class CombatManager
     {
         Planet.Advance(1);
 
-        Game.PlaySoundByName( "Hero_MoveForward", 1191013482, null );
+        Game.PlaySoundByName( "Hero_MoveForward", Game.GenericSoundBankID, null );
 
         if (OnRotateForwardStart != null)
         {
