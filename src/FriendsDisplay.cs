@@ -301,7 +301,7 @@ public class FriendsDisplay : MonoBehaviour
 
 			if( a_result == PlayerHandle.PlayerHandleResult.Success )
 			{
-                Game.PlaySoundByName( m_SfxSendAll, 1191013482, null );
+                Game.PlaySoundByName( m_SfxSendAll, Game.GenericSoundBankID, null );
 
 				if( m_fxSendAll != null )
 				{
@@ -332,7 +332,7 @@ public class FriendsDisplay : MonoBehaviour
 		}
 
 		FriendManager.Instance.CollectAllFriendGifts( null );
-        Game.PlaySoundByName(m_SfxCollectAll, 1191013482, null);
+        Game.PlaySoundByName(m_SfxCollectAll, Game.GenericSoundBankID, null);
 	}
 
 	public void OnClickLeaderboardButton()
