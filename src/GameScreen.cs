@@ -1497,7 +1497,7 @@ public class GameScreen : UIScreen
 		}
 
 		//Sound for the level banner
-		Game.PlaySoundByName("Level_Complete", 1191013482, null);
+		Game.PlaySoundByName("Level_Complete", Game.GenericSoundBankID, null);
 	}
 
 	bool m_timeGateTextIsWaitingForServerTimeUpdate = false;
