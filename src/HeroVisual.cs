@@ -543,7 +543,7 @@ public class HeroVisual : MonoBehaviour
 
         if (a_playAudio)
         {
-            Game.PlaySoundByName(audio, 49700711);
+            Game.PlaySoundByName(audio, EnemyVisual.GENERIC_GETHIT_SFX_ID);
         }
     }
 
