@@ -182,7 +182,7 @@ public class ItemBannerManager : MonoSingleton<ItemBannerManager>
 
         ShowResource(resourceData);
         // Only gold plays a reveal sound.
-        Game.PlaySoundByName("Gold_Reveal", 1191013482, null);
+        Game.PlaySoundByName("Gold_Reveal", Game.GenericSoundBankID, null);
     }
 
     public void ShowGems(BigInteger a_amount)
