@@ -252,7 +252,7 @@ public class SummonSpiritPopupControl : MonoBehaviour
 		Game.instance.SpiritProgression.RerollSpirits( ref spirits );
 		ResetSpirits();
 		DisplaySelectedSpirits( spirits );
-		Game.PlaySoundByName("SummonWindow_Reroll", 1191013482, null);
+		Game.PlaySoundByName("SummonWindow_Reroll", Game.GenericSoundBankID, null);
 	}
 
 	private void OpenStore()
@@ -293,7 +293,7 @@ public class SummonSpiritPopupControl : MonoBehaviour
 			EverClickerTutorialManager.Instance.PostTrigger( null, ClickerTutorialEvents.TUTORIAL_EVENT_ON_SUMMON_SPIRIT_SUCCESS );
 			Platform.Logging.Logger.LogStatus("SummonSpiritPopupControl","PerformSummon - posting event");
 			Platform.Utility.MonoSingleton<GameClient>.Instance.ClientEventManager.NotifyEvent( ClickerEvents.EVENT_ON_SUMMON_SPIRIT, new EventParticipant() );
-			Game.PlaySoundByName( "SummonWindow_Summon", 1191013482, null );
+			Game.PlaySoundByName( "SummonWindow_Summon", Game.GenericSoundBankID, null );
 			Platform.Logging.Logger.LogStatus("SummonSpiritPopupControl","PerformSummon end");
 		}
 		catch ( Exception e )
