@@ -274,7 +274,7 @@ public class SuspendedPlayPopupControl : MonoBehaviour
 
         SetVault();
 
-        Game.PlaySoundByName("WelcomeBack_Start", 1191013482);
+        Game.PlaySoundByName("WelcomeBack_Start", Game.GenericSoundBankID);
 
         //update the gold UI text to tick instead of instantly updating it
         m_updateGold = true;
