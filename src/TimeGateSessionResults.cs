@@ -75,7 +75,7 @@ public class TimeGateSessionResults : MonoBehaviour
         m_sessionCompleteBanner = AssetFactory.Instance().InstantiateAsset(TIME_GATE_COMPLETED_TID);
         EverUIUtils.SetParent(m_sessionCompleteBanner.GetComponent<RectTransform>(), m_instance.transform.parent);
         m_sessionCompleteBanner.GetComponentInChildren<Animator>().SetBool("Play", true);
-        Game.PlaySoundByName("Level_Complete", 1191013482, null);
+        Game.PlaySoundByName("Level_Complete", Game.GenericSoundBankID, null);
         GameUtils.AddTimer(SessionCompleteCleanUp, "TGSR:SessionCompleteCleanUp", 3.0f);
     }
 
