@@ -166,10 +166,10 @@ public class HeroViewerManager : MonoSingleton<HeroViewerManager>
 			Logger.LogError("HeroViewerManager", "Attempt to CreateFromPrefab when HeroViewerManager already exists");
 			return null;
 		}
-		HeroViewerManager heroViewerManager = AssetFactory.Instance().InstantiateComponent<HeroViewerManager>(762641273);
+		HeroViewerManager heroViewerManager = AssetFactory.Instance().InstantiateComponent<HeroViewerManager>(MANAGER_TID);
 		if (heroViewerManager == null)
 		{
-			Logger.LogError("HeroViewerManager", "Unable to create HeroViewerManager using AssetPath - " + 762641273);
+			Logger.LogError("HeroViewerManager", "Unable to create HeroViewerManager using AssetPath - " + MANAGER_TID);
 			return null;
 		}
 		return heroViewerManager;
