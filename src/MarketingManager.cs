@@ -617,10 +617,10 @@ public class MarketingManager : MonoSingleton<MarketingManager>, IMarketingManag
             return null;
         }
 
-        MarketingManager instance = AssetFactory.Instance().InstantiateComponent<MarketingManager>(588165808);
+        MarketingManager instance = AssetFactory.Instance().InstantiateComponent<MarketingManager>(CoreGameData.CORE_MANAGERS_TID);
         if (instance == null)
         {
-            Logger.LogError(SUBSYSTEM, "Unable to create MarketingManager using AssetPath - " + 588165808);
+            Logger.LogError(SUBSYSTEM, "Unable to create MarketingManager using AssetPath - " + CoreGameData.CORE_MANAGERS_TID);
             return null;
         }
         return instance;
