@@ -66,7 +66,7 @@ public class EverUserManager : MonoSingleton<EverUserManager>, IUserManager
 			return null;
 		}
 
-		return AssetFactory.Instance().InstantiateComponent<EverUserManager>(588165808);
+		return AssetFactory.Instance().InstantiateComponent<EverUserManager>(CoreGameData.CORE_MANAGERS_TID);
 	}
 
 	public void ShowPlayerHandleUI(Action OnPlayerHandleVerified)
