@@ -240,7 +240,7 @@ public class LoginManager : MonoSingleton<LoginManager>, ILoginManager
       Logger.LogError("LOGIN", "Attempt to create LoginManager that already exists");
       return null;
     }
-    LoginManager loginManager = AssetFactory.Instance().InstantiateComponent<LoginManager>(588165808);
+    LoginManager loginManager = AssetFactory.Instance().InstantiateComponent<LoginManager>(CoreGameData.CORE_MANAGERS_TID);
     return loginManager;
   }
 
