@@ -1028,7 +1028,7 @@ public class GameScreen : UIScreen
 		UIUtils.SetActive(FeastHallButton, !a_startTimeGateFights && !(tutorialObj != null && !tutorialObj.Enabled));
 		// The guild button shows only once tutorial 82 is complete and no time gate fight is
 		// running.
-		UIUtils.SetActive(m_guildButton, EverClickerTutorialManager.Instance.IsTutorialComplete(82) && !a_startTimeGateFights);
+		UIUtils.SetActive(m_guildButton, EverClickerTutorialManager.Instance.IsTutorialComplete(Game.GUILDS_TUTORIAL_ID) && !a_startTimeGateFights);
 
 		UIUtils.SetActive(m_SlidingMenu, !a_startTimeGateFights);
 		UIUtils.SetActive(m_settingsButton, !a_startTimeGateFights);
