@@ -305,7 +305,7 @@ public class EverGuildMembersGroup : EverGuildGroup
         SetCountText(m_totalOfficersText, officer_count, GameClient.Instance.ClientConstants.MaxGuildOfficers);
         // The total is counted against a fixed 25, while the leader and officer limits come from
         // client constants. For example, 1 leader, 3 officers and 10 members shows 14 against 25.
-        SetCountText(m_totalMembersText, leader_count + officer_count + member_count, 25);
+        SetCountText(m_totalMembersText, leader_count + officer_count + member_count, EverGuildManager.MAX_GUILD_MEMBERS);
 
         EnableTexts(true);
     }
