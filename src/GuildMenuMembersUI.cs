@@ -249,7 +249,7 @@ public class GuildMenuMembersUI : MonoBehaviour
         {
             // Joining is allowed only once members have loaded and the guild has fewer than 25,
             // e.g. 24 members enables it, 25 disables it.
-            m_joinButton.interactable = m_members != null && m_members.Count < 25;
+            m_joinButton.interactable = m_members != null && m_members.Count < EverGuildManager.MAX_GUILD_MEMBERS;
         }
     }
 
