@@ -183,10 +183,10 @@ public class EverGuildInviteGroup : EverGuildGroup
 
 		// We populate the list with the latest non-removed requests found
 		// We will take the last 10 entries available
-		bool hasHundredRequests = (a_requests.Count > 10);
+		bool hasHundredRequests = (a_requests.Count > EverGuildManager.MAX_MEMBER_REQUESTS);
 		// Keeps at most the last 10, e.g. 14 requests give indices 4 to 13. The cap of 10 matches
 		// the MAX shown in the count text.
-		a_requests = a_requests.GetRange(hasHundredRequests ? a_requests.Count - 10 : 0, hasHundredRequests ? 10 : a_requests.Count);
+		a_requests = a_requests.GetRange(hasHundredRequests ? a_requests.Count - EverGuildManager.MAX_MEMBER_REQUESTS : 0, hasHundredRequests ? EverGuildManager.MAX_MEMBER_REQUESTS : a_requests.Count);
 
 		PendingMemberCullNodeData cullData = null;
 		for (int i = 0; i < a_requests.Count; ++i)
@@ -219,7 +219,7 @@ public class EverGuildInviteGroup : EverGuildGroup
 	private void RefreshTexts()
 	{
 		// Enabled only after the first refresh. Until then, Awake keeps the count hidden.
-		SetCountText(m_totalInviteText, m_inviteEntryList.CullNodes.Count(), 10);
+		SetCountText(m_totalInviteText, m_inviteEntryList.CullNodes.Count(), EverGuildManager.MAX_MEMBER_REQUESTS);
 		EnableTexts(true);
 	}
 
