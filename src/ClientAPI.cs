@@ -22,10 +22,10 @@ public static class ClientAPI
             return default(T);
         }
 
-        if (a_response.StatusCode == 0)
+        if (a_response.StatusCode == WebResponseCodes.OK)
             return a_response.Get<T>();
 
-        if (a_response.StatusCode == 8)
+        if (a_response.StatusCode == WebResponseCodes.OUT_OF_DATE)
         {
             ClientVersionCheck clientVersionCheck = new ClientVersionCheck();
             clientVersionCheck.Run();
