@@ -44,7 +44,7 @@ public static class SystemProfile
     public static void SetLowMemSetting(bool a_val)
     {
         m_lowMemory = a_val;
-        PlayerPrefs.SetInt(LOW_MEM_PLAYER_PREF_KEY, (a_val ? 1 : 0));
+        PlayerPrefs.SetInt(LOW_MEM_PLAYER_PREF_KEY, (a_val ? kLowMemory : kDefaultLowMemory));
         PlayerPrefs.Save();
     }
 
