@@ -46,7 +46,7 @@ public class WorldClipper
 	private const float WORLD_RADIUS = 112.0f;
 
 	private readonly Vector3 WORLD_ORIGIN = Vector3.zero;
-	private readonly Vector3 WEDGE_START = new Vector3( 0.0f, 112.0f, 0.0f );
+	private readonly Vector3 WEDGE_START = new Vector3( 0.0f, WORLD_RADIUS, 0.0f );
 	private readonly Vector3 NEAR_PLANE_TOP = new Vector3( 0.0f, 118.30f, -1.60f );
 
 	private Plane Horizon;
