@@ -147,7 +147,7 @@ public class BakedTexture : MonoBehaviour
 			return;
 
 		// Size order: source texture width, else the first target's size, else 256.
-		int texSize = 256;
+		int texSize = TextureBaker.DEFAULT_TEXTURE_WIDTH;
 		Texture sourceTexture = ParamsData.SourceMaterial.GetTexture(TARGET_TEXTURE);
 		if (sourceTexture == null && targets.Count > 0)
 		{
