@@ -110,7 +110,7 @@ public class TextureRenderRequester : Singleton<TextureRenderRequester>
 
 				// The size comes from the main texture's width only, and is 256 when there is
 				// none.
-				int texResolution = (rend.sharedMaterial.mainTexture != null) ? rend.sharedMaterial.mainTexture.width : 256;
+				int texResolution = (rend.sharedMaterial.mainTexture != null) ? rend.sharedMaterial.mainTexture.width : TextureBaker.DEFAULT_TEXTURE_WIDTH;
 				IssueTextureRequest(instanceObject, rend.sharedMaterial, texResolution, instanceObject);
 			}
 		}
