@@ -602,7 +602,7 @@ public class GuildMenuChatView : GuildMenuView
             {
                 L10N.MadlibBlock madlibBlock = new L10N.MadlibBlock();
                 // The ERRID argument is filled into the disabled-chat error text.
-                madlibBlock.AddArg("ERRID", 222);
+                madlibBlock.AddArg("ERRID", (int)ChatError.DISABLED);
                 LocalizationText localizationTextForError = EverChat.GetLocalizationTextForError(ChatError.DISABLED);
                 GenericPopupControl.DisplayWindow(null, localizationTextForError.GetStringWithFormat(madlibBlock), GenericPopupControl.ButtonType.OK);
             }
