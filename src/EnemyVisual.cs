@@ -810,7 +810,7 @@ public class EnemyVisual : MonoBehaviour, IEventSystemHandler
 			// repeat, the repeat is kept.
 			for (var i=0;i<(int)EncounterAsset.Mob.GetHitOption.MAX - 1;++i)
 			{
-				random = UnityEngine.Random.Range(1,(int)EncounterAsset.Mob.GetHitOption.MAX);
+				random = UnityEngine.Random.Range((int)EncounterAsset.Mob.GetHitOption.HIT1,(int)EncounterAsset.Mob.GetHitOption.MAX);
 				if (random != m_lastHitAnim)
 				{
 					break;
