@@ -3683,7 +3683,7 @@ public class Game : MonoBehaviour {
   /// value that rounds to 0 still pays 1. A spawn buff above 1 then multiplies the amount, so 100 ×
   /// 1.5 gives 150.
   /// </summary>
-  public BigInteger SpawnEnemyGold(float a_percent, int a_goldVisualAmount = 5) {
+  public BigInteger SpawnEnemyGold(float a_percent, int a_goldVisualAmount = InventoryManager.DEFAULT_DROP_NUMBER) {
     BigInteger goldValue;
 
     FightData currentFightData = Combat.CurrentFight;
