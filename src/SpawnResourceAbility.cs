@@ -62,7 +62,7 @@ public class SpawnResourceAbility : AbilityCustomizer
         // Nothing is spawned when the amount is zero or the stat is missing.
         if (amountToAward > 0)
         {
-            InventoryManager.SpawnResource(this.m_resourceType, amountToAward, 5);
+            InventoryManager.SpawnResource(this.m_resourceType, amountToAward, InventoryManager.DEFAULT_DROP_NUMBER);
         }
     }
 
