@@ -52,7 +52,7 @@ public class PotOfGoldManager : Singleton<PotOfGoldManager>
     Vector3 startPosition = new Vector3(Game.instance.m_rightHeroExclusion * 2.2f,
       (Game.instance.m_enemyPosition.y) + 3,
       (Game.instance.m_enemyPosition.z - 1f));
-    InventoryManager.SpawnResource(InventoryManager.ResourceType.GOLD, uncollected, 5, startPosition);
+    InventoryManager.SpawnResource(InventoryManager.ResourceType.GOLD, uncollected, InventoryManager.DEFAULT_DROP_NUMBER, startPosition);
     return true;
   }
 
