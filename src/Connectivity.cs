@@ -102,7 +102,7 @@ public class Connectivity : Singleton<Connectivity>
             if ( Strength != ConnectionStrength.None )
             {
                 // 20 is the lowest value that reads as None.
-                ChangeQuality(20);
+                ChangeQuality((int)ConnectionStrength.None);
             }
         }
         else
@@ -110,7 +110,7 @@ public class Connectivity : Singleton<Connectivity>
         {
             if ( Strength != ConnectionStrength.None )
             {
-                ChangeQuality(20);
+                ChangeQuality((int)ConnectionStrength.None);
             }
         }
         else
