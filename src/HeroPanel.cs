@@ -503,8 +503,8 @@ public class HeroPanel : MonoBehaviour {
 				long nextLevel = m_hero.HeroLevel;
 				// Rounds the level up to the next multiple of 25; an exact multiple still moves a
 				// full step, e.g. 30 gives 50 and 50 gives 75.
-				long remainder = nextLevel % 25;
-				nextLevel += 25 - remainder;
+				long remainder = nextLevel % ClientConstants.TALENT_DPS_MULTIPLIER_LEVEL_INC;
+				nextLevel += ClientConstants.TALENT_DPS_MULTIPLIER_LEVEL_INC - remainder;
 				m_hero.HeroStats.HeroTalentDPSMultiplierNextLevel.Set(nextLevel);
 
 				m_talentMultiplierUI.Show(m_hero.HeroStats.HeroTalentDPSMultiplier, nextLevel);
