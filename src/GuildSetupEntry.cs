@@ -68,7 +68,7 @@ public class GuildSetupEntry : MonoBehaviour
                 m_memberCountText.MadLibs.AddArg("Amount", m_data.MemberCount);
                 // The member count is displayed out of a fixed total of 25, the same number
                 // BrowseGuilds is given in GuildSetupUI.
-                m_memberCountText.MadLibs.AddArg("Total", 25);
+                m_memberCountText.MadLibs.AddArg("Total", EverGuildManager.MAX_GUILD_MEMBERS);
                 m_memberCountText.RefreshText();
             }
 
