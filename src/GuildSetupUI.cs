@@ -217,7 +217,7 @@ public class GuildSetupUI : MonoBehaviour
         {
             // MaxShownGuilds limits the number of results, and 25 matches the member total shown
             // on each row.
-            EverGuildManager.Instance().BrowseGuilds<EverGuildInfo>(MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, 25, onGuildList);
+            EverGuildManager.Instance().BrowseGuilds<EverGuildInfo>(MonoSingleton<GameClient>.Instance.ClientConstants.MaxShownGuilds, EverGuildManager.MAX_GUILD_MEMBERS, onGuildList);
         }
         else
         {
