@@ -37,8 +37,8 @@ public class UpgradeHero : MonoBehaviour
   private long m_currentlevelUp = 1;
   private long m_levelUpDisplay;
   private BigInteger m_costDisplay;
-  private BigInteger m_price = (BigInteger) 0;
-  private BigInteger m_curGold = (BigInteger) 0;
+  private BigInteger m_price = 0;
+  private BigInteger m_curGold = 0;
   private long m_numberOfLevels = 1;
   /// <summary>
   /// Static, so one timer is shared by every button on screen. Each button adds its own handler and
@@ -133,27 +133,27 @@ public class UpgradeHero : MonoBehaviour
   private bool ShouldUpdateCost()
   {
     BigInteger currentGold = MonoSingleton<GameClient>.Instance.CurrentGold;
-    bool flag1 = currentGold < this.m_curGold;
-    bool flag2 = currentGold > this.m_curGold;
+    bool goldDecreased = currentGold < this.m_curGold;
+    bool goldIncreased = currentGold > this.m_curGold;
     // No change in gold means nothing to recompute.
-    if (!flag2 && !flag1)
+    if (!goldIncreased && !goldDecreased)
       return false;
     // True when the cached price still covers the full number of requested levels, rather than a
     // smaller affordable count.
-    bool flag3 = this.m_hero.HeroLevel + this.m_numberOfLevels == this.m_priceLevel;
-    bool flag4 = this.m_curGold >= this.m_price;
+    bool reachedPriceLevel = this.m_hero.HeroLevel + this.m_numberOfLevels == this.m_priceLevel;
+    bool couldAfford = this.m_curGold >= this.m_price;
     this.m_curGold = currentGold;
     // The full request was already affordable, so more gold changes nothing.
-    if (flag2 && flag3 && flag4)
+    if (goldIncreased && reachedPriceLevel && couldAfford)
       return false;
     // The request was unaffordable before, so less gold keeps it at the minimum and shows the same
     // price.
-    if (flag1 && !flag4)
+    if (goldDecreased && !couldAfford)
       return false;
-    bool flag5 = currentGold >= this.m_price;
+    bool canAfford = currentGold >= this.m_price;
     // The request was unaffordable before and still is, so the affordable count cannot have grown
     // past the one-level fallback.
-    if (flag2 && !flag4 && !flag5)
+    if (goldIncreased && !couldAfford && !canAfford)
       return false;
     return true;
   }
@@ -163,41 +163,41 @@ public class UpgradeHero : MonoBehaviour
   /// </summary>
   private void ComputeCost()
   {
-    double a_discount = Game.instance.CalculatePercentDiscount();
-    BigInteger a_remainingGold = MonoSingleton<GameClient>.Instance.CurrentGold;
+    double discount = Game.instance.CalculatePercentDiscount();
+    BigInteger remainingGold = MonoSingleton<GameClient>.Instance.CurrentGold;
     // Gold is scaled up by 1/discount so that undiscounted level costs can be compared to it. For
     // example, 900 gold at a 0.9 multiplier buys 1000 gold's worth of levels.
-    if (a_discount != 1.0)
-      a_remainingGold = BigInteger.Multiply(a_remainingGold, 1.0 / a_discount, BigInteger.RoundingModeType.RoundDown);
+    if (discount != 1.0)
+      remainingGold = BigInteger.Multiply(remainingGold, 1.0 / discount, BigInteger.RoundingModeType.RoundDown);
     this.m_priceLevel = this.m_hero.HeroLevel + this.m_numberOfLevels;
     this.m_currentlevelUp = this.m_numberOfLevels;
     this.m_hero.HeroStats.HeroLevelCostFinalLevel.Set(this.m_priceLevel);
-    this.m_price = (BigInteger) this.m_hero.HeroStats.HeroLevelCostTotal;
-    if (this.m_price > a_remainingGold)
+    this.m_price = this.m_hero.HeroStats.HeroLevelCostTotal;
+    if (this.m_price > remainingGold)
     {
-      this.m_hero.HeroStats.PlayerCurrentGold.Set(a_remainingGold);
+      this.m_hero.HeroStats.PlayerCurrentGold.Set(remainingGold);
       this.m_hero.HeroStats.HeroMaxLevelsPurchasableLogOne.Set(this.m_hero.HeroStats.HeroMaxLevelsPurchasableOne.Value.Log());
-      this.m_hero.HeroStats.HeroMaxLevelsPurchasableLogTwo.Set(Math.Log((double) this.m_hero.HeroStats.HeroMaxLevelsPurchasableTwo));
+      this.m_hero.HeroStats.HeroMaxLevelsPurchasableLogTwo.Set(Math.Log(this.m_hero.HeroStats.HeroMaxLevelsPurchasableTwo));
       // Rounded down and clamped to at least 1, so the button always offers one level, even when
       // that level is unaffordable.
       this.m_currentlevelUp = Math.Max(this.m_hero.HeroStats.HeroMaxLevelsPurchasable.Value.ToBigInteger(BigInteger.RoundingModeType.RoundDown, 0L).LongValue(), 1L);
       this.m_priceLevel = this.m_hero.HeroLevel + this.m_currentlevelUp;
       this.m_hero.HeroStats.HeroLevelCostFinalLevel.Set(this.m_priceLevel);
-      this.m_price = (BigInteger) this.m_hero.HeroStats.HeroLevelCostTotal;
+      this.m_price = this.m_hero.HeroStats.HeroLevelCostTotal;
     }
     // Stops at 1 level even if it is still too expensive. The button then shows a price the player
     // cannot yet pay.
-    while (this.m_price > a_remainingGold && this.m_currentlevelUp > 1L)
+    while (this.m_price > remainingGold && this.m_currentlevelUp > 1L)
     {
       --this.m_currentlevelUp;
       this.m_priceLevel = this.m_hero.HeroLevel + this.m_currentlevelUp;
       this.m_hero.HeroStats.HeroLevelCostFinalLevel.Set(this.m_priceLevel);
-      this.m_price = (BigInteger) this.m_hero.HeroStats.HeroLevelCostTotal;
+      this.m_price = this.m_hero.HeroStats.HeroLevelCostTotal;
     }
     // Converts back to what the player actually pays. The 0.9999 threshold ignores float noise
     // around "no discount".
-    if (a_discount < 0.9999)
-      this.m_price = BigInteger.Multiply(this.m_price, a_discount, BigInteger.RoundingModeType.RoundDown);
+    if (discount < 0.9999)
+      this.m_price = BigInteger.Multiply(this.m_price, discount, BigInteger.RoundingModeType.RoundDown);
     if (!this.m_price.IsZero())
       return;
     // A zero price becomes the maximum value, so gold >= price fails and the button never offers a
@@ -212,14 +212,14 @@ public class UpgradeHero : MonoBehaviour
     {
       if (!this.ShouldUpdateCost() && !a_update)
         return;
-      BigInteger price = this.m_price;
+      BigInteger previousPrice = this.m_price;
       this.ComputeCost();
       this.SetLevelUpAmount(this.m_currentlevelUp);
       this.SetCostAmount(this.m_price);
       this.OnGoldChanged();
       // The next-level DPS preview is refreshed only when the price changed or a refresh was
       // forced.
-      if (!(this.m_price != price) && !a_update)
+      if (!(this.m_price != previousPrice) && !a_update)
         return;
       this.m_heroScreen.SetNextLevelDPS(a_update);
     }
@@ -267,7 +267,7 @@ public class UpgradeHero : MonoBehaviour
       // Level-up happens after gold is spent, and before the analytics call below so that the
       // logged HeroLevel is the new one.
       this.m_hero.LevelUp(this.m_currentlevelUp);
-      GlobalStats.LifetimeHeroLevels.Add((BigInteger) this.m_currentlevelUp);
+      GlobalStats.LifetimeHeroLevels.Add(this.m_currentlevelUp);
       this.m_heroScreen.UpdateHeroUpgradeButtons();
       this.m_heroScreen.PlayLevelUpFX();
       Game.PlaySoundByName("HeroDisplay_LevelUp");
@@ -283,9 +283,9 @@ public class UpgradeHero : MonoBehaviour
       MonoSingleton<GameClient>.Instance.UpdateTotalAwakenedHeroes();
       // Read after Awaken(). The avatar is swapped only when this is not the hero's first lifetime
       // awaken.
-      bool flag = !this.m_hero.IsFirstLifetimeAwaken;
+      bool isRepeatAwaken = !this.m_hero.IsFirstLifetimeAwaken;
       this.m_heroScreen.Awaken();
-      if (flag)
+      if (isRepeatAwaken)
       {
         this.m_heroScreen.SwapAvatar();
         if (Game.instance.SetHeroAvatar(this.m_hero))
@@ -295,7 +295,7 @@ public class UpgradeHero : MonoBehaviour
       Singleton<Analytics>.Instance().LogEvent("HERO_AWAKEN", this.m_hero.HeroTemplate.TID, (int) GlobalStats.CurrentLevel.Get(), (int) GlobalStats.CurrentDefeatedCount.Get() + 1);
       if (GlobalStats.NewGameCount.Value > 0L && this.m_hero.HeroIndex == 0L)
       {
-        long purchasedFighterLevels = (long) GlobalStats.PrePurchasedFighterLevels;
+        long purchasedFighterLevels = GlobalStats.PrePurchasedFighterLevels;
         if (purchasedFighterLevels > 0L)
           this.m_hero.PreloadLevels(purchasedFighterLevels);
       }
