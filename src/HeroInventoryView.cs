@@ -75,7 +75,7 @@ public class HeroInventoryView : MonoBehaviour
   public void Display()
   {
     this.UpdateLvlUpText(this.m_LevelUpValues[0]);
-    BigInteger bigInteger = BigInteger.CreateWithValueZero;
+    BigInteger revealGold = BigInteger.CreateWithValueZero;
     using (Dictionary<int, HeroInstance>.Enumerator enumerator = MonoSingleton<GameClient>.Instance.HeroDataInstances.GetEnumerator())
     {
       while (enumerator.MoveNext())
@@ -83,19 +83,18 @@ public class HeroInventoryView : MonoBehaviour
         KeyValuePair<int, HeroInstance> current = enumerator.Current;
         HeroInventoryView.HeroDisplayData heroDisplayData = new HeroInventoryView.HeroDisplayData();
         heroDisplayData.Hero = current.Value;
-        heroDisplayData.RevealGold = bigInteger;
-        HeroInventoryView.HeroDisplayData displayData = heroDisplayData;
+        heroDisplayData.RevealGold = revealGold;
         // Add throws on a duplicate key, so calling Display twice without clearing m_heroDisplays
         // would fail.
-        this.m_heroDisplays.Add(current.Key, displayData);
+        this.m_heroDisplays.Add(current.Key, heroDisplayData);
         // Awakened heroes and index 0 always get a panel. Others need to be unlocked and to have
         // current gold at or above the threshold carried over from the preceding hero.
-        if (current.Value.IsAwakened || current.Value.HeroIndex == 0L || current.Value.IsUnlocked && (BigInteger) GlobalStats.CurrentGold >= bigInteger)
-          this.CreateHeroInfoView(displayData);
+        if (current.Value.IsAwakened || current.Value.HeroIndex == 0L || current.Value.IsUnlocked && (BigInteger) GlobalStats.CurrentGold >= revealGold)
+          this.CreateHeroInfoView(heroDisplayData);
         // The reveal threshold for the next hero is set from this hero: the one after index 0
         // needs 1 gold, and each later one needs the previous hero's AwakenCost. The first hero in
         // the enumeration therefore gets zero.
-        bigInteger = current.Value.HeroIndex != 0L ? current.Value.AwakenCost : (BigInteger) 1L;
+        revealGold = current.Value.HeroIndex != 0L ? current.Value.AwakenCost : 1L;
       }
     }
   }
@@ -114,9 +113,9 @@ public class HeroInventoryView : MonoBehaviour
     this.m_LevelUpValueIndex = (this.m_LevelUpValueIndex + 1) % this.m_LevelUpValues.Length;
     // A multiplier of 1 counts as switched off and plays the deactivate sound.
     if (this.LevelUpValue == 1)
-      Game.PlaySoundByName("LevelUpMultiplier_Deactivate", 1191013482);
+      Game.PlaySoundByName("LevelUpMultiplier_Deactivate", Game.GenericSoundBankID);
     else
-      Game.PlaySoundByName("LevelUpMultiplier_Activate", 1191013482);
+      Game.PlaySoundByName("LevelUpMultiplier_Activate", Game.GenericSoundBankID);
     this.UpdateLvlUpText(this.LevelUpValue);
     using (Dictionary<int, HeroInventoryView.HeroDisplayData>.Enumerator enumerator = this.m_heroDisplays.GetEnumerator())
     {
@@ -145,15 +144,15 @@ public class HeroInventoryView : MonoBehaviour
       return;
     // Stops inertia first so it cannot override the position that is set next.
     this.m_scrollRect.StopMovement();
-    RectTransform component = heroPanel.GetComponent<RectTransform>();
-    float num1 = component.rect.height / 2f;
+    RectTransform panelTransform = heroPanel.GetComponent<RectTransform>();
+    float halfHeight = panelTransform.rect.height / 2f;
     // Moves the content so the panel's centre sits m_focusScrollOffset below the top. For example,
     // with localPosition.y = -500, a height of 100 and an offset of 20, this gives 500 - 50 - 20 =
     // 430.
-    float num2 = component.localPosition.y * -1f - num1 - this.m_focusScrollOffset;
+    float targetY = panelTransform.localPosition.y * -1f - halfHeight - this.m_focusScrollOffset;
     Vector3 anchoredPosition3D = this.m_scrollRect.content.anchoredPosition3D;
-    Vector3 vector3 = new Vector3(anchoredPosition3D.x, num2, this.m_scrollRect.content.anchoredPosition3D.z);
-    this.m_scrollRect.content.anchoredPosition3D = vector3;
+    Vector3 focusedPosition = new Vector3(anchoredPosition3D.x, targetY, this.m_scrollRect.content.anchoredPosition3D.z);
+    this.m_scrollRect.content.anchoredPosition3D = focusedPosition;
   }
 
   public void HeroTabValueChangedHandler(bool a_on)
@@ -219,17 +218,17 @@ public class HeroInventoryView : MonoBehaviour
   private void CreateHeroInfoView(HeroInventoryView.HeroDisplayData a_heroDisplayData)
   {
     GameObject cullableObject = UnityEngine.Object.Instantiate<GameObject>(this.m_heroPanelPrefabCache);
-    HeroPanel component = cullableObject.GetComponent<HeroPanel>();
-    if (component == null)
+    HeroPanel heroPanel = cullableObject.GetComponent<HeroPanel>();
+    if (heroPanel == null)
     {
       Platform.Logging.Logger.LogError("HEROINVENTORY", "HeroInventoryView::Display() - Failed to instantiate Hero Panel Prefab (" + this.m_heroPanelPrefabID + ")");
     }
     else
     {
-      a_heroDisplayData.HeroInfoView = component;
-      component.Init(a_heroDisplayData.Hero);
+      a_heroDisplayData.HeroInfoView = heroPanel;
+      heroPanel.Init(a_heroDisplayData.Hero);
       // New panels match the multiplier currently selected and not the default.
-      component.UpdateLevelUpButton(this.LevelUpValue);
+      heroPanel.UpdateLevelUpButton(this.LevelUpValue);
       ObjectCullNodeData cullNode = new ObjectCullNodeData(cullableObject);
       // The panel is added in its culled state, and CullToRect decides when it becomes visible.
       cullNode.SetCullState(true);
