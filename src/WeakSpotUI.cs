@@ -116,8 +116,7 @@ public class WeakSpotUI : MonoBehaviour, IEventSystemHandler, IPointerDownHandle
     this.m_clicked = false;
     // If a modal popup is already open, spawn FX start hidden and follow the popup open/exit
     // events after that.
-    bool a_enable = !Game.instance.ModalPopupOpen;
-    this.EnableFX(a_enable);
+    this.EnableFX(!Game.instance.ModalPopupOpen);
     if (this.m_clickBlockerImage != null)
       this.m_clickBlockerImage.enabled = true;
     if (this.m_weakSpotInstance.WeakSpotData.WeakSpotAppearSound != null)
