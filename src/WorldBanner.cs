@@ -48,26 +48,26 @@ public class WorldBanner : MonoBehaviour
     L10N.MadlibBlock madlibBlock = new L10N.MadlibBlock();
     madlibBlock.AddArg<string>("Number", MonoSingleton<GameClient>.Instance.GetLevelDisplayValue(a_newlevel));
     this.m_textWorldLevel.text = this.m_levelNumberText.GetStringWithFormat(madlibBlock);
-    bool a_boss = CombatHelpers.IsMainBossLevel(a_newlevel);
-    Game.PlaySoundByName(!a_boss || a_reshow ? "Banner_Normal" : "Banner_Boss");
-    if (a_boss && !a_reshow)
+    bool isBoss = CombatHelpers.IsMainBossLevel(a_newlevel);
+    Game.PlaySoundByName(!isBoss || a_reshow ? "Banner_Normal" : "Banner_Boss");
+    if (isBoss && !a_reshow)
       Game.instance.Combat.Planet.SetSound(new CombatPosition(a_newlevel, 0L));
-    bool flag = true;
+    bool wasActive = true;
     // A banner that was inactive plays its animation on enable, so the "Play" trigger is sent only
     // when it was already active.
     if (!this.gameObject.activeSelf)
     {
       this.gameObject.SetActive(true);
-      flag = false;
+      wasActive = false;
     }
     if (this.m_animator != null)
     {
-      if (flag)
+      if (wasActive)
         this.m_animator.SetTrigger("Play");
       if (!a_reeableInterstitals)
         return;
       // Interstitials stay blocked for 3 more seconds while the banner is on screen.
-      Runnable.Run(this.ReenableInterstitialsDelay(3f), "ReenableInterstitialsDelay");
+      Runnable.Run(this.ReenableInterstitialsDelay(DELAY_INTERSTITIALS_TIME), "ReenableInterstitialsDelay");
     }
     else
     {
