@@ -87,9 +87,7 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 	{
 		// Instances come from the pool, so state from a previous use may remain until Init is
 		// called.
-		GameObject gameObject = MonoSingleton<GameClient>.Instance.PoolManager.RequestObject(a_prefab, parent, null, true);
-		TimeGateEventEntryPanel component = gameObject.GetComponent<TimeGateEventEntryPanel>();
-		return component;
+		return MonoSingleton<GameClient>.Instance.PoolManager.RequestObject(a_prefab, parent, null, true).GetComponent<TimeGateEventEntryPanel>();
 	}
 
 	private void Start()
@@ -140,7 +138,7 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 	{
 		// Cleared first so the buttons return whatever the status turns out to be.
 		this.EnableWaitingForResponseIndicator(false);
-		LocalizationText localizationText = null;
+		LocalizationText errorText = null;
 		switch (a_status)
 		{
 		case ZenvaTor.GetTimeGateResponse.Status.OP_SUCCESS:
@@ -151,45 +149,45 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 				this.OpenTimeGateWindow();
 				return;
 			}
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetFailedDefaultText;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetFailedDefaultText;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.TIMEGATE_DOES_NOT_EXIST:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetFailedInvalidText;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetFailedInvalidText;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.LOAD_FAILED:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateLoadFailed;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateLoadFailed;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.NO_DATA_TO_LOAD:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateNoDataToLoad;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateNoDataToLoad;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.COULD_NOT_COMPLETING_TIMEGATE:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateCouldNotCompleteTimegate;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateCouldNotCompleteTimegate;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.SAVE_ERROR_ID_NULL:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateSaveErrorIdNull;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateSaveErrorIdNull;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.SAVE_ERROR_RESPONSE_NULL:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateSaveErrorResponseNull;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateSaveErrorResponseNull;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.SAVE_ERROR_STATUS_INVALID:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateSaveErrorStatusInvalid;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateSaveErrorStatusInvalid;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.SERVER_SAVE_FAILED:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateSaveFailed;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateSaveFailed;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.SERVER_RESPONSE_NULL:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateServerResponseNull;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateServerResponseNull;
 			break;
 		case ZenvaTor.GetTimeGateResponse.Status.SERVER_RESPONSE_DATA_NULL:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateResponseDataNull;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetTimeGateResponseDataNull;
 			break;
 		default:
-			localizationText = MonoSingleton<TimeGateManager>.Instance.GetFailedDefaultText;
+			errorText = MonoSingleton<TimeGateManager>.Instance.GetFailedDefaultText;
 			break;
 		}
-		if (localizationText != null)
+		if (errorText != null)
 		{
-			GenericPopupControl.DisplayWindow(string.Empty, localizationText.Text, GenericPopupControl.ButtonType.OK);
+			GenericPopupControl.DisplayWindow(string.Empty, errorText.Text, GenericPopupControl.ButtonType.OK);
 		}
 	}
 
@@ -233,12 +231,12 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 			return;
 		}
 		this.RefreshCount();
-		bool flag = false;
+		bool isFullAndNotJoined = false;
 		bool hasInstanceData = this.m_timeGate.HasInstanceData;
 		// True only while the event is still running and open to play; finished, rewarded,
 		// waiting-to-complete or expired events fall to the final branch and show the completed
 		// button instead.
-		bool flag2 = !this.m_timeGate.IsFinished && !this.m_timeGate.IsReward && !this.m_timeGate.IsWaitingToComplete && !this.m_timeGate.IsExpired;
+		bool isRunning = !this.m_timeGate.IsFinished && !this.m_timeGate.IsReward && !this.m_timeGate.IsWaitingToComplete && !this.m_timeGate.IsExpired;
 		if (!hasInstanceData)
 		{
 			this.SetLoadingAnimation(true);
@@ -249,7 +247,7 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 				this.m_TimerRemainingBtn.gameObject.SetActive(false);
 			}
 		}
-		else if (flag2)
+		else if (isRunning)
 		{
 			if (this.m_TimerRemainingBtn != null)
 			{
@@ -289,7 +287,7 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 					this.m_EventTimer.enabled = false;
 					// Marks the "full and not joined" state, the only case where the quick-remove
 					// button and the full overlay are shown.
-					flag = true;
+					isFullAndNotJoined = true;
 				}
 			}
 			else
@@ -311,8 +309,7 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 				// instead.
 				if (!MonoSingleton<PelletixServerTime>.Instance.TimeUpdatedAtLeastOnce)
 				{
-					LocalizationText localizationText = new LocalizationText("TimeGate", "WaitingForServerTimeUpdate");
-					this.UpdateLocalizedText(this.m_ButtonTimer, "Timer", localizationText.Text);
+					this.UpdateLocalizedText(this.m_ButtonTimer, "Timer", new LocalizationText("TimeGate", "WaitingForServerTimeUpdate").Text);
 				}
 				else
 				{
@@ -331,14 +328,14 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 		}
 		// Shown only once data is loaded and the event is no longer running; while loading,
 		// neither this nor the timer button is visible.
-		UIUtils.SetActive(this.m_CompletedBtn, hasInstanceData && !flag2);
+		UIUtils.SetActive(this.m_CompletedBtn, hasInstanceData && !isRunning);
 		if (this.m_quickRemoveButton != null)
 		{
-			this.m_quickRemoveButton.SetActive(flag);
+			this.m_quickRemoveButton.SetActive(isFullAndNotJoined);
 		}
 		if (this.m_fullRoot != null)
 		{
-			this.m_fullRoot.SetActive(flag);
+			this.m_fullRoot.SetActive(isFullAndNotJoined);
 		}
 		if (!string.IsNullOrEmpty(this.m_runnableName))
 		{
@@ -413,12 +410,12 @@ public class TimeGateEventEntryPanel : PlayerAvatarItem
 			this.m_enemyCountParent.SetActive(true);
 			// Kills are clamped to the target so the label never reads past it, e.g. 12 acquired
 			// of 10 needed shows "10/10".
-			int num = this.m_timeGate.TotalKillsAcquired;
-			if (num > this.m_timeGate.TotalKillsNeeded)
+			int shownKills = this.m_timeGate.TotalKillsAcquired;
+			if (shownKills > this.m_timeGate.TotalKillsNeeded)
 			{
-				num = this.m_timeGate.TotalKillsNeeded;
+				shownKills = this.m_timeGate.TotalKillsNeeded;
 			}
-			this.m_enemyCount.text = num + "/" + this.m_timeGate.TotalKillsNeeded;
+			this.m_enemyCount.text = shownKills + "/" + this.m_timeGate.TotalKillsNeeded;
 		}
 	}
 
