@@ -71,23 +71,22 @@ public class LeaderBoardTierDisplay : MonoBehaviour
 			this.m_playerEntryLayout.transform.DestroyAllChildren();
 			foreach (EverLeaderboardScore current in everLeaderboardBucket.Scores)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_playerEntryPrefabCache);
-				LeaderBoardPlayerEntry component = gameObject.GetComponent<LeaderBoardPlayerEntry>();
-				component.transform.SetParent(this.m_playerEntryLayout.transform, false);
-				component.Initialize(current);
+				LeaderBoardPlayerEntry playerEntry = UnityEngine.Object.Instantiate<GameObject>(this.m_playerEntryPrefabCache).GetComponent<LeaderBoardPlayerEntry>();
+				playerEntry.transform.SetParent(this.m_playerEntryLayout.transform, false);
+				playerEntry.Initialize(current);
 			}
 		}
-		int num = -1;
+		int localPlayerIndex = -1;
 		if (MonoSingleton<GameClient>.Instance.Leaderboard.LocalUserScore != null)
 		{
 			// This index is used as a child index in FocusPlayerCR, which relies on the one-to-one
 			// order built above.
-			num = everLeaderboardBucket.Scores.FindIndex((EverLeaderboardScore score) => score.PlayerHandle != null && score.PlayerHandle.id == MonoSingleton<GameClient>.Instance.Leaderboard.LocalUserScore.PlayerHandle.id);
+			localPlayerIndex = everLeaderboardBucket.Scores.FindIndex((EverLeaderboardScore score) => score.PlayerHandle != null && score.PlayerHandle.id == MonoSingleton<GameClient>.Instance.Leaderboard.LocalUserScore.PlayerHandle.id);
 		}
-		if (num > -1)
+		if (localPlayerIndex > -1)
 		{
 			this.ExpandTier(true);
-			base.StartCoroutine(this.FocusPlayerCR(num, a_scrollRect));
+			base.StartCoroutine(this.FocusPlayerCR(localPlayerIndex, a_scrollRect));
 		}
 		else
 		{
