@@ -113,22 +113,22 @@ public class QuestItemPack : ItemPackBase
     public override List<int> Roll()
     {
         this.Sort();
-        List<int> list = new List<int>();
+        List<int> fallbackItemTIDs = new List<int>();
         // With no unlocked sets the total is 0, so Next returns 0 and the empty list comes back.
-        int num = this.m_randomNum.Next(this.m_totalWeight);
+        int draw = this.m_randomNum.Next(this.m_totalWeight);
         foreach (ItemSet itemSet in this.m_availableSets)
         {
-            num -= itemSet.Weight;
-            if (num < 0)
+            draw -= itemSet.Weight;
+            if (draw < 0)
             {
                 // Records the chosen hero so GetHeroTemplate can report it after the roll.
                 this.m_heroTID = itemSet.HeroTID;
                 return itemSet.ItemTIDs;
             }
             // Fallback result if the loop ends without a pick.
-            list = itemSet.ItemTIDs;
+            fallbackItemTIDs = itemSet.ItemTIDs;
         }
-        return list;
+        return fallbackItemTIDs;
     }
 
     /// <summary>
