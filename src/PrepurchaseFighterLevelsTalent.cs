@@ -8,8 +8,7 @@ public class PrepurchaseFighterLevelsTalent : SpiritTalentTemplate {
     {
         // Fighter levels are per-level value times talent level, where a_lvl 0 means the current
         // level.
-        long bonus = this.CalculateBonus(0);
-        GlobalStats.PrePurchasedFighterLevels.Set(bonus);
+        GlobalStats.PrePurchasedFighterLevels.Set(this.CalculateBonus(0));
     }
 
     protected long CalculateBonus(int a_lvl = 0)
