@@ -38,20 +38,20 @@ public class FreeGemsControl : MonoBehaviour
 					return null;
 				}
 
-				RectTransform tempRect = returnControl.GetComponent<RectTransform>();
-				Transform tempTransform;
+				RectTransform popupRect = returnControl.GetComponent<RectTransform>();
+				Transform parentTransform;
 				if(null != Game.instance && null != Game.instance.uiManager)
 				{
-					tempTransform = Game.instance.uiManager.Canvas.transform;
+					parentTransform = Game.instance.uiManager.Canvas.transform;
 				}
 				else
 				{
 					// Fallback when no UI manager exists; this throws if the scene has no Canvas
 					// at all.
-					tempTransform = (GameObject.FindObjectOfType(typeof(Canvas)) as Canvas).transform;
+					parentTransform = (GameObject.FindObjectOfType(typeof(Canvas)) as Canvas).transform;
 				}
 
-				EverUIUtils.SetParent(tempRect,tempTransform);
+				EverUIUtils.SetParent(popupRect,parentTransform);
 
 				// Init runs after parenting so the popup is already under the canvas when the
 				// cooldown coroutine starts.
@@ -146,8 +146,7 @@ public class FreeGemsControl : MonoBehaviour
 					DateTime expireTime = DateTime.UtcNow.AddSeconds(
 						Platform.Utility.MonoSingleton<GameClient>.Instance.ClientConstants.FreeGemsCooldownSeconds);
 
-					long cooldown = expireTime.Ticks;
-					GlobalStats.FreeGemsCooldownExpiration.Set(cooldown);
+					GlobalStats.FreeGemsCooldownExpiration.Set(expireTime.Ticks);
 					// Written to persistence right away so the cooldown holds even if the app is
 					// killed before the next save.
 					GlobalStats.Container.WriteToPersistence();
