@@ -178,10 +178,10 @@ public class PassiveSimulator : Singleton<PassiveSimulator>
 
 		// Zero means the simulated span is measured from the last collect time to the server time
 		// just fetched.
-		bool rValue = this.CalculatePassiveGold( 0 );
+		bool succeeded = this.CalculatePassiveGold( 0 );
 		if ( a_event != null )
 		{
-			a_event( rValue );
+			a_event( succeeded );
 		}
 	}
 
@@ -296,7 +296,7 @@ public class PassiveSimulator : Singleton<PassiveSimulator>
 
 		// Truncates to whole kills: 600 seconds at 7 seconds per kill gives 85 kills, and the
 		// leftover time is lost.
-		BigInteger totalKills = ( BigInteger ) ( long ) ( (SimulateTime) / timePerKill );
+		BigInteger totalKills = ( long ) ( (SimulateTime) / timePerKill );
 		if ( totalKills <= 0 )
 		{
 			Logger.LogStatus( SUBSYSTEM, "totalKills is <= 0. so returning" );
