@@ -80,10 +80,10 @@ public class DailyRewardDisplay : MonoBehaviour
             DailyRewardManager.RewardDisplayData displayData = a_ladder[i];
             // Days before the current one are marked as collected, and only the current day is
             // drawn as active.
-            bool flag = i < dayIndex;
+            bool bCollected = i < dayIndex;
             bool bActive = i == dayIndex;
 
-            entry.SetReward(displayData, flag, bActive);
+            entry.SetReward(displayData, bCollected, bActive);
         }
     }
 
