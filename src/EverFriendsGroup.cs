@@ -260,14 +260,14 @@ public abstract class EverFriendsGroup : MonoBehaviour
 
 		SortPanels(panelList);
 
-		int num = 0;
+		int siblingIndex = 0;
 		foreach (FriendPanel entry in panelList)
 		{
-			RectTransform transform = entry.GetComponent<RectTransform>();
-			if (transform != null)
+			RectTransform entryTransform = entry.GetComponent<RectTransform>();
+			if (entryTransform != null)
 			{
-				transform.SetSiblingIndex(num);
-				++num;
+				entryTransform.SetSiblingIndex(siblingIndex);
+				++siblingIndex;
 			};
 		}
 
