@@ -416,8 +416,8 @@ public class EverClickerNotification
         {
             if(notification.Value.m_iNotificationId != m_iNotificationId)
             {
-                var ts = notification.Value.m_triggerTime - DateTime.Now.AddSeconds(m_iNotificationTime); // Find the difference between notifications
-                int totalSecondDifference = (int) Math.Abs(ts.TotalSeconds);    // convert to seconds
+                var timeDifference = notification.Value.m_triggerTime - DateTime.Now.AddSeconds(m_iNotificationTime); // Find the difference between notifications
+                int totalSecondDifference = (int) Math.Abs(timeDifference.TotalSeconds);    // convert to seconds
                 // if we are within a certain amount of time from another notification then skip
                 if(totalSecondDifference <= GameClient.Instance.ClientConstants.m_iNotificationLimit)
                 {
