@@ -124,8 +124,8 @@ public class AnimationEventSoundBehavior : MonoBehaviour
 	[Conditional("VERBOSE_LOGGING")]
 	protected void LogSoundEvent(string a_eventName, string a_params)
 	{
-		string str = (base.transform == null || base.transform.parent == null) ? "NONE" : base.transform.parent.name;
-		string a_message = string.Format("EventName: {0}, Time: {1}, Obj: {2}, ParentObj: {3}, Params: {4}", a_eventName, Time.time, base.name, str, a_params);
+		string parentName = (base.transform == null || base.transform.parent == null) ? "NONE" : base.transform.parent.name;
+		string message = string.Format("EventName: {0}, Time: {1}, Obj: {2}, ParentObj: {3}, Params: {4}", a_eventName, Time.time, base.name, parentName, a_params);
 	}
 
 	/// <summary>
@@ -133,28 +133,28 @@ public class AnimationEventSoundBehavior : MonoBehaviour
 	/// </summary>
 	public void TriggerAudioEvent(string a_eventName)
 	{
-		EventSound value;
-		if (m_eventSoundsDict.TryGetValue(a_eventName.ToLower(), out value))
+		EventSound eventSound;
+		if (m_eventSoundsDict.TryGetValue(a_eventName.ToLower(), out eventSound))
 		{
 			// The muting flags block only playback; stops and audio triggers still run.
 			if (!DisablePlayingSounds && !MuteSounds)
 			{
-				for (int i = 0; i < value.m_soundsToPlay.Count; i++)
+				for (int i = 0; i < eventSound.m_soundsToPlay.Count; i++)
 				{
-					value.m_soundsToPlay[i].Play(this);
+					eventSound.m_soundsToPlay[i].Play(this);
 				}
-				for (int j = 0; j < value.m_globalSoundsToPlay.Count; j++)
+				for (int j = 0; j < eventSound.m_globalSoundsToPlay.Count; j++)
 				{
-					value.m_globalSoundsToPlay[j].Play(this);
+					eventSound.m_globalSoundsToPlay[j].Play(this);
 				}
 			}
-			for (int k = 0; k < value.m_soundsToStop.Count; k++)
+			for (int k = 0; k < eventSound.m_soundsToStop.Count; k++)
 			{
-				value.m_soundsToStop[k].m_group.Stop(this, value.m_soundsToStop[k].m_fadeTimeInSecs);
+				eventSound.m_soundsToStop[k].m_group.Stop(this, eventSound.m_soundsToStop[k].m_fadeTimeInSecs);
 			}
-			for (int l = 0; l < value.m_audioTriggers.Count; l++)
+			for (int l = 0; l < eventSound.m_audioTriggers.Count; l++)
 			{
-				MonoSingleton<AudioManager>.Instance.FireEvent(value.m_audioTriggers[l]);
+				MonoSingleton<AudioManager>.Instance.FireEvent(eventSound.m_audioTriggers[l]);
 			}
 		}
 		else
