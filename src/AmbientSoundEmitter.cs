@@ -61,15 +61,15 @@ public class AmbientSoundEmitter : MonoBehaviour
 				break;
 			default:
 			{
-				int num;
+				int soundIndex;
 				// With three or more, redraws until the pick differs from the last one, so no
 				// sound plays twice in a row.
 				do
 				{
-					num = UnityEngine.Random.Range(0, m_oneOffSounds.Count);
+					soundIndex = UnityEngine.Random.Range(0, m_oneOffSounds.Count);
 				}
-				while (num == m_lastSoundIndex);
-				m_lastSoundIndex = num;
+				while (soundIndex == m_lastSoundIndex);
+				m_lastSoundIndex = soundIndex;
 				break;
 			}
 			}
@@ -102,7 +102,7 @@ public class AmbientSoundEmitter : MonoBehaviour
 	{
 		// The random spread is at least 2 seconds. Example: min 2, max 10 gives 2 to 10 seconds;
 		// min 8, max 5 gives 8 to 10.
-		return Time.time + m_minimumRepeatDelay + UnityEngine.Random.Range(0f, Math.Max(m_maximumRepeatDelay - m_minimumRepeatDelay, 2f));
+		return Time.time + m_minimumRepeatDelay + UnityEngine.Random.Range(0f, Math.Max(m_maximumRepeatDelay - m_minimumRepeatDelay, c_minimumDelayRange));
 	}
 
 	public void SetVoume(float a_volume)
