@@ -42,8 +42,7 @@ namespace ZenvaTor
 		public override int GetHashCode()
 		{
 			// Built from the same two fields as Equals, so equal refs always get equal hashes.
-			string str = m_timeGateDataID + m_ownerHandleID;
-			return str.GetHashCode();
+			return (m_timeGateDataID + m_ownerHandleID).GetHashCode();
 		}
 
 		public override string ToString()
