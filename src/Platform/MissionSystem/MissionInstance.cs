@@ -628,7 +628,7 @@ namespace Platform.MissionSystem
 			}
 		}
 
-		private void OnArcTimer(TimerWheel.Timer a_DailyTimer)
+		private void OnArcTimer(TimerWheel.Timer a_pTimer)
 		{
 			Logger.LogStatus("MissionInstance", "Time limit exceeded.");
 			FailMissionArc();
