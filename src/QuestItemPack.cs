@@ -80,7 +80,7 @@ public class QuestItemPack : ItemPackBase
             HeroInstance heroInstance = null;
             // With no game client or a zero hero TID, the instance stays null and the set is
             // logged and skipped.
-            if (MonoSingleton<GameClient>.HasInstance && itemSet.HeroTID != 0)
+            if (MonoSingleton<GameClient>.HasInstance && itemSet.HeroTID != tid.NULL)
             {
                 heroInstance = MonoSingleton<GameClient>.Instance.GetHeroInstanceByTID(itemSet.HeroTID, false);
             }
