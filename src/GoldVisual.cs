@@ -71,21 +71,18 @@ public class GoldVisual : CollectibleVisual
 		if ((bool)m_goldNumericDisplay)
 		{
 			PoolManager poolManager = Platform.Utility.MonoSingleton<GameClient>.Instance.PoolManager;
-			GameObject original = m_goldNumericDisplay;
-			Transform parent = null;
-			Vector3? position = base.gameObject.transform.position;
-			GameObject gameObject = poolManager.RequestObject(original, parent, position);
-			if ((bool)gameObject)
+			GameObject displayObject = poolManager.RequestObject(m_goldNumericDisplay, null, base.gameObject.transform.position);
+			if ((bool)displayObject)
 			{
-				NumericDisplay component = gameObject.GetComponent<NumericDisplay>();
+				NumericDisplay numericDisplay = displayObject.GetComponent<NumericDisplay>();
 				// Fallback lifetime when the pooled object has no NumericDisplay.
-				float a_lifeTime = 1f;
-				if ((bool)component)
+				float lifeTime = 1f;
+				if ((bool)numericDisplay)
 				{
-					component.Init(CollectAmount, m_goldTextAnimation);
-					a_lifeTime = component.duration;
+					numericDisplay.Init(CollectAmount, m_goldTextAnimation);
+					lifeTime = numericDisplay.duration;
 				}
-				new TimedReturnObject(gameObject, a_lifeTime);
+				new TimedReturnObject(displayObject, lifeTime);
 			}
 		}
 		// Gold is only credited while the client exists; the display and sounds still run without
@@ -101,11 +98,8 @@ public class GoldVisual : CollectibleVisual
 	private void PlayActiveCollectFX()
 	{
 		PoolManager poolManager = Platform.Utility.MonoSingleton<GameClient>.Instance.PoolManager;
-		GameObject original = m_BonusCollectEffect;
-		Transform parent = null;
-		Vector3? position = base.gameObject.transform.position;
-		GameObject a_obj = poolManager.RequestObject(original, parent, position);
+		GameObject effect = poolManager.RequestObject(m_BonusCollectEffect, null, base.gameObject.transform.position);
 		// Returned to the pool after the prefab's particle duration.
-		new TimedReturnObject(a_obj, m_BonusCollectEffect.GetComponent<ParticleSystem>().duration);
+		new TimedReturnObject(effect, m_BonusCollectEffect.GetComponent<ParticleSystem>().duration);
 	}
 }
