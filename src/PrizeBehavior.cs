@@ -119,13 +119,13 @@ public class PrizeBehavior : MonoBehaviour, IClickCollect
 			Logger.LogError("PrizeBehavior", "Failed to get Animator");
 			return;
 		}
-		GameObject gameObject = Platform.Utility.MonoSingleton<GameClient>.Instance.PoolManager.RequestObject(m_spawnFXPrefab, m_spawnFXParent);
-		gameObject.transform.localPosition = m_spawnFXPrefab.transform.position;
-		Platform.Utility.MonoSingleton<GameClient>.Instance.PoolManager.ReturnObjectDelayed(gameObject, m_spawnFXRemovalDelay);
+		GameObject spawnFX = Platform.Utility.MonoSingleton<GameClient>.Instance.PoolManager.RequestObject(m_spawnFXPrefab, m_spawnFXParent);
+		spawnFX.transform.localPosition = m_spawnFXPrefab.transform.position;
+		Platform.Utility.MonoSingleton<GameClient>.Instance.PoolManager.ReturnObjectDelayed(spawnFX, m_spawnFXRemovalDelay);
 		m_animator.Play(m_idleAnim);
-		foreach (ParticleSystem particleSystemsToToggle in m_particleSystemsToToggle)
+		foreach (ParticleSystem systemToToggle in m_particleSystemsToToggle)
 		{
-			ParticleSystem.EmissionModule emission = particleSystemsToToggle.emission;
+			ParticleSystem.EmissionModule emission = systemToToggle.emission;
 			emission.enabled = true;
 		}
 		m_prizeAppear.Play(this);
@@ -154,9 +154,9 @@ public class PrizeBehavior : MonoBehaviour, IClickCollect
 	private void Cleanup()
 	{
 		Game.instance.OnSetFullScreen -= ScaleToFullScreen;
-		foreach (ParticleSystem particleSystemsToToggle in m_particleSystemsToToggle)
+		foreach (ParticleSystem systemToToggle in m_particleSystemsToToggle)
 		{
-			ParticleSystem.EmissionModule emission = particleSystemsToToggle.emission;
+			ParticleSystem.EmissionModule emission = systemToToggle.emission;
 			emission.enabled = false;
 		}
 
@@ -252,12 +252,12 @@ public class PrizeBehavior : MonoBehaviour, IClickCollect
 	{
 		Vector3 destPos = (!a_fullScreen) ? Vector3.zero : m_parent.FullScreenOffset;
 		Vector3 startPos = (!a_fullScreen) ? m_parent.FullScreenOffset : Vector3.zero;
-		float timer = Time.time;
+		float startTime = Time.time;
 		// Moves the offset over m_scaleToFullScreenTime, rebuilding the curve each frame so the
 		// prize follows the shifting path.
-		while (timer > Time.time - m_scaleToFullScreenTime)
+		while (startTime > Time.time - m_scaleToFullScreenTime)
 		{
-			float time = (Time.time - timer) / m_scaleToFullScreenTime;
+			float time = (Time.time - startTime) / m_scaleToFullScreenTime;
 			m_fullScreenOffset = Vector3.Lerp(startPos, destPos, time);
 			CreateCurve();
 			yield return null;
