@@ -33,7 +33,7 @@ public class EggPlateVisual : MonoBehaviour
 		// The consume FX spawns at the plate's current position; the pooled object goes to a
 		// TimedReturnObject with m_fxTimeout.
 		GameObject objectGO = poolManager.RequestObject(m_consumeFXID, null, new Vector3?(base.transform.position), true);
-		TimedReturnObject obj = new TimedReturnObject(objectGO, m_fxTimeout);
+		new TimedReturnObject(objectGO, m_fxTimeout);
 	}
 	
 	public void PlayEggImpactFX()
@@ -41,7 +41,7 @@ public class EggPlateVisual : MonoBehaviour
 		PoolManager poolManager = GameClient.Instance.PoolManager;
 		// The same m_fxTimeout applies to both the impact and the consume effect.
 		GameObject objectGO = poolManager.RequestObject(m_impactFXID, null, new Vector3?(base.transform.position), true);
-		TimedReturnObject obj = new TimedReturnObject(objectGO, m_fxTimeout);
+		new TimedReturnObject(objectGO, m_fxTimeout);
 	}
 	#endregion
 }
