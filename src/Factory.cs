@@ -157,16 +157,16 @@ public class Factory : ScriptableObject, ISerializationCallbackReceiver
 	public static Factory CreateFactory(AssetPath a_assetName)
 	{
 		// Paths without an extension get ".asset", e.g. "Items" becomes "Items.asset".
-		AssetPath val = !a_assetName.HasExtension ? new AssetPath(a_assetName.Path + ".asset") : a_assetName;
+		AssetPath assetPath = !a_assetName.HasExtension ? new AssetPath(a_assetName.Path + ".asset") : a_assetName;
 		Factory factory = null;
 		if (AssetLoader != null)
 		{
-			factory = AssetLoader.LoadAsset<Factory>(val);
+			factory = AssetLoader.LoadAsset<Factory>(assetPath);
 		}
 		// The Unity object cast makes a destroyed asset count as null too.
 		if (factory == null)
 		{
-			factory = Resources.Load(val.FileNameWithoutExtension) as Factory;
+			factory = Resources.Load(assetPath.FileNameWithoutExtension) as Factory;
 		}
 		if (factory == null)
 		{
@@ -183,8 +183,8 @@ public class Factory : ScriptableObject, ISerializationCallbackReceiver
 
 	public void OnAfterDeserialize()
 	{
-		JsonSerializerSettings val = new JsonSerializerSettings();
-		val.Converters.Add(new ICreator.JsonConverter());
+		JsonSerializerSettings settings = new JsonSerializerSettings();
+		settings.Converters.Add(new ICreator.JsonConverter());
 		m_creatorList.Clear();
 		m_creatorMap.Clear();
 		for (int i = 0; i < m_creatorStore.Count; i++)
@@ -192,7 +192,7 @@ public class Factory : ScriptableObject, ISerializationCallbackReceiver
 			string text = m_creatorStore[i];
 			if (!string.IsNullOrEmpty(text))
 			{
-				ICreator creator = Newtonsoft.Json.JsonConvert.DeserializeObject<ICreator>(text, val);
+				ICreator creator = Newtonsoft.Json.JsonConvert.DeserializeObject<ICreator>(text, settings);
 				if (creator != null)
 				{
 					m_creatorList.Add(creator);
@@ -205,14 +205,14 @@ public class Factory : ScriptableObject, ISerializationCallbackReceiver
 
 	public void OnBeforeSerialize()
 	{
-		JsonSerializerSettings val = new JsonSerializerSettings();
-		val.Converters.Add(new ICreator.JsonConverter());
+		JsonSerializerSettings settings = new JsonSerializerSettings();
+		settings.Converters.Add(new ICreator.JsonConverter());
 		// Rebuilt from scratch, so stored records follow the list order.
 		m_creatorStore.Clear();
 		for (int i = 0; i < m_creatorList.Count; i++)
 		{
-			ICreator a_obj = m_creatorList[i];
-			string item = Newtonsoft.Json.JsonConvert.SerializeObject(a_obj, Formatting.None, val);
+			ICreator creator = m_creatorList[i];
+			string item = Newtonsoft.Json.JsonConvert.SerializeObject(creator, Formatting.None, settings);
 			m_creatorStore.Add(item);
 		}
 	}
