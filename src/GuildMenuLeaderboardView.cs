@@ -267,22 +267,22 @@ public class GuildMenuLeaderboardView : GuildMenuView
 		// Both collections are rebuilt from scratch on each member refresh.
 		m_entries.Clear();
 		m_entryList.Clear();
-		LeaderboardCullNodeData val = null;
+		LeaderboardCullNodeData nodeData = null;
 
         for (int i = 0; i < a_members.Count; ++i)
 		{
 			EverGuildMemberInfo cast_info = a_members[i] as EverGuildMemberInfo;
 			// Skips a member that appears twice in the response so it gets a single row.
-			if (m_entries.TryGetValue(cast_info, out val) && val != null)
+			if (m_entries.TryGetValue(cast_info, out nodeData) && nodeData != null)
 			{
                 continue;
 			}
 
             // Construct a new tracking db.
-            val = new LeaderboardCullNodeData(cast_info, m_entryPool);
+            nodeData = new LeaderboardCullNodeData(cast_info, m_entryPool);
 
-            m_entries.Add(cast_info, val);
-            m_entryList.AddCullNode(val);
+            m_entries.Add(cast_info, nodeData);
+            m_entryList.AddCullNode(nodeData);
         }
 		//Order leaderboard data
 		m_entryList.SortNodes(m_comparer);
