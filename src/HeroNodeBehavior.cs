@@ -28,11 +28,11 @@ public class HeroNodeBehavior : MonoBehaviour
 		// RemoveHero should be called first.
 		m_heroVisual = a_hero.CreateHeroVisual();
 		
-		Transform transform = this.transform;
+		Transform nodeTransform = this.transform;
 		Transform heroTransform = m_heroVisual.transform;
 		
-		heroTransform.position = transform.position;
-		heroTransform.rotation = transform.rotation;
+		heroTransform.position = nodeTransform.position;
+		heroTransform.rotation = nodeTransform.rotation;
 		
 		m_heroVisual.ShowFeastHall();
 	}
