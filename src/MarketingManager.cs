@@ -429,8 +429,8 @@ public class MarketingManager : MonoSingleton<MarketingManager>, IMarketingManag
 				return;
 			}
 
-			bool val = (bool)value;
-			PlayerPrefs.SetInt (SfxMuteKey, (val ? 1 : 0));
+			bool muted = (bool)value;
+			PlayerPrefs.SetInt (SfxMuteKey, (muted ? 1 : 0));
 		}
 	}
 
@@ -450,8 +450,8 @@ public class MarketingManager : MonoSingleton<MarketingManager>, IMarketingManag
 				return;
 			}
 
-			bool val = (bool)value;
-			PlayerPrefs.SetInt (MusicMuteKey, (val ? 1 : 0));
+			bool muted = (bool)value;
+			PlayerPrefs.SetInt (MusicMuteKey, (muted ? 1 : 0));
 		}
 	}
 
