@@ -94,8 +94,8 @@ public class PrivacyPolicyPopupControl : MonoBehaviour
 			Logger.LogError("PrivacyPolicyPopupControl", "Cannot find a Canvas to attach to");
 			return;
 		}
-		RectTransform component = GetComponent<RectTransform>();
-		EverUIUtils.SetParent(component, canvas.transform);
+		RectTransform rectTransform = GetComponent<RectTransform>();
+		EverUIUtils.SetParent(rectTransform, canvas.transform);
 		m_optInAction = a_optInAction;
 		if (m_viewPolicyButton != null)
 		{
