@@ -164,15 +164,15 @@ public class SpiritTemplateAsset : TemplateObject
 		}
 
 		m_stats = a_stats;
-		Transform transform = Game.instance.gameObject.transform.FindChild( "SpiritPool" );
-		if ( transform == null )
+		Transform spiritPool = Game.instance.gameObject.transform.FindChild( "SpiritPool" );
+		if ( spiritPool == null )
 		{
 			GameObject go = new GameObject();
 			go.name = "SpiritPool";
 			go.transform.parent = Game.instance.gameObject.transform;
-			transform = go.transform;
+			spiritPool = go.transform;
 		}
-		m_talentInstance.transform.parent = transform;
+		m_talentInstance.transform.parent = spiritPool;
 		m_talentInstance.gameObject.SetActive( true );
 	}
 
