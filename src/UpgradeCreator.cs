@@ -124,27 +124,27 @@ public class UpgradeCreator : EverStoreCreator
         // Display text always comes from level 1 of the type, whatever m_level is.
         if( m_type == UpgradeType.AUTOCLICKER )
         { 
-            PremiumUpgradesSettings.AutoClickerLevel a = Singleton<PremiumUpgrades>.Instance().GetAutoClickerLevel(1);
-            ItemName = a.Name.SectionKey;
-            ItemDesc = a.Description.SectionKey;
+            PremiumUpgradesSettings.AutoClickerLevel level = Singleton<PremiumUpgrades>.Instance().GetAutoClickerLevel(1);
+            ItemName = level.Name.SectionKey;
+            ItemDesc = level.Description.SectionKey;
         }
         if( m_type == UpgradeType.TREASURE )
         { 
-            PremiumUpgradesSettings.TreasureValutLevel a = Singleton<PremiumUpgrades>.Instance().GetTreasureVaultLevel(1);
-            ItemName = a.Name.SectionKey;
-            ItemDesc = a.Description.SectionKey;
+            PremiumUpgradesSettings.TreasureValutLevel level = Singleton<PremiumUpgrades>.Instance().GetTreasureVaultLevel(1);
+            ItemName = level.Name.SectionKey;
+            ItemDesc = level.Description.SectionKey;
         }
         if( m_type == UpgradeType.POT_OF_GOLD )
         { 
-            PremiumUpgradesSettings.PotOfGoldLevel a = Singleton<PremiumUpgrades>.Instance().GetPotOfGoldLevel(1);
-            ItemName = a.Name.SectionKey;
-            ItemDesc = a.Description.SectionKey;
+            PremiumUpgradesSettings.PotOfGoldLevel level = Singleton<PremiumUpgrades>.Instance().GetPotOfGoldLevel(1);
+            ItemName = level.Name.SectionKey;
+            ItemDesc = level.Description.SectionKey;
         }
         if( m_type == UpgradeType.BOOTS_OF_SPEED )
         { 
-            PremiumUpgradesSettings.BootsOfSpeedLevel a = Singleton<PremiumUpgrades>.Instance().GetBootsOfSpeedLevel(1);
-            ItemName = a.Name.SectionKey;
-            ItemDesc = a.Description.SectionKey;
+            PremiumUpgradesSettings.BootsOfSpeedLevel level = Singleton<PremiumUpgrades>.Instance().GetBootsOfSpeedLevel(1);
+            ItemName = level.Name.SectionKey;
+            ItemDesc = level.Description.SectionKey;
         }
     }
 }
