@@ -118,15 +118,15 @@ public class ChatManager : MonoSingleton<ChatManager>
 
         for (int i = 0; i < a_messages.Count; i++)
         {
-            Message temp = a_messages[i];
-            int tempHash = EverChat.GetMessageHash(temp);
+            Message message = a_messages[i];
+            int messageHash = EverChat.GetMessageHash(message);
             // Adds only messages neither seen nor pending. A message already seen is never
             // re-added, even after ClearMessages.
-            if (!MonoSingleton<GuildPersistManager>.Instance.GuildData.SeenChatMessages.Contains(tempHash) && !m_unseenMessages.Contains(tempHash))
+            if (!MonoSingleton<GuildPersistManager>.Instance.GuildData.SeenChatMessages.Contains(messageHash) && !m_unseenMessages.Contains(messageHash))
             {
-                m_unseenMessages.Add(tempHash);
-                m_currentMessages.Add(temp);
-                Logger.LogStatus(SubSys, "Adding chat message: " + temp.Text + " hash: " + tempHash);
+                m_unseenMessages.Add(messageHash);
+                m_currentMessages.Add(message);
+                Logger.LogStatus(SubSys, "Adding chat message: " + message.Text + " hash: " + messageHash);
             }
         }
 
@@ -217,16 +217,16 @@ public class ChatManager : MonoSingleton<ChatManager>
     public void DebugFillChatWithMessages(int a_count, string a_keyword)
     {
         Random random = new Random(Environment.TickCount);
-        var m_dummyMessages = new List<Message>();
+        var dummyMessages = new List<Message>();
         for (int i = 0; i < a_count; ++i)
         {
             var fakeMessage = new Message();
             fakeMessage.Text = a_keyword + " debug test msg " + random.Next(0, 99999);
             fakeMessage.CreateTime = DateTime.UtcNow;
             fakeMessage.Author = null; // don't need the alias for spam
-            m_dummyMessages.Add(fakeMessage);
+            dummyMessages.Add(fakeMessage);
         }
 
-        OnReceivedMessages(m_dummyMessages);
+        OnReceivedMessages(dummyMessages);
     }
 }
