@@ -24,8 +24,7 @@ public class GuildMenuChatView : GuildMenuView
     {
         public int Compare(ChatCullNodeData lhs, ChatCullNodeData rhs)
         {
-            DateTime dateTime = lhs.Data.CreateTime;
-            if (dateTime.CompareTo(rhs.Data.CreateTime) == 0)
+            if (lhs.Data.CreateTime.CompareTo(rhs.Data.CreateTime) == 0)
             {
                 // Two messages with the same time and text compare as equal, so their relative
                 // order is not fixed.
@@ -382,15 +381,15 @@ public class GuildMenuChatView : GuildMenuView
     private IEnumerator WaitForLocalPlayerInfoCR(bool a_checkForRequests)
     {
         yield return null;
-        float m_timer = 0f;
+        float timer = 0f;
         while (!EverGuildManager.Instance().HasLocalPlayerInfo)
         {
             yield return null;
-            m_timer += Time.deltaTime;
-            if (m_timer >= 1f)
+            timer += Time.deltaTime;
+            if (timer >= 1f)
             {
                 EverGuildManager.Instance().GetMembers(EverGuildManager.Instance().LocalGuildInfo.GuildID, null);
-                m_timer = 0f;
+                timer = 0f;
             }
         }
         UIUtils.SetActive(m_motdEditButton, EverGuildManager.Instance().LocalPlayerInfo.Role != Core.Common.GuildMemberRole.MEMBER);
@@ -535,10 +534,10 @@ public class GuildMenuChatView : GuildMenuView
 
     private void UpdateRequestAlert(int a_inviteCount)
     {
-        bool a_active = a_inviteCount > 0;
+        bool showAlert = a_inviteCount > 0;
         // Only the master and officers see the alert; it also needs the player's role to be known.
-        a_active = (a_active && EverGuildManager.Instance().HasLocalPlayerInfo && EverGuildManager.Instance().LocalPlayerInfo.Role != Core.Common.GuildMemberRole.MEMBER);
-        UIUtils.SetActive(m_membersButtonAlert, a_active);
+        showAlert = (showAlert && EverGuildManager.Instance().HasLocalPlayerInfo && EverGuildManager.Instance().LocalPlayerInfo.Role != Core.Common.GuildMemberRole.MEMBER);
+        UIUtils.SetActive(m_membersButtonAlert, showAlert);
     }
 
     public void OnMembersButton()
@@ -558,10 +557,10 @@ public class GuildMenuChatView : GuildMenuView
     private void OnPendingRequests(GuildErrorCode a_errorCode, List<GuildPendingJoinInfo> a_requests)
     {
         // Both a NoRequests code and an empty or null list hide the alert.
-        bool a_active = a_errorCode != GuildErrorCode.NoRequests;
-        a_active = (a_active && a_requests != null && a_requests.Count > 0);
-        a_active = (a_active && EverGuildManager.Instance().HasLocalPlayerInfo && EverGuildManager.Instance().LocalPlayerInfo.Role != Core.Common.GuildMemberRole.MEMBER);
-        UIUtils.SetActive(m_membersButtonAlert, a_active);
+        bool showAlert = a_errorCode != GuildErrorCode.NoRequests;
+        showAlert = (showAlert && a_requests != null && a_requests.Count > 0);
+        showAlert = (showAlert && EverGuildManager.Instance().HasLocalPlayerInfo && EverGuildManager.Instance().LocalPlayerInfo.Role != Core.Common.GuildMemberRole.MEMBER);
+        UIUtils.SetActive(m_membersButtonAlert, showAlert);
     }
 
     public void OnChatButton()
@@ -594,9 +593,8 @@ public class GuildMenuChatView : GuildMenuView
                 message.CreateTime = DateTime.UtcNow;
                 message.ExternalID = string.Empty;
                 message.Author = Platform.Utility.MonoSingleton<EverUserManager>.Instance.LocalPlayerHandle;
-                Message a_msg = message;
-                m_tempLocalMessages.Add(a_msg);
-                AddChatMessage(a_msg);
+                m_tempLocalMessages.Add(message);
+                AddChatMessage(message);
             }
             else
             {
