@@ -36,12 +36,12 @@ public class StringTableUtility
             get;private set;
         }
 
-        string m_key = null;
+        string m_text = null;
         public string Text
         {
-            get { return m_key; }
+            get { return m_text; }
             // Every assignment refreshes the timestamp, even when the text is unchanged.
-            set { m_key = value; Update = DateTime.Now; }
+            set { m_text = value; Update = DateTime.Now; }
         }
 
         public Entry(string a_key, string a_text)
