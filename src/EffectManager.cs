@@ -63,8 +63,8 @@ public class EffectManager : Singleton<EffectManager>
 
 		for (int j = 0; j < m_activeEffects.Count; ++j)
 		{
-			ClickerEffects.ClickerEffect temp = m_activeEffects[j];
-			if (temp.EffectId == a_effectID)
+			ClickerEffects.ClickerEffect effect = m_activeEffects[j];
+			if (effect.EffectId == a_effectID)
 				return true;
 		}
 
@@ -141,7 +141,7 @@ public class EffectManager : Singleton<EffectManager>
         m_expiredEffects.Clear();
 	}
 
-    private System.DateTime paused;
+    private System.DateTime m_pauseTime;
     /// <summary>
     /// Wall-clock time is used because game time does not advance while the app is paused. Constant
     /// effects have no timer to adjust.
@@ -151,13 +151,13 @@ public class EffectManager : Singleton<EffectManager>
         // is it paused
         if (a_paused)
         {
-            paused = System.DateTime.UtcNow;
+            m_pauseTime = System.DateTime.UtcNow;
         }
         else
         {
-            var temp = System.DateTime.UtcNow - paused;
+            var pausedDuration = System.DateTime.UtcNow - m_pauseTime;
             float diff = 0.0f;
-            diff = (float)temp.TotalSeconds;
+            diff = (float)pausedDuration.TotalSeconds;
 
 			for( int index = 0; index < m_activeEffects.Count; ++index )
 			{
