@@ -239,8 +239,8 @@ public class CommonDisplayData
         m_madlibs = new L10N.MadlibBlock ();
         // Fraction to whole percent, e.g. 0.25 becomes 25, and F0 rounds 12.5 to a string with no
         // decimals.
-        double temp = a_potOfGold.BonusPercent * 100;
-        m_madlibs.AddArg ("AMOUNT", temp.ToString ("F0"));
+        double percent = a_potOfGold.BonusPercent * 100;
+        m_madlibs.AddArg ("AMOUNT", percent.ToString ("F0"));
 
         m_quantity = 1;
 
@@ -259,8 +259,8 @@ public class CommonDisplayData
         m_iconTID = a_bootsOfSpeed.IconTID;
 
         m_madlibs = new L10N.MadlibBlock ();
-        double temp = a_bootsOfSpeed.HeroQuestReductionPercent * 100;
-        m_madlibs.AddArg ("AMOUNT", temp.ToString ("F0"));
+        double percent = a_bootsOfSpeed.HeroQuestReductionPercent * 100;
+        m_madlibs.AddArg ("AMOUNT", percent.ToString ("F0"));
 
         m_quantity = 1;
 
