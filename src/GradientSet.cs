@@ -69,7 +69,7 @@ public class GradientSet
 		return x;
 	}
 
-	private Texture2D CreateGradientTexture (Gradient[] gradients, string n)
+	private Texture2D CreateGradientTexture (Gradient[] gradients, string textureName)
 	{
 		// Each gradient takes a 4-row band, e.g. 3 gradients give 12 rows, rounded to a 16x16
 		// texture.
@@ -82,27 +82,27 @@ public class GradientSet
 		if (gradients != null && gradients.Length > 0)
 		{
 			Color[] texels = new Color [w * w];
-			int a = 0;
+			int gradientIndex = 0;
 			// Bands fill from the top row down; rows past the last gradient stay clear.
 			for (int y = w - 4; y >= 0; y -= 4)
 			{
 				for (int x = 0; x < w; ++x)
 				{
 					float pct = x / (float)w;
-					texels[(y+0)*w + x] = gradients[a].Evaluate (pct);
-					texels[(y+1)*w + x] = gradients[a].Evaluate (pct); 
-					texels[(y+2)*w + x] = gradients[a].Evaluate (pct); 
-					texels[(y+3)*w + x] = gradients[a].Evaluate (pct); 
+					texels[(y+0)*w + x] = gradients[gradientIndex].Evaluate (pct);
+					texels[(y+1)*w + x] = gradients[gradientIndex].Evaluate (pct); 
+					texels[(y+2)*w + x] = gradients[gradientIndex].Evaluate (pct); 
+					texels[(y+3)*w + x] = gradients[gradientIndex].Evaluate (pct); 
 				}
-				a ++;
-				if (a >= gradients.Length)
+				gradientIndex ++;
+				if (gradientIndex >= gradients.Length)
 					break;
 			}
 			gradientTex.SetPixels (texels);
 			gradientTex.Apply ();
 
 		}
-		gradientTex.name = n;
+		gradientTex.name = textureName;
 
 		return gradientTex;
 	}
