@@ -223,13 +223,13 @@ public class StatsContainer : TemplateObject
                 if (statDef.m_persist || statDef.m_NewGamePersist)
                 {
                     // Already true within this branch; only the reset case below can turn it off.
-                    bool a_persist = statDef.m_persist || statDef.m_NewGamePersist || statDef.m_resetPersist;
+                    bool persist = statDef.m_persist || statDef.m_NewGamePersist || statDef.m_resetPersist;
                     if (a_isReset)
                     {
-                        a_persist = statDef.m_resetPersist;
+                        persist = statDef.m_resetPersist;
 
                     }
-                    if (a_persist)
+                    if (persist)
                     {
                         stat.WriteToPersist();
                     }
