@@ -504,8 +504,8 @@ public class FyberAds : IMarketingObject
 
         if (a_result.AdFormat == AdFormat.INTERSTITIAL)
         {
-            bool a_success = a_result.Status == AdStatus.FINISHED;
-            Analytics.Instance().LogEvent("INTERSTITIALCOMPLETE", a_success, FyberAds.SUBSYSTEM.ToUpper());
+            bool success = a_result.Status == AdStatus.FINISHED;
+            Analytics.Instance().LogEvent("INTERSTITIALCOMPLETE", success, FyberAds.SUBSYSTEM.ToUpper());
         }
     }
 
