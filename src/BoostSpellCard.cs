@@ -87,8 +87,8 @@ public class BoostSpellCard : SpellCard
 
         if (m_spellIcon != null)
         {
-            var a_assetCache = Platform.Utility.MonoSingleton<AssetCacher>.Instance;
-            var icon = a_assetCache.CacheAsset<SpriteDisplayData>(m_spell.IconTID);
+            var assetCache = Platform.Utility.MonoSingleton<AssetCacher>.Instance;
+            var icon = assetCache.CacheAsset<SpriteDisplayData>(m_spell.IconTID);
             if (icon != null)
             {
                 m_spellIcon.sprite = icon.UISprite;
