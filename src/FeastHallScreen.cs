@@ -482,8 +482,7 @@ public class FeastHallScreen : UIScreen
 
     public void ShowStore(string a_sku)
     {
-        string sku = a_sku;
-        StoreScreen.Create(gameObject.transform.parent, null, sku, false, false);
+        StoreScreen.Create(gameObject.transform.parent, null, a_sku, false, false);
     }
 
     public void ShowAchievements()
