@@ -192,8 +192,6 @@ public class RotatingMenu : MonoBehaviour
 			return;
 		}
 
-		long baseLevel = a_baseLevel;
-
 		int index = 0;
 		foreach (var menuItem in m_menuItems)
 		{
@@ -203,7 +201,7 @@ public class RotatingMenu : MonoBehaviour
 			}
 			// Passing index - 1 gives the larger scale to the item at index 2, the centre slot,
 			// while the menu is at rest.
-			menuItem.Refresh(m_SlerpAnchorPoints[index], GetEndScaleForIndex(index - 1, true), CalculateLevelOffset(baseLevel, index));
+			menuItem.Refresh(m_SlerpAnchorPoints[index], GetEndScaleForIndex(index - 1, true), CalculateLevelOffset(a_baseLevel, index));
 			index++;
 		}
 	}
