@@ -1753,8 +1753,7 @@ public class Game : MonoBehaviour {
       KIWrapSocial kiws = UnityEngine.Social.Active as KIWrapSocial;
       string fullname = kiws.ProviderID.GetDescription();
       Logger.LogStatus(SUBSYSTEM, "OnPersistReloadCheck - New Facebook user - Setting PlayerHandle Avatar to - " + fullname);
-      string fbUserName = fullname;
-      LocalPlayerHandle.SetPlayerHandle(null, fbUserName);
+      LocalPlayerHandle.SetPlayerHandle(null, fullname);
     }
 
     //show loading screen if needed.
