@@ -345,9 +345,9 @@ namespace Platform.Mailbox
 
 					// still pass true back to the callback if responseJson was valid
 					if (a_callback != null) {
-					    var response = a_callback;
+					    var callback = a_callback;
 					    a_callback = null;
-					    response(true, messages);
+					    callback(true, messages);
 					}
 				}
 				else
