@@ -17,16 +17,16 @@ public class UIScreen : MonoBehaviour
     /// <summary>
     /// Depth-first search: direct children are checked before descending into each child in turn.
     /// </summary>
-    public Transform FindChild(Transform r, string n)
+    public Transform FindChild(Transform root, string childName)
     {
-        Transform ret = r.FindChild(n);
+        Transform ret = root.FindChild(childName);
         if (ret != null)
         {
             return ret;
         }
-        for (int i = 0; i < r.childCount; ++i)
+        for (int i = 0; i < root.childCount; ++i)
         { 
-            ret = FindChild(r.GetChild(i), n);
+            ret = FindChild(root.GetChild(i), childName);
             if (ret != null)
             {
                 return ret;
@@ -41,55 +41,55 @@ public class UIScreen : MonoBehaviour
     /// </summary>
     public T AddChild<T>(Transform parent, GameObject prefab, float x, float y, bool preserveWorldPos = true, string text = null) where T : UnityEngine.Component
     {
-        GameObject c = Instantiate(prefab);
-        c.transform.SetParent(parent, preserveWorldPos);
+        GameObject child = Instantiate(prefab);
+        child.transform.SetParent(parent, preserveWorldPos);
 
         if (!string.IsNullOrEmpty(text))
         {
-            c.GetComponentInChildren<Text>().text = text;
+            child.GetComponentInChildren<Text>().text = text;
         }
 
-        RectTransform rt = c.GetComponent<RectTransform>();
+        RectTransform rt = child.GetComponent<RectTransform>();
         rt.anchoredPosition = new Vector2(x, y);
-        return c.GetComponent<T>();
+        return child.GetComponent<T>();
     }
 
-    public void AddButton(Transform parent, GameObject prefab, string text, float x, float y, UnityEngine.Events.UnityAction a)
+    public void AddButton(Transform parent, GameObject prefab, string text, float x, float y, UnityEngine.Events.UnityAction action)
     {
-        AddChild<Button>(parent, prefab, x, y, true, text).onClick.AddListener(a);
+        AddChild<Button>(parent, prefab, x, y, true, text).onClick.AddListener(action);
     }
 
     // internals, do not touch unless a bug occurred or you're improving functionality
-    internal UIScreen CreateScreen(UIManager m)
+    internal UIScreen CreateScreen(UIManager manager)
     {
-        uiManager = m;
-        OnScreenCreate(m);
-        OnScreenShow(m);
+        uiManager = manager;
+        OnScreenCreate(manager);
+        OnScreenShow(manager);
         return this;
     }
 
     /// <summary>
     /// Returns null so callers can clear their reference in the same assignment.
     /// </summary>
-    internal UIScreen DestroyScreen(UIManager m)
+    internal UIScreen DestroyScreen(UIManager manager)
     {
-        OnScreenDestroy(m);
+        OnScreenDestroy(manager);
         transform.localPosition = new Vector3(0, 0, 100);
         DestroyImmediate(gameObject);
         return null;
     }
 
-    internal void SetScreenActive(UIManager m, bool a)
+    internal void SetScreenActive(UIManager manager, bool active)
     {
         // Activation happens before OnScreenShow so the handler sees an active object.
-        gameObject.SetActive(a);
-        if (a)
+        gameObject.SetActive(active);
+        if (active)
         {
-            OnScreenShow(m);
+            OnScreenShow(manager);
         }
         else
         {
-            OnScreenHide(m);
+            OnScreenHide(manager);
         }
     }
 }
