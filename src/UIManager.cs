@@ -42,9 +42,9 @@ public class UIManager : MonoBehaviour
         /// The GameObject argument is not stored; only the name becomes the id, and the template id
         /// stays unset.
         /// </summary>
-        public ScreenInfo(GameObject o, string n)
+        public ScreenInfo(GameObject prefab, string screenName)
         { 
-            id = n; 
+            id = screenName; 
         }
     }
 
@@ -129,17 +129,17 @@ public class UIManager : MonoBehaviour
     /// <summary>
     /// Pops until the named screen is current; if it is never found, the whole stack is emptied.
     /// </summary>
-    public void PopTilScreen(string s)
+    public void PopTilScreen(string screenName)
     {
-        while (currentScreen != null && currentScreen.name != s)
+        while (currentScreen != null && currentScreen.name != screenName)
         {
             PopScreen();
         }
     }
 
-    public void PopScreen(string s)
+    public void PopScreen(string screenName)
     {
-        if (currentScreen != null && currentScreen.name == s)
+        if (currentScreen != null && currentScreen.name == screenName)
         {
             PopScreen();
         }
@@ -183,11 +183,11 @@ public class UIManager : MonoBehaviour
         prefabs.Add(new ScreenInfo(newObj, newObj.name));
     }
 
-    public void RemovePrefab(string r)
+    public void RemovePrefab(string id)
     {
         for (int i = 0; i < prefabs.Count; ++i)
         {
-            if (prefabs[i].id == r)
+            if (prefabs[i].id == id)
             {
                 prefabs.RemoveAt(i);
                 return;
