@@ -144,10 +144,10 @@ public class SerializerJSON : Serializer
 		{
 			if (m_pGameObject)
 			{
-				JValue str = a_PropertyNode as JValue;
-				if (str != null)
+				JValue nameValue = a_PropertyNode as JValue;
+				if (nameValue != null)
 				{
-					string strName = str.Convert<JValue, string>();
+					string strName = nameValue.Convert<JValue, string>();
 					Transform[] trans = m_pGameObject.GetComponentsInChildren<Transform>(true);
 					foreach (var item in trans)
 					{
@@ -163,8 +163,8 @@ public class SerializerJSON : Serializer
 		}
 		else if (typeof(UnityEngine.Object).IsAssignableFrom(a_pType))
 		{
-			JValue prefix = a_PropertyNode as JValue;
-			string tid = prefix == null ? "0": prefix.Convert<JValue, string>();
+			JValue tidValue = a_PropertyNode as JValue;
+			string tid = tidValue == null ? "0": tidValue.Convert<JValue, string>();
 			if (tid.StartsWith(TID_PREFIX)) tid = tid.Remove(0, TID_PREFIX.Length);
 			int _id = 0;
 			if (int.TryParse(tid, out _id) && _id != 0)
@@ -172,9 +172,9 @@ public class SerializerJSON : Serializer
 		}
 		else if (Serializer.CanCastToString(a_pType))
 		{
-			JValue str = (a_PropertyNode as JValue);
-			if (str == null) throw new Exception($"SerializerJSON -- Expected Value type for type:{a_pType.Name}");
-			result = CastPropertyToType(a_pType, str.Convert<JValue, string>());
+			JValue stringValue = (a_PropertyNode as JValue);
+			if (stringValue == null) throw new Exception($"SerializerJSON -- Expected Value type for type:{a_pType.Name}");
+			result = CastPropertyToType(a_pType, stringValue.Convert<JValue, string>());
 		}
 		else if (a_pType.IsClass) //otherwise, if we are a class, such as a connected Serializer.Object, read this property the same as an object, and add it to this property.
 		{
