@@ -54,9 +54,9 @@ public class EverCurrencyCreator : EverStoreCreator
 			EverCurrencyType currency = Singleton<EverCurrencyManager>.Instance().GetCurrency(Name);
 			if (currency != null)
 			{
-				CommonDisplayData commonDisplayData2 = new CommonDisplayData(currency.m_displayData);
-				commonDisplayData2.m_quantity = m_quantity;
-				list.Add(commonDisplayData2);
+				CommonDisplayData commonDisplayData = new CommonDisplayData(currency.m_displayData);
+				commonDisplayData.m_quantity = m_quantity;
+				list.Add(commonDisplayData);
 			}
 		}
 		return list;
