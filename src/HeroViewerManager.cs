@@ -313,26 +313,26 @@ public class HeroViewerManager : MonoSingleton<HeroViewerManager>
 
 	private void SetupFXRing(bool a_isUnlock)
 	{
-		ViewerTypeData viewerTypeData;
-		ViewerTypeData viewerTypeData2;
+		ViewerTypeData shownTypeData;
+		ViewerTypeData otherTypeData;
 		if (a_isUnlock)
 		{
-			viewerTypeData = m_heroUnlockData;
-			viewerTypeData2 = m_heroAwakeData;
+			shownTypeData = m_heroUnlockData;
+			otherTypeData = m_heroAwakeData;
 		}
 		else
 		{
-			viewerTypeData = m_heroAwakeData;
-			viewerTypeData2 = m_heroUnlockData;
+			shownTypeData = m_heroAwakeData;
+			otherTypeData = m_heroUnlockData;
 		}
 		// The other ring is turned off first so only the ring for this display type stays visible.
-		viewerTypeData2.SetRingEnabled(false);
-		viewerTypeData.SetRingEnabled(true);
+		otherTypeData.SetRingEnabled(false);
+		shownTypeData.SetRingEnabled(true);
 		if (m_parentFX != null)
 		{
-			m_parentFX.localPosition = viewerTypeData.ParentFXPosition;
+			m_parentFX.localPosition = shownTypeData.ParentFXPosition;
 			// Uniform scale taken from the chosen type data.
-			m_parentFX.localScale = new Vector3(viewerTypeData.ParentFXScale, viewerTypeData.ParentFXScale, viewerTypeData.ParentFXScale);
+			m_parentFX.localScale = new Vector3(shownTypeData.ParentFXScale, shownTypeData.ParentFXScale, shownTypeData.ParentFXScale);
 		}
 	}
 
