@@ -10,13 +10,13 @@ public class LowPowerPopup : MonoBehaviour
     public static void Create(Transform a_parent)
     {
         // Returns null if the asset cannot be loaded, in which case no popup is shown.
-        LowPowerPopup lowPowerPopup = MonoSingleton<AssetCacher>.Instance.CacheAsset<LowPowerPopup>(1705706911, 1, AssetCacher.FlushMethod.Remove);
-        if (lowPowerPopup != null)
+        LowPowerPopup popupPrefab = MonoSingleton<AssetCacher>.Instance.CacheAsset<LowPowerPopup>(1705706911, 1, AssetCacher.FlushMethod.Remove);
+        if (popupPrefab != null)
         {
-            LowPowerPopup lowPowerPopup2 = UnityEngine.Object.Instantiate<LowPowerPopup>(lowPowerPopup);
-            if (lowPowerPopup2 != null)
+            LowPowerPopup popup = UnityEngine.Object.Instantiate<LowPowerPopup>(popupPrefab);
+            if (popup != null)
             {
-                lowPowerPopup2.transform.SetParent(a_parent, false);
+                popup.transform.SetParent(a_parent, false);
             }
         }
     }
