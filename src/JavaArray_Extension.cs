@@ -38,20 +38,20 @@ public static class JavaArray_Extension
                 string[] vs = s.Split('-');
 
                 // iOS may return Int64 values, so I'm using longs now.
-                long s1;
+                long start;
                 // An unparsable part becomes 0 rather than failing the whole list.
-                long.TryParse(vs[0], out s1);
+                long.TryParse(vs[0], out start);
                 // A single number with no hyphen becomes a range with equal start and end, e.g.
                 // "7" gives 7-7.
-                long s2 = s1;
+                long end = start;
                 // A negative start such as "-5" splits into three parts, so only the empty first
                 // part is read and both ends are 0.
                 if (vs.Length == 2)
                 {
-                    long.TryParse(vs[1], out s2);
+                    long.TryParse(vs[1], out end);
                 }
                 
-                indexes.Add(new KeyValuePair<long, long>(s1, s2));
+                indexes.Add(new KeyValuePair<long, long>(start, end));
             }
         }
 
