@@ -364,16 +364,16 @@ public class SummonSpiritPopupControl : MonoBehaviour
 	private void UpdateRerollButton()
 	{
 		// Once every spirit is summoned the reroll controls are hidden entirely.
-		bool summoningFinalSpirit = Game.instance.SpiritProgression.HasSummonedAllSpirits();
-		m_rerollButton.gameObject.SetActive( !summoningFinalSpirit );
-		m_rerollInfoObject.SetActive( !summoningFinalSpirit );
-		if( !summoningFinalSpirit )
+		bool allSpiritsSummoned = Game.instance.SpiritProgression.HasSummonedAllSpirits();
+		m_rerollButton.gameObject.SetActive( !allSpiritsSummoned );
+		m_rerollInfoObject.SetActive( !allSpiritsSummoned );
+		if( !allSpiritsSummoned )
 		{
-			bool isFirstSummonForBuilding = !Game.instance.SpiritProgression.ShouldForceFirstSpiritSummon();
+			bool firstSummonNotForced = !Game.instance.SpiritProgression.ShouldForceFirstSpiritSummon();
 			bool isRerollAllowed = Game.instance.SpiritProgression.IsRerollAllowed();
 			// When reroll is allowed the button stays clickable even if the player cannot afford
 			// it, so the click can lead to the store offer.
-			if( isFirstSummonForBuilding && isRerollAllowed )
+			if( firstSummonNotForced && isRerollAllowed )
 			{
 				bool canAfford = Game.instance.SpiritProgression.CanAffordReroll();
 				m_rerollCostText.text = Game.instance.m_numericAbbreviator.GetNumericAbbreviatedValue(Game.instance.SpiritProgression.GetRerollCost());
