@@ -76,11 +76,11 @@ public class BossHealthReductionTalent : SpiritTalentTemplate
         int bonus = 0;
         // Uses the last entry whose required level is at or below the target. Example: entries
         // {1:5, 5:10} give 5 at level 4 and 10 at level 7; a level below every entry gives 0.
-        foreach (LevelBossHPReduction bossHPReductionPerLevel in BossHPReductionPerLevel)
+        foreach (LevelBossHPReduction reduction in BossHPReductionPerLevel)
         {
-            if (bossHPReductionPerLevel.Level <= a_level)
+            if (reduction.Level <= a_level)
             {
-                bonus = bossHPReductionPerLevel.PercentHPReduction;
+                bonus = reduction.PercentHPReduction;
             }
             else
             {
