@@ -2438,9 +2438,9 @@ public class CSRCommands : MonoBehaviour
 		
 		if( container != null && container.Table != null )
 		{
-			foreach(Stat stats in container.Table.AllStats)
+			foreach(Stat stat in container.Table.AllStats)
 			{
-				foundList.Add(stats);
+				foundList.Add(stat);
 			}
 		}
 		
