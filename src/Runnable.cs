@@ -231,14 +231,14 @@ public class Runnable : MonoSingleton<Runnable>
         }
 
         // Separate into 2 steps to avoid isCompleted/Invalid operation
-        List<RunnableRoutine> temp = new List<RunnableRoutine>();
+        List<RunnableRoutine> routines = new List<RunnableRoutine>();
         foreach (var runnables in m_coroutineMapping)
         {
-            temp.AddRange(runnables.Value);
+            routines.AddRange(runnables.Value);
         }
 
         // Each routine takes one extra step here on top of Unity's own scheduling of it.
-        foreach (var runnable in temp)
+        foreach (var runnable in routines)
         {
             runnable.MoveNext();
         }
