@@ -460,9 +460,9 @@ namespace MetadataGen
 				if (t.IsGenericTypeDefinition)
 					return TypeTemplate.TypeGroup.GENERIC_DEF;
 
-				foreach (var genericArgs in t.GetGenericArguments())
+				foreach (var genericArg in t.GetGenericArguments())
 				{
-					if (genericArgs.IsGenericParameter)
+					if (genericArg.IsGenericParameter)
 						return TypeTemplate.TypeGroup.GENERIC_IMPL_PARTIAL;
 				}
 
