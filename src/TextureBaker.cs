@@ -105,15 +105,15 @@ public class TextureBaker : MonoBehaviour
 			if (size < 1)
 				return "Cache disabled.";
 
-			string r = "\nTextureBaker Stats:\n"
+			string stats = "\nTextureBaker Stats:\n"
 				+ "size: " + size.ToString() + ", used: "+ textureCache.Count + ", " + (int)(100.0f * (textureCache.Count/(float)size)) + "%";
 
 			if (reqs > 0)
 			{
-				r += "\nreqs: " + reqs + ", hits: " + hits +",  " + (int)((hits / (float)reqs) * 100.0f) + "%";
+				stats += "\nreqs: " + reqs + ", hits: " + hits +",  " + (int)((hits / (float)reqs) * 100.0f) + "%";
 			}
 
-			return r;
+			return stats;
 		}
 	}
 	
@@ -158,7 +158,7 @@ public class TextureBaker : MonoBehaviour
 	private List<TextureRequest> m_textureRequests = new List<TextureRequest>();
 
 	public TextureRequest RequestTexture (Material src, List<MaterialProperty> properties,
-	                                      int size, bool mip, Action<TextureRequest> h, bool a_bDoLowMemTest, bool a_byPassCache = false)
+	                                      int size, bool mip, Action<TextureRequest> onComplete, bool a_bDoLowMemTest, bool a_byPassCache = false)
 	{
 		// A request of 256 becomes 128 on low-memory devices.
 		if (a_bDoLowMemTest && SystemProfile.LowMemory)
@@ -166,9 +166,9 @@ public class TextureBaker : MonoBehaviour
 			size /= 2;
 		}
 
-		TextureRequest r = new TextureRequest (src, properties, size, mip, h, a_byPassCache, 0);
-		m_textureRequests.Add (r);
-		return r;
+		TextureRequest request = new TextureRequest (src, properties, size, mip, onComplete, a_byPassCache, 0);
+		m_textureRequests.Add (request);
+		return request;
 	}
 
 	private IEnumerator PerformBakeCR ()
@@ -204,24 +204,24 @@ public class TextureBaker : MonoBehaviour
 			return false;
 		}
 
-		TextureRequest r = m_textureRequests[0];
+		TextureRequest request = m_textureRequests[0];
 		m_textureRequests.RemoveAt(0);
 
 		// Invalidated requests are dropped but count as work, so the queue keeps draining.
-		if (!r.IsValid)
+		if (!request.IsValid)
 		{
-			r.Clear();
+			request.Clear();
 			return true;	// Don't render this request
 		}
 
-		int cacheID = r.CacheID;
-		if (textureCache != null && !r.BypassCache)
+		int cacheID = request.CacheID;
+		if (textureCache != null && !request.BypassCache)
 		{
 			CacheEntry cacheEntry = textureCache.FindCacheEntry(cacheID);
 			if (cacheEntry != null)
 			{
-				r.TargetTexture = cacheEntry.result;
-				r.OnTextureComplete ();
+				request.TargetTexture = cacheEntry.result;
+				request.OnTextureComplete ();
 				textureCache.AddCacheEntry(cacheEntry);
 				return true;
 			}
@@ -244,19 +244,19 @@ public class TextureBaker : MonoBehaviour
 		}
 
 		// Replace quad with new material
-		quad.sharedMaterial = r.SourceMaterial;
+		quad.sharedMaterial = request.SourceMaterial;
 		
 		// Apply Material properties
-		if (r.Properties != null)
+		if (request.Properties != null)
 		{
-			foreach (MaterialProperty v in r.Properties)
+			foreach (MaterialProperty v in request.Properties)
 			{
-				v.Apply(this, r.SourceMaterial);
+				v.Apply(this, request.SourceMaterial);
 			}
 		}
 		
 		// Create RenderTexture for cam
-		RenderTexture rt = RenderTexture.GetTemporary (r.TextureSize, r.TextureSize, 24);
+		RenderTexture rt = RenderTexture.GetTemporary (request.TextureSize, request.TextureSize, 24);
 		rt.DiscardContents ();
 		RenderTexture.active = rt;
         renderCam.gameObject.SetActive(true);
@@ -264,31 +264,31 @@ public class TextureBaker : MonoBehaviour
         renderCam.targetTexture = rt;
 		renderCam.aspect = 1.0f;
 		renderCam.Render();
-		Graphics.Blit (r.SourceMaterial.mainTexture, rt, r.SourceMaterial);	// This is needed to ensure textures
+		Graphics.Blit (request.SourceMaterial.mainTexture, rt, request.SourceMaterial);	// This is needed to ensure textures
 																			// smaller than RenderTexture get bit
 																			// correctly. (no opengl:sample ({x,y}_256)
 																			// error)
 		
 		// Bake Texture
-		r.TargetTexture = new Texture2D (r.TextureSize, r.TextureSize, TextureFormat.RGB24, r.MipMap);
+		request.TargetTexture = new Texture2D (request.TextureSize, request.TextureSize, TextureFormat.RGB24, request.MipMap);
 		// Reads from RenderTexture.active, so it must follow the render and blit and precede the
 		// release.
-		r.TargetTexture.ReadPixels (new Rect (0, 0, r.TextureSize, r.TextureSize), 0, 0);
+		request.TargetTexture.ReadPixels (new Rect (0, 0, request.TextureSize, request.TextureSize), 0, 0);
 		// Marks the texture non-readable to free its CPU copy.
-		r.TargetTexture.Apply (false, true);
+		request.TargetTexture.Apply (false, true);
 		string baseName = "null";
-		if (r.SourceMaterial != null)
+		if (request.SourceMaterial != null)
 		{
-			if (r.SourceMaterial.mainTexture != null)
+			if (request.SourceMaterial.mainTexture != null)
 			{
-				baseName = r.SourceMaterial.mainTexture.name;
+				baseName = request.SourceMaterial.mainTexture.name;
 			}
 			else
 			{
-				baseName = r.SourceMaterial.name;
+				baseName = request.SourceMaterial.name;
 			}
 		}
-		r.TargetTexture.name = r.TextureSize + "x" + r.TextureSize + " Generated from " + baseName;
+		request.TargetTexture.name = request.TextureSize + "x" + request.TextureSize + " Generated from " + baseName;
 		renderCam.targetTexture = null;
         renderCam.gameObject.SetActive(false);
         quad.gameObject.SetActive(false);
@@ -298,17 +298,17 @@ public class TextureBaker : MonoBehaviour
 		RenderTexture.ReleaseTemporary (rt);
 		RenderTexture.active = null;
 
-		r.OnTextureComplete ();
+		request.OnTextureComplete ();
 
 		// The texture is cached or destroyed after the callback, so callers should not hold a
 		// bypassed texture.
-		if (textureCache != null && !r.BypassCache)
+		if (textureCache != null && !request.BypassCache)
 		{
-			textureCache.AddCacheEntry (new CacheEntry(r.CacheID, r.TargetTexture));
+			textureCache.AddCacheEntry (new CacheEntry(request.CacheID, request.TargetTexture));
 		}
 		else
 		{
-			TextureBypassedCacheHandler(r.TargetTexture);
+			TextureBypassedCacheHandler(request.TargetTexture);
 		}
 
 		// In play mode one bake per frame; in edit mode the queue drains at once.
