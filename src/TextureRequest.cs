@@ -4,7 +4,7 @@ using System;
 
 public class TextureRequest
 {
-	public TextureRequest(Material src, List<MaterialProperty> props, int size, bool mip, Action<TextureRequest> h, bool a_byPass = false, int a_id = 0) 
+	public TextureRequest(Material src, List<MaterialProperty> props, int size, bool mip, Action<TextureRequest> onComplete, bool a_byPass = false, int a_id = 0) 
 	{
 		MipMap = mip;
 		m_cacheID = a_id;
@@ -18,7 +18,7 @@ public class TextureRequest
 		Properties = new List<MaterialProperty>();
 		Properties.AddRange(props);
 		TextureSize = size;
-		TextureCompleteEvent = h;
+		TextureCompleteEvent = onComplete;
 		BypassCache = a_byPass;
 	}
 	
