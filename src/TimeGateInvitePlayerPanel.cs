@@ -72,19 +72,19 @@ public class TimeGateInvitePlayerPanel : PlayerAvatarItem
 	public static TimeGateInvitePlayerPanel Create(Transform parent, GameObject firstSibling, GameObject a_prefab)
 	{
 		GameObject entry = Instantiate(a_prefab);
-		TimeGateInvitePlayerPanel p = entry.GetComponent<TimeGateInvitePlayerPanel>();
-		EverUIUtils.SetParent(p.GetComponent<RectTransform>(), parent);
+		TimeGateInvitePlayerPanel panel = entry.GetComponent<TimeGateInvitePlayerPanel>();
+		EverUIUtils.SetParent(panel.GetComponent<RectTransform>(), parent);
 
 		if (firstSibling == null)
 		{
-			p.transform.SetSiblingIndex(0);
+			panel.transform.SetSiblingIndex(0);
 		}
 		else
 		{
-			p.transform.SetSiblingIndex(firstSibling.transform.GetSiblingIndex() + 1);
+			panel.transform.SetSiblingIndex(firstSibling.transform.GetSiblingIndex() + 1);
 		}
 
-		return p;
+		return panel;
 	}
 
 	private void OnDestroy()
