@@ -26,11 +26,11 @@ public class SelectRandom<T> {
     {
         get
         {
-            List<T> a = new List<T>();
+            List<T> options = new List<T>();
             foreach(RandomPair<T> each in m_options) {
-                a.Add(each.Option);
+                options.Add(each.Option);
             }
-            return a;
+            return options;
         }
     }
 
