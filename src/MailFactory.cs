@@ -90,34 +90,34 @@ public class MailFactory
             return null;
         }
 
-        Message m = new Message();
-        m.Sender = user.playerHandle.id;
+        Message message = new Message();
+        message.Sender = user.playerHandle.id;
 
         if (!String.IsNullOrEmpty(a_subject))
-            m.Subject = a_subject;
+            message.Subject = a_subject;
 
         if (!String.IsNullOrEmpty(a_body))
-            m.Body = a_body;
+            message.Body = a_body;
 
         if (!String.IsNullOrEmpty(a_action))
         {
-            Attachment at = new Attachment();
-            at.Action = a_action;
+            Attachment attachment = new Attachment();
+            attachment.Action = a_action;
 
-            JObject j = new JObject();
+            JObject fields = new JObject();
             if (!a_fields.IsNullOrEmpty())
             {
                 foreach(JProperty field in a_fields)
                 {
-                    j.Add(field);
+                    fields.Add(field);
                 }
             }
 
-            at.JSON = new List<JObject>(1) { j };
-            m.Attachments = new List<Attachment>(1) { at };
+            attachment.JSON = new List<JObject>(1) { fields };
+            message.Attachments = new List<Attachment>(1) { attachment };
         }
 
-        return m;
+        return message;
     }
     /*******************************************************************
     * Members - Registration/Configuration
