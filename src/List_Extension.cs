@@ -134,10 +134,10 @@ public static class List_Extension
             return;
         }
 
-        T a = a_list[a_index];
+        T item = a_list[a_index];
                 
         a_list.RemoveAt(a_index);
-        a_list.Insert(0, a);
+        a_list.Insert(0, item);
     } // MoveToFront()
 
     
@@ -154,9 +154,9 @@ public static class List_Extension
             return;
         }
 
-        T a = a_list[a_index];
+        T item = a_list[a_index];
                 
         a_list.RemoveAt(a_index);
-        a_list.Add(a);
+        a_list.Add(item);
     } // MoveToBack()
 } // List_Extension
