@@ -24,8 +24,8 @@ public class NumericDisplay : MonoBehaviour {
 		Color c = m_color;
 		c.a = 1;
 		mesh.color = c;
-		Vector3 v = Game.instance.GetCurrentCameraPosition() - this.transform.position;
-		this.transform.LookAt(this.transform.position - v);
+		Vector3 toCamera = Game.instance.GetCurrentCameraPosition() - this.transform.position;
+		this.transform.LookAt(this.transform.position - toCamera);
 	}
 	
 	void Update()
