@@ -224,41 +224,41 @@ public class DevourerTest : MonoBehaviour
 
 				if (m_DevourerEnemyPrefab)
 				{
-					Animator obj = m_DevourerCamera.gameObject.GetComponentInChildren<Animator>();
+					Animator animator = m_DevourerCamera.gameObject.GetComponentInChildren<Animator>();
 
-					if (obj)
+					if (animator)
 					{
-						obj.SetTrigger("TD_Enabled");
+						animator.SetTrigger("TD_Enabled");
 					}
 				}
 
 				if (m_DevourerEnemyPrefab)
 				{
-					Animator obj = m_DevourerEnemyPrefab.GetComponentInChildren<Animator>();
+					Animator animator = m_DevourerEnemyPrefab.GetComponentInChildren<Animator>();
 
-					if (obj)
+					if (animator)
 					{
-						obj.SetTrigger("Spawn");
+						animator.SetTrigger("Spawn");
 					}
 				}
 
 				if (m_DevourerFXPrefab)
 				{
-					Animator obj = m_DevourerFXPrefab.GetComponent<Animator>();
+					Animator animator = m_DevourerFXPrefab.GetComponent<Animator>();
 
-					if (obj)
+					if (animator)
 					{
-						obj.SetTrigger("Go");
+						animator.SetTrigger("Go");
 					}
 				}
 
 				if (m_DevourerCamera)
 				{
-					Animator obj = m_DevourerCamera.gameObject.GetComponent<Animator>();
+					Animator animator = m_DevourerCamera.gameObject.GetComponent<Animator>();
 
-					if (obj)
+					if (animator)
 					{
-						obj.SetTrigger("CriticalImpact");
+						animator.SetTrigger("CriticalImpact");
 					}
 				}
 			}
@@ -305,11 +305,11 @@ public class DevourerTest : MonoBehaviour
 				if (m_ClosureFXPrefab)
 				{
 					m_ClosureFXPrefab.SetActive(true);
-					Animator obj = m_ClosureFXPrefab.GetComponent<Animator>();
+					Animator animator = m_ClosureFXPrefab.GetComponent<Animator>();
 
-					if (obj)
+					if (animator)
 					{
-						obj.SetTrigger("Go");
+						animator.SetTrigger("Go");
 					}
 
 					if (m_HeroUnlocked_Hero)
@@ -353,11 +353,11 @@ public class DevourerTest : MonoBehaviour
 
 		if (m_MainCamera)
 		{
-			Animator obj = m_MainCamera.gameObject.GetComponent<Animator>();
+			Animator animator = m_MainCamera.gameObject.GetComponent<Animator>();
 
-			if (obj)
+			if (animator)
 			{
-				obj.SetTrigger("CriticalImpact");
+				animator.SetTrigger("CriticalImpact");
 			}
 		}
 
@@ -384,11 +384,11 @@ public class DevourerTest : MonoBehaviour
 				// is deactivated again below.
 				m_DevourerEnemyPrefab.SetActive(true);
 
-				Animator obj = m_DevourerEnemyPrefab.GetComponentInChildren<Animator>();
+				Animator animator = m_DevourerEnemyPrefab.GetComponentInChildren<Animator>();
 
-				if (obj)
+				if (animator)
 				{
-					obj.SetFloat("Respawn", 1f);
+					animator.SetFloat("Respawn", 1f);
 				}
 			}
 
@@ -398,11 +398,11 @@ public class DevourerTest : MonoBehaviour
 		if (m_ClosureFXPrefab)
 		{
 			m_ClosureFXPrefab.SetActive(true);
-			Animator obj = m_ClosureFXPrefab.GetComponent<Animator>();
+			Animator animator = m_ClosureFXPrefab.GetComponent<Animator>();
 
-			if (obj)
+			if (animator)
 			{
-				obj.SetTrigger("Reset");
+				animator.SetTrigger("Reset");
 			}
 		}
 
@@ -521,32 +521,32 @@ public class DevourerTest : MonoBehaviour
 
 				if (m_HeroUnlockFXPrefab)
 				{
-					Animator obj = m_HeroUnlockFXPrefab.GetComponent<Animator>();
+					Animator animator = m_HeroUnlockFXPrefab.GetComponent<Animator>();
 
-					if (obj)
+					if (animator)
 					{
-						obj.SetTrigger("Go");
+						animator.SetTrigger("Go");
 					}
 				}
 
 				if (m_DevourerFullscreenCamera)
 				{
-					Animator obj = m_DevourerFullscreenCamera.gameObject.GetComponent<Animator>();
+					Animator animator = m_DevourerFullscreenCamera.gameObject.GetComponent<Animator>();
 
-					if (obj)
+					if (animator)
 					{
-						obj.SetTrigger("CriticalImpact");
+						animator.SetTrigger("CriticalImpact");
 					}
 				}
 
 				if (m_HeroUnlocked_Hero)
 				{
 					m_HeroUnlocked_Hero.SetActive(true);
-					Animator obj = m_HeroUnlocked_Hero.GetComponentInChildren<Animator>();
+					Animator animator = m_HeroUnlocked_Hero.GetComponentInChildren<Animator>();
 
-					if (obj)
+					if (animator)
 					{
-						obj.SetTrigger("CriticalStrike");
+						animator.SetTrigger("CriticalStrike");
 					}
 				}
 			}
@@ -574,21 +574,21 @@ public class DevourerTest : MonoBehaviour
 		{
 			m_DevourerEnemyPrefab.SetActive(true);
 
-			Animator obj = m_DevourerEnemyPrefab.GetComponentInChildren<Animator>();
+			Animator animator = m_DevourerEnemyPrefab.GetComponentInChildren<Animator>();
 
-			if (obj)
+			if (animator)
 			{
-				obj.SetFloat("Respawn", 1f);
+				animator.SetFloat("Respawn", 1f);
 			}
 		}
 
 		if (m_HeroUnlockFXPrefab)
 		{
-			Animator obj = m_HeroUnlockFXPrefab.GetComponent<Animator>();
+			Animator animator = m_HeroUnlockFXPrefab.GetComponent<Animator>();
 
-			if (obj)
+			if (animator)
 			{
-				obj.SetTrigger("Off");
+				animator.SetTrigger("Off");
 			}
 		}
 	}
