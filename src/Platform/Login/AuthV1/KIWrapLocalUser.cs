@@ -53,16 +53,16 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 	// SocialCachedAccount METHODS
 	//
 	public void PopulateFormData( WWWForm a_formData ) {
-		var a	= Internal as ILocalUserExt;
-		if( a != null ) {
-			a.PopulateFormData( a_formData );
+		var userExt	= Internal as ILocalUserExt;
+		if( userExt != null ) {
+			userExt.PopulateFormData( a_formData );
 		}
 	}
 	
 	public JObject CredentialsToJSON() {
-		var		a	= Internal as ILocalUserExt;
-		if( a != null ) {
-			return( a.CredentialsToJSON() );
+		var		userExt	= Internal as ILocalUserExt;
+		if( userExt != null ) {
+			return( userExt.CredentialsToJSON() );
 		}
 		
 		return( null );
@@ -78,9 +78,9 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 		get {
 			// Reflection is used so wrapped users without a "password" property yield null instead
 			// of failing.
-			var		p	= Internal.GetType().GetProperty( "password" );
-			if( p != null ) {
-				return( p.GetValue( Internal, null ) as string );
+			var		property	= Internal.GetType().GetProperty( "password" );
+			if( property != null ) {
+				return( property.GetValue( Internal, null ) as string );
 			}
 			else {
 				return( null );
@@ -90,9 +90,9 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 	
 	public string authToken {
 		get {
-			var		p	= Internal.GetType().GetProperty( "authToken" );
-			if( p != null ) {
-				return( p.GetValue( Internal, null ) as string );
+			var		property	= Internal.GetType().GetProperty( "authToken" );
+			if( property != null ) {
+				return( property.GetValue( Internal, null ) as string );
 			}
 			else {
 				return( null );
@@ -101,9 +101,9 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 	}
 	
 	public void LogFirstLogin() {
-		var m = Internal.GetType().GetMethod( "LogFirstLogin" );
-		if( m != null ) {
-			m.Invoke( Internal, null );
+		var method = Internal.GetType().GetMethod( "LogFirstLogin" );
+		if( method != null ) {
+			method.Invoke( Internal, null );
 		}
 	}
 	
@@ -186,9 +186,9 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 	}
 	
 	public IUserProfile[] GetAccountFriends( AuthenProvider a_providerID ) {
-		var		s	= Social.Active as KIWrapSocial;
+		var		social	= Social.Active as KIWrapSocial;
 		// Friends exist only for the active provider; any other provider gets null here.
-		if( a_providerID == s.ProviderID ) {
+		if( a_providerID == social.ProviderID ) {
 			return( friends );
 		}
 		
@@ -196,8 +196,8 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 	}
 	
 	public void LoadAccountFriends( AuthenProvider a_providerID, System.Action<bool> callback ) {
-		var		s	= Social.Active as KIWrapSocial;
-		if( a_providerID == s.ProviderID ) {
+		var		social	= Social.Active as KIWrapSocial;
+		if( a_providerID == social.ProviderID ) {
 			LoadFriends( callback );
 		}
 		else if( callback != null ) {
@@ -205,8 +205,8 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 		}
 	}
 	
-	void LoadFriends_CB( bool a_callback ) {
-		if( a_callback ) {
+	void LoadFriends_CB( bool a_success ) {
+		if( a_success ) {
 			if( !Internal.friends.IsNullOrEmpty() ) {
 				var				userIDs		= new List<string>( Internal.friends.Length );
 				// The cached list is replaced only when friends exist, so an empty result keeps
@@ -218,11 +218,11 @@ public class KIWrapLocalUser : KIWrapUser, ILocalUser, IAuthLocalUser, IAuthUser
 					userIDs.Add( uP.id );
 				}
 				
-				var		s	= Social.Active as KIWrapSocial;
-				s.AddFriends( m_friends );
+				var		social	= Social.Active as KIWrapSocial;
+				social.AddFriends( m_friends );
 				// Friend account IDs are resolved to in-game users before the load is marked
 				// complete.
-				s.LoadUsersByAccountID( s.ProviderID, userIDs.ToArray(), LoadUsers_CB );
+				social.LoadUsersByAccountID( social.ProviderID, userIDs.ToArray(), LoadUsers_CB );
 			}
 			else {
 				CompleteLoadFriends( true );
