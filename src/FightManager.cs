@@ -350,7 +350,7 @@ public class FightManager
         if (a_type == FightData.TypeEnum.MAIN_BOSS || a_type == FightData.TypeEnum.MINI_BOSS)
         {
             long level = a_position.Level;
-            bool startingLevelReached = GlobalStats.NewGameCount.Value >= 1;
+            bool startedNewGame = GlobalStats.NewGameCount.Value >= 1;
             bool reachedStartLevel = level >= GlobalStats.TimescarBossLevel;
             bool notAlreadyNotTS = level != GlobalStats.NotTimescarBossLevel;
             bool isHighestLevel = CombatHelpers.IsHighestLevelPlaythrough(level);
@@ -359,7 +359,7 @@ public class FightManager
                 level, reachedStartLevel, notAlreadyNotTS, isHighestLevel));
 
             //check settings now
-            if (startingLevelReached)
+            if (startedNewGame)
             {
                 if (reachedStartLevel)
                 {
@@ -374,12 +374,12 @@ public class FightManager
                             //is this the guaranteed start level and also the first time through
                             bool guarFirstTime = level == GlobalStats.TimescarBossLevel && GlobalStats.NewGameCount.Value == 1;
                             //is the random roll successful
-                            bool ts = Game.instance.Combat.Rand() < GlobalStats.TimescarBossChance;
+                            bool rolledTimescar = Game.instance.Combat.Rand() < GlobalStats.TimescarBossChance;
 
                             Logger.LogStatus(SUBSYSTEM, string.Format("Timescar Check2 - Level[{0}] AlreadyTS[{1}] GuarMult[{2}] GuarFT[{3}] Roll[{4}]",
-                                level, alreadyTS, guarMulti, guarFirstTime, ts));
+                                level, alreadyTS, guarMulti, guarFirstTime, rolledTimescar));
 
-                            if (alreadyTS || guarMulti || guarFirstTime || ts)
+                            if (alreadyTS || guarMulti || guarFirstTime || rolledTimescar)
                             {
                                 subType = FightData.SubTypeEnum.TIMESCAR;
                                 GlobalStats.TimescarLastLevel.Set(level);
