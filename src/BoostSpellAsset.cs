@@ -14,12 +14,11 @@ public class BoostSpellAsset : SpellAsset
 			ItemAsset itemAsset = InventoryManager.FindItemByTID(m_itemTID);
 			if (itemAsset != null)
 			{
-				ItemAsset item = itemAsset;
 				int itemCount = 1;
 				bool silent = true;
 				Accounting.PurchaseInfo reward = new Accounting.PurchaseInfo(Accounting.Ledger.Reason.Reward);
 				reward.gameDetails = "Cast boost spell";
-				InventoryManager.AddItem(item, itemCount, silent, reward, true);
+				InventoryManager.AddItem(itemAsset, itemCount, silent, reward, true);
 
 				Platform.Utility.MonoSingleton<ItemBannerManager>.Instance.ShowGeneric(itemAsset.IconTID, itemAsset.Name, true);
 			}
