@@ -58,9 +58,9 @@ public class GameAction
 		SerializedList.Iterator<KeyFrame> iter = m_keyFrames.GetIterator<KeyFrame>();
 		while(iter.MoveNextNotNull())
 		{
-			KeyFrame o = iter.Item;
-			fLastKeyFrame = MathUtility.Max(fLastKeyFrame, o.GetTime());
-			fDuration += o.GetDuration(a_pContext);
+			KeyFrame keyFrame = iter.Item;
+			fLastKeyFrame = MathUtility.Max(fLastKeyFrame, keyFrame.GetTime());
+			fDuration += keyFrame.GetDuration(a_pContext);
 		}
 		fDuration += fLastKeyFrame;
 
@@ -218,11 +218,11 @@ public class GameAction
 			SerializedList.ReverseIterator<KeyFrame> iter = m_keyFrames.GetReverseIterator<KeyFrame>();
 			while(iter.MoveNextNotNull())
 			{
-				KeyFrame o = iter.Item;
+				KeyFrame keyFrame = iter.Item;
 				// Keyframes still in the future are not stopped since they never ran.
-				if(o.GetTime() <= fMax)
+				if(keyFrame.GetTime() <= fMax)
 				{
-					o.Stop(a_pContext);
+					keyFrame.Stop(a_pContext);
 				}
 			}
 		}
