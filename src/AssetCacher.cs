@@ -231,12 +231,12 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 			}
 			foreach (int id in destroyList)
 			{
-				Object o = m_AssetCache[id].m_object;
-				if (o != null)
+				Object asset = m_AssetCache[id].m_object;
+				if (asset != null)
 				{
 					// Destroy is used for objects owned by the scene. Unload releases asset memory
 					// through Resources.
-					Destroy(o);
+					Destroy(asset);
 				}
 				if (m_AssetCache.ContainsKey(id))
 				{
@@ -247,10 +247,10 @@ public class AssetCacher : MonoSingleton<AssetCacher>
 			}
 			foreach (int id in unloadList)
 			{
-				Object o = m_AssetCache[id].m_object;
-				if (o != null)
+				Object asset = m_AssetCache[id].m_object;
+				if (asset != null)
 				{
-					Resources.UnloadAsset(o);
+					Resources.UnloadAsset(asset);
 				}
 				if (m_AssetCache.ContainsKey(id))
 				{
