@@ -157,30 +157,30 @@ public class PersistSerializer
 
 	public T DeserializeFile<T>(string a_filename) where T : class
 	{
-		T t;
+		T obj;
 		try
 		{
-			t = Deserialize<T>(File.ReadAllBytes(GetFullPath(a_filename)));
+			obj = Deserialize<T>(File.ReadAllBytes(GetFullPath(a_filename)));
 		}
 		catch
 		{
-			t = null;
+			obj = null;
 		}
-		return t;
+		return obj;
 	}
 
 	public T DeserializeJObject<T>(JObject a_obj) where T : class
 	{
-		T t;
+		T obj;
 		try
 		{
-			t = a_obj.ToObject<T>(JSerializer);
+			obj = a_obj.ToObject<T>(JSerializer);
 		}
 		catch
 		{
-			t = null;
+			obj = null;
 		}
-		return t;
+		return obj;
 	}
 
 	public T DeserializeString<T>(string a_jsonText) where T : class
