@@ -378,25 +378,25 @@ public class AbilityGridView : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 		}
 
 		// bypass any placeholders
-		Transform isPlaceholder = m_dragSpacer.transform.parent.GetChild (iterIndex);		
-		if (isPlaceholder.gameObject == m_dragSpacer)			
+		Transform child = m_dragSpacer.transform.parent.GetChild (iterIndex);		
+		if (child.gameObject == m_dragSpacer)			
 			return;
 
-		if (isPlaceholder.GetComponent<AbilityButton>() == null) {
-			isPlaceholder.SetSiblingIndex (m_dragSpacer.transform.GetSiblingIndex ());
+		if (child.GetComponent<AbilityButton>() == null) {
+			child.SetSiblingIndex (m_dragSpacer.transform.GetSiblingIndex ());
 		} 
 
 		m_dragSpacer.transform.SetSiblingIndex(iterIndex);
 
 		iterIndex++;
 
-		for (; isPlaceholder.GetComponent<AbilityButton>() == null && iterIndex < m_gridLayoutGroup.transform.childCount; iterIndex++) {
-			isPlaceholder = m_dragSpacer.transform.parent.GetChild (iterIndex);
+		for (; child.GetComponent<AbilityButton>() == null && iterIndex < m_gridLayoutGroup.transform.childCount; iterIndex++) {
+			child = m_dragSpacer.transform.parent.GetChild (iterIndex);
 
-			if (isPlaceholder.gameObject == m_dragSpacer)
+			if (child.gameObject == m_dragSpacer)
 				continue;
 
-			isPlaceholder.transform.SetSiblingIndex (m_dragSpacer.transform.GetSiblingIndex());
+			child.transform.SetSiblingIndex (m_dragSpacer.transform.GetSiblingIndex());
 		}
 	}
 
