@@ -370,7 +370,7 @@ public class CullToRect : UIBehaviour
         Matrix4x4 worldToLocal = m_cullRect.worldToLocalMatrix;
         RectTransform child = null;
         var corners = new Vector3[4];
-        int length = 0;
+        int cornerIndex = 0;
         List<CullNodeData> activeList = new List<CullNodeData>();
         foreach (var entry in m_nodes)
         {
@@ -387,9 +387,9 @@ public class CullToRect : UIBehaviour
             var bl = new Vector2(viewCorner.x, viewCorner.y);
             var tr = bl;
 
-            for (length = 1; length < corners.Length; length++)
+            for (cornerIndex = 1; cornerIndex < corners.Length; cornerIndex++)
             {
-                viewCorner = worldToLocal.MultiplyPoint3x4(corners[length]);
+                viewCorner = worldToLocal.MultiplyPoint3x4(corners[cornerIndex]);
                 bl.x = Mathf.Min(bl.x, viewCorner.x);
                 bl.y = Mathf.Min(bl.y, viewCorner.y);
                 tr.x = Mathf.Max(tr.x, viewCorner.x);
