@@ -88,10 +88,10 @@ namespace Store
 			if (sm_callbacks == null)
 				return;
 
-			List<Action<Texture2D>> a;
-			if (sm_callbacks.TryGetValue(this, out a))
+			List<Action<Texture2D>> callbacks;
+			if (sm_callbacks.TryGetValue(this, out callbacks))
 			{
-				a.Remove(a_callback);
+				callbacks.Remove(a_callback);
 			}
 		}
 
