@@ -256,8 +256,8 @@ public class GuildMenuChatView : GuildMenuView
     private void Awake()
     {
         // A missing prefab yields a pool with a null prefab, not an exception here.
-        m_playerChatEntryPool = new CullGameObjectPool((!(m_playerChatEntryPrefab != null)) ? null : m_playerChatEntryPrefab.gameObject, base.transform);
-        m_gameChatEntryPool = new CullGameObjectPool((!(m_gameChatEntryPrefab != null)) ? null : m_gameChatEntryPrefab.gameObject, base.transform);
+        m_playerChatEntryPool = new CullGameObjectPool((m_playerChatEntryPrefab == null) ? null : m_playerChatEntryPrefab.gameObject, base.transform);
+        m_gameChatEntryPool = new CullGameObjectPool((m_gameChatEntryPrefab == null) ? null : m_gameChatEntryPrefab.gameObject, base.transform);
         // Handlers are registered in Awake so they run even while the view is inactive; each one
         // is removed again in OnDestroy.
         ChatManager.OnUpdatedMessages += UpdateChatMessages;

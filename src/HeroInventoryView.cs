@@ -123,7 +123,7 @@ public class HeroInventoryView : MonoBehaviour
       {
         KeyValuePair<int, HeroInventoryView.HeroDisplayData> current = enumerator.Current;
         // Heroes that are not yet revealed have no panel and are skipped.
-        if (!(current.Value.HeroInfoView == null))
+        if (current.Value.HeroInfoView != null)
           current.Value.HeroInfoView.UpdateLevelUpButton(this.LevelUpValue);
       }
     }
@@ -140,7 +140,7 @@ public class HeroInventoryView : MonoBehaviour
       if (currentDisplayData != null)
         heroPanel = currentDisplayData.HeroInfoView;
     }
-    if (!(heroPanel != null))
+    if (heroPanel == null)
       return;
     // Stops inertia first so it cannot override the position that is set next.
     this.m_scrollRect.StopMovement();

@@ -286,7 +286,7 @@ public class HeroViewerManager : MonoSingleton<HeroViewerManager>
 
 	private void InitCamera(HeroInstance a_hero)
 	{
-		if (a_hero != null && !(m_camera == null))
+		if (a_hero != null && m_camera != null)
 		{
 			m_camera.transform.localPosition = a_hero.HeroTemplate.Viewer.CameraPosition;
 			m_camera.transform.localRotation = Quaternion.Euler(a_hero.HeroTemplate.Viewer.CameraRotation);
@@ -340,10 +340,10 @@ public class HeroViewerManager : MonoSingleton<HeroViewerManager>
 	{
 		yield return new WaitForSeconds(m_heroAnimWaitTime);
 		// The hero may be missing if its asset failed to load; then no pose plays.
-		if (!(m_heroVisualGameObject == null))
+		if (m_heroVisualGameObject != null)
 		{
 			HeroVisual heroVisual = m_heroVisualGameObject.GetComponent<HeroVisual>();
-			if (!(heroVisual == null))
+			if (heroVisual != null)
 			{
 				heroVisual.PlayVictoryAnimation(false);
 			}

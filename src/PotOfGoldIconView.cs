@@ -111,7 +111,7 @@ public class PotOfGoldIconView : MonoBehaviour
 
 	private void UpdateGoldDisplay(BigInteger a_uncollectedGold)
 	{
-		if (!(m_activeAnimator == null))
+		if (m_activeAnimator != null)
 		{
 			bool isEmpty = a_uncollectedGold.IsZero();
 			// Zero always counts as empty, even if the lots-of-gold threshold is zero or below.

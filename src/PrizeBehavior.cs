@@ -229,7 +229,7 @@ public class PrizeBehavior : MonoBehaviour, IClickCollect
 
 	private void CreateCurve()
 	{
-		if (!(m_parent == null))
+		if (m_parent != null)
 		{
 			// Every point gets the same offset, so full-screen shifts the whole path without
 			// changing its shape.

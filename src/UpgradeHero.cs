@@ -219,7 +219,7 @@ public class UpgradeHero : MonoBehaviour
       this.OnGoldChanged();
       // The next-level DPS preview is refreshed only when the price changed or a refresh was
       // forced.
-      if (!(this.m_price != previousPrice) && !a_update)
+      if (this.m_price == previousPrice && !a_update)
         return;
       this.m_heroScreen.SetNextLevelDPS(a_update);
     }
@@ -365,7 +365,7 @@ public class UpgradeHero : MonoBehaviour
   private void SetLevelUpAmount(long a_amount)
   {
     // Caches the last value shown, so the localized string is rebuilt only on change.
-    if (this.m_levelUpDisplay == a_amount || !(this.amount != null))
+    if (this.m_levelUpDisplay == a_amount || this.amount == null)
       return;
     this.m_levelUpDisplay = a_amount;
     L10N.MadlibBlock madlibBlock = new L10N.MadlibBlock();
@@ -375,7 +375,7 @@ public class UpgradeHero : MonoBehaviour
 
   private void SetCostAmount(BigInteger a_cost)
   {
-    if (!(this.m_costDisplay != a_cost) || !(this.cost != null))
+    if (this.m_costDisplay == a_cost || this.cost == null)
       return;
     this.m_costDisplay = a_cost;
     this.cost.text = Game.instance.m_numericAbbreviator.GetNumericAbbreviatedValue(this.m_costDisplay);

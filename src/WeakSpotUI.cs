@@ -168,7 +168,7 @@ public class WeakSpotUI : MonoBehaviour, IEventSystemHandler, IPointerDownHandle
 
   private void EnableFX(bool a_enable)
   {
-    if (!(this.m_spawnFxObject != null))
+    if (this.m_spawnFxObject == null)
       return;
     GameUtils.ShowParticleFX(a_enable, this.m_spawnFxObject.transform);
   }
