@@ -6,6 +6,7 @@ using Ionic.Zlib;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 using Platform.Logging;
 
@@ -13,10 +14,41 @@ public class PersistSerializer
 {
 	private const string SUBSYSTEM = "PersistSerializer";
 
+	// The type names in saved data are the game's own classes (the saved objects) and the byte
+	// arrays of the key-value store; a name of any other type is not resolved and the load fails.
+	private class PersistTypeBinder : ISerializationBinder
+	{
+		private static readonly DefaultSerializationBinder DefaultBinder = new DefaultSerializationBinder();
+
+		public Type BindToType(string assemblyName, string typeName)
+		{
+			Type type = null;
+			if (typeName == typeof(byte[]).FullName)
+			{
+				type = typeof(byte[]);
+			}
+			else if (assemblyName == typeof(PersistSerializer).Assembly.GetName().Name && typeName.IndexOf('[') < 0)
+			{
+				type = typeof(PersistSerializer).Assembly.GetType(typeName);
+			}
+
+			if (type == null)
+				throw new JsonSerializationException(string.Format("Type {0}, {1} is not a type of saved data.", typeName, assemblyName));
+
+			return type;
+		}
+
+		public void BindToName(Type serializedType, out string assemblyName, out string typeName)
+		{
+			DefaultBinder.BindToName(serializedType, out assemblyName, out typeName);
+		}
+	}
+
 	private static JsonSerializerSettings JSerializerSettings = new JsonSerializerSettings()
 	{
 		ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-		TypeNameHandling = TypeNameHandling.Auto
+		TypeNameHandling = TypeNameHandling.Auto,
+		SerializationBinder = new PersistTypeBinder()
 	};
 	private JsonSerializer JSerializer = JsonSerializer.Create(JSerializerSettings);
 
