@@ -50,6 +50,32 @@ namespace EverClicker.Tests
 		}
 
 		[Fact]
+		public void ASavedFileNamingATypeThatIsNotTheGamesIsNotLoadedWhileTheGamesOwnDataIs()
+		{
+			StartTests.LoggedIn(a_folder =>
+			{
+				PersistenceManager persistence = StartPersistence();
+				InventoryManager.PersistedData saved = persistence.GetObject<InventoryManager.PersistedData>();
+				saved.m_items.Add(new InventoryManager.PersistedItem(42, 3));
+				persistence.SaveObject(saved);
+				persistence.SaveObject(new PersistenceManager.DataStub(), "Other");
+
+				// The other object's file, on the device, names a type of the runtime in place of the game's.
+				string file = new PersistSerializer(false, false).GetFullPath(LoginIDs.PID + "-0-Other");
+				File.WriteAllText(file, File.ReadAllText(file).Replace("PersistenceManager+DataStub, Assembly-CSharp", "System.Text.StringBuilder, System.Private.CoreLib"));
+
+				// The next start on the same device.
+				UnityEngine.Object.DestroyImmediate(PersistClient.Instance().gameObject);
+				Singleton<PersistenceManager>.DestroyInstance(persistence);
+				persistence = StartPersistence();
+
+				Assert.Null(PersistClient.Instance().GetObject("Other"));
+				InventoryManager.PersistedItem item = Assert.Single(persistence.GetObject<InventoryManager.PersistedData>(null, false).m_items);
+				Assert.Equal(42u, item.m_itemID);
+			});
+		}
+
+		[Fact]
 		public void AFlushEndsOnceTheServerHasTakenTheData()
 		{
 			StartTests.LoggedIn(a_folder =>
