@@ -277,6 +277,13 @@ public static class TypeNameDemangler
 			}
 		}
 
+		// Class names come as "class A::B<class C>"; one holding ',' or '[' here would name an assembly
+		// or generic arguments in .NET's form, which no class name is, so it is not looked up.
+		if (tstr.IndexOfAny(new char[] { ',', '[' }) >= 0)
+		{
+			return null;
+		}
+
 		string[] subClasses = tstr.Substring(CLASS_TAG.Length).Split(new string[] { "::" }, StringSplitOptions.RemoveEmptyEntries);
 		if (0 == subClasses.Length)
 		{
@@ -300,7 +307,8 @@ public static class TypeNameDemangler
 			{
 				typeStr += "`" + genericArgs.Length;
 			}
-			t = Type.GetType(typeStr);
+			// Only the game's own classes, then those of ClientMeta, are looked up; not the runtime's.
+			t = typeof(TypeNameDemangler).Assembly.GetType(typeStr);
 			if (null == t)
 			{
 				// Give it one more chance in the ClientMeta assembly
