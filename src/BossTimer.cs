@@ -259,10 +259,8 @@ public class BossTimer
 					{
 						OnBossPauseExpired();
 					}
-					PauseRemaining = 0;
-					// PauseRemaining is already zero here, so this subtracts the whole suspended
-					// time, not just what was left after the pause.
 					TimeLeft = Mathf.Max( PAUSE_MIN_DELTA, TimeLeft - diffTime + PauseRemaining );
+					PauseRemaining = 0;
 				}
 				Logger.LogStatus( "BossTimer", "AppPauseStateChanged - TimeLeft = " + TimeLeft );
 				TimeAppPaused = DateTime.MinValue;
