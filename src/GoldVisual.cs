@@ -61,6 +61,7 @@ public class GoldVisual : CollectibleVisual
 		}
 		else if (m_hiddenObjectSound)
 		{
+			CollectAmount += BigInteger.Multiply(CollectAmount, GlobalStats.GoldAutoBonusBuff.Value, BigInteger.RoundingModeType.RoundUp);
 			Game.PlaySoundByName("HiddenObject_Gold");
 		}
 		else
