@@ -94,6 +94,24 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void HiddenObjectGoldLeftToCollectItselfGetsTheAutoBonus()
+        {
+            using (GameWorld world = new GameWorld())
+            {
+                SetField(world.Client, "m_poolManager", new PoolManager());
+                world.Client.PoolObject(world.Client.ClientConstants.m_GoldPrefab);
+                RunUntil(() => world.Client.PoolManager.HasPreloaded(world.Client.ClientConstants.m_GoldPrefab));
+                GlobalStats.GoldAutoBonusBuff.Set(0.5);
+                BigInteger before = GlobalStats.CurrentGold.Value;
+
+                // HiddenObjectVisual.CollectClicked's gold, in one pickup that is not clicked
+                InventoryManager.SpawnGold(10, 1, Vector3.zero, Vector3.zero, true);
+                RunUntil(() => GlobalStats.CurrentGold.Value > before);
+                Assert.Equal("15", (GlobalStats.CurrentGold.Value - before).ToString());
+            }
+        }
+
+        [Fact]
         public void BossLevelsGetTheBossEnemyAndTheLevelIsPutBack()
         {
             using (new GameWorld())
