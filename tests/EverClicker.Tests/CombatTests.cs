@@ -112,6 +112,29 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void ASuspensionSpendsTheBonusPauseLeftBeforeTheBossTimersCountdown()
+        {
+            using (GameWorld world = new GameWorld())
+            {
+                world.Game.BossTimerSeconds = 30f;
+                BossTimer timer = new BossTimer(world.Game.BossTimerSeconds);
+                timer.PauseFor(0.2f);
+                float left = timer.TimeLeft;
+
+                // Game.OnPaused and OnResumed: half a second away, 0.2 of it the bonus pause
+                System.DateTime paused = System.DateTime.UtcNow;
+                timer.OnApplicationPause(true);
+                System.Threading.Thread.Sleep(500);
+                timer.OnApplicationPause(false);
+                float away = (float)(System.DateTime.UtcNow - paused).TotalSeconds;
+                Runnable.Cancel("BossTimerUpdate");
+
+                Assert.Equal(0f, timer.PauseRemaining);
+                Assert.InRange(timer.TimeLeft, left - away + 0.19f, left);
+            }
+        }
+
+        [Fact]
         public void BossLevelsGetTheBossEnemyAndTheLevelIsPutBack()
         {
             using (new GameWorld())
