@@ -27,7 +27,7 @@ public class FreeGemsControl : MonoBehaviour
 				{
 					// Only one popup may exist at a time, so any open one is destroyed before a
 					// new one is created.
-					GameObject.Destroy(Instance.gameObject);
+					Instance.Destroy();
 					Instance = null;
 				}
 
@@ -120,9 +120,9 @@ public class FreeGemsControl : MonoBehaviour
 				m_offerButton.interactable = true;
 				m_videoButton.interactable = true;
 
-				// Every offer wall response is reported as a connection error, even a successful
-				// one, before the response itself is checked.
-				if(MarketingManager.AdRequestType.OfferWall == a_request
+				// A failed offer wall response is reported as a connection error, whatever the
+				// failure; a successful one shows no error.
+				if((MarketingManager.AdRequestType.OfferWall == a_request && MarketingManager.AdRequestResponse.Success != a_response)
 					|| MarketingManager.AdRequestResponse.Error_Reachability == a_response
 					|| MarketingManager.AdRequestResponse.Error_Server == a_response)
 				{
