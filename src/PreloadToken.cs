@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using Platform.Utility;
 
 /// <summary>
 /// Steps through preloading a list of pooled assets one at a time, expanding the pool for each and
@@ -26,6 +27,15 @@ public class PreloadToken
 
     public event Action OnLoaded;
     public event Action<BakedTexture> ConfigureTexture;
+
+    // Tokens dropped without Unload: the finalizer queues them and the main thread's update
+    // unloads them, as the pool must not be touched from the finalizer thread.
+    static SyncQueue<PreloadToken> s_finalized = new SyncQueue<PreloadToken>();
+
+    static PreloadToken()
+    {
+        Runnable.OnUpdate += UnloadFinalized;
+    }
     public PreloadToken(ObjectPool a_pool, string a_tokenID, List<uint> a_assetIDs)
     {
         m_pool      = a_pool;
@@ -35,7 +45,7 @@ public class PreloadToken
     }
     ~PreloadToken()
     {
-        Unload();
+        s_finalized.LockEnqueue(this);
     }
     public List<uint> AssetIDs { get; private set; }
     public string TokenID { get; private set; }
@@ -188,6 +198,14 @@ public class PreloadToken
         }
         m_asset       = null;
         m_loadedObjs  = 0;
+    }
+
+    static void UnloadFinalized()
+    {
+        while (!s_finalized.LockQueueEmpty())
+        {
+            s_finalized.LockDequeue().Unload();
+        }
     }
 
     void OnDoneConfiguring()
