@@ -161,5 +161,38 @@ namespace EverClicker.Tests
                 Assert.Equal("1500", miniBoss.curHealth.ToString());
             }
         }
+
+        private const uint GRUNT = 619106074;
+
+        // A token preloaded as EncounterAsset.Initialize does and then dropped without Unload
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void PreloadAndDrop(PoolManager a_pool)
+        {
+            PreloadToken token = a_pool.Preload("Encounter", new List<uint> { GRUNT }, null);
+            RunUntil(() => token.Loaded);
+        }
+
+        [Fact]
+        public void ADroppedPreloadIsReleasedFromThePoolByTheFrameLoopNotTheCollector()
+        {
+            using (GameWorld world = new GameWorld())
+            {
+                PoolManager pool = new PoolManager();
+                SetField(world.Client, "m_poolManager", pool);
+                PreloadAndDrop(pool);
+                GameObject grunt = pool.RequestObject(GRUNT);
+                pool.ReturnObject(grunt);
+
+                System.GC.Collect();
+                System.GC.WaitForPendingFinalizers();
+                // the collector's thread leaves the pool alone: the preloaded grunt is still there
+                Assert.Same(grunt, pool.RequestObject(GRUNT));
+                pool.ReturnObject(grunt);
+
+                // the next frame's update unloads the token, which releases its grunt
+                RunFrames(2);
+                Assert.True(grunt == null);
+            }
+        }
     }
 }
