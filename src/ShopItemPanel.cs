@@ -51,12 +51,17 @@ public class ShopItemPanel : MonoBehaviour
 	private Store.Item m_item;
 
 	private Coroutine m_itemCheckPulseCR;
+	private Coroutine m_timerCR;
 
 	private void OnEnable()
 	{
-		// Every enable starts a fresh pulse. OnDisable stops it, so at most one pulse runs at a
-		// time.
+		// Every enable starts a fresh pulse, and a fresh countdown for an item with an expire
+		// time. OnDisable stops both, so at most one of each runs at a time.
 		m_itemCheckPulseCR = StartCoroutine(ItemCheckPulse());
+		if (m_item != null && !string.IsNullOrEmpty(m_item.expireTime))
+		{
+			m_timerCR = StartCoroutine(UpdateTimerTextCR());
+		}
 	}
 
 	private void OnDisable()
@@ -65,6 +70,11 @@ public class ShopItemPanel : MonoBehaviour
 		{
 			StopCoroutine(m_itemCheckPulseCR);
 			m_itemCheckPulseCR = null;
+		}
+		if (m_timerCR != null)
+		{
+			StopCoroutine(m_timerCR);
+			m_timerCR = null;
 		}
 	}
 
@@ -89,6 +99,7 @@ public class ShopItemPanel : MonoBehaviour
 		// counts down or reprices the old item.
 		StopAllCoroutines();
 		m_itemCheckPulseCR = null;
+		m_timerCR = null;
 
 		if(m_item != null)
 		{
@@ -157,8 +168,11 @@ public class ShopItemPanel : MonoBehaviour
 		else
 		{
 			// An item with an expire time gets a countdown that hides the panel once the time has
-			// passed.
-			StartCoroutine(UpdateTimerTextCR());
+			// passed. On an inactive panel, OnEnable starts it later.
+			if(gameObject.activeInHierarchy)
+			{
+				m_timerCR = StartCoroutine(UpdateTimerTextCR());
+			}
 
 			UIUtils.SetActive(m_saleTimePanel, true);
 			UIUtils.SetActive(m_alertIcon, true);
