@@ -189,5 +189,38 @@ namespace EverClicker.Tests
 
 			Assert.Contains("\"reason\":\"Reward\"", File.ReadAllText(Path.Combine(m_store.Server.Server.DataFolder, "ledger.jsonl")));
 		}
+
+		[Fact]
+		public void AnEndedSaleItemFilledInWhileTheStoreListIsHiddenIsHiddenOnceTheListIsShown()
+		{
+			using (GameRig rig = new GameRig())
+			{
+				// StoreScreen.CategoryTabSelectedHandler fills a panel of its item list, here while
+				// the list is hidden
+				GameObject list = rig.Keep(new GameObject("Items"));
+				list.SetActive(false);
+				GameObject go = new GameObject("ShopItem");
+				go.transform.SetParent(list.transform, false);
+				ShopItemPanel panel = go.AddComponent<ShopItemPanel>();
+				ShopItemPanel.PurchaseDisplayData cost = new ShopItemPanel.PurchaseDisplayData();
+				GameRig.SetField(cost, "m_cost", go.AddComponent<UnityEngine.UI.Text>());
+				GameRig.SetField(panel, "m_costDisplayData", cost);
+				GameRig.SetField(panel, "m_saleDisplayData", new ShopItemPanel.PurchaseDisplayData());
+				GameRig.SetField(panel, "m_banner", go.AddComponent<UnityEngine.UI.Image>());
+				GameRig.SetField(panel, "m_itemName", go.AddComponent<UnityEngine.UI.Text>());
+				GameRig.SetField(panel, "m_itemDescription", go.AddComponent<UnityEngine.UI.Text>());
+				GameRig.SetField(panel, "m_buyButton", go.AddComponent<UnityEngine.UI.Button>());
+				// its sale ended a second ago
+				string ended = (Platform.TimeUtility.TimeUtils.EpochMillis() - 1000).ToString();
+				panel.Init(new Store.Item { sku = "ore_flash", title = "Ore flash sale", cost = 5, currencyType = StoreFixture.GEMS, expireTime = ended }, Color.white);
+
+				list.SetActive(true);
+				GameRig.RunFrames(2);
+
+				Assert.False(go.activeSelf);
+				Assert.Contains("ore_flash", StoreScreen.ExpiredSaleItems);
+				StoreScreen.ExpiredSaleItems.Remove("ore_flash");
+			}
+		}
 	}
 }
