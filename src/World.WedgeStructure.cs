@@ -124,8 +124,8 @@ public partial class World
 			}
 
 			Wedge.transform.localPosition = a_parent.transform.localPosition;
-			// The extra 45 degrees offsets the mesh by one wedge width from its Rotation value.
-			Wedge.transform.localRotation = Quaternion.Euler(new Vector3(Rotation + 45, 0, 0));
+			// The mesh starts at its Rotation value, the start of its rotation range.
+			Wedge.transform.localRotation = Quaternion.Euler(new Vector3(Rotation, 0, 0));
 			// Parenting with worldPositionStays false keeps the local position and rotation set
 			// just above.
 			Wedge.transform.SetParent(a_parent.transform, false);
