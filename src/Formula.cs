@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// ORDER OF OPERATIONS
@@ -560,9 +561,8 @@ public class Formula
         }
 
         double doubleVal = 0;
-        // Parses with the current culture's number format, while IsNumber only lets '.' through as
-        // a separator.
-        if( double.TryParse( s, out doubleVal ) )
+        // Parses with the invariant number format, whose '.' is the separator IsNumber lets through.
+        if( double.TryParse( s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out doubleVal ) )
         {
             return MakeNode(doubleVal);
         }
