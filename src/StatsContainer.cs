@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 public class StatsContainer : TemplateObject
 {
@@ -399,7 +400,7 @@ public class StatsContainer : TemplateObject
                     case StatDescription.StatType.StatFloat:
                         {
                             double val;
-                            double.TryParse(stat.m_value, out val);
+                            double.TryParse(stat.m_value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val);
                             newStat = new Stat<double>(stat.m_name, val);
                             break;
                         }
