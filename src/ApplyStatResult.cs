@@ -2,6 +2,7 @@ using UnityEngine;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using Platform;
 using Platform.Logging;
@@ -205,7 +206,7 @@ public class ApplyStatResult : ClickerEffects.ClickerResult
       case StatDescription.StatType.StatFloat:
       {
         double modifierValue;
-        if(!double.TryParse(m_statValue, out modifierValue))
+        if(!double.TryParse(m_statValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out modifierValue))
           Logger.LogError("ApplyStatResult", string.Format("Unable to parse modifier value[{0}] as type [{1}]", m_statValue, BasicTypes.DoubleType));
         else
         {
