@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using ClickerEffects;
 
@@ -48,7 +49,7 @@ public class ApplyStatAbility : AbilityCustomizer
 			{
 				//load the stat value as a float
 				//multiply 100 to display it as a percentage
-				statValue = ((float.Parse(result.m_statValue) * 100)).ToString();
+				statValue = ((float.Parse(result.m_statValue, CultureInfo.InvariantCulture) * 100)).ToString();
 			}
 
 			// Only stats with a named extra calculation stat get adjusted, so other texts show the
