@@ -87,6 +87,25 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void DecimalsInTheStatsReadTheSameUnderACommaCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                StatsContainer stats = Container("Stats",
+                    Stat("Rate", Type.StatFloat, "2.5"),
+                    Formula("Boost", Type.StatFloatFormula, "Rate * 1.5", Round.RoundDown, "Rate"));
+
+                Assert.Equal(3.75, stats.Table.GetStat<double>("Boost").Value);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void AFormulaThatCannotBeBuiltIsLeftOutOfTheTable()
         {
             StatsContainer stats = Container("Stats",
