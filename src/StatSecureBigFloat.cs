@@ -20,8 +20,10 @@ public class StatSecureBigFloat : Stat<BigFloat> {
             return m_secureBigFloat.Data;
         }
         protected set {
-            // This setter does not raise OnStatValueChangedEvent.
+            BigFloat previous = Value;
             m_secureBigFloat = new SecureBigFloat(value);
+            // Reports the new value to listeners; it is read back through the getter.
+            OnStatValueChanged(previous);
         }
     }
 
