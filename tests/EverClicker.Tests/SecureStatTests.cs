@@ -60,6 +60,19 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void ASecureDecimalStatTellsItsListenersOfEachChange()
+        {
+            Stat<BigFloat> rate = Asset().Clone().Table.GetStat<BigFloat>("EssenceRate");
+            string heard = null;
+            rate.OnStatValueChangedEvent += (a_old, a_new) => heard = a_old + ">" + a_new;
+
+            rate.Add(new BigFloat("0.25"));
+            Assert.Equal("2.5>2.75", heard);
+            rate.Set(new BigFloat("4"));
+            Assert.Equal("2.75>4", heard);
+        }
+
+        [Fact]
         public void APlainSavedValueStillLoadsAndADamagedOneReadsAsZero()
         {
             StatsContainer asset = Asset();
