@@ -24,15 +24,14 @@ public class ApplyStatListIntModifierAction : KeyFrameAction
     {
         if (GlobalStats.Loaded)
         {
-            if (!string.IsNullOrEmpty(m_sModifierName))
-            {
-                // The name is written to the template before cloning so the copy carries it.
-                m_statModifier.Name = m_sModifierName;
-            }
-
             StatModifierData data = new StatModifierData();
             // A fresh copy per run keeps the serialized template from being shared between runs.
             StatListIntModifier modifier = m_statModifier.Clone() as StatListIntModifier;
+            if (!string.IsNullOrEmpty(m_sModifierName))
+            {
+                // The name is written to the copy, as cloning gives it a fresh one.
+                modifier.Name = m_sModifierName;
+            }
             data.Modifier = modifier;
             a_context.AddData(data, null);
 
@@ -70,9 +69,16 @@ public class RemoveStatModifierAction : KeyFrameAction
             {
                 if (GlobalStats.Loaded)
                 {
-                    // A name removes by name from the table; without a name, the copy stored by
-                    // the apply action is used.
-                    GlobalStats.Table.RemoveStat(m_sModifierName);
+                    // A name removes the modifier of that name from the int stat lists of the
+                    // table; without a name, the copy stored by the apply action is used.
+                    foreach (Stat stat in GlobalStats.Table.AllStats)
+                    {
+                        StatList<long> list = stat as StatList<long>;
+                        if (list != null)
+                        {
+                            list.RemoveStat(m_sModifierName);
+                        }
+                    }
                 }
             }
             else
