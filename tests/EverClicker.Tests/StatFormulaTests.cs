@@ -106,6 +106,25 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void ANamedStatModifierIsTakenOffItsListByThatName()
+        {
+            using (GameRig rig = new GameRig())
+            {
+                GlobalStats.SetStatsContainer(rig.Keep(Container("GlobalStats",
+                    Stat("BaseCrits", Type.StatInt, "2"),
+                    Stat("MaxCrits", Type.StatIntList, "0", "BaseCrits"))));
+                ApplyStatListIntModifierAction apply = new ApplyStatListIntModifierAction { m_sModifierName = "CritBonus" };
+                apply.m_statModifier.m_sStatListName = "MaxCrits";
+                apply.m_statModifier.m_iIntModifier = 3;
+                apply.RunCommand(new GameActionContext());
+                Assert.Equal(5L, GlobalStats.Table.GetStat<long>("MaxCrits").Value);
+
+                new RemoveStatModifierAction { m_sModifierName = "CritBonus" }.RunCommand(new GameActionContext());
+                Assert.Equal(2L, GlobalStats.Table.GetStat<long>("MaxCrits").Value);
+            }
+        }
+
+        [Fact]
         public void AFormulaThatCannotBeBuiltIsLeftOutOfTheTable()
         {
             StatsContainer stats = Container("Stats",
