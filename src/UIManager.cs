@@ -39,12 +39,12 @@ public class UIManager : MonoBehaviour
         public int m_screenTID;
 
         /// <summary>
-        /// The GameObject argument is not stored; only the name becomes the id, and the template id
-        /// stays unset.
+        /// The name becomes the id, and the prefab's template id is kept for loading the screen.
         /// </summary>
         public ScreenInfo(GameObject prefab, string screenName)
         { 
             id = screenName; 
+            m_screenTID = (int)PoolUtility.GetTemplateID(prefab);
         }
     }
 
