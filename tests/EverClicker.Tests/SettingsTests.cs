@@ -124,6 +124,41 @@ namespace EverClicker.Tests
 			}
 		}
 
+		/// <summary>
+		/// A prefab added to the UI manager opens on the canvas under its name.
+		/// </summary>
+		[Fact]
+		public void APrefabAddedToTheUIManagerOpensUnderItsName()
+		{
+			bool ownsAssetFactory = !Singleton<AssetFactory>.HasInstance;
+			bool ownsAssetCacher = !Singleton<AssetCacher>.HasInstance;
+			using (GameRig rig = new GameRig())
+			{
+				try
+				{
+					rig.Game.uiManager.AddPrefab(AssetFactory.Instance().LoadAsset<GameObject>(new AssetPath("UI/CreditEntry.prefab")));
+					CreditDisplayPanel entry = rig.Game.uiManager.CreateScreen<CreditDisplayPanel>("CreditEntry");
+					Assert.NotNull(entry);
+					Assert.Same(rig.Canvas.transform, entry.transform.parent);
+				}
+				finally
+				{
+					if (ownsAssetCacher)
+					{
+						AssetCacher cacher = AssetCacher.Instance;
+						Singleton<AssetCacher>.DestroyInstance(cacher);
+						Object.DestroyImmediate(cacher.gameObject);
+					}
+					if (ownsAssetFactory)
+					{
+						AssetFactory factory = AssetFactory.Instance();
+						Singleton<AssetFactory>.DestroyInstance(factory);
+						Object.DestroyImmediate(factory.gameObject);
+					}
+				}
+			}
+		}
+
 		private static void Press(Transform a_control)
 		{
 			Assert.True(ExecuteEvents.Execute(a_control.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler));
