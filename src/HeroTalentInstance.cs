@@ -59,8 +59,13 @@ public class HeroTalentInstance
         // update changes the discount stat.
         GlobalStats.HeroRelatedCostDiscount.Stat.OnStatValueChangedEvent -= DiscountValueChangedHandler;
 
-        // The stat holds a percentage, e.g. 20 becomes a price multiplier of 0.8.
-        CalculateDiscountCost(1d - a_newValue / 100.0);
+        // The stat holds a percentage, e.g. 20 becomes a price multiplier of 0.8. A discount back
+        // to zero leaves the price at TalentCost, which CalculateDiscountCost does not report, so
+        // the listeners are told here.
+        if (CalculateDiscountCost(1d - a_newValue / 100.0) == TalentCost)
+        {
+            OnHeroTalentCostChanged();
+        }
         GlobalStats.HeroRelatedCostDiscount.Stat.OnStatValueChangedEvent += DiscountValueChangedHandler;
     }
 
@@ -76,8 +81,8 @@ public class HeroTalentInstance
         CostString = Game.instance.m_numericAbbreviator.GetNumericAbbreviatedValue(discountedCost);
         if (discountedCost != TalentCost)
         {
-            // Listeners are told only when the discount actually changed the price; they receive
-            // the undiscounted TalentCost.
+            // Listeners are told here only when the discount makes the price differ from
+            // TalentCost; they receive the undiscounted TalentCost.
             OnHeroTalentCostChanged();
         }
         
