@@ -643,7 +643,7 @@ public class MailboxDisplay : MonoBehaviour
     {
         gameObject.SetActive(true);
 
-        if (Game.instance)
+        if (Game.instance && !Game.instance.StateMachine.IsInState(Game.Keys.FEAST_HALL))
         {
             Game.instance.StateMachine.Post(Game.Events.MODAL_POPUP, null, true);
         }
@@ -656,7 +656,7 @@ public class MailboxDisplay : MonoBehaviour
     {
         gameObject.SetActive(false);
 
-        if (Game.instance)
+        if (Game.instance && !Game.instance.StateMachine.IsInState(Game.Keys.FEAST_HALL))
         {
             Game.instance.ModalPopupClosed(false);
         }
