@@ -10,9 +10,9 @@ public class RequirementList : Requirement
 	{}
 
 	/// <summary>
-	/// Null entries are dropped, and the base fields (NOT flag, operator) are not copied.
+	/// Null entries are dropped; the base fields (NOT flag, operator) are copied.
 	/// </summary>
-	public RequirementList( RequirementList a_copy )
+	public RequirementList( RequirementList a_copy ) : base( a_copy )
 	{
 		foreach( Requirement req in a_copy.m_requirements )
 		{
