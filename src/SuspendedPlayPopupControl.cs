@@ -619,9 +619,9 @@ public class SuspendedPlayPopupControl : MonoBehaviour
     {
         BigInteger result = a;
         BigInteger diff = b - a;
-        // The difference is converted to long and scaled by a float, then truncated toward zero.
-        // For example, a difference of 999 at 0.5 gives 499.
-        BigInteger diffPercent = new BigInteger((long)((diff.LongValue()) * a_pecent));
+        // The difference is scaled by the float and rounded down, however large it is. For example,
+        // a difference of 999 at 0.5 gives 499.
+        BigInteger diffPercent = BigInteger.Multiply(diff, a_pecent, BigInteger.RoundingModeType.RoundDown);
         result = a + diffPercent;
         return result;
     }
