@@ -92,6 +92,23 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void ATalentTellsItsListenersWhenTheHeroCostDiscountEnds()
+        {
+            using (GameWorld world = World())
+            {
+                world.Game.m_numericAbbreviator = new NumericAbbreviator();
+                HeroTalentInstance talent = world.Hero("Fighter", 0).CurrentTalent();
+                Assert.Equal("400", talent.CostAsString());
+                int told = 0;
+                talent.OnHeroTalentCostChangedEvent += a_cost => told++;
+
+                GlobalStats.HeroRelatedCostDiscount.Set(0);
+                Assert.Equal(1, told);
+                Assert.Equal("500", talent.CostAsString());
+            }
+        }
+
+        [Fact]
         public void ARushedQuestIsReadyToCollect()
         {
             using (GameWorld world = World())
