@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Platform.Login;
 using Platform.Login.AuthV1;
 using Platform.Mailbox;
@@ -105,6 +107,33 @@ namespace EverClicker.Tests
 				Accounting.Exchange.Stop();
 				Leftovers.ReopenExchange();
 				File.Delete(StoreFixture.LedgerFile);
+			}
+		}
+
+		/// <summary>
+		/// The game's state machine as Game.ConfigureStateMachineCR builds it, with the player in the
+		/// feast hall, where the mailbox opens without a modal popup (MailboxDisplay.OpenMailbox).
+		/// </summary>
+		[Fact]
+		public void HidingTheMailboxInTheFeastHallClosesNoModalPopup()
+		{
+			using (GameRig rig = new GameRig())
+			{
+				IEnumerator configure = (IEnumerator)typeof(Game).GetMethod("ConfigureStateMachineCR", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(rig.Game, null);
+				while (configure.MoveNext())
+				{
+				}
+				rig.Game.StateMachine.SetState(Game.Keys.FEAST_HALL);
+				int closed = 0;
+				rig.Events.RegisterForEvent(ClickerEvents.EVENT_ON_EXIT_MODAL_POPUP, (a_participant, a_event) => closed++);
+				UnityEngine.GameObject mailbox = rig.Keep(new UnityEngine.GameObject("Mailbox"));
+				mailbox.SetActive(false);
+				MailboxDisplay display = mailbox.AddComponent<MailboxDisplay>();
+
+				display.Hide();
+
+				Assert.Equal(0, closed);
+				Assert.True(rig.Game.StateMachine.IsInState(Game.Keys.FEAST_HALL));
 			}
 		}
 
