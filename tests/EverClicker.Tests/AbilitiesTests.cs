@@ -188,6 +188,21 @@ namespace EverClicker.Tests
         }
 
         [Fact]
+        public void AnAppliedCopyOfAnEffectKeepsTheNotOfANestedRequirementList()
+        {
+            using (World world = new World())
+            {
+                // 5 more crit damage, required not to meet an empty list (which every player meets)
+                ClickerEffect effect = new ClickerEffect { m_eDurationType = ClickerEffect.DurationType.DT_CONSTANT };
+                effect.m_effectRequirements.AddRequirement(new RequirementList { m_applyNOT = true });
+                effect.m_effectResults.AddResult(new ApplyCriticalDamageValueBuffResult { m_value = "5" });
+
+                Singleton<EffectManager>.Instance().ApplyEffect(new EventParticipant(), effect);
+                Assert.Equal(0L, GlobalStats.CriticalDamageBuffTalents.Value);
+            }
+        }
+
+        [Fact]
         public void ABoostRunsItsEffectForItsTimePlusTheFeastHallBonusAndSwitchesBoostTalents()
         {
             using (World world = new World())
