@@ -46,5 +46,35 @@ namespace EverClicker.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// The welcome-back popup halfway through counting up gold earned away beyond the range of a
+        /// long: the count-up step that its Update runs (the popup's store item is not loaded here).
+        /// </summary>
+        [Fact]
+        public void TheWelcomeBackCountUpShowsHalfOfGoldBeyondALongHalfwayThrough()
+        {
+            GameObject popupObject = new GameObject("SuspendedPlayPopup");
+            try
+            {
+                popupObject.SetActive(false);
+                SuspendedPlayPopupControl popup = popupObject.AddComponent<SuspendedPlayPopupControl>();
+                UnityEngine.UI.Text goldText = popupObject.AddComponent<UnityEngine.UI.Text>();
+                SetField(popup, "m_goldText", goldText);
+                // a chest whose fill lasts a second, half a second in
+                SetField(popup, "m_activeChest", popupObject.AddComponent<ChestAnimationControl>());
+                SetField(popup, "m_pendingGold", new BigInteger("100000000000000000000"));
+                SetField(popup, "m_duration", 0.5f);
+                SetField(popup, "m_updateGold", true);
+
+                typeof(SuspendedPlayPopupControl).GetMethod("UpdateGoldAmount", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(popup, null);
+
+                Assert.Equal(new BigInteger("50000000000000000000").ToDisplayString(), goldText.text);
+            }
+            finally
+            {
+                Object.DestroyImmediate(popupObject);
+            }
+        }
     }
 }
