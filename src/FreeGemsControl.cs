@@ -28,7 +28,6 @@ public class FreeGemsControl : MonoBehaviour
 					// Only one popup may exist at a time, so any open one is destroyed before a
 					// new one is created.
 					Instance.Destroy();
-					Instance = null;
 				}
 
 				FreeGemsControl returnControl = AssetFactory.Instance().InstantiateComponent<FreeGemsControl>(FREE_GEMS_TID);
