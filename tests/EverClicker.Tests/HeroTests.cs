@@ -88,20 +88,10 @@ namespace EverClicker.Tests
                 GlobalStats.HeroRelatedCostDiscount.Set(50);
                 Assert.Equal("250", talent.CostAsString());
                 Assert.Equal("250", talent.Cost().ToString());
-            }
-        }
 
-        [Fact]
-        public void ATalentTellsItsListenersWhenTheHeroCostDiscountEnds()
-        {
-            using (GameWorld world = World())
-            {
-                world.Game.m_numericAbbreviator = new NumericAbbreviator();
-                HeroTalentInstance talent = world.Hero("Fighter", 0).CurrentTalent();
-                Assert.Equal("400", talent.CostAsString());
+                // the discount ends: the price is back to 500, and listeners are told of it
                 int told = 0;
                 talent.OnHeroTalentCostChangedEvent += a_cost => told++;
-
                 GlobalStats.HeroRelatedCostDiscount.Set(0);
                 Assert.Equal(1, told);
                 Assert.Equal("500", talent.CostAsString());
