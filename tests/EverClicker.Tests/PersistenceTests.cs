@@ -23,23 +23,36 @@ namespace EverClicker.Tests
 			return persistence;
 		}
 
+		/// <summary>The inventory's data with item 42 (3 of it), saved.</summary>
+		private static InventoryManager.PersistedData SaveAnItem(PersistenceManager a_persistence)
+		{
+			InventoryManager.PersistedData saved = a_persistence.GetObject<InventoryManager.PersistedData>();
+			saved.m_items.Add(new InventoryManager.PersistedItem(42, 3));
+			a_persistence.SaveObject(saved);
+			return saved;
+		}
+
+		/// <summary>The next start on the same device: new managers, on the files left there.</summary>
+		private static PersistenceManager StartAgain(PersistenceManager a_persistence)
+		{
+			UnityEngine.Object.DestroyImmediate(PersistClient.Instance().gameObject);
+			Singleton<PersistenceManager>.DestroyInstance(a_persistence);
+			return StartPersistence();
+		}
+
 		[Fact]
 		public void ThePlayersSavedDataComesBackFromTheServerWhenTheGameStartsNextOnAnEmptyDevice()
 		{
 			StartTests.LoggedIn(a_folder =>
 			{
 				PersistenceManager persistence = StartPersistence();
-				InventoryManager.PersistedData saved = persistence.GetObject<InventoryManager.PersistedData>();
-				saved.m_items.Add(new InventoryManager.PersistedItem(42, 3));
-				persistence.SaveObject(saved);
+				InventoryManager.PersistedData saved = SaveAnItem(persistence);
 				persistence.Flush();
 				GameRig.RunUntil(() => !persistence.IsFlushingData);
 
 				// The next start: new managers, on a device whose files are gone.
 				PersistClient.Instance().DeleteAllLocalObjects();
-				UnityEngine.Object.DestroyImmediate(PersistClient.Instance().gameObject);
-				Singleton<PersistenceManager>.DestroyInstance(persistence);
-				persistence = StartPersistence();
+				persistence = StartAgain(persistence);
 
 				InventoryManager.PersistedData loaded = persistence.GetObject<InventoryManager.PersistedData>(null, false);
 				Assert.NotSame(saved, loaded);
@@ -55,9 +68,7 @@ namespace EverClicker.Tests
 			StartTests.LoggedIn(a_folder =>
 			{
 				PersistenceManager persistence = StartPersistence();
-				InventoryManager.PersistedData saved = persistence.GetObject<InventoryManager.PersistedData>();
-				saved.m_items.Add(new InventoryManager.PersistedItem(42, 3));
-				persistence.SaveObject(saved);
+				SaveAnItem(persistence);
 				persistence.SaveObject(new PersistenceManager.DataStub(), "Other");
 
 				// The other object's file, on the device, names a type of the runtime in place of the game's.
@@ -65,9 +76,7 @@ namespace EverClicker.Tests
 				File.WriteAllText(file, File.ReadAllText(file).Replace("PersistenceManager+DataStub, Assembly-CSharp", "System.Text.StringBuilder, System.Private.CoreLib"));
 
 				// The next start on the same device.
-				UnityEngine.Object.DestroyImmediate(PersistClient.Instance().gameObject);
-				Singleton<PersistenceManager>.DestroyInstance(persistence);
-				persistence = StartPersistence();
+				persistence = StartAgain(persistence);
 
 				Assert.Null(PersistClient.Instance().GetObject("Other"));
 				InventoryManager.PersistedItem item = Assert.Single(persistence.GetObject<InventoryManager.PersistedData>(null, false).m_items);
